@@ -1,0 +1,10 @@
+using UnityEngine;
+using P31RestKit;
+
+public static class AdMessages
+{
+	public static void Config( NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error )
+	{
+		NetMsg.Send( "ad/", false, success, error, null );
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using JsonSerializable;
+
+namespace BattleStations
+{
+    public sealed class Slot : ISerializable
+    {
+        public Skill skill;
+
+        public void Serialize(IStreamSerializer s) {
+            s.SerializeEnum("skill", ref skill);
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class ConflictOverlay : UIPanel {
+  public override UIMgr.LayerNames Layer { get { return UIMgr.LayerNames.Popup; } }
+}

@@ -1,0 +1,9 @@
+using P31RestKit;
+
+public static class EntitlementMessages
+{
+	public static void RefreshEntitlements()
+	{
+		NetMsg.SendAndGetLast( "entitlement/refresh", false, null, null );			
+	}
+}

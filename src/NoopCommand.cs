@@ -1,0 +1,15 @@
+public class NoopCommand : TutorialCommand
+{
+    public NoopCommand()
+    {
+    }
+
+    public override void Serialize(JsonSerializable.IStreamSerializer s)
+    {
+    }
+
+    public override void Execute(System.Action callback)
+    {
+        callback();
+    }
+}

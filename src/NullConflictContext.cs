@@ -1,0 +1,10 @@
+public sealed class NullConflictContext : ConflictContext
+{
+    public void Resume()
+    {
+    }
+
+    public void OnCancel()
+    {
+    }
+}

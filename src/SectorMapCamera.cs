@@ -1,0 +1,20 @@
+using System;
+using TalreRia;
+using DisruptorUtilities;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Single camera to render the entire map.
+/// </summary>
+[RequireComponent(typeof(Camera))]
+public class SectorMapCamera : SingletonMonoBehaviour<SpaceCamera,DontCreateOnRequest>
+{
+    public Camera cam { get; private set; }
+
+    public override void Awake()
+    {
+        base.Awake();
+        cam = GetComponent<Camera>();
+    }
+}

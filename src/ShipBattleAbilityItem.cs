@@ -1,0 +1,9 @@
+using UnityEngine;
+using TMPro;
+using TelveVia;
+
+public class ShipBattleAbilityItem : MonoBehaviour
+{
+    public WebSprite statusIcon;
+    public TextMeshProUGUI description;
+}

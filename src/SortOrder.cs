@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SortOrder : MonoBehaviour
+{
+	public int sortOrder;
+
+	void Awake()
+	{
+		GetComponent<Renderer>().sortingOrder = sortOrder;
+	}
+}

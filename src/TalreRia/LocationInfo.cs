@@ -1,0 +1,48 @@
+using UnityEngine;
+using JsonSerializable;
+
+namespace TalreRia {
+	public class LocationInfo : ISerializable
+	{
+		public long dbid = 0;
+		public int playerId = 0;
+		public string displayName = null;
+		public ImageRef portrait = null;
+		public string shipId = null;
+		public Location location = null;
+	
+		public LocationInfo()
+		{
+		}
+		
+		public LocationInfo(long dbid, int playerId, string displayName, ImageRef portrait, string shipId, Location location)
+		{
+			this.dbid = dbid;
+			this.playerId = playerId;
+			this.displayName = string.Copy(displayName);
+			this.portrait = portrait;
+			this.shipId = string.Copy(shipId);
+			this.location = location;
+		}
+		
+		public LocationInfo(LocationInfo other)
+		{
+			this.dbid = other.dbid;
+			this.playerId = other.playerId;
+			this.displayName = string.Copy(other.displayName);
+			this.portrait = other.portrait;
+			this.shipId = string.Copy(other.shipId);
+			this.location = other.location;
+		}
+		
+		public virtual void Serialize(IStreamSerializer s)
+		{
+			s.Serialize("gt", ref dbid);
+			s.Serialize("player_id", ref playerId);
+			s.Serialize("display_name", ref displayName);
+			s.Serialize<ImageRef>("portrait", ref portrait);
+			s.Serialize("ship_model", ref shipId);
+			s.Serialize<Location>("location", ref location);
+		}
+	}
+}

@@ -1,0 +1,36 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace TalreRia {
+	public class SkipTutorial 
+	{
+		private const string acceptHeader = "application/json";
+		
+		private MonoBehaviour owner;
+		private string endpoint;
+		
+		public SkipTutorial(MonoBehaviour owner, string svr, long cid, string pid, long gt)		
+		{
+			this.owner = owner;
+			endpoint = svr + "tutorial/" + cid + "/" + pid + "/"  + gt + "/skip";
+		}
+	
+		public void Send() 
+		{
+			TutorialCommands.PrepareSkip();
+			owner.StartCoroutine(SendCustomEvent());
+		}
+		
+		private IEnumerator SendCustomEvent() 
+		{
+			WWWForm form = new WWWForm();
+			form.AddField("x", "y");
+			
+			Dictionary<string,string> headers = form.headers;
+			
+			WWW request = new WWW(endpoint, form.data, headers);
+			yield return request;
+		}
+	}
+}
