@@ -1,5 +1,5 @@
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 using TalreRia;
 using System;
 using System.Collections.Generic;

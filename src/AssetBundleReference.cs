@@ -3,7 +3,7 @@
  * and Serialize reads or writes the names under "bundle" and "asset".
  */
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 
 [System.Serializable]
 public class AssetBundleReference : ISerializable

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using JsonSerializable;
+using static JsonSerializable;
 
 [Serializable]
 public class Character : NetMsg.RootObject, ISerializable {

@@ -7,9 +7,9 @@
 using System;
 using TalreRia;
 using LannoMex;
-using JsonSerializable;
+using static JsonSerializable;
 using Memoizer;
-using NetMsg;
+using static NetMsg;
 using UnityEngine;
 using IStreamSerializer = JsonSerializable.IStreamSerializer;
 

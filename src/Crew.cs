@@ -1,5 +1,5 @@
 using System; using System.Collections; using System.Collections.Generic; using System.Text; using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 /// Begin: Serializable Support
 
 [System.Serializable]

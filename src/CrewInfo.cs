@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Assertions;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 
 public static class SkillUtil

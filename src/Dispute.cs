@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 using JsonSerializableGenerators;
 using SmallerJSON;
 using UnityEngine;

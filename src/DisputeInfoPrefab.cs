@@ -1,5 +1,5 @@
 using Assets.Scripts.Views;
-using Quest;
+using static Quest;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-using Quest;
+using static Quest;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,4 @@
-using JsonSerializable;
+using static JsonSerializable;
 
 public class Faction : NetMsg.RootObject, ISerializable
 {

@@ -8,8 +8,8 @@
 using LannoMex;
 using System;
 using System.Collections.Generic;
-using JsonSerializable;
-using NetMsg;
+using static JsonSerializable;
+using static NetMsg;
 using UnityEngine;
 
 public class GameEvent : RootObject, ISerializable {

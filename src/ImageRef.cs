@@ -2,8 +2,8 @@
  * Reference to an image asset by file name, with optional sprite atlas info, read from the "file"
  * and "atlas_info" keys. The one-argument constructor leaves the atlas info null.
  */
-using JsonSerializable;
-using NetMsg;
+using static JsonSerializable;
+using static NetMsg;
 
 public class ImageRef : ISerializable
 {

@@ -7,8 +7,8 @@
  */
 using LannoMex;
 using System.Collections.Generic;
-using JsonSerializable;
-using NetMsg;
+using static JsonSerializable;
+using static NetMsg;
 using System;
 using UnityEngine;
 

@@ -6,8 +6,8 @@
  */
 using System.Collections.Generic;
 using System.Linq;
-using JsonSerializable;
-using NetMsg;
+using static JsonSerializable;
+using static NetMsg;
 using LannoMex;
 using Core;
 using System;

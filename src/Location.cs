@@ -4,8 +4,8 @@
  * place must exist in that map.
  */
 using System.Collections.Generic;
-using JsonSerializable;
-using NetMsg;
+using static JsonSerializable;
+using static NetMsg;
 using Fleet;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 [Serializable]
 public class Mission : NetMsg.RootObject, ISerializable {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DG.Tweening;
-using JsonSerializable;
+using static JsonSerializable;
 using UnityEngine;
 using UnityEngine.UI;
 

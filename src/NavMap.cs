@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class NavMap : NetMsg.RootObject, ISerializable {
 	public List<global::NavMap.Place> places = new List<global::NavMap.Place>();

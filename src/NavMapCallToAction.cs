@@ -1,4 +1,4 @@
-using JsonSerializable;
+using static JsonSerializable;
 
 public class NavMapCallToAction : NetMsg.RootObject, ISerializable {
 	public int id;

@@ -1,4 +1,4 @@
-using JsonSerializable;
+using static JsonSerializable;
 
 [System.Serializable]
 public class OnlineStatus : ISerializable {

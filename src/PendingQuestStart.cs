@@ -1,5 +1,5 @@
 using System.Linq;
-using JsonSerializable;
+using static JsonSerializable;
 using UnityEngine;
 using TelveVia;
 

@@ -1,6 +1,6 @@
 using System;
 using Pvp;
-using JsonSerializable;
+using static JsonSerializable;
 
 [Serializable]
 public class PlayerBrief : ISerializable

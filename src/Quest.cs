@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using JsonSerializable;
+using static JsonSerializable;
 using UnityEngine;
 
 public class Quest : NetMsg.RootObject, ISerializable

@@ -1,4 +1,4 @@
-using JsonSerializable;
+using static JsonSerializable;
 using UnityEngine;
 using UnityEngine.UI;
 using TelveVia;

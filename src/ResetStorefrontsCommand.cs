@@ -1,4 +1,4 @@
-using Rewards;
+using static Rewards;
 
 public class ResetStorefrontsCommand : TutorialCommand
 {

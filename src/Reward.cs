@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using JsonSerializable;
+using static JsonSerializable;
 
 using NewShipBattle;
 

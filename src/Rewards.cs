@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 
 /*
  * The rewards that a player, crew, and inventory

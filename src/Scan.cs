@@ -1,8 +1,8 @@
 using EnumEx;
 using JsonFx.Json;
 using UnityEngine;
-using NetMsg;
-using JsonSerializable;
+using static NetMsg;
+using static JsonSerializable;
 
 public class Scan : ISerializable {
 	public class ScanResults : Rewards.EphemeralResponse {

@@ -1,6 +1,6 @@
-using NetMsg;
+using static NetMsg;
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class ShipSchematicInfo : ISerializable {
 	public int id;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using TelveVia;
 using UnityEngine;
 using ShipBattle.Log;
-using static NewShipBattle;
+using NewShipBattle;
 using Logger = ShipBattle.Log.Logger;
 
 public class ShipBattleUnit

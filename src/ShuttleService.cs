@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using TalreRia;
 using EnumEx;
-using NetMsg;
+using static NetMsg;
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 
 public class Shuttle : RootObject, ISerializable {
 	public enum State { Revealed = 0, InProcess = 1, Completed = 2, Expired = 3 }

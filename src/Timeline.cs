@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 public sealed class Timeline : ISerializable {
 	public class ReplayableQuest : ISerializable {

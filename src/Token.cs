@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using NetMsg;
-using JsonSerializable;
+using static NetMsg;
+using static JsonSerializable;
 
 public class Token : RootObject, ISerializable {
 	public int id;

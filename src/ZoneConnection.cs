@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
-using NetMsg;
-using JsonSerializable;
+using static NetMsg;
+using static JsonSerializable;
 
 [Serializable]
 public class ZoneConnection : ISerializable {

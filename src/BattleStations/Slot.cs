@@ -1,5 +1,5 @@
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace BattleStations
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Conflict;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace Conflict
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using JsonSerializable;
+using static JsonSerializable;
 using JsonSerializableGenerators;
 using SmallerJSON;
 

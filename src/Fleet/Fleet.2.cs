@@ -5,8 +5,8 @@
  * InnerFleetMembersResponse instead of holding the list itself.
  */
 using System.Collections.Generic;
-using JsonSerializable;
-using NetMsg;
+using static JsonSerializable;
+using static NetMsg;
 using UnityEngine;
 using IStreamSerializer = JsonSerializable.IStreamSerializer;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace Fleet
 {

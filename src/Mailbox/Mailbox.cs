@@ -4,8 +4,8 @@
  * nested counts are filled too.
  */
 using System;
-using JsonSerializable;
-using NetMsg;
+using static JsonSerializable;
+using static NetMsg;
 using LannoMex;
 using UnityEngine;
 

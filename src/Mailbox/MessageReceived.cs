@@ -6,8 +6,8 @@
  */
 using System;
 using System.Collections.Generic;
-using JsonSerializable;
-using NetMsg;
+using static JsonSerializable;
+using static NetMsg;
 using LannoMex;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
-using NetMsg;
-using JsonSerializable;
+using static NetMsg;
+using static JsonSerializable;
 
 public class ShipInfo : ISerializable {
 	public string name;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace TalreRia {
 	public class ChatInfoList : ISerializable

@@ -3,10 +3,10 @@
  * as the string sent, with no parsing.
  */
 using Core;
-using NetMsg;
+using static NetMsg;
 using LannoMex;
 using UnityEngine.Assertions;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace TalreRia {
 	public class Community : ISerializable {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace TalreRia {
 	public class LocationInfoList : ISerializable

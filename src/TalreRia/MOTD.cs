@@ -5,10 +5,10 @@
  */
 using System;
 using Core;
-using NetMsg;
+using static NetMsg;
 using LannoMex;
 using UnityEngine.Assertions;
-using JsonSerializable;
+using static JsonSerializable;
 
 namespace TalreRia {
 	public class MOTD : ISerializable {

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using JsonSerializable;
+using static JsonSerializable;
 using MiniJSON;
 using p31.SBS.Meta.Presentation;
 
