@@ -1,5 +1,4 @@
 using UnityEngine;
-using P31RestKit;
 
 public static class AdMessages
 {

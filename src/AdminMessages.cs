@@ -1,5 +1,3 @@
-using JsonFx.Json;
-using P31RestKit;
 using DG.Tweening;
 
 public static class AdminMessages

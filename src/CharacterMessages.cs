@@ -1,4 +1,3 @@
-using P31RestKit;
 using UnityEngine;
 
 public static class CharacterMessages

@@ -2,8 +2,6 @@ using UnityEngine;
 using TMPro;
 using TalreRia;
 using UnityEngine.UI;
-using P31RestKit;
-using JalvoLio;
 
 public class ChatContentCategoryPrefab : MonoBehaviour {
 

@@ -38,12 +38,12 @@ public class ChatContentTextItemPrefab : MonoBehaviour {
 
     void InspectPlayer() {
         if (_playerID != -1) {
-            LoginMessages.PlayerInspect(_playerID, (P31RestKit.NetMsg.Response success) => {
+            LoginMessages.PlayerInspect(_playerID, (NetMsg.Response success) => {
                 PlayerPublic fetchedPlayer = new PlayerPublic();
                 success.DeserializeInto("player", fetchedPlayer);
 
                 UIMgr.Instance.FindPanel<PlayerInspectorPanel>().Set(fetchedPlayer);
-            }, (P31RestKit.NetMsg.Response error) => {
+            }, (NetMsg.Response error) => {
                 Debug.Log("Error: " + error.rawRequest.text);
             });
         }

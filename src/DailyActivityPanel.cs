@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections;
-using P31RestKit;
 using UnityEngine;
 using TalreRia;
 using UnityEngine.UI;
@@ -249,13 +248,13 @@ public class DailyActivityPanel : UIPanel
     protected IEnumerator RefreshDailyRewardsAfterInterval(int seconds)
     {
         yield return new WaitForSeconds(seconds);
-        DailyRewardsMessages.UpdateAll( delegate ( P31RestKit.NetMsg.Response response ) { return; }, ErrorPanel.DoStandardError);
+        DailyRewardsMessages.UpdateAll( delegate ( NetMsg.Response response ) { return; }, ErrorPanel.DoStandardError);
     }
 
     private void RefreshMissions()
     {
         UIMgr.Instance.IsUILocked = true;
-        DailyActivityMessages.Refresh(delegate (P31RestKit.NetMsg.Response r) {
+        DailyActivityMessages.Refresh(delegate (NetMsg.Response r) {
             UIMgr.Instance.IsUILocked = false;
         }, ErrorPanel.DoStandardErrorUnlockUI);
     }

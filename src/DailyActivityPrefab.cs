@@ -1,5 +1,4 @@
 using System.Linq;
-using Disruptor;
 using TalreRia;
 using DG.Tweening;
 using UnityEngine.UI;

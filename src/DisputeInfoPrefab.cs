@@ -1,4 +1,3 @@
-using Assets.Scripts.Views;
 using static Quest;
 using TMPro;
 using UnityEngine;

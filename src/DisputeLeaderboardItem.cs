@@ -1,4 +1,3 @@
-using Assets.Scripts.Models;
 using TMPro;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using P31RestKit;
 
 public static class EntitlementMessages
 {

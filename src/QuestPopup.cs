@@ -1,4 +1,3 @@
-using P31RestKit;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

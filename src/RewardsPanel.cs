@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 
-using com.renvobex.cryptorunner;
 
 using DG.Tweening;
 

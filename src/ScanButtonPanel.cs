@@ -1,5 +1,4 @@
 using UnityEngine;
-using JalvoLio.UI;
 
 public class ScanButtonPanel : MonoBehaviour {
 	public BuyButton scanBuyBtn;

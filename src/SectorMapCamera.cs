@@ -1,6 +1,5 @@
 using System;
 using TalreRia;
-using DisruptorUtilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

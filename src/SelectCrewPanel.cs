@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using JalvoLio.UI;
 using TMPro;
 
 public class SelectCrewPanel : UIReactionRoot, VirtualList.IListSource, VirtualList.IPrefabSource {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using JalvoLio;
-using JalvoLio.UI;
 using TMPro;
 
 public class SellItemPanel : UIPanel {

@@ -6,8 +6,6 @@ using System.Collections.Generic;
 using TMPro;
 
 using TelveVia;
-using JalvoLio.UI;
-using TallaRel;
 using TalreRia;
 
 public class SettingsPanel : UIPanel 

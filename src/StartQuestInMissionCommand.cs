@@ -1,5 +1,4 @@
 using TelveVia;
-using Quests;
 
 public class StartQuestInMissionCommand : TutorialCommand
 {

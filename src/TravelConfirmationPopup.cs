@@ -1,5 +1,4 @@
 using System;
-using P31RestKit;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -7,13 +7,11 @@
  * all shared state so that the next button to start loads the sounds again.
  */
 using System;
-using P31RestKit;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Code.Build;
 
 [RequireComponent(typeof(Button))]
 public class UIButtonSound : MonoBehaviour {

@@ -4,7 +4,6 @@
  * children if it has not been entered. Open and Close go through UIMgr so layer slots and activity
  * stay consistent, and escape either clicks EscapeButton or asks whether to quit.
  */
-using Assets.Code.Build;
 using UnityEngine;
 using UnityEngine.UI;
 using System;

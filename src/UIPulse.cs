@@ -7,7 +7,6 @@
  * kills the sequence. Settings are read only when the sequence is built.
  */
 using DG.Tweening;
-using P31RestKit;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,9 +4,7 @@
  * from the fields.
  */
 using System;
-using Core;
 using static NetMsg;
-using LannoMex;
 using UnityEngine.Assertions;
 using static JsonSerializable;
 
