@@ -18,6 +18,9 @@ namespace UnityEngine
         // Raised by Reset after the scene is cleared, so other stand-ins can drop their static state.
         public static event Action Resetting;
 
+        // Set by Application.Quit, so the host can stop running frames.
+        public static bool QuitRequested { get; internal set; }
+
         // Exceptions thrown by scripts' messages and coroutines (logged, as Unity does, and kept for tests).
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
@@ -86,6 +89,9 @@ namespace UnityEngine
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0f;
             Time.timeScale = 1f;
             Time.clock.Restart();
+            QuitRequested = false;
+            PlayerPrefs.Reset();
+            SceneManagement.SceneManager.Reset();
             Call(Resetting);
         }
 

@@ -1,0 +1,52 @@
+// Stand-in for Unity's UnityEngine.Screen, SystemInfo, DeviceType, Input, Touch and TouchPhase (see README): a desktop with nothing pressed.
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+    public static class Screen
+    {
+        public static int width => 1920;
+        public static int height => 1080;
+        public static float dpi => 96f;
+    }
+
+    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+
+    public static class SystemInfo
+    {
+        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+        public static string deviceModel => "PC";
+        public static string deviceName => Environment.MachineName;
+        public static DeviceType deviceType => DeviceType.Desktop;
+        public static string deviceUniqueIdentifier =>
+            Convert.ToHexString(SHA1.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName))).ToLowerInvariant();
+        public static string processorType => Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER") ?? "x86_64";
+        public static int processorCount => Environment.ProcessorCount;
+        public static string graphicsDeviceName => "Null Device";
+        public static string graphicsDeviceVendor => "None";
+        public static string graphicsDeviceVersion => "Null";
+        public static int graphicsMemorySize => 0;
+        public static int graphicsShaderLevel => 30;
+    }
+
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public static class Input
+    {
+        public static int touchCount => 0;
+        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+        public static bool GetMouseButton(int button) => false;
+        public static Vector3 mousePosition => Vector3.zero;
+        public static float GetAxis(string axisName) => 0f;
+    }
+}
