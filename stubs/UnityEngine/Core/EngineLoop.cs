@@ -66,20 +66,28 @@ namespace UnityEngine
             while (Time.time < end) RunFrame();
         }
 
-        // Runs frames until done() holds or timeoutSeconds of game time pass, sleeping a little between
-        // frames so replies from real I/O (HTTP) can arrive.
+        // Runs frames until done() holds or timeoutSeconds pass. Frames are paced at real time here (it sleeps
+        // out the rest of each frame), so replies from real I/O (HTTP) arrive in step with the game's clock.
         public static bool RunUntil(Func<bool> done, float timeoutSeconds)
         {
             float end = Time.time + timeoutSeconds;
-            while (!done() && Time.time < end) { RunFrame(); Thread.Sleep(1); }
+            while (!done() && Time.time < end)
+            {
+                var frameStart = Time.realtimeSinceStartup;
+                RunFrame();
+                int rest = (int)((DefaultDeltaTime - (Time.realtimeSinceStartup - frameStart)) * 1000f);
+                Thread.Sleep(Math.Max(1, rest));
+            }
             return done();
         }
 
         // Destroys every object and resets Time and the engine's static state.
         public static void Reset()
         {
-            foreach (var go in objects.ToArray())
-                if (go.transform.parent == null) Object.DestroyNow(go);
+            // OnDestroy handlers may make new objects (e.g. singletons asked for): clear those too.
+            for (int pass = 0; pass < 5 && objects.Count > 0; pass++)
+                foreach (var go in objects.ToArray())
+                    if (go.transform.parent == null) Object.DestroyNow(go);
             objects.Clear();
             scripts.Clear();
             routines.Clear();

@@ -69,7 +69,7 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) yield return go;
                 foreach (var c in go.components.ToArray())
-                    if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) yield return c;
+                    if (type.IsInstanceOfType(c)) yield return c;
             }
         }
 
