@@ -37,11 +37,13 @@ namespace UnityEngine
     }
 
     /// <summary>One clip in an Animation: its time moves with Time.deltaTime * speed while enabled.</summary>
+    [Serializable]
     public sealed class AnimationState
     {
+        AnimationState() { }  // for copies made by Instantiate
         internal AnimationState(AnimationClip clip, string name) { this.clip = clip; this.name = name; wrapMode = clip.wrapMode; }
 
-        public AnimationClip clip { get; }
+        public AnimationClip clip { get; private set; }
         public string name { get; set; }
         public bool enabled { get; set; }
         public float time { get; set; }

@@ -186,6 +186,7 @@ namespace UnityEngine
         readonly Dictionary<string, object> props = new Dictionary<string, object>();
         readonly HashSet<string> keywords = new HashSet<string>();
 
+        Material() { name = ""; }  // a blank asset (asset bundles, Resources)
         public Material(Shader shader) { this.shader = shader; name = ""; }
         public Material(Material source)
         {

@@ -28,6 +28,7 @@ namespace UnityEngine
     {
         Color[] pixels;
 
+        Texture2D() : this(1, 1) { }  // a blank asset (asset bundles, Resources)
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height, format, mipmap, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear)

@@ -73,7 +73,5 @@ namespace UnityEngine
                 return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
             }
         }
-
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
     }
 }
