@@ -7,8 +7,8 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor,
-        IPhonePlayer, Android, LinuxPlayer, LinuxEditor, WebGLPlayer,
+        OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, WindowsWebPlayer, WindowsEditor,
+        IPhonePlayer, Android, LinuxPlayer, WebGLPlayer,
     }
 
     public enum SystemLanguage
