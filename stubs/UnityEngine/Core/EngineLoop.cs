@@ -62,16 +62,16 @@ namespace UnityEngine
 
         public static void RunFor(float seconds)
         {
-            float end = Time.time + seconds;
-            while (Time.time < end) RunFrame();
+            float end = Time.unscaledTime + seconds;
+            while (Time.unscaledTime < end) RunFrame();
         }
 
         // Runs frames until done() holds or timeoutSeconds pass. Frames are paced at real time here (it sleeps
         // out the rest of each frame), so replies from real I/O (HTTP) arrive in step with the game's clock.
         public static bool RunUntil(Func<bool> done, float timeoutSeconds)
         {
-            float end = Time.time + timeoutSeconds;
-            while (!done() && Time.time < end)
+            float end = Time.unscaledTime + timeoutSeconds;
+            while (!done() && Time.unscaledTime < end)
             {
                 var frameStart = Time.realtimeSinceStartup;
                 RunFrame();

@@ -19,7 +19,7 @@ namespace UnityEngine
         public int GetInstanceID() => instanceId;
 
         public override string ToString() => IsAlive(this) ? name + " (" + GetType().FullName + ")" : "null";
-        public override bool Equals(object o) => o is Object other ? this == other : (o == null && !IsAlive(this));
+        public override bool Equals(object o) => ReferenceEquals(this, o) || (o == null && !IsAlive(this));
         public override int GetHashCode() => instanceId;
 
         internal static bool IsAlive(Object o) => (object)o != null && !o.destroyed;
