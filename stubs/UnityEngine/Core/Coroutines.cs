@@ -46,9 +46,7 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public virtual bool isDone { get; internal set; } = true;
-        public virtual float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
+        // The stand-in's operations finish at once.
+        public bool isDone => true;
     }
 }
