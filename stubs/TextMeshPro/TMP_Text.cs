@@ -1,6 +1,5 @@
 // Stand-in for TextMesh Pro's TMPro.TMP_Text, TextMeshProUGUI, TextMeshPro and FontStyles (see README): a text keeps the string and style it was given.
 using System;
-using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -12,15 +11,6 @@ namespace TMPro
     {
         public string text { get; set; } = "";
         public float fontSize { get; set; } = 36f;
-        public FontStyles fontStyle { get; set; }
-
-        public float alpha
-        {
-            get => color.a;
-            set { var c = color; c.a = value; color = c; }
-        }
-
-        public void SetText(string value) => text = value;
     }
 
     public class TextMeshProUGUI : TMP_Text { }

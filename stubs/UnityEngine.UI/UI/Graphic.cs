@@ -8,16 +8,10 @@ namespace UnityEngine.UI
     {
         public virtual Color color { get; set; } = Color.white;
         public virtual Material material { get; set; }
-        public bool raycastTarget { get; set; } = true;
 
         // A UI object needs a RectTransform and a CanvasRenderer: made when first asked for if the object lacks them.
         public RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
-        public Canvas canvas => GetComponentInParent<Canvas>();
-
-        // Nothing is drawn, so there is nothing to rebuild.
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
 
         Coroutine fade;
 
@@ -46,30 +40,17 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
         Sprite overrideSpriteValue;
         float fillAmountValue = 1f;
 
         public Sprite sprite { get; set; }
         public Sprite overrideSprite { get => overrideSpriteValue ?? sprite; set => overrideSpriteValue = value; }
-        public Type type { get; set; }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get => fillAmountValue; set => fillAmountValue = Mathf.Clamp01(value); }
-        public bool preserveAspect { get; set; }
-
-        public void SetNativeSize()
-        {
-            var s = overrideSprite;
-            if (s != null) rectTransform.sizeDelta = new Vector2(s.rect.width, s.rect.height);
-        }
     }
 
     public class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class Text : MaskableGraphic

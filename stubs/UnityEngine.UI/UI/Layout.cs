@@ -1,4 +1,6 @@
 // Stand-in for Unity's layout parts: UnityEngine.UI.LayoutElement, LayoutGroup, HorizontalOrVerticalLayoutGroup, CanvasScaler and UnityEngine.RectOffset (see README). Values are kept; nothing is laid out.
+using UnityEngine.EventSystems;
+
 namespace UnityEngine
 {
     public class RectOffset

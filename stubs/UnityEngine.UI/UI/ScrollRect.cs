@@ -1,4 +1,6 @@
 // Stand-in for Unity's UnityEngine.UI.ScrollRect (see README): normalized scroll positions move the content across its view.
+using UnityEngine.EventSystems;
+
 namespace UnityEngine.UI
 {
     public class ScrollRect : UIBehaviour

@@ -8,29 +8,22 @@ namespace UnityEngine.UI
 {
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
+        public Color normalColor, highlightedColor;
 
         public static ColorBlock defaultColorBlock => new ColorBlock
         {
             normalColor = Color.white,
             highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-            pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
-            disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f,
         };
     }
 
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
-
         public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public Transition transition { get; set; } = Transition.ColorTint;
         public Graphic targetGraphic { get; set; }
-        public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
+        // Without a target graphic set, the object's own Image is the one tinted.
+        public Image image { get => targetGraphic as Image ?? GetComponent<Image>(); set => targetGraphic = value; }
 
         // Interactable when it is and every CanvasGroup above lets it be.
         public virtual bool IsInteractable()
