@@ -3,6 +3,12 @@ namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour
     {
+        // UI objects are placed by a RectTransform, as in Unity.
+        protected virtual void Awake()
+        {
+            if (!(transform is RectTransform)) gameObject.AddComponent<RectTransform>();
+        }
+
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
