@@ -42,12 +42,12 @@ public class LanguageManager {
 	}
 
 	/// <summary>
-	/// Takes an ISO code such as "en" or "DE"; an unknown or empty code leaves the language as it
-	/// is.
+	/// Takes an ISO code such as "en", "DE" or "pt_BR" (the region is ignored); an unknown or empty
+	/// code leaves the language as it is.
 	/// </summary>
 	public static void SetLanguage(string iso) {
 		ISOLanguage lang;
-		if (string.IsNullOrEmpty(iso) || !Enum.TryParse(iso.Trim(), true, out lang) || !Enum.IsDefined(typeof(ISOLanguage), lang)) {
+		if (string.IsNullOrEmpty(iso) || !Enum.TryParse(iso.Trim().Split('-', '_')[0], true, out lang) || !Enum.IsDefined(typeof(ISOLanguage), lang)) {
 			return;
 		}
 		CurrentLanguage = lang;
