@@ -1,4 +1,3 @@
-using JsonFx.Json;
 using P31RestKit;
 using DG.Tweening;
 

@@ -160,7 +160,7 @@ public class Character : NetMsg.RootObject, ISerializable {
 	public DailyRewardsState dailyRewardsState;
 	
 	public Pvp.PlayerRank pvpRank = null;
-	public Timestamp scanCooldown = null;
+	public Timestamp scanCooldown;
 	public int scanSpeedupsToday = 0;
 	private int _pvpBattlesToday = 0;
 	public int PvpBattlesToday {
@@ -168,7 +168,7 @@ public class Character : NetMsg.RootObject, ISerializable {
 			return pvpResetAt.IsIncomplete ? _pvpBattlesToday : 0;
 		}
 	}
-	public Timestamp pvpResetAt = null; // In seconds from now.
+	public Timestamp pvpResetAt; // In seconds from now.
 	
 	
 	public Location location = new Location();
@@ -207,7 +207,7 @@ public class Character : NetMsg.RootObject, ISerializable {
 	public int tng_the_game_level;
 	// Keeps track of our current daily activities.
 	public List<DailyActivity> dailyActivities = new List<DailyActivity>();
-	public Timestamp nextDailyActivityReset = null;
+	public Timestamp nextDailyActivityReset;
 	// Keeps track of the system progresses the user has made and the names of the rewards they have earned.
 	public List<Timeline> systemTimelines = new List<Timeline>();
 	// Keeps track of the various progresses for each system which provides system level progress bars.

@@ -1,4 +1,3 @@
-using JsonFx;
 
 public sealed class CurrencyExchange : JsonSerializable.ISerializable {
     public int id;

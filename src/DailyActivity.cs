@@ -1,7 +1,6 @@
 using System;
 using TalreRia;
 
-using JsonFx;
 
 public class DailyActivity : NetMsg.RootObject, JsonSerializable.ISerializable {
     public enum Category {

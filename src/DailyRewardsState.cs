@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using TalreRia;
 
-using JsonFx;
 
 public class DailyRewardsState : JsonSerializable.ISerializable {
     public Timestamp timeUntilNextReward;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TalreRia;
-using JsonFx.Json;
 using System;
 using TMPro;
 

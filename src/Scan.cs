@@ -1,5 +1,4 @@
 using EnumEx;
-using JsonFx.Json;
 using UnityEngine;
 using static NetMsg;
 using static JsonSerializable;
