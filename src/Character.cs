@@ -1172,7 +1172,7 @@ public class Character : NetMsg.RootObject, ISerializable {
 			ConfirmationPopupPanel.Build()
 			.Title(title)
 			.Message(message)
-			.UseBigConfirm()
+			.UseBigConfirm(true)
 			.ConfirmText(LanguageManager.Get("MustChangeYourNameConfirm"))
 			.OnConfirm(()=>{
 				panel.Close();

@@ -6,9 +6,7 @@
  */
 using System;
 using TalreRia;
-using LannoMex;
 using static JsonSerializable;
-using Memoizer;
 using static NetMsg;
 using UnityEngine;
 using IStreamSerializer = JsonSerializable.IStreamSerializer;

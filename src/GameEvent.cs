@@ -5,7 +5,6 @@
  * start one and opens the panel in the reply callback. Nested types carry the event-started notice
  * and the rank-to-reward brackets.
  */
-using LannoMex;
 using System;
 using System.Collections.Generic;
 using static JsonSerializable;

@@ -5,7 +5,6 @@
  * read, and AfterDelete undoes both steps. Sell, token redemption, crew training and schematic use
  * each check the item type first and do nothing for other types.
  */
-using LannoMex;
 using System.Collections.Generic;
 using static JsonSerializable;
 using static NetMsg;

@@ -3,7 +3,6 @@
  * mastery level. mission and dispute start at -1 before any reading.
  */
 using System;
-using LannoMex;
 using Prime31.ZestKit;
 using UnityEngine;
 using Core;

@@ -157,7 +157,7 @@ public class Mission : NetMsg.RootObject, ISerializable {
                 else {
                     // Otherwise, move to the server-defined location and run it.
                     if (current_quest.AllowOpenAnywhere() || Account.Instance.character.location.place.CompareTo(current_quest.placeSymbol) == 0) {
-                        current_quest.Resume();
+                        current_quest.Resume(null);
                     } else {
                         current_quest.TravelAndResumeNoConfirm();
                     }

@@ -17,7 +17,6 @@ using TalreRia;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using LannoMex;
 
 public class StoreContentPrefab : MonoBehaviour
 {

@@ -6,7 +6,6 @@
 using System;
 using static JsonSerializable;
 using static NetMsg;
-using LannoMex;
 using UnityEngine;
 
 namespace Mailbox {

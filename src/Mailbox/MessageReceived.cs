@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using static JsonSerializable;
 using static NetMsg;
-using LannoMex;
 using UnityEngine;
 
 namespace Mailbox {

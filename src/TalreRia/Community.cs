@@ -4,7 +4,6 @@
  */
 using Core;
 using static NetMsg;
-using LannoMex;
 using UnityEngine.Assertions;
 using static JsonSerializable;
 

@@ -6,7 +6,6 @@
 using System;
 using Core;
 using static NetMsg;
-using LannoMex;
 using UnityEngine.Assertions;
 using static JsonSerializable;
 
