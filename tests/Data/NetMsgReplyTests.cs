@@ -26,7 +26,7 @@ public class NetMsgReplyTests
         return response;
     }
 
-    static List<Crew> Crew => Account.Instance.character.crew;
+    static List<Crew> Roster => Account.Instance.character.crew;
 
     [Fact]
     public void SignInFillsAccountCharacterAndCrew()
@@ -35,42 +35,42 @@ public class NetMsgReplyTests
         Assert.Equal(4242L, account.dbid);
         Assert.Equal(100, account.money);
         Assert.Equal("Kirk", account.character.display_name);
-        Assert.Equal(new[] { "Spock", "Bones" }, Crew.ConvertAll(c => c.name));
-        Assert.Same(Crew[0], NetMsg.GetInstanceById<Crew>(11));
-        Assert.Equal(120, Crew[0].GetSkill(Skill.science_skill).core);
+        Assert.Equal(new[] { "Spock", "Bones" }, Roster.ConvertAll(c => c.name));
+        Assert.Same(Roster[0], NetMsg.GetInstanceById<Crew>(11));
+        Assert.Equal(120, Roster[0].GetSkill(Skill.science_skill).core);
     }
 
     [Fact]
     public void UpdatesMergeByIdAndReplaceSwapsTheList()
     {
-        var spock = Crew[0];
-        var bones = Crew[1];
+        var spock = Roster[0];
+        var bones = Roster[1];
         Apply("[{\"action\": \"update\", \"player\": {\"id\": 1, \"money\": 80}}," +
             " {\"action\": \"update\", \"character\": {\"id\": 2, \"crew\": [{\"id\": 12, \"level\": 3}, {\"id\": 13, \"name\": \"Uhura\", \"level\": 1}]}}," +
             " {\"action\": \"update\", \"crew\": {\"id\": 11, \"level\": 6}}]");
         Assert.Equal(80, Account.Instance.money);
         Assert.Equal(5, Account.Instance.premiumPurchasable);
-        Assert.Equal(new[] { "Spock", "Bones", "Uhura" }, Crew.ConvertAll(c => c.name));
-        Assert.Same(bones, Crew[1]);
+        Assert.Equal(new[] { "Spock", "Bones", "Uhura" }, Roster.ConvertAll(c => c.name));
+        Assert.Same(bones, Roster[1]);
         Assert.Equal(3, bones.level);
-        Assert.Same(spock, Crew[0]);
+        Assert.Same(spock, Roster[0]);
         Assert.Equal(6, spock.level);
         Assert.Equal(120, spock.GetSkill(Skill.science_skill).core);
 
         Apply("[{\"action\": \"replace\", \"character\": {\"id\": 2, \"crew\": [{\"id\": 12, \"level\": 4}]}}]");
-        Assert.Single(Crew);
-        Assert.Same(bones, Crew[0]);
+        Assert.Single(Roster);
+        Assert.Same(bones, Roster[0]);
         Assert.Equal(4, bones.level);
     }
 
     [Fact]
     public void DeleteRemovesTheNamedCrew()
     {
-        var bones = Crew[1];
+        var bones = Roster[1];
         Crew deleted = null;
         Account.Instance.character.CrewDeleted += c => deleted = c;
         Apply("[{\"action\": \"delete\", \"character\": {\"id\": 2, \"crew\": [{\"id\": 12}]}}]");
-        Assert.Equal(new[] { "Spock" }, Crew.ConvertAll(c => c.name));
+        Assert.Equal(new[] { "Spock" }, Roster.ConvertAll(c => c.name));
         Assert.Same(bones, deleted);
         Assert.Null(NetMsg.GetInstanceById<Crew>(12));
     }
