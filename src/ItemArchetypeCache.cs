@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using static JsonSerializable;
 using static NetMsg;
-using Core;
 using System;
 using UnityEngine;
 

@@ -3,9 +3,7 @@
  * mastery level. mission and dispute start at -1 before any reading.
  */
 using System;
-using Prime31.ZestKit;
 using UnityEngine;
-using Core;
 using IStreamSerializer = JsonSerializable.IStreamSerializer;
 
 public sealed class ItemSource : JsonSerializable.ISerializable {

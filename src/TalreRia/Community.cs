@@ -2,7 +2,6 @@
  * One community news entry read from a reply: title, date text, link and image. The date is kept
  * as the string sent, with no parsing.
  */
-using Core;
 using static NetMsg;
 using UnityEngine.Assertions;
 using static JsonSerializable;

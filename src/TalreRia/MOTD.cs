@@ -4,7 +4,6 @@
  * from the fields.
  */
 using System;
-using Core;
 using static NetMsg;
 using UnityEngine.Assertions;
 using static JsonSerializable;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using static JsonSerializable;
 using MiniJSON;
-using p31.SBS.Meta.Presentation;
 
 namespace TalreRia
 {
