@@ -59,7 +59,8 @@ public static class JsonSerializable {
 
 	/// <summary>
 	/// Removes from obj what a "delete" reply names: an entry holding only an id removes that
-	/// element from its list (calling AfterDelete), a fuller entry names children of that element.
+	/// element from its list, or that object from its field, and calls its AfterDelete; a fuller
+	/// entry names children of that element.
 	/// </summary>
 	public static void Delete(ISerializable obj, IDictionary<string, object> dict) {
 		if (obj != null && dict != null) {
@@ -303,7 +304,15 @@ public static class JsonSerializable {
 			}
 			var child = raw as IDictionary<string, object>;
 			if (child != null && value is ISerializable) {
-				Delete((ISerializable)value, child);
+				if (child.Count == 1 && !type.IsValueType && FindById(new[] { value }, child) != null) {
+					var deletable = value as IDeletable;
+					value = null;
+					if (deletable != null) {
+						deletable.AfterDelete();
+					}
+				} else {
+					Delete((ISerializable)value, child);
+				}
 				return true;
 			}
 			var entries = raw as IList;
