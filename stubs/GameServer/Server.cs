@@ -1,0 +1,179 @@
+// Stands in for the game's server, which can't be had (see README): HTTP on 127.0.0.1, the player in data/*.json.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Web;
+
+namespace GameServer
+{
+	/// <summary>One request as the routes see it: the route after the host, the query and form fields, the verb.</summary>
+	public sealed class Req
+	{
+		public string Route, Rest, Method;
+		public Dictionary<string, string> Fields = new Dictionary<string, string>();
+
+		public string this[string key] => Fields.TryGetValue(key, out var v) ? v : null;
+		public int Int(string key) => int.TryParse(this[key], out var v) ? v : 0;
+		public int[] Ints(string key) => Fields.Where(p => p.Key == key || p.Key.StartsWith(key + "[")).SelectMany(p => p.Value.Split(','))
+			.Select(v => int.TryParse(v, out var i) ? i : 0).ToArray();
+	}
+
+	/// <summary>The HTTP side: reads each request, finds its route in the table, writes the reply.</summary>
+	public sealed partial class Server
+	{
+		readonly HttpListener _listener = new HttpListener();
+		readonly Dictionary<string, JsonNode> _data = new Dictionary<string, JsonNode>();
+		readonly object _lock = new object();
+		public int Port { get; }
+		public TextWriter Log = Console.Out;
+
+		public Server(int port, string dataDir = null)
+		{
+			Port = port;
+			dataDir ??= Path.Combine(AppContext.BaseDirectory, "data");
+			foreach (var file in Directory.GetFiles(dataDir, "*.json")) {
+				_data[Path.GetFileNameWithoutExtension(file)] = JsonNode.Parse(File.ReadAllText(file));
+			}
+			BuildRoutes();
+			_listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+		}
+
+		public void Start()
+		{
+			_listener.Start();
+			new Thread(Loop) { IsBackground = true, Name = "GameServer" }.Start();
+		}
+
+		public void Stop() => _listener.Close();
+
+		void Loop()
+		{
+			while (_listener.IsListening) {
+				HttpListenerContext ctx;
+				try { ctx = _listener.GetContext(); } catch (Exception) { return; }
+				ThreadPool.QueueUserWorkItem(_ => Answer(ctx));
+			}
+		}
+
+		void Answer(HttpListenerContext ctx)
+		{
+			var req = new Req { Method = ctx.Request.HttpMethod, Route = ctx.Request.Url.AbsolutePath.TrimStart('/') };
+			AddFields(req, ctx.Request.Url.Query.TrimStart('?'));
+			if (ctx.Request.HasEntityBody) {
+				using var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8);
+				AddFields(req, reader.ReadToEnd());
+			}
+			object reply;
+			try {
+				lock (_lock) { reply = Dispatch(req); }
+			} catch (Exception e) {
+				Log.WriteLine($"error {req.Route}: {e.Message}");
+				reply = new JsonObject { ["error"] = e.Message };
+				ctx.Response.StatusCode = 500;
+			}
+			var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(((JsonNode)reply).ToJsonString());
+			ctx.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
+			ctx.Response.ContentLength64 = bytes.Length;
+			try {
+				ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+				ctx.Response.Close();
+			} catch (Exception) { }
+		}
+
+		static void AddFields(Req req, string text)
+		{
+			if (string.IsNullOrEmpty(text) || !text.Contains('=')) return;
+			var form = HttpUtility.ParseQueryString(text);
+			foreach (string key in form.AllKeys) {
+				if (key != null) req.Fields[key] = form[key];
+			}
+		}
+
+		object Dispatch(Req req)
+		{
+			// The longest entry of the table that is the route, or ends in '/' and starts it.
+			var key = _routes.Keys.Where(k => k == req.Route || (k.EndsWith("/") && req.Route.StartsWith(k)))
+				.OrderByDescending(k => k.Length).FirstOrDefault();
+			if (key == null && (req.Route.EndsWith(".png") || req.Route.EndsWith(".jpg"))) key = "images/";
+			if (key == null) {
+				Log.WriteLine($"unknown route: {req.Method} {req.Route}");
+				return new JsonArray();
+			}
+			req.Rest = req.Route.Substring(key.Length);
+			Log.WriteLine($"{req.Method} {req.Route}");
+			return _routes[key](req);
+		}
+
+		// ---- the player's data and the reply shapes NetMsg reads ----
+
+		JsonObject Player => (JsonObject)_data["player"];
+		JsonObject Char => (JsonObject)Player["character"];
+		JsonObject Doc(string name) => (JsonObject)_data[name];
+		JsonArray List(JsonObject o, string key) => (JsonArray)(o[key] ??= new JsonArray());
+
+		static JsonNode Copy(JsonNode n) => n?.DeepClone();
+		static JsonArray Reply(params JsonNode[] items) => new JsonArray(items.Where(i => i != null).ToArray());
+
+		/// <summary>{"action": "update", type: obj}: NetMsg merges obj into the object of that type and id.</summary>
+		static JsonObject Update(string type, JsonNode obj) => new JsonObject { ["action"] = "update", [type] = Copy(obj) };
+
+		/// <summary>{"action": "ephemeral", ...}: an ad-hoc dictionary the caller reads with DeserializeInto.</summary>
+		static JsonObject Ephemeral(JsonObject fields)
+		{
+			var o = new JsonObject { ["action"] = "ephemeral" };
+			foreach (var p in fields) o[p.Key] = Copy(p.Value);
+			return o;
+		}
+
+		/// <summary>Deletes children of a list of the character, e.g. ("items", 5): NetMsg's child-most delete.</summary>
+		JsonObject DeleteFromChar(string listKey, params int[] ids) => new JsonObject {
+			["action"] = "delete",
+			["character"] = new JsonObject { ["id"] = Id(Char), [listKey] = new JsonArray(ids.Select(i => (JsonNode)new JsonObject { ["id"] = i }).ToArray()) },
+		};
+
+		/// <summary>Changed fields of the player (currencies and the like).</summary>
+		JsonObject PlayerFields(params string[] keys)
+		{
+			var o = new JsonObject { ["id"] = Id(Player) };
+			foreach (var k in keys) o[k] = Copy(Player[k]);
+			return Update("player", o);
+		}
+
+		/// <summary>Changed fields of the character; a list key sends only the given rows (merged by id).</summary>
+		JsonObject CharFields(string key, JsonNode value) => Update("character", new JsonObject { ["id"] = Id(Char), [key] = Copy(value) });
+
+		static int Id(JsonNode o) => o?["id"]?.GetValue<int>() ?? 0;
+		static JsonObject Find(JsonArray list, int id) => list.OfType<JsonObject>().FirstOrDefault(o => Id(o) == id);
+		static JsonObject FindBy(JsonArray list, string key, string value) => list.OfType<JsonObject>().FirstOrDefault(o => (string)o[key] == value);
+
+		/// <summary>Takes a cost {"currency", "amount"} from the player's currencies; false when it can't be paid.</summary>
+		bool Pay(JsonNode cost)
+		{
+			if (cost == null) return true;
+			var key = CurrencyKey((string)cost["currency"]);
+			int amount = cost["amount"]?.GetValue<int>() ?? 0, have = Player[key]?.GetValue<int>() ?? 0;
+			if (have < amount) return false;
+			Player[key] = have - amount;
+			return true;
+		}
+
+		static string CurrencyKey(string currency) => currency switch {
+			"PremiumPurchasable" or "premium_purchasable" => "premium_purchasable",
+			"PremiumEarnable" or "premium_earnable" => "premium_earnable",
+			_ => "money",
+		};
+
+		JsonObject Currencies() => PlayerFields("money", "premium_purchasable", "premium_earnable");
+
+		static JsonArray Error(string code) => Reply(Ephemeral(new JsonObject { ["error"] = code, ["ecode"] = code }));
+
+		/// <summary>A blank 1x1 PNG for every image the client asks for.</summary>
+		static readonly byte[] BlankPng = Convert.FromBase64String(
+			"iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
+	}
+}
