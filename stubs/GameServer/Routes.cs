@@ -124,8 +124,8 @@ namespace GameServer
 			Route(r => Exchange(r.Int("source"), r.Int("target"), Math.Max(1, r.Int("count"))), "player/exchange_currency");
 			Route(r => Buy(r["id"] ?? r["hash_key"]), "commerce/buy_item_bundle", "commerce/buy_game_item", "commerce/buy_direct_offer", "commerce/e_buy_cur_bundle", "commerce/redeem_layaway");
 
-			// Global timers (GlobalGameTimer).
-			Route(r => Reply(Ephemeral(new JsonObject { ["global_timer"] = Copy(Doc("platform")["timers"][r["name"] ?? "global_daily_reset"]) })), "game_timer/get", "timer/get");
+
+			BuildGameRoutes();
 		}
 
 		// ---- plain changes ----

@@ -17,8 +17,9 @@ namespace GameServer
 		public string Route, Rest, Method;
 		public Dictionary<string, string> Fields = new Dictionary<string, string>();
 
-		public string this[string key] => Fields.TryGetValue(key, out var v) ? v : null;
-		public int Int(string key) => int.TryParse(this[key], out var v) ? v : 0;
+		/// <summary>The first of the given fields that was sent.</summary>
+		public string this[params string[] keys] => keys.Select(k => Fields.TryGetValue(k, out var v) ? v : null).FirstOrDefault(v => v != null);
+		public int Int(params string[] keys) => int.TryParse(this[keys], out var v) ? v : 0;
 		public int[] Ints(string key) => Fields.Where(p => p.Key == key || p.Key.StartsWith(key + "[")).SelectMany(p => p.Value.Split(','))
 			.Select(v => int.TryParse(v, out var i) ? i : 0).ToArray();
 	}

@@ -1,0 +1,330 @@
+// Stands in for the game's server, which can't be had (see README): routes of the *Messages classes (login, social, missions, ships, shuttles).
+using System;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public sealed partial class Server
+	{
+		JsonObject Social => Doc("social");
+
+		void BuildGameRoutes()
+		{
+			// LoginMessages.
+			Route(r => Reply(Update("player", Player), Update("item_archetype_cache", Doc("archetypes"))), "login/sign_in", "login/merge_account");
+			Route(r => Reply(Ephemeral(new JsonObject { ["exists"] = true })), "login/check_player_exists");
+			Route(r => Reply(Ephemeral(new JsonObject { ["player"] = Inspect(r.Int("id", "player_id", "pid")) })), "login/player_inspect");
+			Route(r => { Char["tng_the_game_level"] = r.Int("level"); return Reply(CharFields("tng_the_game_level", r.Int("level"))); }, "login/complete_tng_the_game_level");
+			Route(r => { Player["lang"] = r["lang", "language"]; return Reply(PlayerFields("lang")); }, "preference/change_language");
+
+			// FriendMessages: the friends live on the player; invites are mail of store SOCIAL.FRIEND.INVITE.
+			Route(r => Reply(PlayerFields("friends")), "friend/get_friends_and_blocked", "friend/get_friends", "friend/online_friends");
+			Route(r => {
+				((JsonArray)Social["sent_invites"]).Add(r.Int("dbid", "id", "gt"));
+				return Reply(Ephemeral(new JsonObject { ["friend_status"] = FriendStatus(r.Int("dbid", "id", "gt")) }));
+			}, "friend/invite_friend", "friend/invite");
+			Route(r => {
+				var sent = (JsonArray)Social["sent_invites"];
+				foreach (var n in sent.Where(n => n.GetValue<int>() == r.Int("dbid", "id", "gt")).ToList()) sent.Remove(n);
+				return Reply();
+			}, "friend/cancel_friend_invite", "friend/cancel_invite");
+			Route(r => MoveFriend(r.Int("dbid", "id", "gt"), "players", null), "friend/unfriend");
+			Route(r => MoveFriend(r.Int("dbid", "id", "gt"), "players", "blocked"), "friend/block_player", "friend/block");
+			Route(r => MoveFriend(r.Int("dbid", "id", "gt"), "blocked", null), "friend/un_block_player", "friend/unblock_player", "friend/unblock");
+
+			// MailboxMessages.
+			Route(r => {
+				var stores = (r["stores", "store", "reasons"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
+				var msgs = ((JsonArray)Social["mail"]).Where(m => stores.Length == 0 || stores.Contains((string)m["store"])).Select(Copy).ToArray();
+				return Reply(Ephemeral(new JsonObject { ["msgs"] = new JsonArray(msgs) }));
+			}, "mailbox/list_with_body", "mailbox/list");
+			Route(r => Reply(PlayerFields("mailbox")), "mailbox/refresh_counts");
+			Route(r => Mail(r.Int("id", "giftid", "msg_id"), true), "mailbox/accept");
+			Route(r => Mail(r.Int("id", "giftid", "msg_id"), false), "mailbox/deny");
+
+			// FleetMessages.
+			Route(r => Reply(Ephemeral(new JsonObject { ["fleets"] = Copy(Social["fleets"]) })), "fleet/search_fleet", "fleet/search");
+			Route(r => Reply(Ephemeral(new JsonObject { ["available"] = true, ["valid"] = true })), "fleet/check_name");
+			Route(r => JoinFleet(Find((JsonArray)Social["fleets"], r.Int("fleet_id", "id", "guild_id")), "MEMBER"), "fleet/join_fleet", "fleet/join");
+			Route(r => {
+				var fleet = new JsonObject { ["id"] = ++_nextId, ["slabel"] = r["name"], ["sinsignia"] = new JsonObject { ["file"] = "fleets/" + r["insignia", "badge"] },
+					["description"] = r["description", "desc"] ?? "", ["motd"] = "", ["rlevel"] = 1, ["cursize"] = 1, ["maxsize"] = 30, ["enrollment"] = r["type", "enrollment"] ?? "open" };
+				((JsonArray)Social["fleets"]).Add(fleet);
+				return JoinFleet(fleet, "LEADER");
+			}, "fleet/create_fleet", "fleet/create");
+			Route(r => Reply(PlayerFields("fleet"), Ephemeral(FleetDetails())), "fleet/refresh_fleet", "fleet/refresh");
+			Route(r => Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } })), "fleet/get_fleet_members_with_rank", "fleet/members");
+			Route(r => {
+				if (r.Int("member_id", "member", "dbid") == Num(Player, "dbid")) return LeaveFleet();
+				RemoveMember(r.Int("member_id", "member", "dbid"));
+				return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } }));
+			}, "fleet/kick_or_leave", "fleet/leave");
+			Route(r => SetRank(r.Int("member_id", "member", "dbid"), "OFFICER"), "fleet/promote_officer", "fleet/promote");
+			Route(r => SetRank(r.Int("member_id", "member", "dbid"), "MEMBER"), "fleet/demote_officer", "fleet/demote");
+			Route(r => LeaveFleet(), "fleet/disband_fleet", "fleet/disband");
+			Route(r => Reply(Ephemeral(new JsonObject { ["sent"] = true })), "fleet/invite_by_dbid", "fleet/invite_by_email", "fleet/invite");
+			Route(r => {
+				var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
+				if (fleet != null) fleet["motd"] = r["motd", "text"];
+				return Reply(Ephemeral(FleetDetails()));
+			}, "fleet/set_motd");
+
+			// GameTimerMessages, LootMessages, PackMessages.
+			Route(r => Reply(Ephemeral(new JsonObject { ["global_timer"] = Copy(Doc("platform")["timers"][r["name", "timer", "symbol"] ?? "global_daily_reset"] ?? Doc("platform")["timers"]["global_daily_reset"]) })),
+				"game_timer/get_timer", "game_timer/get", "timer/get");
+			Route(r => Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = Copy(Player["character"]["daily_rewards_state"]["reward_days"][0]["rewards"]) } })), "loot/get_dabo_preview_loot", "loot/dabo_preview");
+			Route(r => Reply(CharFields("open_packs", new JsonArray())), "pack/choose");
+
+			// ItemMessages.
+			Route(r => {
+				var item = Find(List(Char, "items"), r.Int("id", "item_id"));
+				if (item == null) return Error("no_item");
+				Player["money"] = Num(Player, "money") + 10 * Math.Max(1, Num(item, "rarity")) * Num(item, "quantity");
+				return Reply(UseItem(Id(item), int.MaxValue), Currencies());
+			}, "item/sell");
+			Route(r => {
+				var ids = r.Ints("ids").Concat(r.Ints("id")).ToArray();
+				var found = ((JsonArray)Doc("archetypes")["archetypes"]).Where(a => ids.Contains(Id(a))).Select(Copy).ToArray();
+				return Reply(Update("item_archetype_cache", new JsonObject { ["id"] = Id(Doc("archetypes")), ["archetypes"] = new JsonArray(found) }),
+					Ephemeral(new JsonObject { ["archetypes"] = new JsonArray(found.Select(Copy).ToArray()) }));
+			}, "item/description");
+			Route(r => {
+				var crew = CrewById(r.Int("crew_id", "crew"));
+				var item = Find(List(Char, "items"), r.Int("item_id", "item", "id"));
+				if (item == null) return Error("no_item");
+				crew["equipment_slots"][r.Int("index", "slot")]["archetype"] = Num(item, "archetype_id");
+				return Reply(Update("crew", crew), UseItem(Id(item), 1));
+			}, "item/equip");
+			Route(r => {
+				var archetype = Find((JsonArray)Doc("archetypes")["archetypes"], r.Int("archetype_id", "id"));
+				var cost = Doc("config")["craft_config"]["cost_by_rarity_for_equipment"][Num(archetype, "rarity")];
+				if (archetype == null || !Pay(cost)) return Error("cannot_craft");
+				AddItem(new JsonObject { ["id"] = Id(archetype), ["symbol"] = Copy(archetype["name"]), ["name"] = Copy(archetype["name"]), ["rarity"] = Num(archetype, "rarity"),
+					["item_type"] = Copy(archetype["type"]), ["icon"] = Copy(archetype["icon"]) }, 1);
+				return Reply(Currencies(), CharFields("items", Char["items"]), Ephemeral(new JsonObject { ["success"] = true }));
+			}, "item/craft");
+			Route(r => SellCrew(r.Int("id", "crew_id")), "item/expire_crew", "crew/expire");
+
+			// MissionMessages: travel moves the ship; quests start; a conflict or battle ends in a plain win.
+			Route(r => Travel(r["place", "symbol", "destination"]), "mission/navigate_to_place", "mission/arrive", "mission/navigate");
+			Route(r => Reply(Update("mission", Find(List(Char, "accepted_missions"), r.Int("id", "mission_id")))), "mission/info");
+			Route(r => {
+				var mission = List(Char, "accepted_missions").OfType<JsonObject>().FirstOrDefault(m => ((JsonArray)m["quests"]).Any(q => Id(q) == r.Int("id", "quest_id")));
+				if (mission == null) return Reply();
+				mission["state"] = "Started";
+				mission["current_quest"] = QuestBody(Find((JsonArray)mission["quests"], r.Int("id", "quest_id")), "Started");
+				return Reply(Update("mission", mission));
+			}, "mission/start_quest", "mission/start_conflict", "mission/choose_challenge", "mission/redeem_gather");
+			Route(r => Reply(Ephemeral(QuestOf(r.Int("id", "quest_id", "conflict_id")))), "mission/conflict_info", "ship_battle/replay_description");
+			Route(r => CompleteQuest(r.Int("id", "quest_id", "conflict_id")), "mission/complete_conflict", "mission/complete_animation", "mission/warp", "ship_battle/complete");
+			Route(r => Reply(), "mission/resign_conflict", "ship_battle/resign");
+
+			// ShipBattleMessages, PvpMessages, ScanMessages.
+			Route(r => Reply(Ephemeral(new JsonObject { ["opponents"] = new JsonArray(((JsonArray)Social["pvp_opponents"]).Select((o, i) => { var c = (JsonObject)Copy(o); c["id"] = i + 1; return (JsonNode)c; }).ToArray()) })), "ship_battle/opponents");
+			Route(r => Reply(Ephemeral(new JsonObject { ["ship_battle"] = Battle(r.Int("quest_id", "id")) })), "ship_battle/start_for_quest", "ship_battle/create_for_id");
+			Route(r => Reply(Ephemeral(new JsonObject { ["league"] = League(), ["rankings"] = Copy(League()["rankings"]) })), "pvp/league_rankings", "pvp/friend_rankings", "pvp/fleetmate_rankings");
+			Route(r => Reply(Ephemeral(new JsonObject { ["rank"] = 2, ["league_id"] = 1, ["league_name"] = "Ensign League" })), "pvp/player_rank");
+			Route(r => {
+				if (r.Route.Contains("premium") && !Pay(new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = 5 })) return Error("insufficient_funds");
+				Char["seconds_to_scan_cooldown"] = 600;
+				return Rewarded(new JsonArray(new JsonObject { ["type"] = "currency", ["id"] = 1, ["symbol"] = "nonpremium", ["name"] = "Credits", ["quantity"] = 75 }),
+					Update("character", new JsonObject { ["id"] = Id(Char), ["seconds_to_scan_cooldown"] = 600 }));
+			}, "scan/do_scan", "scan/do_premium_scan", "scan/scan", "scan/premium_scan");
+
+			// ShipMessages, ShipSchematicMessages.
+			Route(r => { Char["current_ship_id"] = r.Int("id", "ship_id"); return Reply(CharFields("current_ship_id", r.Int("id", "ship_id"))); }, "ship/switch");
+			Route(r => Reply(Ephemeral(new JsonObject { ["schematics"] = new JsonArray(List(Char, "ships").Select(s => (JsonNode)new JsonObject {
+				["id"] = Num(s, "schematic_id"), ["icon"] = Copy(s["schematic_icon"]), ["cost"] = 10 * Num(s, "schematic_cost_multiplier"), ["ship"] = Copy(s) }).ToArray()) })),
+				"ship_schematic/list");
+			Route(r => {
+				var item = Find(List(Char, "items"), r.Int("id", "item_id"));
+				var ship = List(Char, "ships").OfType<JsonObject>().FirstOrDefault(s => Num(s, "schematic_id") == Num(item, "archetype_id"));
+				if (item == null || ship == null) return Error("no_schematic");
+				ship["level"] = Num(ship, "level") + 1;
+				return Reply(UseItem(Id(item), Num(ship, "schematic_cost_multiplier")), CharFields("ships", new JsonArray(Copy(ship))), Ephemeral(new JsonObject { ["new_ship"] = Copy(ship) }));
+			}, "ship_schematic/gain_ship");
+
+			// ShuttleMessages: a started shuttle finishes at once and succeeds.
+			Route(r => ShuttleState(r.Int("id", "shuttle_id"), "InProcess", null), "shuttle/start");
+			Route(r => ShuttleState(r.Int("id", "shuttle_id"), null, null), "shuttle/update");
+			Route(r => ShuttleState(r.Int("id", "shuttle_id"), "Completed", true), "shuttle/complete", "shuttle/speedup");
+			Route(r => {
+				if (!Pay(Char["next_shuttle_bay_cost"])) return Error("insufficient_funds");
+				Char["shuttle_bays"] = Num(Char, "shuttle_bays") + 1;
+				return Reply(Currencies(), CharFields("shuttle_bays", Num(Char, "shuttle_bays")));
+			}, "shuttle/purchase_shuttle_bay");
+			Route(r => {
+				var adventure = List(Char, "shuttle_adventures").OfType<JsonObject>().FirstOrDefault();
+				return Reply(UseItem(r.Int("id", "token_id", "item_id"), 1), Ephemeral(new JsonObject { ["shuttle"] = new JsonObject { ["shuttle_id"] = Id(adventure?["shuttles"]?[0]) } }));
+			}, "shuttle/redeem_token");
+		}
+
+		JsonObject Inspect(int playerId)
+		{
+			if (playerId == 0 || playerId == Id(Player)) return new JsonObject { ["id"] = Id(Player), ["dbid"] = Copy(Player["dbid"]), ["character"] = new JsonObject { ["id"] = Id(Char), ["display_name"] = Copy(Char["display_name"]), ["level"] = Copy(Char["level"]) } };
+			var friend = ((JsonArray)Player["friends"]["players"]).Concat((JsonArray)Player["friends"]["blocked"]).FirstOrDefault(f => Num(f, "player_id") == playerId || Num(f, "id") == playerId);
+			var dbid = friend != null ? Num(friend, "id") : 1000 + playerId;
+			return new JsonObject {
+				["id"] = playerId, ["dbid"] = dbid, ["lang"] = "en",
+				["character"] = new JsonObject { ["id"] = playerId, ["display_name"] = Copy(friend?["display_name"]) ?? "Captain " + playerId, ["level"] = 4, ["crew_avatar"] = Copy(friend?["crew_avatar"]) },
+				["friend_status"] = FriendStatus(dbid), ["online_status"] = Num(friend, "heartbeat"),
+			};
+		}
+
+		JsonObject FriendStatus(int dbid)
+		{
+			var status = new JsonObject { ["playerA"] = Copy(Player["dbid"]), ["playerB"] = dbid, ["isBlocked"] = ((JsonArray)Player["friends"]["blocked"]).Any(f => Num(f, "id") == dbid) };
+			if (((JsonArray)Player["friends"]["players"]).Any(f => Num(f, "id") == dbid)) status["friendship"] = new JsonObject { ["sender"] = dbid, ["receiver"] = Copy(Player["dbid"]), ["created"] = 0 };
+			if (((JsonArray)Social["sent_invites"]).Any(n => n.GetValue<int>() == dbid)) status["friendRequest"] = new JsonObject { ["sender"] = Copy(Player["dbid"]), ["receiver"] = dbid, ["created"] = 0 };
+			return status;
+		}
+
+		/// <summary>Moves a player from one friends list to another (or out): the whole lists go back, replaced.</summary>
+		JsonArray MoveFriend(int dbid, string from, string to)
+		{
+			var friends = Player["friends"];
+			var row = ((JsonArray)friends[from]).FirstOrDefault(f => Num(f, "id") == dbid);
+			if (row != null) ((JsonArray)friends[from]).Remove(row);
+			if (to != null) ((JsonArray)friends[to]).Add(row ?? new JsonObject { ["id"] = dbid, ["player_id"] = dbid - 1000, ["display_name"] = "Captain " + dbid });
+			return Reply(new JsonObject { ["action"] = "replace", ["player"] = new JsonObject { ["id"] = Id(Player), ["friends"] = Copy(friends) } });
+		}
+
+		/// <summary>Accepting mail claims its rewards (or adds the inviting friend); both take it out of the mailbox.</summary>
+		JsonArray Mail(int id, bool accept)
+		{
+			var mail = (JsonArray)Social["mail"];
+			var msg = Find2(mail, "giftid", id);
+			if (msg == null) return Error("no_mail");
+			mail.Remove(msg);
+			var counts = Player["mailbox"];
+			var store = (string)msg["store"];
+			if (store != "SOCIAL.FRIEND.INVITE") {
+				counts["received"] = Math.Max(0, Num(counts, "received") - 1);
+				if (counts["stores"]?[store] != null) counts["stores"][store] = Math.Max(0, Num(counts["stores"], store) - 1);
+			}
+			var changes = new[] { PlayerFields("mailbox") };
+			if (accept && store == "SOCIAL.FRIEND.INVITE") {
+				var p = msg["player"];
+				((JsonArray)Player["friends"]["players"]).Add(new JsonObject { ["player_id"] = Id(p), ["id"] = Copy(p["dbid"]), ["display_name"] = Copy(p["display_name"]), ["crew_avatar"] = Copy(p["crew_avatar"]), ["heartbeat"] = 1 });
+				return Reply(changes.Append(PlayerFields("friends")).ToArray());
+			}
+			return accept ? Rewarded((JsonArray)Copy(msg["rewardDetails"]?["rewards"]), changes) : Reply(changes);
+		}
+
+		static JsonObject Find2(JsonArray list, string key, int id) => list.OfType<JsonObject>().FirstOrDefault(o => Num(o, key) == id);
+
+		JsonArray JoinFleet(JsonObject fleet, string rank)
+		{
+			if (fleet == null) return Error("no_fleet");
+			Player["fleet"] = new JsonObject { ["id"] = Id(fleet), ["slabel"] = Copy(fleet["slabel"]), ["sinsignia"] = Copy(fleet["sinsignia"]), ["rank"] = rank };
+			fleet["cursize"] = Num(fleet, "cursize") + 1;
+			return Reply(PlayerFields("fleet"), Ephemeral(FleetDetails()));
+		}
+
+		JsonArray LeaveFleet()
+		{
+			Player["fleet"] = new JsonObject { ["id"] = 0, ["slabel"] = "", ["rank"] = "" };
+			return Reply(PlayerFields("fleet"));
+		}
+
+		JsonObject FleetDetails()
+		{
+			var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
+			var o = (JsonObject)Copy(fleet) ?? new JsonObject { ["id"] = 0 };
+			o["rank"] = Copy(Player["fleet"]["rank"]);
+			return o;
+		}
+
+		JsonArray FleetMembers()
+		{
+			var members = (JsonArray)Copy(Social["fleet_members"]);
+			if (Num(Player["fleet"], "id") != 0) members.Add(new JsonObject { ["dbid"] = Copy(Player["dbid"]), ["display_name"] = Copy(Char["display_name"]), ["pid"] = Id(Player), ["rank"] = Copy(Player["fleet"]["rank"]), ["crew_avatar"] = Copy(Char["crew_avatar"]) });
+			return members;
+		}
+
+		void RemoveMember(int dbid)
+		{
+			var members = (JsonArray)Social["fleet_members"];
+			members.Remove(members.FirstOrDefault(m => Num(m, "dbid") == dbid));
+		}
+
+		JsonArray SetRank(int dbid, string rank)
+		{
+			var member = ((JsonArray)Social["fleet_members"]).FirstOrDefault(m => Num(m, "dbid") == dbid);
+			if (member != null) member["rank"] = rank;
+			return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } }));
+		}
+
+		JsonArray Travel(string place)
+		{
+			var row = List((JsonObject)Char["navmap"], "places").OfType<JsonObject>().FirstOrDefault(p => (string)p["symbol"] == place);
+			if (row == null) return Error("no_place");
+			row["visited"] = true;
+			Char["location"] = new JsonObject { ["system"] = Copy(row["system"]), ["place"] = place };
+			Char["destination"] = Copy(Char["location"]);
+			return Reply(Update("character", new JsonObject { ["id"] = Id(Char), ["location"] = Copy(Char["location"]), ["destination"] = Copy(Char["destination"]) }),
+				Update("character", new JsonObject { ["id"] = Id(Char), ["navmap"] = new JsonObject { ["places"] = new JsonArray(Copy(row)) } }));
+		}
+
+		/// <summary>A quest row of a mission as the quest readers take it (polymorphic by quest_type).</summary>
+		static JsonObject QuestBody(JsonNode row, string status) => new JsonObject {
+			["id"] = Id(row), ["symbol"] = Copy(row["symbol"]), ["name"] = Copy(row["name"]), ["action"] = Copy(row["action"]), ["quest_type"] = Copy(row["quest_type"]),
+			["status"] = status, ["place"] = "luna", ["mastery_levels"] = Copy(row["mastery_levels"]) ?? new JsonArray(),
+		};
+
+		JsonObject QuestOf(int questId)
+		{
+			var row = List(Char, "accepted_missions").SelectMany(m => (JsonArray)m["quests"]).FirstOrDefault(q => Id(q) == questId);
+			return row == null ? new JsonObject { ["id"] = questId } : QuestBody(row, "Started");
+		}
+
+		/// <summary>Completes a quest with a plain win: one more star, the mission's loot and xp.</summary>
+		JsonArray CompleteQuest(int questId)
+		{
+			var mission = List(Char, "accepted_missions").OfType<JsonObject>().FirstOrDefault(m => ((JsonArray)m["quests"]).Any(q => Id(q) == questId));
+			if (mission == null) return Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = new JsonArray() } }));
+			mission["stars_earned"] = Math.Min(Num(mission, "stars_earned") + 1, Num(mission, "total_stars"));
+			var quests = (JsonArray)mission["quests"];
+			var next = quests.SkipWhile(q => Id(q) != questId).Skip(1).FirstOrDefault();
+			if (next != null) next["locked"] = false;
+			if (next == null) mission["state"] = "Completed";
+			mission["current_quest"] = next == null ? null : QuestBody(next, "Unstarted");
+			Char["xp"] = Num(Char, "xp") + Num(mission, "character_xp_reward");
+			return Rewarded((JsonArray)Copy(mission["loot_rewards"]), Update("mission", mission), CharFields("xp", Num(Char, "xp")));
+		}
+
+		JsonObject Battle(int questId)
+		{
+			var ship = List(Char, "ships").OfType<JsonObject>().FirstOrDefault(s => Id(s) == Num(Char, "current_ship_id"));
+			var enemy = Social["pvp_opponents"][0];
+			JsonObject Unit(JsonNode s) => new JsonObject { ["model"] = Copy(s["model"]) ?? "ship_scout", ["max_shields"] = Num(s, "shields"), ["max_hull"] = Num(s, "hull"), ["seed"] = 1,
+				["attack"] = Num(s, "attack"), ["attacks_per_second"] = Copy(s["attacks_per_second"]), ["shield_regen"] = Num(s, "shield_regen"), ["crit_chance"] = Num(s, "crit_chance"),
+				["crit_bonus"] = Num(s, "crit_bonus"), ["accuracy"] = Num(s, "accuracy"), ["evasion"] = Num(s, "evasion"), ["actions"] = new JsonArray() };
+			return new JsonObject { ["player"] = Unit(ship), ["enemy"] = Unit(enemy), ["quest_id"] = questId, ["opponent_name"] = Copy(enemy["name"]), ["time_limit"] = 60,
+				["config"] = new JsonObject { ["sigmoid_midpoint"] = 100, ["sigmoid_steepness"] = 0.1, ["condensed_to_raw"] = Copy(Doc("config")["ship"]["condensed_to_raw"]), ["crit_chance_curve"] = new JsonArray(0, 10, 20) } };
+		}
+
+		JsonObject League() => new JsonObject {
+			["id"] = 1, ["name"] = "Ensign League", ["size"] = 3, ["state"] = "Active", ["relegates_in"] = 86400, ["rewards"] = new JsonArray(),
+			["player"] = new JsonObject { ["rank"] = 2, ["league_id"] = 1, ["league_name"] = "Ensign League" },
+			["rankings"] = new JsonArray(((JsonArray)Social["leaderboard"]).Select(e => (JsonNode)new JsonObject {
+				["id"] = Copy(e["pid"]), ["rank"] = Copy(e["rank"]), ["level"] = 5, ["name"] = Copy(e["display_name"]), ["wins"] = Num(e, "score") / 10, ["score"] = Copy(e["score"]) }).ToArray()),
+		};
+
+		/// <summary>Sets a shuttle's state; completing one pays its rewards with a plain success.</summary>
+		JsonArray ShuttleState(int shuttleId, string state, bool? success)
+		{
+			var adventure = List(Char, "shuttle_adventures").OfType<JsonObject>().FirstOrDefault(a => Find((JsonArray)a["shuttles"], shuttleId) != null);
+			if (adventure == null) return Error("no_shuttle");
+			var shuttle = Find((JsonArray)adventure["shuttles"], shuttleId);
+			if (state != null) shuttle["state"] = state;
+			if (state == "InProcess") shuttle["expires_in"] = Num(adventure, "completes_in_seconds");
+			var change = Update("shuttle", shuttle);
+			if (success == null) return Reply(change);
+			var o = Rewarded((JsonArray)Copy(shuttle["rewards"]), change);
+			o[o.Count - 1]["shuttle_results"] = new JsonObject { ["success"] = true, ["message"] = "The shuttle came home." };
+			return o;
+		}
+	}
+}
