@@ -74,8 +74,8 @@ namespace GameServer
 				lock (_lock) { reply = Dispatch(req); }
 			} catch (Exception e) {
 				Log.WriteLine($"error {req.Route}: {e.Message}");
-				reply = new JsonObject { ["error"] = e.Message };
-				ctx.Response.StatusCode = 500;
+				reply = new JsonObject { ["error"] = e.Message, ["message"] = e.Message.Replace('_', ' ') };
+				ctx.Response.StatusCode = e is Refused ? 400 : 500;
 			}
 			var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(((JsonNode)reply).ToJsonString());
 			ctx.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
@@ -171,7 +171,13 @@ namespace GameServer
 
 		JsonObject Currencies() => PlayerFields("money", "premium_purchasable", "premium_earnable");
 
-		static JsonArray Error(string code) => Reply(Ephemeral(new JsonObject { ["error"] = code, ["ecode"] = code }));
+		/// <summary>A refused change: answered 400 with {"error", "message"}, which NetMsg hands to the error callback and ErrorPanel shows.</summary>
+		static JsonArray Error(string code) => throw new Refused(code);
+
+		sealed class Refused : Exception
+		{
+			public Refused(string code) : base(code) { }
+		}
 
 		/// <summary>A blank 1x1 PNG for every image the client asks for.</summary>
 		static readonly byte[] BlankPng = Convert.FromBase64String(
