@@ -19,7 +19,7 @@ namespace GameServer
 			Route(r => { Player["lang"] = r["lang", "language"]; return Reply(PlayerFields("lang")); }, "preference/change_language");
 
 			// FriendMessages: the friends live on the player; invites are mail of store SOCIAL.FRIEND.INVITE.
-			Route(r => Reply(PlayerFields("friends")), "friend/get_friends_and_blocked", "friend/get_friends", "friend/online_friends");
+			Route(r => Reply(PlayerFields("friends")), "friend/get_friends_and_blocked", "friend/get_friends");
 			Route(r => {
 				((JsonArray)Social["sent_invites"]).Add(r.Int("dbid", "id", "gt"));
 				return Reply(Ephemeral(new JsonObject { ["friend_status"] = FriendStatus(r.Int("dbid", "id", "gt")) }));

@@ -23,7 +23,9 @@ namespace GameServer
 			Route(r => r.Method == "GET" ? Doc("platform")["user"].DeepClone() : Token(), "api/user");
 			Route(r => Token(), "oauth2/token");
 			Route(r => {
-				if (r["username"] != null) Doc("platform")["user"]["username"] = r["username"];
+				foreach (var key in new[] { "username", "email" }) {
+					if (r[key] != null) Doc("platform")["user"][key] = r[key];
+				}
 				return Doc("platform")["user"].DeepClone();
 			}, "api/user/update");
 
@@ -44,6 +46,12 @@ namespace GameServer
 			Route(r => BlankPng, "images/");
 			Route(r => Reply(PlayerFields("locationInfo")), "location/players/");
 			Route(r => Reply(PlayerFields("entitlements")), "entitlement/refresh");
+			// Notification and chat (TalreRia.Notification) read these replies as plain dictionaries.
+			Route(r => new JsonObject { ["subscribeKey"] = "sub-local", ["playerChannel"] = "player-" + Num(Player, "dbid"), ["gameNotificationChannel"] = "game-notifications", ["authenticationKey"] = "auth-local" },
+				"notification/subscriber_details");
+			Route(r => new JsonObject { ["renewals"] = new JsonArray(), ["dailies"] = new JsonArray() }, "notification/monthly_card_info");
+			Route(r => new JsonObject { ["onlineFriendsList"] = new JsonArray(((JsonArray)Player["friends"]["players"]).Where(f => Num(f, "heartbeat") > 0).Select(f => (JsonNode)Num(f, "id")).ToArray()) },
+				"friend/online_friends");
 			Route(r => Reply(), "device_manager/add_device", "notification/", "ad/", "admin/", "crew/remove_all_npe", "commerce/claim_monthly_card");
 
 			// Character and crew.
