@@ -122,7 +122,18 @@ namespace GameServer
 				return Reply(Update("dispute", dispute));
 			}, "dispute/accept");
 			Route(r => Reply(StartMission(r.Int("mission_id"))), "dispute/start_resolution");
-			Route(r => Reply(CharFields("events", Char["events"])), "event/open", "event/redeem_ticket", "event/start_stage", "event/restore");
+			Route(r => EventChange(r, e => e["status"] = "StageReady"), "event/open");
+			Route(r => EventChange(r, e => e["ticket_id"] = r.Int("ticket_id")), "event/redeem_ticket");
+			Route(r => EventChange(r, e => {
+				e["status"] = "StageInProgress";
+				e["stage"] = new JsonObject { ["index"] = 0, ["hull"] = 300, ["shields"] = 120, ["restore_cost"] = new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = 10 },
+					["quest"] = new JsonObject { ["id"] = 7000 + Id(e), ["quest_type"] = "ShipBattleQuest", ["symbol"] = Copy(e["symbol"]), ["name"] = Copy(e["name"]), ["status"] = "Started" } };
+			}), "event/start_stage");
+			Route(r => EventChange(r, e => {
+				if (!Pay(e["stage"]?["restore_cost"])) Error("insufficient_funds");
+				e["stage"]["hull"] = 300;
+				e["stage"]["shields"] = 120;
+			}), "event/restore");
 
 			// Store (CommerceMessages).
 			Route(r => Reply(Ephemeral(Layout(r.Rest))), "commerce/store_layout/", "commerce/refresh_store_layout/");
@@ -209,6 +220,14 @@ namespace GameServer
 			if (mission == null) return null;
 			if ((string)mission["state"] == "Unstarted") mission["state"] = "Started";
 			return Update("mission", mission);
+		}
+
+		/// <summary>Applies a change to the event named by id (or symbol) and answers the character's events and currencies.</summary>
+		JsonArray EventChange(Req r, Action<JsonObject> change)
+		{
+			var e = List(Char, "events").OfType<JsonObject>().FirstOrDefault(o => Id(o) == r.Int("id") || (string)o["symbol"] == r["symbol"]) ?? throw new Refused("no_event");
+			change(e);
+			return Reply(CharFields("events", new JsonArray(Copy(e))), Currencies());
 		}
 
 		JsonObject Layout(string symbol)
