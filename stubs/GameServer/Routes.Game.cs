@@ -8,77 +8,79 @@ namespace GameServer
 	public sealed partial class Server
 	{
 		JsonObject Social => Doc("social");
+		int _battleQuest;
 
 		void BuildGameRoutes()
 		{
 			// LoginMessages.
 			Route(r => Reply(Update("player", Player), Update("item_archetype_cache", Doc("archetypes"))), "login/sign_in", "login/merge_account");
 			Route(r => Reply(Ephemeral(new JsonObject { ["exists"] = true })), "login/check_player_exists");
-			Route(r => Reply(Ephemeral(new JsonObject { ["player"] = Inspect(r.Int("id", "player_id", "pid")) })), "login/player_inspect");
+			Route(r => Reply(Ephemeral(new JsonObject { ["player"] = Inspect(r.Int("id")) })), "login/player_inspect");
 			Route(r => { Char["tng_the_game_level"] = r.Int("level"); return Reply(CharFields("tng_the_game_level", r.Int("level"))); }, "login/complete_tng_the_game_level");
-			Route(r => { Player["lang"] = r["lang", "language"]; return Reply(PlayerFields("lang")); }, "preference/change_language");
+			Route(r => { Player["lang"] = r["language"]; return Reply(PlayerFields("lang")); }, "preference/change_language");
 
 			// FriendMessages: the friends live on the player; invites are mail of store SOCIAL.FRIEND.INVITE.
 			Route(r => Reply(PlayerFields("friends")), "friend/get_friends_and_blocked", "friend/get_friends");
 			Route(r => {
-				((JsonArray)Social["sent_invites"]).Add(r.Int("dbid", "id", "gt"));
-				return Reply(Ephemeral(new JsonObject { ["friend_status"] = FriendStatus(r.Int("dbid", "id", "gt")) }));
-			}, "friend/invite_friend", "friend/invite");
+				var dbid = r.Int("dbid") != 0 ? r.Int("dbid") : 2000 + ((JsonArray)Social["sent_invites"]).Count;
+				((JsonArray)Social["sent_invites"]).Add(dbid);
+				return Reply(Ephemeral(new JsonObject { ["friend_status"] = FriendStatus(dbid) }));
+			}, "friend/invite_friend");
 			Route(r => {
 				var sent = (JsonArray)Social["sent_invites"];
-				foreach (var n in sent.Where(n => n.GetValue<int>() == r.Int("dbid", "id", "gt")).ToList()) sent.Remove(n);
+				foreach (var n in sent.Where(n => n.GetValue<int>() == r.Int("dbid")).ToList()) sent.Remove(n);
 				return Reply();
-			}, "friend/cancel_friend_invite", "friend/cancel_invite");
-			Route(r => MoveFriend(r.Int("dbid", "id", "gt"), "players", null), "friend/unfriend");
-			Route(r => MoveFriend(r.Int("dbid", "id", "gt"), "players", "blocked"), "friend/block_player", "friend/block");
-			Route(r => MoveFriend(r.Int("dbid", "id", "gt"), "blocked", null), "friend/un_block_player", "friend/unblock_player", "friend/unblock");
+			}, "friend/cancel_friend_invite");
+			Route(r => MoveFriend(r.Int("dbid"), "players", null), "friend/unfriend");
+			Route(r => MoveFriend(r.Int("dbid"), "players", "blocked"), "friend/block_player");
+			Route(r => MoveFriend(r.Int("dbid"), "blocked", null), "friend/un_block_player");
 
 			// MailboxMessages.
 			Route(r => {
-				var stores = (r["stores", "store", "reasons"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
+				var stores = (r["reasons"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
 				var msgs = ((JsonArray)Social["mail"]).Where(m => stores.Length == 0 || stores.Contains((string)m["store"])).Select(Copy).ToArray();
 				return Reply(Ephemeral(new JsonObject { ["msgs"] = new JsonArray(msgs) }));
-			}, "mailbox/list_with_body", "mailbox/list");
+			}, "mailbox/list_with_body");
 			Route(r => Reply(PlayerFields("mailbox")), "mailbox/refresh_counts");
-			Route(r => Mail(r.Int("id", "giftid", "msg_id"), true), "mailbox/accept");
-			Route(r => Mail(r.Int("id", "giftid", "msg_id"), false), "mailbox/deny");
+			Route(r => Mail(r.Int("id"), true), "mailbox/accept");
+			Route(r => Mail(r.Int("id"), false), "mailbox/deny");
 
 			// FleetMessages.
-			Route(r => Reply(Ephemeral(new JsonObject { ["fleets"] = Copy(Social["fleets"]) })), "fleet/search_fleet", "fleet/search");
+			Route(r => Reply(Ephemeral(new JsonObject { ["fleets"] = Copy(Social["fleets"]) })), "fleet/search_fleet");
 			Route(r => Reply(Ephemeral(new JsonObject { ["available"] = true, ["valid"] = true })), "fleet/check_name");
-			Route(r => JoinFleet(Find((JsonArray)Social["fleets"], r.Int("fleet_id", "id", "guild_id")), "MEMBER"), "fleet/join_fleet", "fleet/join");
+			Route(r => JoinFleet(Find((JsonArray)Social["fleets"], r.Int("id")), "MEMBER"), "fleet/join_fleet");
 			Route(r => {
-				var fleet = new JsonObject { ["id"] = ++_nextId, ["slabel"] = r["name"], ["sinsignia"] = new JsonObject { ["file"] = "fleets/" + r["insignia", "badge"] },
-					["description"] = r["description", "desc"] ?? "", ["motd"] = "", ["rlevel"] = 1, ["cursize"] = 1, ["maxsize"] = 30, ["enrollment"] = r["type", "enrollment"] ?? "open" };
+				var fleet = new JsonObject { ["id"] = ++_nextId, ["slabel"] = r["name"], ["sinsignia"] = new JsonObject { ["file"] = "fleets/" + r["insignia"] },
+					["description"] = r["description"] ?? "", ["motd"] = "", ["rlevel"] = 1, ["cursize"] = 1, ["maxsize"] = 30, ["enrollment"] = r["enrollment"] ?? "open" };
 				((JsonArray)Social["fleets"]).Add(fleet);
 				return JoinFleet(fleet, "LEADER");
-			}, "fleet/create_fleet", "fleet/create");
-			Route(r => Reply(PlayerFields("fleet"), Ephemeral(FleetDetails())), "fleet/refresh_fleet", "fleet/refresh");
-			Route(r => Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } })), "fleet/get_fleet_members_with_rank", "fleet/members");
+			}, "fleet/create_fleet");
+			Route(r => Reply(PlayerFields("fleet"), Ephemeral(FleetDetails())), "fleet/refresh_fleet");
+			Route(r => Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } })), "fleet/get_fleet_members_with_rank");
 			Route(r => {
-				if (r.Int("member_id", "member", "dbid") == Num(Player, "dbid")) return LeaveFleet();
-				RemoveMember(r.Int("member_id", "member", "dbid"));
+				if (r.Int("dbid") == Num(Player, "dbid")) return LeaveFleet();
+				RemoveMember(r.Int("dbid"));
 				return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } }));
-			}, "fleet/kick_or_leave", "fleet/leave");
-			Route(r => SetRank(r.Int("member_id", "member", "dbid"), "OFFICER"), "fleet/promote_officer", "fleet/promote");
-			Route(r => SetRank(r.Int("member_id", "member", "dbid"), "MEMBER"), "fleet/demote_officer", "fleet/demote");
-			Route(r => LeaveFleet(), "fleet/disband_fleet", "fleet/disband");
-			Route(r => Reply(Ephemeral(new JsonObject { ["sent"] = true })), "fleet/invite_by_dbid", "fleet/invite_by_email", "fleet/invite");
+			}, "fleet/kick_or_leave");
+			Route(r => SetRank(r.Int("dbid"), "OFFICER"), "fleet/promote_officer");
+			Route(r => SetRank(r.Int("dbid"), "MEMBER"), "fleet/demote_officer");
+			Route(r => LeaveFleet(), "fleet/disband_fleet");
+			Route(r => Reply(Ephemeral(new JsonObject { ["sent"] = true })), "fleet/invite_by_dbid", "fleet/invite_by_email");
 			Route(r => {
 				var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
-				if (fleet != null) fleet["motd"] = r["motd", "text"];
+				if (fleet != null) fleet["motd"] = r["motd"];
 				return Reply(Ephemeral(FleetDetails()));
 			}, "fleet/set_motd");
 
 			// GameTimerMessages, LootMessages, PackMessages.
-			Route(r => Reply(Ephemeral(new JsonObject { ["global_timer"] = Copy(Doc("platform")["timers"][r["name", "timer", "symbol"] ?? "global_daily_reset"] ?? Doc("platform")["timers"]["global_daily_reset"]) })),
-				"game_timer/get_timer", "game_timer/get", "timer/get");
-			Route(r => Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = Copy(Player["character"]["daily_rewards_state"]["reward_days"][0]["rewards"]) } })), "loot/get_dabo_preview_loot", "loot/dabo_preview");
+			Route(r => Reply(Ephemeral(new JsonObject { ["global_timer"] = Copy(Doc("platform")["timers"][r["symbol"] ?? "global_daily_reset"] ?? Doc("platform")["timers"]["global_daily_reset"]) })),
+				"game_timer/get_timer");
+			Route(r => Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = Copy(Player["character"]["daily_rewards_state"]["reward_days"][0]["rewards"]) } })), "loot/get_dabo_preview_loot");
 			Route(r => Reply(CharFields("open_packs", new JsonArray())), "pack/choose");
 
 			// ItemMessages.
 			Route(r => {
-				var item = Find(List(Char, "items"), r.Int("id", "item_id"));
+				var item = Find(List(Char, "items"), r.Int("id"));
 				if (item == null) return Error("no_item");
 				Player["money"] = Num(Player, "money") + 10 * Math.Max(1, Num(item, "rarity")) * Num(item, "quantity");
 				return Reply(UseItem(Id(item), int.MaxValue), Currencies());
@@ -90,39 +92,40 @@ namespace GameServer
 					Ephemeral(new JsonObject { ["archetypes"] = new JsonArray(found.Select(Copy).ToArray()) }));
 			}, "item/description");
 			Route(r => {
-				var crew = CrewById(r.Int("crew_id", "crew"));
-				var item = Find(List(Char, "items"), r.Int("item_id", "item", "id"));
+				var crew = CrewById(r.Int("crew_id"));
+				var item = Find(List(Char, "items"), r.Int("item_id"));
 				if (item == null) return Error("no_item");
-				crew["equipment_slots"][r.Int("index", "slot")]["archetype"] = Num(item, "archetype_id");
+				crew["equipment_slots"][r.Int("index")]["archetype"] = Num(item, "archetype_id");
 				return Reply(Update("crew", crew), UseItem(Id(item), 1));
 			}, "item/equip");
 			Route(r => {
-				var archetype = Find((JsonArray)Doc("archetypes")["archetypes"], r.Int("archetype_id", "id"));
+				var archetype = Find((JsonArray)Doc("archetypes")["archetypes"], r.Int("id"));
 				var cost = Doc("config")["craft_config"]["cost_by_rarity_for_equipment"][Num(archetype, "rarity")];
 				if (archetype == null || !Pay(cost)) return Error("cannot_craft");
 				AddItem(new JsonObject { ["id"] = Id(archetype), ["symbol"] = Copy(archetype["name"]), ["name"] = Copy(archetype["name"]), ["rarity"] = Num(archetype, "rarity"),
 					["item_type"] = Copy(archetype["type"]), ["icon"] = Copy(archetype["icon"]) }, 1);
 				return Reply(Currencies(), CharFields("items", Char["items"]), Ephemeral(new JsonObject { ["success"] = true }));
 			}, "item/craft");
-			Route(r => SellCrew(r.Int("id", "crew_id")), "item/expire_crew", "crew/expire");
+			Route(r => SellCrew(r.Int("id")), "item/expire_crew");
 
 			// MissionMessages: travel moves the ship; quests start; a conflict or battle ends in a plain win.
-			Route(r => Travel(r["place", "symbol", "destination"]), "mission/navigate_to_place", "mission/arrive", "mission/navigate");
-			Route(r => Reply(Update("mission", Find(List(Char, "accepted_missions"), r.Int("id", "mission_id")))), "mission/info");
+			Route(r => Travel(r["place"]), "mission/navigate_to_place", "mission/arrive");
+			Route(r => Reply(Update("mission", Find(List(Char, "accepted_missions"), r.Int("id")))), "mission/info");
 			Route(r => {
-				var mission = List(Char, "accepted_missions").OfType<JsonObject>().FirstOrDefault(m => ((JsonArray)m["quests"]).Any(q => Id(q) == r.Int("id", "quest_id")));
+				var mission = List(Char, "accepted_missions").OfType<JsonObject>().FirstOrDefault(m => ((JsonArray)m["quests"]).Any(q => Id(q) == r.Int("id")));
 				if (mission == null) return Reply();
 				mission["state"] = "Started";
-				mission["current_quest"] = QuestBody(Find((JsonArray)mission["quests"], r.Int("id", "quest_id")), "Started");
+				mission["current_quest"] = QuestBody(Find((JsonArray)mission["quests"], r.Int("id")), "Started");
 				return Reply(Update("mission", mission));
 			}, "mission/start_quest", "mission/start_conflict", "mission/choose_challenge", "mission/redeem_gather");
-			Route(r => Reply(Ephemeral(QuestOf(r.Int("id", "quest_id", "conflict_id")))), "mission/conflict_info", "ship_battle/replay_description");
-			Route(r => CompleteQuest(r.Int("id", "quest_id", "conflict_id")), "mission/complete_conflict", "mission/complete_animation", "mission/warp", "ship_battle/complete");
+			Route(r => Reply(Ephemeral(QuestOf(r.Int("id")))), "mission/conflict_info", "ship_battle/replay_description");
+			Route(r => CompleteQuest(r.Int("id")), "mission/complete_conflict", "mission/complete_animation", "mission/warp");
+			Route(r => CompleteQuest(_battleQuest), "ship_battle/complete");
 			Route(r => Reply(), "mission/resign_conflict", "ship_battle/resign");
 
 			// ShipBattleMessages, PvpMessages, ScanMessages.
 			Route(r => Reply(Ephemeral(new JsonObject { ["opponents"] = new JsonArray(((JsonArray)Social["pvp_opponents"]).Select((o, i) => { var c = (JsonObject)Copy(o); c["id"] = i + 1; return (JsonNode)c; }).ToArray()) })), "ship_battle/opponents");
-			Route(r => Reply(Ephemeral(new JsonObject { ["ship_battle"] = Battle(r.Int("quest_id", "id")) })), "ship_battle/start_for_quest", "ship_battle/create_for_id");
+			Route(r => Reply(Ephemeral(new JsonObject { ["ship_battle"] = Battle(_battleQuest = r.Int("id")) })), "ship_battle/start_for_quest", "ship_battle/create_for_id");
 			Route(r => Reply(Ephemeral(new JsonObject { ["league"] = League(), ["rankings"] = Copy(League()["rankings"]) })), "pvp/league_rankings", "pvp/friend_rankings", "pvp/fleetmate_rankings");
 			Route(r => Reply(Ephemeral(new JsonObject { ["rank"] = 2, ["league_id"] = 1, ["league_name"] = "Ensign League" })), "pvp/player_rank");
 			Route(r => {
@@ -130,15 +133,15 @@ namespace GameServer
 				Char["seconds_to_scan_cooldown"] = 600;
 				return Rewarded(new JsonArray(new JsonObject { ["type"] = "currency", ["id"] = 1, ["symbol"] = "nonpremium", ["name"] = "Credits", ["quantity"] = 75 }),
 					Update("character", new JsonObject { ["id"] = Id(Char), ["seconds_to_scan_cooldown"] = 600 }));
-			}, "scan/do_scan", "scan/do_premium_scan", "scan/scan", "scan/premium_scan");
+			}, "scan/do_scan", "scan/do_premium_scan");
 
 			// ShipMessages, ShipSchematicMessages.
-			Route(r => { Char["current_ship_id"] = r.Int("id", "ship_id"); return Reply(CharFields("current_ship_id", r.Int("id", "ship_id"))); }, "ship/switch");
+			Route(r => { Char["current_ship_id"] = r.Int("id"); return Reply(CharFields("current_ship_id", r.Int("id"))); }, "ship/switch");
 			Route(r => Reply(Ephemeral(new JsonObject { ["schematics"] = new JsonArray(List(Char, "ships").Select(s => (JsonNode)new JsonObject {
 				["id"] = Num(s, "schematic_id"), ["icon"] = Copy(s["schematic_icon"]), ["cost"] = 10 * Num(s, "schematic_cost_multiplier"), ["ship"] = Copy(s) }).ToArray()) })),
 				"ship_schematic/list");
 			Route(r => {
-				var item = Find(List(Char, "items"), r.Int("id", "item_id"));
+				var item = Find(List(Char, "items"), r.Int("id"));
 				var ship = List(Char, "ships").OfType<JsonObject>().FirstOrDefault(s => Num(s, "schematic_id") == Num(item, "archetype_id"));
 				if (item == null || ship == null) return Error("no_schematic");
 				ship["level"] = Num(ship, "level") + 1;
@@ -146,9 +149,14 @@ namespace GameServer
 			}, "ship_schematic/gain_ship");
 
 			// ShuttleMessages: a started shuttle finishes at once and succeeds.
-			Route(r => ShuttleState(r.Int("id", "shuttle_id"), "InProcess", null), "shuttle/start");
-			Route(r => ShuttleState(r.Int("id", "shuttle_id"), null, null), "shuttle/update");
-			Route(r => ShuttleState(r.Int("id", "shuttle_id"), "Completed", true), "shuttle/complete", "shuttle/speedup");
+			Route(r => {
+				var used = r.Int("item_id") != 0 ? UseItem(r.Int("item_id"), 1) : null;
+				var reply = ShuttleState(r.Int("id"), "InProcess", null);
+				if (used != null) reply.Add(used);
+				return reply;
+			}, "shuttle/start");
+			Route(r => ShuttleState(r.Int("id"), null, null), "shuttle/update");
+			Route(r => ShuttleState(r.Int("id"), "Completed", true), "shuttle/complete", "shuttle/speedup");
 			Route(r => {
 				if (!Pay(Char["next_shuttle_bay_cost"])) return Error("insufficient_funds");
 				Char["shuttle_bays"] = Num(Char, "shuttle_bays") + 1;
@@ -156,7 +164,7 @@ namespace GameServer
 			}, "shuttle/purchase_shuttle_bay");
 			Route(r => {
 				var adventure = List(Char, "shuttle_adventures").OfType<JsonObject>().FirstOrDefault();
-				return Reply(UseItem(r.Int("id", "token_id", "item_id"), 1), Ephemeral(new JsonObject { ["shuttle"] = new JsonObject { ["shuttle_id"] = Id(adventure?["shuttles"]?[0]) } }));
+				return Reply(UseItem(r.Int("id"), 1), Ephemeral(new JsonObject { ["shuttle"] = new JsonObject { ["shuttle_id"] = Id(adventure?["shuttles"]?[0]) } }));
 			}, "shuttle/redeem_token");
 		}
 

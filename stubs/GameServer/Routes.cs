@@ -30,8 +30,8 @@ namespace GameServer
 			}, "api/user/update");
 
 			// Config and the player (LoginMessages, AutoSignInPanel).
-			Route(r => Reply(Update("config", Doc("config")), Update("item_archetype_cache", Doc("archetypes"))), "login/config", "config");
-			Route(r => Reply(Update("player", Player), Update("item_archetype_cache", Doc("archetypes"))), "login/player", "player");
+			Route(r => Reply(Update("config", Doc("config")), Update("item_archetype_cache", Doc("archetypes"))), "login/config");
+			Route(r => Reply(Update("player", Player), Update("item_archetype_cache", Doc("archetypes"))), "login/player");
 			Route(r => Reply(Update("config", new JsonObject { ["id"] = Id(Doc("config")), ["platform"] = Copy(Doc("config")["platform"]) })), "config/platform");
 
 			// Analytics, presence, tutorial skip, purchases, status, bundles and images.
