@@ -13,8 +13,9 @@ namespace GameServer
 		void BuildGameRoutes()
 		{
 			// LoginMessages.
-			Route(r => Reply(Update("player", Player), Update("item_archetype_cache", Doc("archetypes"))), "login/sign_in", "login/merge_account");
-			Route(r => Reply(Ephemeral(new JsonObject { ["exists"] = true })), "login/check_player_exists");
+			Route(r => Reply(Update("player", Player), Update("item_archetype_cache", Doc("archetypes"))), "login/sign_in");
+			Route(r => new JsonObject { ["player_exists"] = true }, "login/check_player_exists");
+			Route(r => new JsonObject { ["success"] = true }, "login/merge_account");
 			Route(r => Reply(Ephemeral(new JsonObject { ["player"] = Inspect(r.Int("id")) })), "login/player_inspect");
 			Route(r => { Char["tng_the_game_level"] = r.Int("level"); return Reply(CharFields("tng_the_game_level", r.Int("level"))); }, "login/complete_tng_the_game_level");
 			Route(r => { Player["lang"] = r["language"]; return Reply(PlayerFields("lang")); }, "preference/change_language");
@@ -47,7 +48,7 @@ namespace GameServer
 
 			// FleetMessages.
 			Route(r => Reply(Ephemeral(new JsonObject { ["fleets"] = Copy(Social["fleets"]) })), "fleet/search_fleet");
-			Route(r => Reply(Ephemeral(new JsonObject { ["available"] = true, ["valid"] = true })), "fleet/check_name");
+			Route(r => FindBy((JsonArray)Social["fleets"], "slabel", r["name"]) != null ? Error("name_taken") : Reply(), "fleet/check_name");
 			Route(r => JoinFleet(Find((JsonArray)Social["fleets"], r.Int("id")), "MEMBER"), "fleet/join_fleet");
 			Route(r => {
 				var fleet = new JsonObject { ["id"] = ++_nextId, ["slabel"] = r["name"], ["sinsignia"] = new JsonObject { ["file"] = "fleets/" + r["insignia"] },
@@ -75,7 +76,11 @@ namespace GameServer
 			// GameTimerMessages, LootMessages, PackMessages.
 			Route(r => Reply(Ephemeral(new JsonObject { ["global_timer"] = Copy(Doc("platform")["timers"][r["symbol"] ?? "global_daily_reset"] ?? Doc("platform")["timers"]["global_daily_reset"]) })),
 				"game_timer/get_timer");
-			Route(r => Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = Copy(Player["character"]["daily_rewards_state"]["reward_days"][0]["rewards"]) } })), "loot/get_dabo_preview_loot");
+			Route(r => {
+				var days = (JsonArray)Char["daily_rewards_state"]["reward_days"];
+				var loot = Enumerable.Range(0, Math.Max(1, r.Int("count"))).Select(i => Copy(days[i % days.Count]["rewards"][0])).ToArray();
+				return Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = new JsonArray(loot) } }));
+			}, "loot/get_dabo_preview_loot");
 			Route(r => Reply(CharFields("open_packs", new JsonArray())), "pack/choose");
 
 			// ItemMessages.
@@ -101,10 +106,16 @@ namespace GameServer
 			Route(r => {
 				var archetype = Find((JsonArray)Doc("archetypes")["archetypes"], r.Int("id"));
 				var cost = Doc("config")["craft_config"]["cost_by_rarity_for_equipment"][Num(archetype, "rarity")];
-				if (archetype == null || !Pay(cost)) return Error("cannot_craft");
+				if (archetype == null || !Pay(cost)) return Error("insufficient_funds");
+				var recipe = Find((JsonArray)Doc("config")["craft_config"]["recipe_tree"]["recipes"], Id(archetype));
+				var used = new JsonArray();
+				foreach (var demand in (JsonArray)recipe?["recipe"] ?? new JsonArray()) {
+					var part = List(Char, "items").OfType<JsonObject>().FirstOrDefault(i => Num(i, "archetype_id") == Num(demand, "archetype_id")) ?? throw new Refused("no_components");
+					used.Add(UseItem(Id(part), Num(demand, "count")));
+				}
 				AddItem(new JsonObject { ["id"] = Id(archetype), ["symbol"] = Copy(archetype["name"]), ["name"] = Copy(archetype["name"]), ["rarity"] = Num(archetype, "rarity"),
 					["item_type"] = Copy(archetype["type"]), ["icon"] = Copy(archetype["icon"]) }, 1);
-				return Reply(Currencies(), CharFields("items", Char["items"]), Ephemeral(new JsonObject { ["success"] = true }));
+				return Reply(used.Select(Copy).Append(Currencies()).Append(CharFields("items", Char["items"])).ToArray());
 			}, "item/craft");
 			Route(r => SellCrew(r.Int("id")), "item/expire_crew");
 
@@ -117,22 +128,60 @@ namespace GameServer
 				mission["state"] = "Started";
 				mission["current_quest"] = QuestBody(Find((JsonArray)mission["quests"], r.Int("id")), "Started");
 				return Reply(Update("mission", mission));
-			}, "mission/start_quest", "mission/start_conflict", "mission/choose_challenge", "mission/redeem_gather");
+			}, "mission/start_quest");
+			Route(r => {
+				var quest = QuestOf(r.Int("id"));
+				Char["active_conflict"] = new JsonObject { ["id"] = r.Int("id"), ["title"] = Copy(quest["name"]), ["crew"] = new JsonArray(r.Ints("crew_ids").Select(i => (JsonNode)i).ToArray()),
+					["starting_challenge_id"] = 1, ["stages"] = new JsonArray(new JsonObject { ["grid_x"] = 0, ["text"] = "Approach" }, new JsonObject { ["grid_x"] = 1, ["text"] = "Resolve" }),
+					["challenges"] = new JsonArray(
+						new JsonObject { ["id"] = 1, ["grid_x"] = 0, ["grid_y"] = 0, ["skill"] = "command_skill", ["difficulty"] = 50, ["name"] = "Hail the ship", ["children"] = new JsonArray(2) },
+						new JsonObject { ["id"] = 2, ["grid_x"] = 1, ["grid_y"] = 0, ["skill"] = "science_skill", ["difficulty"] = 80, ["name"] = "Scan the hull", ["children"] = new JsonArray() }),
+					["results"] = new JsonArray(), ["text"] = Copy(quest["name"]) };
+				return Reply(CharFields("active_conflict", Char["active_conflict"]));
+			}, "mission/start_conflict");
+			Route(r => {
+				var conflict = Char["active_conflict"] ?? throw new Refused("no_conflict");
+				((JsonArray)conflict["results"]).Add(new JsonObject { ["id"] = r.Int("challenge_id"), ["crew"] = r.Int("crew_id"), ["competency"] = 100, ["success"] = true, ["text"] = "Success." });
+				return Reply(CharFields("active_conflict", conflict));
+			}, "mission/choose_challenge");
+			Route(r => { Char["active_conflict"] = null; return Reply(CharFields("active_conflict", null)); }, "mission/resign_conflict", "ship_battle/resign");
 			Route(r => Reply(Ephemeral(QuestOf(r.Int("id")))), "mission/conflict_info", "ship_battle/replay_description");
-			Route(r => CompleteQuest(r.Int("id")), "mission/complete_conflict", "mission/complete_animation", "mission/warp");
-			Route(r => CompleteQuest(_battleQuest), "ship_battle/complete");
-			Route(r => Reply(), "mission/resign_conflict", "ship_battle/resign");
+			Route(r => CompleteQuest(r.Int("id")), "mission/complete_animation", "mission/warp", "mission/redeem_gather");
+			Route(r => {
+				var quest = Char["active_conflict"]?["id"]?.GetValue<int>() ?? r.Int("id");
+				Char["active_conflict"] = null;
+				var reply = CompleteQuest(quest);
+				reply.Insert(0, CharFields("active_conflict", null));
+				return reply;
+			}, "mission/complete_conflict");
+			Route(r => {
+				if (_battleQuest != 0) return CompleteQuest(_battleQuest);
+				Char["pvp_battles_today"] = Num(Char, "pvp_battles_today") + 1;
+				var won = (r["result"] ?? "").ToLowerInvariant().Contains("win") || (r["result"] ?? "").ToLowerInvariant().Contains("victory");
+				var reply = Rewarded(new JsonArray(new JsonObject { ["type"] = "currency", ["id"] = 1, ["symbol"] = "nonpremium", ["name"] = "Credits", ["quantity"] = won ? 100 : 20 }),
+					CharFields("pvp_battles_today", Num(Char, "pvp_battles_today")));
+				reply[reply.Count - 1]["pvp"] = new JsonObject { ["won"] = won, ["base_score"] = won ? 10 : 0, ["bonus_score"] = 0 };
+				return reply;
+			}, "ship_battle/complete");
+
 
 			// ShipBattleMessages, PvpMessages, ScanMessages.
-			Route(r => Reply(Ephemeral(new JsonObject { ["opponents"] = new JsonArray(((JsonArray)Social["pvp_opponents"]).Select((o, i) => { var c = (JsonObject)Copy(o); c["id"] = i + 1; return (JsonNode)c; }).ToArray()) })), "ship_battle/opponents");
-			Route(r => Reply(Ephemeral(new JsonObject { ["ship_battle"] = Battle(_battleQuest = r.Int("id")) })), "ship_battle/start_for_quest", "ship_battle/create_for_id");
+			Route(r => Reply(CharFields("pvp_opponents", new JsonArray(((JsonArray)Social["pvp_opponents"]).Select((o, i) => {
+				var c = (JsonObject)Copy(o);
+				c["id"] = i + 2; c["league"] = 1; c["rank"] = i + 1;
+				return (JsonNode)c;
+			}).ToArray()))), "ship_battle/opponents");
+			Route(r => Reply(Ephemeral(new JsonObject { ["ship_battle"] = Battle(_battleQuest = r.Int("id")) })), "ship_battle/start_for_quest");
+			Route(r => { _battleQuest = 0; return Reply(Ephemeral(new JsonObject { ["ship_battle"] = Battle(0) })); }, "ship_battle/create_for_id");
 			Route(r => Reply(Ephemeral(new JsonObject { ["league"] = League(), ["rankings"] = Copy(League()["rankings"]) })), "pvp/league_rankings", "pvp/friend_rankings", "pvp/fleetmate_rankings");
-			Route(r => Reply(Ephemeral(new JsonObject { ["rank"] = 2, ["league_id"] = 1, ["league_name"] = "Ensign League" })), "pvp/player_rank");
+			Route(r => Reply(CharFields("pvp_rank", League()["player"])), "pvp/player_rank");
 			Route(r => {
 				if (r.Route.Contains("premium") && !Pay(new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = 5 })) return Error("insufficient_funds");
 				Char["seconds_to_scan_cooldown"] = 600;
-				return Rewarded(new JsonArray(new JsonObject { ["type"] = "currency", ["id"] = 1, ["symbol"] = "nonpremium", ["name"] = "Credits", ["quantity"] = 75 }),
+				var reply = Rewarded(new JsonArray(new JsonObject { ["type"] = "currency", ["id"] = 1, ["symbol"] = "nonpremium", ["name"] = "Credits", ["quantity"] = 75 }),
 					Update("character", new JsonObject { ["id"] = Id(Char), ["seconds_to_scan_cooldown"] = 600 }));
+				reply[reply.Count - 1]["scan"] = new JsonObject { ["name"] = "Derelict freighter", ["description"] = "Salvage drifts in the wreck's wake." };
+				return reply;
 			}, "scan/do_scan", "scan/do_premium_scan");
 
 			// ShipMessages, ShipSchematicMessages.
@@ -145,7 +194,7 @@ namespace GameServer
 				var ship = List(Char, "ships").OfType<JsonObject>().FirstOrDefault(s => Num(s, "schematic_id") == Num(item, "archetype_id"));
 				if (item == null || ship == null) return Error("no_schematic");
 				ship["level"] = Num(ship, "level") + 1;
-				return Reply(UseItem(Id(item), Num(ship, "schematic_cost_multiplier")), CharFields("ships", new JsonArray(Copy(ship))), Ephemeral(new JsonObject { ["new_ship"] = Copy(ship) }));
+				return Reply(UseItem(Id(item), Num(ship, "schematic_cost_multiplier")), CharFields("ships", new JsonArray(Copy(ship))), Ephemeral(new JsonObject { ["new_ship"] = Id(ship) }));
 			}, "ship_schematic/gain_ship");
 
 			// ShuttleMessages: a started shuttle finishes at once and succeeds.
@@ -155,8 +204,9 @@ namespace GameServer
 				if (used != null) reply.Add(used);
 				return reply;
 			}, "shuttle/start");
-			Route(r => ShuttleState(r.Int("id"), null, null), "shuttle/update");
-			Route(r => ShuttleState(r.Int("id"), "Completed", true), "shuttle/complete", "shuttle/speedup");
+			Route(r => ShuttleState(r.Int("id"), "Completed", null), "shuttle/update");
+			Route(r => ShuttleState(r.Int("id"), "Completed", true), "shuttle/complete");
+			Route(r => Pay(new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = 1 }) ? ShuttleState(r.Int("id"), "Completed", true) : Error("insufficient_funds"), "shuttle/speedup");
 			Route(r => {
 				if (!Pay(Char["next_shuttle_bay_cost"])) return Error("insufficient_funds");
 				Char["shuttle_bays"] = Num(Char, "shuttle_bays") + 1;
@@ -176,7 +226,8 @@ namespace GameServer
 			return new JsonObject {
 				["id"] = playerId, ["dbid"] = dbid, ["lang"] = "en",
 				["character"] = new JsonObject { ["id"] = playerId, ["display_name"] = Copy(friend?["display_name"]) ?? "Captain " + playerId, ["level"] = 4, ["crew_avatar"] = Copy(friend?["crew_avatar"]) },
-				["friend_status"] = FriendStatus(dbid), ["online_status"] = Num(friend, "heartbeat"),
+				["display_name"] = Copy(friend?["display_name"]) ?? "Captain " + playerId, ["crew_avatar"] = Copy(friend?["crew_avatar"]),
+				["friend_status"] = FriendStatus(dbid), ["online_status"] = new JsonObject { ["online"] = Num(friend, "heartbeat") > 0, ["lastSeen"] = 0 },
 			};
 		}
 
@@ -224,7 +275,7 @@ namespace GameServer
 
 		JsonArray JoinFleet(JsonObject fleet, string rank)
 		{
-			if (fleet == null) return Error("no_fleet");
+			if (fleet == null || Num(Player["fleet"], "id") != 0) return Error(fleet == null ? "no_fleet" : "in_fleet");
 			Player["fleet"] = new JsonObject { ["id"] = Id(fleet), ["slabel"] = Copy(fleet["slabel"]), ["sinsignia"] = Copy(fleet["sinsignia"]), ["rank"] = rank };
 			fleet["cursize"] = Num(fleet, "cursize") + 1;
 			return Reply(PlayerFields("fleet"), Ephemeral(FleetDetails()));
@@ -317,7 +368,8 @@ namespace GameServer
 			["id"] = 1, ["name"] = "Ensign League", ["size"] = 3, ["state"] = "Active", ["relegates_in"] = 86400, ["rewards"] = new JsonArray(),
 			["player"] = new JsonObject { ["rank"] = 2, ["league_id"] = 1, ["league_name"] = "Ensign League" },
 			["rankings"] = new JsonArray(((JsonArray)Social["leaderboard"]).Select(e => (JsonNode)new JsonObject {
-				["id"] = Copy(e["pid"]), ["rank"] = Copy(e["rank"]), ["level"] = 5, ["name"] = Copy(e["display_name"]), ["wins"] = Num(e, "score") / 10, ["score"] = Copy(e["score"]) }).ToArray()),
+				["id"] = Copy(e["pid"]), ["rank"] = Copy(e["rank"]), ["level"] = 5, ["name"] = Copy(e["display_name"]), ["wins"] = Num(e, "score") / 10, ["score"] = Copy(e["score"]),
+				["league_id"] = 1, ["league_name"] = "Ensign League" }).ToArray()),
 		};
 
 		/// <summary>Sets a shuttle's state; completing one pays its rewards with a plain success.</summary>
@@ -327,7 +379,7 @@ namespace GameServer
 			if (adventure == null) return Error("no_shuttle");
 			var shuttle = Find((JsonArray)adventure["shuttles"], shuttleId);
 			if (state != null) shuttle["state"] = state;
-			if (state == "InProcess") shuttle["expires_in"] = Num(adventure, "completes_in_seconds");
+			shuttle["expires_in"] = state == "InProcess" ? Num(adventure, "completes_in_seconds") : state == "Completed" ? 0 : Num(shuttle, "expires_in");
 			var change = Update("shuttle", shuttle);
 			if (success == null) return Reply(change);
 			var o = Rewarded((JsonArray)Copy(shuttle["rewards"]), change);

@@ -52,7 +52,14 @@ namespace GameServer
 			Route(r => new JsonObject { ["renewals"] = new JsonArray(), ["dailies"] = new JsonArray() }, "notification/monthly_card_info");
 			Route(r => new JsonObject { ["onlineFriendsList"] = new JsonArray(((JsonArray)Player["friends"]["players"]).Where(f => Num(f, "heartbeat") > 0).Select(f => (JsonNode)Num(f, "id")).ToArray()) },
 				"friend/online_friends");
-			Route(r => Reply(), "device_manager/add_device", "notification/", "ad/", "admin/", "crew/remove_all_npe", "commerce/claim_monthly_card");
+			Route(r => Reply(PlayerFields("chats")), "notification/refresh_chat");
+			Route(r => Reply(Ephemeral(new JsonObject { ["ad_config"] = new JsonObject { ["ios"] = new JsonObject(), ["android"] = new JsonObject() } })), "ad/");
+			Route(r => {
+				var archetype = Find((JsonArray)Doc("archetypes")["archetypes"], r.Int("archetype_id", "archetype")) ?? throw new Refused("no_archetype");
+				AddItem(RewardOf(archetype), Math.Max(1, r.Int("quantity")));
+				return Reply(CharFields("items", Char["items"]));
+			}, "admin/give_item");
+			Route(r => Reply(), "device_manager/add_device", "notification/", "admin/", "crew/remove_all_npe", "commerce/claim_monthly_card");
 
 			// Character and crew.
 			Route(r => {
@@ -88,13 +95,15 @@ namespace GameServer
 			}, "crew/use_experience_training");
 			Route(r => {
 				var crew = CrewById(r.Int("crew"));
-				crew["active_status"] = "InBattleStation";
-				crew["active_index"] = r.Int("index");
+				crew["passive_status"] = "InBattleStation";
+				crew["passive_id"] = Id(Char);
+				crew["passive_index"] = r.Int("index");
 				return Reply(Update("crew", crew));
 			}, "battle_stations/add_crew");
 			Route(r => {
 				var crew = CrewById(r.Int("crew"));
-				crew["active_status"] = "None";
+				crew["passive_status"] = "Idle";
+				crew["passive_id"] = 0;
 				return Reply(Update("crew", crew));
 			}, "battle_stations/remove_crew");
 
@@ -118,13 +127,14 @@ namespace GameServer
 			Route(r => Reply(Ephemeral(new JsonObject { ["leaderboard"] = Copy(Doc("social")["leaderboard"]) })), "dispute/leaderboard");
 			Route(r => {
 				var dispute = Find((JsonArray)Char["disputes"], r.Int("id"));
-				dispute["accepted"] = true;
+				dispute["started"] = true;
 				return Reply(Update("dispute", dispute));
 			}, "dispute/accept");
 			Route(r => Reply(StartMission(r.Int("mission_id"))), "dispute/start_resolution");
 			Route(r => EventChange(r, e => e["status"] = "StageReady"), "event/open");
 			Route(r => EventChange(r, e => e["ticket_id"] = r.Int("ticket_id")), "event/redeem_ticket");
 			Route(r => EventChange(r, e => {
+				_battleQuest = 7000 + Id(e);
 				e["status"] = "StageInProgress";
 				e["stage"] = new JsonObject { ["index"] = 0, ["hull"] = 300, ["shields"] = 120, ["restore_cost"] = new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = 10 },
 					["quest"] = new JsonObject { ["id"] = 7000 + Id(e), ["quest_type"] = "ShipBattleQuest", ["symbol"] = Copy(e["symbol"]), ["name"] = Copy(e["name"]), ["status"] = "Started" } };
@@ -141,7 +151,16 @@ namespace GameServer
 			Route(r => Reply(CharFields("items", Char["items"])), "player/resync_inventory");
 			Route(r => Reply(PlayerFields("featured_offers")), "commerce/refresh_featured_offers");
 			Route(r => Exchange(r.Int("source"), r.Int("target"), Math.Max(1, r.Int("count"))), "player/exchange_currency");
-			Route(r => Buy(r["id"] ?? r["hash_key"]), "commerce/buy_item_bundle", "commerce/buy_game_item", "commerce/buy_direct_offer", "commerce/e_buy_cur_bundle", "commerce/redeem_layaway");
+			Route(r => Buy(r["id"] ?? r["hash_key"]), "commerce/buy_item_bundle", "commerce/buy_game_item", "commerce/buy_direct_offer", "commerce/redeem_layaway");
+			Route(r => {
+				// A currency bundle bought with an entitlement: its "obtain" amounts are added.
+				var bundle = FindBy((JsonArray)Doc("config")["platform"]["commerce"]["currency_bundles"], "symbol", r["id"]) ?? throw new Refused("no_offer");
+				foreach (var amount in (JsonArray)bundle["obtain"]) {
+					var key = CurrencyKey((string)amount["currency"]);
+					Player[key] = Num(Player, key) + Num(amount, "amount");
+				}
+				return Reply(Currencies());
+			}, "commerce/e_buy_cur_bundle");
 
 
 			BuildGameRoutes();
@@ -199,6 +218,12 @@ namespace GameServer
 				.Append(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = loot, ["character_xp"] = 0 } })).ToArray());
 		}
 
+		/// <summary>A Reward row ("item") for an item archetype.</summary>
+		static JsonObject RewardOf(JsonNode archetype) => new JsonObject {
+			["type"] = "item", ["id"] = Id(archetype), ["symbol"] = Copy(archetype["symbol"] ?? archetype["name"]), ["name"] = Copy(archetype["name"]), ["rarity"] = Num(archetype, "rarity"),
+			["item_type"] = Copy(archetype["type"]), ["icon"] = Copy(archetype["icon"]), ["quantity"] = 1,
+		};
+
 		void AddItem(JsonNode reward, int amount)
 		{
 			var items = List(Char, "items");
@@ -227,7 +252,9 @@ namespace GameServer
 		{
 			var e = List(Char, "events").OfType<JsonObject>().FirstOrDefault(o => Id(o) == r.Int("id") || (string)o["symbol"] == r["symbol"]) ?? throw new Refused("no_event");
 			change(e);
-			return Reply(CharFields("events", new JsonArray(Copy(e))), Currencies());
+			var reply = Reply(CharFields("events", new JsonArray(Copy(e))), Currencies());
+			if (e["stage"] != null) reply.Add(Ephemeral(new JsonObject { ["ship_battle"] = Battle(_battleQuest) }));
+			return reply;
 		}
 
 		JsonObject Layout(string symbol)
@@ -268,13 +295,9 @@ namespace GameServer
 			if (content == null) return Error("no_offer");
 			var cost = content["cost"] ?? content["offer"]?["cost"] ?? content["item_bundle"]?["cost"];
 			if (!Pay(cost)) return Error("insufficient_funds");
-			var item = content["game_item"] ?? content["offer"]?["game_item"];
-			var direct = new JsonArray();
-			if (item != null) {
-				AddItem(item, Math.Max(1, Num(content, "count")));
-				direct.Add(new JsonObject { ["archetype"] = "item", ["symbol"] = Copy(item["symbol"]), ["count"] = Math.Max(1, Num(content, "count")), ["name"] = Copy(item["name"]), ["icon"] = Copy(item["icon"]) });
-			}
-			return Reply(Currencies(), CharFields("items", Char["items"]), Ephemeral(new JsonObject { ["direct"] = direct, ["layaway"] = new JsonArray() }));
+			var item = (JsonObject)Copy(content["game_item"] ?? content["offer"]?["game_item"]);
+			if (item != null) item["quantity"] = Math.Max(1, Num(content, "count"));
+			return Rewarded(item == null ? new JsonArray() : new JsonArray(item));
 		}
 	}
 }

@@ -74,7 +74,7 @@ namespace GameServer
 				lock (_lock) { reply = Dispatch(req); }
 			} catch (Exception e) {
 				Log.WriteLine($"error {req.Route}: {e.Message}");
-				reply = new JsonObject { ["error"] = e.Message, ["message"] = e.Message.Replace('_', ' ') };
+				reply = new JsonObject { ["error"] = e.Message, ["message"] = e.Message.Replace('_', ' '), ["ecode"] = (e as Refused)?.Ecode ?? 500 };
 				ctx.Response.StatusCode = e is Refused ? 400 : 500;
 			}
 			var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(((JsonNode)reply).ToJsonString());
@@ -174,9 +174,11 @@ namespace GameServer
 		/// <summary>A refused change: answered 400 with {"error", "message"}, which NetMsg hands to the error callback and ErrorPanel shows.</summary>
 		static JsonArray Error(string code) => throw new Refused(code);
 
+		/// <summary>The ecode the callers read: 300 = not enough currency, 206 = can't join the fleet, 210 = already in a fleet.</summary>
 		sealed class Refused : Exception
 		{
-			public Refused(string code) : base(code) { }
+			public readonly int Ecode;
+			public Refused(string code) : base(code) { Ecode = code switch { "insufficient_funds" => 300, "no_fleet" => 206, "in_fleet" => 210, _ => 400 }; }
 		}
 
 		/// <summary>A blank 1x1 PNG for every image the client asks for.</summary>
