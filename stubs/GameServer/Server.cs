@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
 using System.Web;
@@ -77,7 +79,7 @@ namespace GameServer
 				reply = new JsonObject { ["error"] = e.Message, ["message"] = e.Message.Replace('_', ' '), ["ecode"] = (e as Refused)?.Ecode ?? 500 };
 				ctx.Response.StatusCode = e is Refused ? 400 : 500;
 			}
-			var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(((JsonNode)reply).ToJsonString());
+			var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(((JsonNode)reply).ToJsonString(Plain));
 			ctx.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
 			ctx.Response.ContentLength64 = bytes.Length;
 			try {
@@ -85,6 +87,9 @@ namespace GameServer
 				ctx.Response.Close();
 			} catch (Exception) { }
 		}
+
+		// Text as written (no \u escapes for quotes and the like).
+		static readonly JsonSerializerOptions Plain = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
 		static void AddFields(Req req, string text)
 		{
