@@ -13,26 +13,31 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
 
-        Coroutine fade;
+        int fadeCount;
 
-        // Moves the renderer's alpha to alpha over duration seconds (at once when duration is 0 or the object is inactive).
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
+        protected override void Awake()
         {
-            if (fade != null) StopCoroutine(fade);
-            fade = null;
-            if (duration <= 0f || !isActiveAndEnabled) { canvasRenderer.SetAlpha(alpha); return; }
-            fade = StartCoroutine(FadeAlpha(canvasRenderer.GetAlpha(), alpha, duration, ignoreTimeScale));
+            base.Awake();
+            if (GetComponent<CanvasRenderer>() == null) gameObject.AddComponent<CanvasRenderer>();
         }
 
-        IEnumerator FadeAlpha(float from, float to, float duration, bool ignoreTimeScale)
+        // Moves the renderer's alpha to alpha over duration seconds (at once when duration is 0 or the object is inactive);
+        // a newer fade replaces a running one.
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
         {
-            for (float t = 0f; t < duration; t += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime)
+            int id = ++fadeCount;
+            if (duration <= 0f || !isActiveAndEnabled) { canvasRenderer.SetAlpha(alpha); return; }
+            StartCoroutine(FadeAlpha(id, canvasRenderer.GetAlpha(), alpha, duration, ignoreTimeScale));
+        }
+
+        IEnumerator FadeAlpha(int id, float from, float to, float duration, bool ignoreTimeScale)
+        {
+            for (float t = 0f; t < duration && id == fadeCount; t += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime)
             {
                 canvasRenderer.SetAlpha(Mathf.Lerp(from, to, t / duration));
                 yield return null;
             }
-            canvasRenderer.SetAlpha(to);
-            fade = null;
+            if (id == fadeCount) canvasRenderer.SetAlpha(to);
         }
     }
 

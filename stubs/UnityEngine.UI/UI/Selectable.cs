@@ -85,9 +85,9 @@ namespace UnityEngine.UI
             get => isOnValue;
             set
             {
-                // In a group that does not allow switching off, the last toggle on stays on.
-                if (!value && groupValue != null && !groupValue.allowSwitchOff && isOnValue && groupValue.ActiveToggles().Count() == 1) return;
                 if (value == isOnValue) return;
+                // In a group that does not allow switching off, the last toggle on stays on.
+                if (!value && groupValue != null && !groupValue.allowSwitchOff && !groupValue.toggles.Any(t => t != this && t.isOn)) return;
                 isOnValue = value;
                 if (value && groupValue != null) groupValue.NotifyToggleOn(this);
                 onValueChanged.Invoke(value);
@@ -110,7 +110,7 @@ namespace UnityEngine.UI
         public void NotifyToggleOn(Toggle toggle)
         {
             foreach (var t in toggles.ToArray())
-                if (t != toggle && t.isOn) { var keep = allowSwitchOff; allowSwitchOff = true; t.isOn = false; allowSwitchOff = keep; }
+                if (t != toggle) t.isOn = false;
         }
 
         public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
