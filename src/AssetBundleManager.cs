@@ -13,6 +13,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 
 public class AssetBundleManager : SingletonMonoBehaviour<AssetBundleManager, CreateOnRequest> 
 {

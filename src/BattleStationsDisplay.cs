@@ -183,7 +183,7 @@ public class BattleStationsDisplay : MonoBehaviour {
 
     static bool ValidateCrew(Crew crew, out string error)
     {
-        if (crew.PassiveStatus != CrewPassiveStatus.None
+        if (crew.PassiveStatus != CrewPassiveStatus.Idle
             && crew.PassiveStatus != CrewPassiveStatus.InBattleStation)
         {
             error = crew.PassiveStatus.ToString();

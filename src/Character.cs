@@ -1047,7 +1047,7 @@ public class Character : NetMsg.RootObject, ISerializable {
 	public IEnumerator WaitForQuest( string quest_symbol, bool requireStarted, System.Action<Quest> callback ) {
 		Quest quest = FindQuestBySymbol (quest_symbol);
 		while (quest == null || 
-		    (requireStarted && quest.status == Quest.Status.Uninitialized)) {
+		    (requireStarted && quest.status == Quest.Status.Unstarted)) {
 			yield return Yielders.Seconds(1.0f);
 			quest = FindQuestBySymbol (quest_symbol);
 		}
@@ -1134,7 +1134,7 @@ public class Character : NetMsg.RootObject, ISerializable {
 		{
 			if(adventure != null && adventure.shuttles != null && adventure.shuttles.Count > 0)
 			{
-				if(adventure.shuttles[0].state == Shuttle.State.Completed || adventure.shuttles[0].state == Shuttle.State.Uninitialized && adventure.shuttles[0].expires_in.SecondsFromNow > 0)
+				if(adventure.shuttles[0].state == Shuttle.State.Completed || adventure.shuttles[0].state == Shuttle.State.Revealed && adventure.shuttles[0].expires_in.SecondsFromNow > 0)
 				{
 					notifications++;
 				}

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using TMPro;
 
 using DG.Tweening;
-using Crew = Assets.Scripts.Crew.Crew;
 
 public class ConflictChallengeResult : MonoBehaviour
 {

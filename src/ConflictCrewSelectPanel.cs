@@ -341,7 +341,7 @@ public class ConflictCrewSelectPanel : UIPanel {
     bool requirementsMet = false;
     for (int i = 0; i < selectedCrew.Count; i++) {
       if (selectedCrew[i] == null) return false;
-      if (selectedCrew[i].activeLocation.status != Crew.Status.Available) {
+      if (selectedCrew[i].activeLocation.status != CrewActiveStatus.Idle) {
 
         return false;
       }

@@ -13,7 +13,7 @@ using static NetMsg;
 using UnityEngine;
 using IStreamSerializer = JsonSerializable.IStreamSerializer;
 
-public enum CrewPassiveStatus { InBattleStation };
+public enum CrewPassiveStatus { Idle, InBattleStation };
 
 public struct CrewPassiveLocationRef : IEquatable<CrewPassiveLocationRef> {
 	public CrewPassiveStatus status;
@@ -79,7 +79,9 @@ public struct CrewPassiveLocationRef : IEquatable<CrewPassiveLocationRef> {
 }
 
 public enum CrewActiveStatus {
-    OnShuttle
+    Idle,
+    OnShuttle,
+    PendingOnShuttle
 }
 
 /// <summary>

@@ -28,7 +28,7 @@ public sealed partial class Crew : NetMsg.RootObject , JsonSerializable.ISeriali
 	public CrewPassiveLocationRef passiveLocation;
 	public CrewActiveLocationRef activeLocation;
 	public EquipmentSlot[] equipmentSlots;
-	public BFF.Timestamp expiration;
+	public Timestamp expiration;
 	public CrewShipBonus shipBonus;
 	public NewShipBattle.UnitAction action;
 	

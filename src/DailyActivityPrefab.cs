@@ -59,8 +59,8 @@ public class DailyActivityPrefab : MonoBehaviour {
 		if (activityData != null) {
 			activityData.Changed -= OnActivityChanged;
 			activityData.Deleted -= OnActivityDeleted;
-			if (SingletonMonoBehaviour<Notification>.instance != null) {
-				SingletonMonoBehaviour<Notification>.instance.EverySecond -= UpdateTimer;
+			if (SingletonMonoBehaviour<Notification, CreateOnRequest>.instance != null) {
+				SingletonMonoBehaviour<Notification, CreateOnRequest>.instance.EverySecond -= UpdateTimer;
 			}
 		}
 		_timerCompleteCallback = null;
@@ -180,13 +180,13 @@ public class DailyActivityPrefab : MonoBehaviour {
 		_timerCompleteCallback = onComplete;
 		timerText.gameObject.SetActive(true);
 		UpdateTimer();
-		SingletonMonoBehaviour<Notification>.instance.EverySecond += UpdateTimer;
+		SingletonMonoBehaviour<Notification, CreateOnRequest>.instance.EverySecond += UpdateTimer;
 	}
 
 	void UpdateTimer() {
 		timerText.text = _timerLocKey != null ? LanguageManager.Get(_timerLocKey, _secondsLeft.FormatSecondsFromNow()) : _secondsLeft.FormatSecondsFromNow();
 		if(_secondsLeft.IsComplete) {
-			SingletonMonoBehaviour<Notification>.instance.EverySecond -= UpdateTimer;
+			SingletonMonoBehaviour<Notification, CreateOnRequest>.instance.EverySecond -= UpdateTimer;
 			if(_timerCompleteCallback != null) {
 				var callback = _timerCompleteCallback;
 				_timerCompleteCallback = null;

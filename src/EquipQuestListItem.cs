@@ -184,7 +184,7 @@ public class EquipQuestListItem : MonoBehaviour {
                 .CurrentQuest(quest)
                 .State(TimelineQuestItem.QuestState.complete)
                 .MasteryLevel(mastery)
-                .OnSelected(delegate (Quest.Quest fullQuest) {
+                .OnSelected(delegate (Quest fullQuest) {
                     _context.Close();
                     TravelToAndReplayQuest(fullQuest, mastery);
                 })
@@ -192,7 +192,7 @@ public class EquipQuestListItem : MonoBehaviour {
         }
     }
 
-    private void TravelToAndReplayQuest(Quest.Quest fullQuest, MasteryLevel masteryLevel) {
+    private void TravelToAndReplayQuest(Quest fullQuest, MasteryLevel masteryLevel) {
         if (fullQuest.AllowOpenAnywhere() || Account.Instance.character.location.place == fullQuest.placeSymbol) {
             ReplayQuest(fullQuest, masteryLevel);
         } else {
@@ -204,12 +204,12 @@ public class EquipQuestListItem : MonoBehaviour {
         }
     }
 
-    private void ReplayQuest(Quest.Quest fullQuest, MasteryLevel masteryLevel) {
+    private void ReplayQuest(Quest fullQuest, MasteryLevel masteryLevel) {
         switch (fullQuest.type) {
-            case Quest.Quest.QuestType.ConflictQuest:
+            case Quest.QuestType.ConflictQuest:
                 ((Conflict.ConflictQuest)fullQuest).OpenUI(_context.CreateConflictContext(), masteryLevel);
                 break;
-            case Quest.Quest.QuestType.ShipBattleQuest:
+            case Quest.QuestType.ShipBattleQuest:
                 ShipBattleStartPanel.OpenForQuest((ShipBattleQuest)fullQuest, mastery: masteryLevel);
                 break;
         }

@@ -13,6 +13,7 @@ public class Mission : NetMsg.RootObject, ISerializable {
         Unstarted,
         Started,
         Completed,
+        Unknown,
     };
 
     public State state = State.Unstarted;

@@ -10,6 +10,7 @@ public class NavMapCallToAction : NetMsg.RootObject, ISerializable {
 		quest,
 		shuttle,
 		gameEvent,
+		NO_TYPE,
 	}
 	public ExternalType externalType;
 	public bool visited;
@@ -28,13 +29,13 @@ public class NavMapCallToAction : NetMsg.RootObject, ISerializable {
 	}
 	public NavMapCallToAction(Mission mission) {
 		this.externalType = ExternalType.mission;
-		this.state = mission.state == Mission.State.Unstarted ? MapCallToActionPrefab.State.ToDo : MapCallToActionPrefab.State.InProgress;
+		this.state = mission.state == Mission.State.Unstarted ? MapCallToActionPrefab.State.New : MapCallToActionPrefab.State.InProgress;
 		position = mission.marker;
 		externalId = mission.id;
 	}
 	public NavMapCallToAction(Quest quest) {
 		this.externalType = ExternalType.quest;
-		this.state = quest.status == Quest.Status.Unstarted ? MapCallToActionPrefab.State.ToDo : MapCallToActionPrefab.State.InProgress;
+		this.state = quest.status == Quest.Status.Unstarted ? MapCallToActionPrefab.State.New : MapCallToActionPrefab.State.InProgress;
 		NavMap.Place place = quest.FindPlace();
 		NavMap.System system = place.FindSystem();
 		if (system != null) {
@@ -50,7 +51,7 @@ public class NavMapCallToAction : NetMsg.RootObject, ISerializable {
 	}
 	public NavMapCallToAction(GameEvent evt) {
 		this.externalType = ExternalType.gameEvent;
-		this.state = evt.stage.index > 0 ? MapCallToActionPrefab.State.InProgress : MapCallToActionPrefab.State.ToDo;
+		this.state = evt.stage.index > 0 ? MapCallToActionPrefab.State.InProgress : MapCallToActionPrefab.State.New;
 		position = new UnityEngine.Vector2(evt.marker.x, evt.marker.y);
 		externalId = evt.id;
 	}

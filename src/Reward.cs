@@ -52,7 +52,8 @@ public class Reward : ISerializable
         ship = 7, // Ship
         schematic = 8, // A crafting schematic
         conflict_energy = 9, // Conflict energy
-        bundle = 10 // A bundle
+        bundle = 10, // A bundle
+        choice = 11 // One of potentialRewards
     }
 
     public Type type;

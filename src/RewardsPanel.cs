@@ -535,7 +535,7 @@ public class RewardsPanel : UIPanel
         if(completions > 0 && completions <= 3)
         {
             string typeKey = null;
-            if(fromQuestType == Quest.QuestType.Conflict)
+            if(fromQuestType == Quest.QuestType.ConflictQuest)
             {
                 typeKey = "Conflict";
             }

@@ -45,7 +45,7 @@ public class Shuttle : RootObject, ISerializable {
 			errorMessage = string.Empty;
 
 			if (crew.activeLocation.status != CrewActiveStatus.PendingOnShuttle &&
-			    crew.activeLocation.status != CrewActiveStatus.Ready) {
+			    crew.activeLocation.status != CrewActiveStatus.Idle) {
 				errorMessage = LanguageManager.Get("AlreadyAssigned");
 				return false;
 			}

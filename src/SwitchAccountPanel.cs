@@ -5,6 +5,7 @@ using Facebook.Unity;
 using MiniJSON;
 using TMPro;
 using TalreRia;
+using AccessToken = TalreRia.AccessToken;
 
 public class SwitchAccountPanel : UIPanel
 {
@@ -138,7 +139,7 @@ public class SwitchAccountPanel : UIPanel
 		if(FB.IsLoggedIn) {
 			UIMgr.Instance.IsUILocked = true;
 			oauth2Client = new OAuth2Client(this, Config.GetString("platform"), Config.GetString("client_id"));
-			var token = AccessToken.CurrentAccessToken;
+			var token = Facebook.Unity.AccessToken.CurrentAccessToken;
 			Debug.Log(string.Format("LoginWithFacebook: User Logged in -> fbUserId={0},fbPerms={1}", token.UserId, token.Permissions.ToString()));
 			oauth2Client.LoginThirdParty("facebook", token.TokenString, token.UserId, OnPreSignIn, OnFacebookSigninFail);
 		} else {

@@ -190,7 +190,7 @@ namespace Conflict {
 			if (crew == null) {
 				return false;
 			}
-			if (skill != Skill.None && crew.GetSkillValue(skill) < skill_value) {
+			if (skill != Skill.none && crew.GetSkillValue(skill) < skill_value) {
 				return false;
 			}
 			if (trait != null && !crew.HasTrait(trait)) {

@@ -311,8 +311,8 @@ namespace TalreRia
 
 		private IEnumerator QueryTokenRequest(TokenRequest tokenRequest, AccessToken accessToken, RequestCallback SuccessDelegate, NetMsg.CallbackDelegate ErrorDelegate)
 		{
-			string queryString = tokenRequest.RequestMethod == TokenRequest.RequestType.kGet ? "?" + tokenRequest.RequestQueryString : string.Empty;
-			byte[] postData = tokenRequest.RequestMethod == TokenRequest.RequestType.kGet ? null : Encoding.UTF8.GetBytes(tokenRequest.RequestQueryString);
+			string queryString = tokenRequest.RequestMethod == TokenRequest.Verb.GET ? "?" + tokenRequest.RequestQueryString : string.Empty;
+			byte[] postData = tokenRequest.RequestMethod == TokenRequest.Verb.GET ? null : Encoding.UTF8.GetBytes(tokenRequest.RequestQueryString);
 			string requestUri = string.Format("{0}{1}{2}", this.server, tokenRequest.RequestUri, queryString);
 
 			Dictionary<string,string> headers = new Dictionary<string, string>();

@@ -124,7 +124,7 @@ namespace TalreRia {
         public static void LoadCurrentUser(MonoBehaviour o, PlatformUserLoaded success = null, NetMsg.CallbackDelegate error = null) {
             // Without a loaded token nothing is sent and neither callback is called.
             if(AccessToken.IsTokenLoaded) {
-                OAuth2Client client = new OAuth2Client(o, Config.GetString ("platform"), Config.GetString ("client_id"));
+                OAuth2Client client = new OAuth2Client(o, global::Config.GetString ("platform"), global::Config.GetString ("client_id"));
                 client.PerformTokenRequest(
                     new UserInfoRequest(),
                     AccessToken.TokenInstance,

@@ -37,7 +37,7 @@ namespace TelveVia
 			probe.nearClipPlane = 1;
 			probe.farClipPlane = 60000;
 			probe.hdr = false;
-			probe.resolution = AssetBundleManager.variantLevel == AssetBundleManager.qualityLevel.qlow ? 32 : 64;
+			probe.resolution = AssetBundleManager.variantLevel == AssetBundleManager.BundleVariantLevel.ld ? 32 : 64;
 			probe.cullingMask = SpaceShip.instance.probe.cullingMask;
 			probe.timeSlicingMode = ReflectionProbeTimeSlicingMode.NoTimeSlicing;
 			

@@ -127,7 +127,7 @@ namespace TelveVia
 			
 			if (SpaceShip.instance != null && SpaceShip.instance.model != null)
 			{
-				if (SpaceShip.instance.model.shipSize == SpaceShipModel.ShipSize.None)
+				if (SpaceShip.instance.model.shipSize == SpaceShipModel.ShipSize.Small)
 				{
 					Slot.ContentType tpref = Slot.ContentType.Ship_Small;
 					

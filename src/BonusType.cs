@@ -1,0 +1,8 @@
+/// <summary>
+/// What a conflict challenge bonus comes from.
+/// </summary>
+public enum BonusType {
+	Skill,
+	Trait,
+	Ship
+}
