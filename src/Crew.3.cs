@@ -8,7 +8,6 @@ using System;
 using TalreRia;
 using LannoMex;
 using static JsonSerializable;
-using Memoizer;
 using static NetMsg;
 using UnityEngine;
 using IStreamSerializer = JsonSerializable.IStreamSerializer;
