@@ -11,7 +11,7 @@ using static NetMsg;
 using UnityEngine;
 using IStreamSerializer = JsonSerializable.IStreamSerializer;
 
-public enum CrewPassiveStatus { InBattleStation };
+public enum CrewPassiveStatus { Idle, InBattleStation };
 
 public struct CrewPassiveLocationRef : IEquatable<CrewPassiveLocationRef> {
 	public CrewPassiveStatus status;
@@ -77,7 +77,9 @@ public struct CrewPassiveLocationRef : IEquatable<CrewPassiveLocationRef> {
 }
 
 public enum CrewActiveStatus {
-    OnShuttle
+    Idle,
+    OnShuttle,
+    PendingOnShuttle
 }
 
 /// <summary>
