@@ -1,5 +1,3 @@
-using TelveVia.Tooltips;
-
 public class WaitForPanelCommand : TutorialCommand
 {
     public enum PanelOperation
