@@ -415,15 +415,15 @@ public class ShipBattleStartPanel : UIPanel {
 		// clear existing notifications
 		Notification.RemoveScheduledLocalNotification("STT.LEAGUE_ATTACKS");
 
-		if (TalreRia.ConfigFromServer.Instance.platform.notificationDefs.ContainsKey("league_attacks")) {
+		if (ConfigFromServer.Instance.platform.notificationDefs.ContainsKey("league_attacks")) {
 			// early out if this notification is disabled
-			NotificationDef myDef = TalreRia.ConfigFromServer.Instance.platform.notificationDefs["league_attacks"];
+			NotificationDef myDef = ConfigFromServer.Instance.platform.notificationDefs["league_attacks"];
 			if (myDef.enabled == false) {
 				return;
 			}
 			// if we've used our max pvp battles, early out
 			int pvpsToday = Account.Instance.character.PvpBattlesToday;
-			int maxBattlesPerDay = TalreRia.ConfigFromServer.Instance.pvp.battlesPerDay;
+			int maxBattlesPerDay = ConfigFromServer.Instance.pvp.battlesPerDay;
 			if (pvpsToday >= maxBattlesPerDay) {
 				return;
 			}

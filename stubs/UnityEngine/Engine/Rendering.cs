@@ -157,6 +157,11 @@ namespace UnityEngine
     }
 
     /// <summary>A shader is only its name here; any name is found.</summary>
+    public sealed class ShaderVariantCollection : Object
+    {
+        public void WarmUp() { }
+    }
+
     public sealed class Shader : Object
     {
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
