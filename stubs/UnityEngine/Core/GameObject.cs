@@ -77,6 +77,9 @@ namespace UnityEngine
                 transformInternal = replacement;
                 return replacement;
             }
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var required in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                    if (required != null && GetComponent(required) == null) AddComponent(required);
             var c = (Component)Activator.CreateInstance(type, true);
             c.Attach(this);
             components.Add(c);
