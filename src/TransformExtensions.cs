@@ -32,4 +32,11 @@ public static class TransformExtensions {
 	public static T FindOrCreate<T>(this Component component) where T : Component {
 		return component.gameObject.FindOrCreate<T>();
 	}
+
+	// Back to the parent's origin: no local offset, rotation or scale.
+	public static void Reset(this Transform transform) {
+		transform.localPosition = Vector3.zero;
+		transform.localRotation = Quaternion.identity;
+		transform.localScale = Vector3.one;
+	}
 }
