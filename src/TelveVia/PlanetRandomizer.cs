@@ -4,7 +4,6 @@
  * planet property.
  */
 using UnityEngine;
-using AI;
 
 namespace TelveVia
 {

@@ -37,7 +37,9 @@ namespace UnityEngine
     public sealed class RequireComponent : Attribute
     {
         public readonly Type m_Type0;
+        public readonly Type m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type t0, Type t1, Type t2) { m_Type0 = t0; m_Type1 = t1; m_Type2 = t2; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -7,9 +7,14 @@ namespace UnityEngine
 {
     public static class Screen
     {
-        public static int width => 1920;
-        public static int height => 1080;
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
         public static float dpi => 96f;
+
+        public static void SetResolution(int w, int h, bool full)
+        {
+            width = w; height = h;
+        }
     }
 
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
