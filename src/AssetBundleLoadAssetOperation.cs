@@ -4,4 +4,9 @@
 public abstract class AssetBundleLoadAssetOperation : AssetBundleLoadOperation
 {
 	public abstract UnityEngine.Object GetAsset();
+
+	public T GetAsset<T>() where T : UnityEngine.Object
+	{
+		return GetAsset() as T;
+	}
 }

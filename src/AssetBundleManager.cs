@@ -1102,7 +1102,7 @@ public class AssetBundleManager : SingletonMonoBehaviour<AssetBundleManager, Cre
 		return operation;
 	}
 	
-	public AssetBundleLoadOperation LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive)
+	public AssetBundleLoadOperation LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive = true)
 	{
 		AssetBundleLoadOperation operation = null;
 		assetBundleName = RemapVariantName(assetBundleName);

@@ -7,7 +7,7 @@ public class BuyButton : MonoBehaviour {
     public WebSprite costImage;
     public Button button;
 
-    public void Set(string actionTitle, Cost cost)
+    public void Set(string actionTitle, Cost cost = null)
     {
         if(actionTxt != null)
         {
@@ -62,7 +62,7 @@ public class BuyButton : MonoBehaviour {
         }
     }
 
-    public void SetManual(string actionTitle, string amountTxt, ImageRef icon)
+    public void SetManual(string actionTitle, string amountTxt, ImageRef icon = null)
     {
         if (actionTxt != null)
         {

@@ -152,7 +152,7 @@ public class ConfirmationPopupPanel : UIPanel
             return this;
         }
 
-        public Builder UseBigConfirm(bool useBigConfirm)
+        public Builder UseBigConfirm(bool useBigConfirm = true)
         {
             _useBigConfirm = useBigConfirm;
             return this;

@@ -179,7 +179,9 @@ public class CraftingPanel : UIReactionRoot
         itemToEmphasize.TriggerSelect(true);
     }
 
-    void Populate(bool emphasizeLeaf = false)
+    void Populate() { Populate(false); }
+
+    void Populate(bool emphasizeLeaf)
     {
         ClearSources();
 

@@ -61,7 +61,9 @@ public class DailyActivityPanel : UIPanel
         Account.Instance.character.DailyActivitiesRefreshed -= PopulateActivities;
     }
 
-    private void UpdateRefreshTimer(bool withDataRefresh = true)
+    private void UpdateRefreshTimer() { UpdateRefreshTimer(true); }
+
+    private void UpdateRefreshTimer(bool withDataRefresh)
     {
         Timestamp timer = Account.Instance.character.nextDailyActivityReset;
         refreshMissionsTimerLabel.text = timer.FormatSecondsFromNow();

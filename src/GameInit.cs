@@ -92,7 +92,7 @@ public class GameInit : SingletonMonoBehaviour<GameInit, DontCreateOnRequest> {
 		if(showLoadingBar) {
 			fileCount = SingletonMonoBehaviour<AssetBundleManager,CreateOnRequest>.instance.FileCount(lastSpaceBundle);
 			curFile = 0;
-			LoadingBarPanel.StartTask("loadWorld", "loadParked", showSpinningIndicator: true);
+			LoadingBarPanel.StartTask("loadWorld", "loadParked", showProgress: true);
 			SingletonMonoBehaviour<AssetBundleManager,CreateOnRequest>.instance.OnDownloadFinished += UpdateProgress;
 		}
 		AssetBundleLoadOperation op = SingletonMonoBehaviour<AssetBundleManager,CreateOnRequest>.instance.LoadLevelAsync(lastSpaceBundle, "scene");

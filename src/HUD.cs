@@ -360,7 +360,7 @@ public class HUD : UIPanel
 		CheckNewOffersAtInterval();
 	}
 
-	public static void SetQuestPendingTravel(Quest quest, Action<bool> callback)
+	public static void SetQuestPendingTravel(Quest quest, Action<bool> callback = null)
 	{
 		HUD hud = UIMgr.Instance.FindPanel<HUD>();
 		hud.DoSetQuestPendingTravel(quest, callback);

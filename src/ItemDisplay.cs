@@ -109,7 +109,7 @@ public class ItemDisplay : MonoBehaviour
 			{
 				btn.onClick.AddListener(delegate
 				{
-					ItemInfoPopup.ShowReward(gameItem, alreadyOwn: false, showOriginalTask: false, null, false);
+					ItemInfoPopup.ShowReward(gameItem, nestedForLoot: false, dailyReward: false, null, false);
 				});
 			}
 		}
@@ -141,7 +141,7 @@ public class ItemDisplay : MonoBehaviour
 			{
 				btn.onClick.AddListener(delegate
 				{
-					ItemInfoPopup.ShowReward(r, alreadyOwn: false, showOriginalTask: false, null, false);
+					ItemInfoPopup.ShowReward(r, nestedForLoot: false, dailyReward: false, null, false);
 				});
 			}
 		}

@@ -49,7 +49,7 @@ public class LoadingBarPanel : MonoBehaviour
         errorText.text = string.Empty;
     }
 
-    public static void StartTask(string id, string key, bool showProgress, bool enforceLocalization = true)
+    public static void StartTask(string id, string key, bool showProgress = false, bool enforceLocalization = true)
     {
         LoadingTask task = new LoadingTask();
         task.id = id;

@@ -211,19 +211,19 @@ public class ShipPreviewItem : MonoBehaviour
         if (attackStat != null)
         {
             attackStat.Set(BattleStat.StatType.Attack, ship.attack,
-                useColors: true, useBase: true);
+                showCondensed: true, showName: true);
         }
         
         if (accuracyStat != null)
         {
             accuracyStat.Set(BattleStat.StatType.Accuracy, ship.accuracy,
-                useColors: true, useBase: true);
+                showCondensed: true, showName: true);
         }
 
         if (evasionStat != null)
         {
             evasionStat.Set(BattleStat.StatType.Evasion, ship.evasion,
-                useColors: true, useBase: true);
+                showCondensed: true, showName: true);
         }
 
         if (advancedStats != null)

@@ -350,7 +350,7 @@ public class StoreContentPrefab : MonoBehaviour
 		_inPurchase = false;
 	}
 
-	public static void PurchaseCurrencySuccess(string symbol)
+	public static void PurchaseCurrencySuccess(string symbol = null)
 	{
 		// RMTPurchase calls this on both gift-redemption and billing success. It does not touch
 		// _inPurchase, which only server item purchases set.
@@ -383,7 +383,7 @@ public class StoreContentPrefab : MonoBehaviour
 			.Show();
 	}
 
-	public static void PurchaseFailure(NetMsg.Response error, string purchaseSymbol)
+	public static void PurchaseFailure(NetMsg.Response error, string purchaseSymbol = null)
 	{
 		// Parses the raw error body into a PurchaseFailResponse. If the body is not a JSON object,
 		// failed stays as constructed and the generic failure popup is shown.

@@ -18,6 +18,13 @@ public static class TransformExtensions {
 		}
 	}
 
+	public static void SetLayerRecursive(this Transform transform, int layer) {
+		transform.gameObject.layer = layer;
+		for (int i = 0; i < transform.childCount; i++) {
+			transform.GetChild(i).SetLayerRecursive(layer);
+		}
+	}
+
 	public static void DestroyAllChildren(this Transform transform) {
 		for (int i = transform.childCount - 1; i >= 0; i--) {
 			Object.DestroyImmediate(transform.GetChild(i).gameObject);

@@ -1678,7 +1678,7 @@ namespace TalreRia
             }
             return result;
         }
-        public static void ScheduleLocalNotification(string key, int trackingId, string actionBtnText, string message, TimeSpan timeFromNow, bool restrictTime,
+        public static void ScheduleLocalNotification(string key, int trackingId, string actionBtnText, string message, TimeSpan timeFromNow, bool restrictTime = false,
             Dictionary<string, object> customData = null)
         {
             DateTime fireDate = CalculateNotificationFireDateTime(timeFromNow, restrictTime);

@@ -732,7 +732,7 @@ namespace TelveVia
             return bundleName;
         }
 
-        public static void UnloadModel(string name, bool isPlayer)
+        public static void UnloadModel(string name, bool isPlayer = false)
         {
             if (SingletonMonoBehaviour<AssetBundleManager, CreateOnRequest>.exists)
             {
@@ -741,7 +741,7 @@ namespace TelveVia
             }
         }
 
-        public static AssetBundleLoadAssetOperation LoadModel(string name, bool isPlayer)
+        public static AssetBundleLoadAssetOperation LoadModel(string name, bool isPlayer = false)
         {
             string bundleName = GetModelName(name, isPlayer);
             return SingletonMonoBehaviour<AssetBundleManager, CreateOnRequest>
