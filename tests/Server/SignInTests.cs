@@ -35,7 +35,7 @@ public class SignInTests : IDisposable
 
     public void Dispose() => server.Stop();
 
-    static void Wait(Func<bool> done) => Assert.True(EngineLoop.RunUntil(done, 10f));
+    static void Wait(Func<bool> done) => Assert.True(EngineLoop.RunUntil(done, 10f), string.Join("\n", EngineLoop.Exceptions));
 
     [Fact]
     public void GuestSignsInAndLoadsThePlayer()
