@@ -68,6 +68,9 @@ namespace Host
             ["AutoSignInPanel.startrekLogo"] = new[] { typeof(Image) },
         };
 
+        // Fields a scene leaves empty on most panels (no escape button, no particle camera).
+        static readonly HashSet<string> unwired = new HashSet<string> { "UIPanel.EscapeButton", "UIPanel.ParticleCamera" };
+
         static Type Find(string name) => types.TryGetValue(name, out var t) ? t : null;
 
         // Decides where each object lives, builds the first scene and builds the others when the game loads them.
@@ -168,7 +171,8 @@ namespace Host
             for (var t = target.GetType(); t != null && t.Assembly == game; t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
+                        || unwired.Contains(t.Name + "." + f.Name)) continue;
                     var v = f.GetValue(target);
                     if (v is Object o ? o != null : v != null) continue;
                     var value = Make(f.FieldType, f.Name, owner, depth, t.Name + "." + f.Name);
@@ -286,16 +290,17 @@ namespace Host
             Object.FindObjectsOfType(Scene.UIPanel).Cast<Component>().Where(p => (bool)Scene.UIPanel.GetProperty("Entered").GetValue(p));
 
         // Every object showing in an entered panel (active, not faded out by a CanvasGroup), with its path.
-        static IEnumerable<(string path, GameObject go)> Showing()
+        static IEnumerable<(string path, GameObject go)> Showing() => Entered().SelectMany(Showing);
+
+        static IEnumerable<(string path, GameObject go)> Showing(Component panel)
         {
-            foreach (var panel in Entered())
-                foreach (var (path, go) in Tree(panel.transform, panel.name))
-                {
-                    bool hidden = false;
-                    for (var t = go.transform; t != null && !hidden; t = t == panel.transform ? null : t.parent)
-                        hidden = t.GetComponents<CanvasGroup>().Any(g => g.enabled && g.alpha <= 0f);
-                    if (go.activeInHierarchy && !hidden) yield return (path, go);
-                }
+            foreach (var (path, go) in Tree(panel.transform, panel.name))
+            {
+                bool hidden = false;
+                for (var t = go.transform; t != null && !hidden; t = t == panel.transform ? null : t.parent)
+                    hidden = t.GetComponents<CanvasGroup>().Any(g => g.enabled && g.alpha <= 0f);
+                if (go.activeInHierarchy && !hidden) yield return (path, go);
+            }
         }
 
         static IEnumerable<(string, GameObject)> Tree(Transform t, string path)
@@ -307,18 +312,21 @@ namespace Host
 
         static void Screen()
         {
-            foreach (var panel in Entered()) Out("panel " + panel.name);
-            foreach (var (path, go) in Showing())
-                foreach (var c in go.GetComponents<Component>())
-                    switch (c)
-                    {
-                        case TMP_Text t: Out("text   " + path + " = \"" + t.text + "\""); break;
-                        case Text t: Out("text   " + path + " = \"" + t.text + "\""); break;
-                        case Button b: Out("button " + path + (b.interactable ? "" : " (disabled)")); break;
-                        case Toggle t: Out("toggle " + path + " = " + (t.isOn ? "on" : "off")); break;
-                        case Slider s: Out("slider " + path + " = " + s.value); break;
-                        case InputField i: Out("input  " + path + " = \"" + i.text + "\""); break;
-                    }
+            foreach (var panel in Entered())
+            {
+                Out("panel " + panel.name);
+                foreach (var (path, go) in Showing(panel))
+                    foreach (var c in go.GetComponents<Component>())
+                        switch (c)
+                        {
+                            case TMP_Text t: Out("  text   " + path + " = \"" + t.text + "\""); break;
+                            case Text t: Out("  text   " + path + " = \"" + t.text + "\""); break;
+                            case Button b: Out("  button " + path + (b.interactable ? "" : " (disabled)")); break;
+                            case Toggle t: Out("  toggle " + path + " = " + (t.isOn ? "on" : "off")); break;
+                            case Slider s: Out("  slider " + path + " = " + s.value); break;
+                            case InputField i: Out("  input  " + path + " = \"" + i.text + "\""); break;
+                        }
+            }
         }
 
         // The showing component at PATH (a path printed by screen, or a unique ending of one).
