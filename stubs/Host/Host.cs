@@ -50,7 +50,7 @@ namespace Host
         public const string First = "Login";
         const int MaxDepth = 2;
         static readonly Assembly game = typeof(SingletonTeardown).Assembly;
-        static readonly Dictionary<string, Type> types = game.GetTypes().GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
+        static readonly Dictionary<string, Type> types = game.GetTypes().OrderBy(t => t.IsNested).GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
         public static readonly Type UIPanel = Find("UIPanel");
         static readonly Dictionary<string, List<Type>> scenes = new Dictionary<string, List<Type>>();
         static bool hooked;
