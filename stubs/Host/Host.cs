@@ -24,6 +24,7 @@ namespace Host
         public static int Main()
         {
             Scene.Load();
+            Commands.Run("help");
             var commands = new BlockingCollection<string>();
             new Thread(() => { string line; while ((line = Console.ReadLine()) != null) commands.Add(line); commands.Add("quit"); }) { IsBackground = true }.Start();
             var clock = Stopwatch.StartNew();
@@ -31,12 +32,12 @@ namespace Host
             while (!EngineLoop.QuitRequested)
             {
                 double frameStart = clock.Elapsed.TotalSeconds;
+                EngineLoop.RunFrame();
                 if (frameStart >= waitUntil && commands.TryTake(out var command))
                 {
                     try { waitUntil = frameStart + Commands.Run(command.Trim()); }
-                    catch (Exception e) { Console.WriteLine("> error: " + e.Message); }
+                    catch (Exception e) { Console.WriteLine("> error: " + e); }
                 }
-                EngineLoop.RunFrame();
                 int rest = (int)((EngineLoop.DefaultDeltaTime - (clock.Elapsed.TotalSeconds - frameStart)) * 1000);
                 if (rest > 0) Thread.Sleep(rest);
             }
