@@ -2,7 +2,7 @@ public static class LoginMessages
 {
 	public static void Config( NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error )
 	{
-		NetMsg.Get( "login/config", success, error );
+		NetMsg.GetWithoutAuth( "login/config", success, error );
 	}
 
 	public static void Player( NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error )

@@ -111,6 +111,10 @@ public class PerformanceManager : SingletonMonoBehaviour<PerformanceManager, Cre
 			autoMode = currentLevel.automode;
 		}
 		ApplyLevel(null, true);
+		// The bundles are fetched for this level's variant and compression, so they start here.
+		if (!AssetBundleManager.instance.isReady) {
+			AssetBundleManager.instance.Init();
+		}
 	}
 
 	public void RegisterCamera(LODCamera cam) {
