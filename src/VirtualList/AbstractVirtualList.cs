@@ -149,4 +149,11 @@ namespace VirtualList
 			}
 		}
 	}
+
+	/// <summary>
+	/// The list as the screens hold it: the grid of AbstractVirtualList, columns and spacing as set.
+	/// </summary>
+	public class VirtualGridList : AbstractVirtualList
+	{
+	}
 }

@@ -161,6 +161,7 @@ namespace Host
             foreach (var t in needed.Concat(extras.TryGetValue(key, out var e) ? e : Type.EmptyTypes))
                 if (go.GetComponent(t) == null) go.AddComponent(t);
             var c = go.GetComponent(type) ?? go.AddComponent(type);
+            if (c is ScrollRect scroll && scroll.content == null) scroll.content = (RectTransform)Child(go, "Content").AddComponent(typeof(RectTransform));
             if (type.Assembly == game && depth <= MaxDepth) Wire(c, go, depth);
             return c;
         }
@@ -228,7 +229,7 @@ namespace Host
             if (!t.IsAbstract) return t;
             if (t == typeof(TMP_Text)) return typeof(TextMeshProUGUI);
             if (t == typeof(Graphic) || t == typeof(MaskableGraphic)) return typeof(Image);
-            return null;
+            return t.Assembly.GetTypes().FirstOrDefault(s => s.IsSubclassOf(t) && !s.IsAbstract);
         }
 
         // A game component named after a prefab field (mailItemPrefab -> MailItemPrefab, crewCardPrefab -> CrewCard).
