@@ -157,8 +157,7 @@ namespace Host
         // Adds a component (with those it requires) and wires its fields when it is the game's own.
         static Component Add(GameObject go, Type type, int depth, string key)
         {
-            var needed = type.GetCustomAttributes<RequireComponent>(true).Select(r => r.m_Type0);
-            foreach (var t in needed.Concat(extras.TryGetValue(key, out var e) ? e : Type.EmptyTypes))
+            foreach (var t in extras.TryGetValue(key, out var e) ? e : Type.EmptyTypes)
                 if (go.GetComponent(t) == null) go.AddComponent(t);
             var c = go.GetComponent(type) ?? go.AddComponent(type);
             if (c is ScrollRect scroll && scroll.content == null) scroll.content = (RectTransform)Child(go, "Content").AddComponent(typeof(RectTransform));
