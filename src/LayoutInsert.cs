@@ -39,12 +39,23 @@ public class LayoutInsert : MonoBehaviour
 
     public void Open()
     {
-        CommerceMessages.GetStoreLayout(_layoutName, OnLayout, ErrorPanel.DoStandardError);
+        CommerceMessages.GetStoreLayout(Symbol, OnLayout, ErrorPanel.DoStandardError);
     }
 
     public void RefreshLayout()
     {
-        CommerceMessages.RefreshStoreLayout(_layoutName, OnLayout, ErrorPanel.DoStandardError);
+        CommerceMessages.RefreshStoreLayout(Symbol, OnLayout, ErrorPanel.DoStandardError);
+    }
+
+    // The layout that the store front of this name shows (ReplaceStorefront changes it); a name that no store
+    // front has, such as "standalone_...", is the layout's own symbol.
+    private string Symbol
+    {
+        get
+        {
+            var front = ConfigFromServer.Instance.platform.commerce.storeFronts?.Find(f => f.name == _layoutName);
+            return front != null ? front.symbol : _layoutName;
+        }
     }
 
     public void Close()
@@ -70,7 +81,7 @@ public class LayoutInsert : MonoBehaviour
             Vector2 size = _gridSize == Vector2.zero ? rect.sizeDelta : _gridSize;
             rect.sizeDelta = size;
             rect.anchoredPosition = new Vector2(i * (size.x + _gutterSize), 0f);
-            item.Set(layout.grids[i], _layoutName, i, _reopen);
+            item.Set(layout.grids[i], Symbol, i, _reopen);
             _items.Add(item);
         }
 

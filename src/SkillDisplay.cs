@@ -29,6 +29,12 @@ public class SkillDisplay : MonoBehaviour
 
     public void Set(Skill skill, SkillValue value)
     {
+        if (value == null)
+        {
+            // A crew member without this skill (Crew.GetSkill): the skill shows with no value.
+            Set(skill);
+            return;
+        }
         SetName(skill);
         SetValue(value.core.ToString(), string.Format("+({0}-{1})", value.range_min, value.range_max));
     }

@@ -57,7 +57,7 @@ public class TimelineQuestItem : MonoBehaviour
             .CurrentQuest(quest)
             .State(state)
             .MasteryLevel(_mastery)
-            .OnSelected(fullQuest => fullQuest.TravelAndResumeNoConfirm())
+            .OnSelected(fullQuest => (fullQuest ?? quest.GetMission().current_quest).TravelAndResumeNoConfirm())
             .Show();
     }
 }

@@ -55,7 +55,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => pixels[Index(x, y)] = color;
-        public Color GetPixel(int x, int y) => pixels[Index(x, y)];
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public void SetPixels(Color[] colors)
         {
