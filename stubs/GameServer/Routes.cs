@@ -37,17 +37,14 @@ namespace GameServer
 			// Analytics, presence, tutorial skip, purchases, status, bundles and images.
 			Route(r => new JsonObject { ["ok"] = true }, "report/custom/", "presence/heartbeat/", "thorium/payment/");
 			Route(r => new JsonObject { ["nonce"] = "n" + (++_tokens), ["txid"] = _tokens }, "thorium/iapnonce");
-			Route(r => {
-				if (r.Rest.EndsWith("/skip")) { Player["npe_complete"] = true; Player["environment"]["current_tutorial"] = null; }
-				return new JsonObject { ["ok"] = true };
-			}, "tutorial/");
+			Route(Tutorial, "tutorial/");
 			Route(r => Doc("platform")["status"].DeepClone(), "status/stt.txt");
 			Route(r => Array.Empty<byte>(), "bundles/");
 			Route(r => BlankPng, "images/");
 			Route(r => Reply(PlayerFields("locationInfo")), "location/players/");
 			Route(r => Reply(PlayerFields("entitlements")), "entitlement/refresh");
 			// Notification and chat (TalreRia.Notification) read these replies as plain dictionaries.
-			Route(r => new JsonObject { ["subscribeKey"] = "sub-local", ["playerChannel"] = "player-" + Num(Player, "dbid"), ["gameNotificationChannel"] = "game-notifications", ["authenticationKey"] = "auth-local" },
+			Route(r => new JsonObject { ["subscribeKey"] = "sub-local", ["playerChannel"] = PlayerChannel(Player), ["gameNotificationChannel"] = "game-notifications", ["authenticationKey"] = "auth-local" },
 				"notification/subscriber_details");
 			Route(r => new JsonObject { ["renewals"] = new JsonArray(), ["dailies"] = new JsonArray() }, "notification/monthly_card_info");
 			Route(r => new JsonObject { ["onlineFriendsList"] = new JsonArray(((JsonArray)Player["friends"]["players"]).Where(f => Num(f, "heartbeat") > 0).Select(f => (JsonNode)Num(f, "id")).ToArray()) },
@@ -164,6 +161,7 @@ namespace GameServer
 
 
 			BuildGameRoutes();
+			BuildChannelRoutes();
 		}
 
 		// ---- plain changes ----

@@ -80,9 +80,10 @@ namespace GameServer
 				ctx.Response.StatusCode = e is Refused ? 400 : 500;
 			}
 			var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(((JsonNode)reply).ToJsonString(Plain));
-			ctx.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
-			ctx.Response.ContentLength64 = bytes.Length;
 			try {
+				// A subscribe's reply may come after the listener has stopped (and dropped its responses).
+				ctx.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
+				ctx.Response.ContentLength64 = bytes.Length;
 				ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
 				ctx.Response.Close();
 			} catch (Exception) { }

@@ -1,29 +1,33 @@
-// Stand-in for the PubNub chat service (see README): the channels of this process, their subscribers and history, and the
-// replies waiting for the next frame.
+// Stand-in for the PubNub chat service client (see README): the way to the service, which the game server's stand-in
+// holds (at the "server" address of the game's settings), and the replies waiting for the next frame.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 
 namespace PubNubMessaging.Core
 {
     static class ChatHub
     {
-        internal static readonly object Gate = new object();
-        internal static readonly Dictionary<string, List<(Pubnub client, Action<string> callback)>> Subscribers = new();
-        internal static readonly Dictionary<string, List<(Pubnub client, Action<string> callback)>> Watchers = new();
-        internal static readonly Dictionary<string, List<(long timetoken, object message)>> History = new();
+        internal static readonly HttpClient Http = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         static readonly ConcurrentQueue<Action> replies = new ConcurrentQueue<Action>();
-        static long lastTimetoken;
+        internal static readonly List<Pubnub> Clients = new List<Pubnub>();
 
         static ChatHub()
         {
             EngineLoop.AfterUpdate += Deliver;
             EngineLoop.Resetting += () =>
             {
-                lock (Gate) { Subscribers.Clear(); Watchers.Clear(); History.Clear(); replies.Clear(); }
+                Pubnub[] clients;
+                lock (Clients) { clients = Clients.ToArray(); Clients.Clear(); }
+                foreach (var c in clients) c.Stop();
+                replies.Clear();
             };
         }
 
@@ -39,60 +43,32 @@ namespace PubNubMessaging.Core
             }
         }
 
-        internal static bool Join(Dictionary<string, List<(Pubnub, Action<string>)>> table, string channel, Pubnub client, Action<string> callback)
+        // The service's address: the game's "server" setting (Config: the player's preference if set, else config-defaults).
+        internal static string Origin()
         {
-            if (!table.TryGetValue(channel, out var list))
-                table[channel] = list = new List<(Pubnub, Action<string>)>();
-            if (list.Any(s => s.Item1 == client))
-                return false;
-            list.Add((client, callback));
-            return true;
+            string server = PlayerPrefs.HasKey("server") ? PlayerPrefs.GetString("server").Trim() : null;
+            if (string.IsNullOrEmpty(server) && Resources.Load("config-defaults") is TextAsset settings)
+                server = JsonNode.Parse(settings.text)?["server"]?.ToString();
+            return (server ?? "").TrimEnd('/') + "/";
         }
 
-        internal static bool Leave(Dictionary<string, List<(Pubnub, Action<string>)>> table, string channel, Pubnub client)
+        internal static string Esc(string s) => Uri.EscapeDataString(s ?? "");
+
+        // Asks the service; the reply's JSON, or the failure, is handed on off the main thread.
+        internal static async Task<JsonNode> Get(string url, CancellationToken cancel = default)
         {
-            return table.TryGetValue(channel, out var list) && list.RemoveAll(s => s.Item1 == client) > 0;
+            using var reply = await Http.GetAsync(url, cancel);
+            var text = await reply.Content.ReadAsStringAsync(cancel);
+            if (!reply.IsSuccessStatusCode)
+                throw new HttpRequestException(text, null, reply.StatusCode);
+            return JsonNode.Parse(text);
         }
 
-        internal static List<string> Uuids(string channel) =>
-            Subscribers.TryGetValue(channel, out var list) ? list.Select(s => s.client.SessionUUID).Distinct().ToList() : new List<string>();
-
-        static long NextTimetoken()
+        internal static PubnubClientError Error(string channel, Exception e) => new PubnubClientError
         {
-            // Ten-millionths of a second since 1970, as the service counts, and always rising.
-            long now = (DateTime.UtcNow - DateTime.UnixEpoch).Ticks;
-            return lastTimetoken = Math.Max(now, lastTimetoken + 1);
-        }
-
-        internal static long Publish(string channel, object message)
-        {
-            long tt = NextTimetoken();
-            if (!History.TryGetValue(channel, out var history))
-                History[channel] = history = new List<(long, object)>();
-            history.Add((tt, message));
-            var json = ToJson(new List<object> { message, tt.ToString(), channel });
-            if (Subscribers.TryGetValue(channel, out var list))
-                foreach (var s in list)
-                    Post(() => s.callback(json));
-            return tt;
-        }
-
-        // Tells the channel's presence watchers that a subscriber came or went.
-        internal static void Announce(string channel, string action, string uuid)
-        {
-            if (!Watchers.TryGetValue(channel, out var list))
-                return;
-            var ev = new Dictionary<string, object>
-            {
-                ["action"] = action, ["uuid"] = uuid, ["occupancy"] = (long)Uuids(channel).Count,
-                ["timestamp"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
-            };
-            var json = ToJson(new List<object> { ev, NextTimetoken().ToString(), channel });
-            foreach (var w in list)
-                Post(() => w.callback(json));
-        }
-
-        internal static string ToJson(object value) => JsonSerializer.Serialize(value);
+            StatusCode = e is HttpRequestException h && h.StatusCode != null ? (int)h.StatusCode : 0,
+            Description = e.Message, Channel = channel, Severity = PubnubErrorSeverity.Critical, DetailedDotNetException = e,
+        };
     }
 
     // The client's JSON reader: objects come back as Dictionary<string, object>, arrays as List<object>, whole numbers as long.

@@ -1,10 +1,13 @@
-// Stand-in for the PubNub chat service client, PubNubMessaging.Core (see README): the service can't be had, so channels live in
-// this process: publish delivers to this process's subscribers of the channel, history returns what was published there, and
-// presence reports the subscribers. Replies are JSON lists shaped as the client's callbacks read them, and arrive on the next frame.
+// Stand-in for the PubNub chat service client, PubNubMessaging.Core (see README): the service can't be had, so the game server's
+// stand-in holds the channels, and this client reaches them over HTTP at the game's server address: a subscribe is a long poll
+// of all this client's channels ("<channel>-pnpres" for a presence watch), the rest are plain requests. Replies are JSON lists
+// shaped as the client's callbacks read them, and arrive on a frame (ChatHub).
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace PubNubMessaging.Core
 {
@@ -29,7 +32,21 @@ namespace PubNubMessaging.Core
 
     public class Pubnub
     {
-        public Pubnub(string publishKey, string subscribeKey, string secretKey, string cipherKey, bool sslOn) { }
+        const string Pres = "-pnpres";
+        readonly string subscribeKey;
+        readonly string service = ChatHub.Origin();
+        readonly object gate = new object();
+        // The channels subscribed (and "<channel>-pnpres" watched): the callbacks for their messages and failures.
+        readonly Dictionary<string, (Action<string> message, Action<PubnubClientError> error)> channels = new Dictionary<string, (Action<string>, Action<PubnubClientError>)>();
+        // Connect replies waiting until the service has the channel.
+        readonly Dictionary<string, Action> connecting = new Dictionary<string, Action>();
+        CancellationTokenSource poll;
+        long timetoken;
+
+        public Pubnub(string publishKey, string subscribeKey, string secretKey, string cipherKey, bool sslOn)
+        {
+            this.subscribeKey = subscribeKey;
+        }
 
         public int SubscribeTimeout { get; set; }
         public int NonSubscribeTimeout { get; set; }
@@ -42,130 +59,176 @@ namespace PubNubMessaging.Core
         public JsonPluggableLibrary JsonPluggableLibrary { get; } = new JsonPluggableLibrary();
 
         static IEnumerable<string> Names(string channels) => (channels ?? "").Split(',').Where(c => c.Length > 0);
+        static string Bare(string channel) => channel.EndsWith(Pres) ? channel.Substring(0, channel.Length - Pres.Length) : channel;
+        string Key => ChatHub.Esc(subscribeKey);
 
         // Callbacks of type T get the reply's JSON text (the client uses T = string).
-        static Action Reply<T>(Action<T> callback, params object[] reply)
+        static Action Reply<T>(Action<T> callback, JsonNode reply)
         {
-            var json = ChatHub.ToJson(reply.ToList());
+            var json = reply.ToJsonString();
             return () => callback?.Invoke((T)(object)json);
         }
 
         static Action Fail(Action<PubnubClientError> callback, string channel, string description) =>
             () => callback?.Invoke(new PubnubClientError { StatusCode = 112, Channel = channel, Description = description, Severity = PubnubErrorSeverity.Info });
 
-        public void Subscribe<T>(string channel, Action<T> userCallback, Action<T> connectCallback, Action<PubnubClientError> errorCallback)
+        // Asks the service; the reply or the failure is handed to the game on a frame.
+        async void Call(string path, Action<JsonNode> done, Action<Exception> failed)
         {
-            lock (ChatHub.Gate)
-                foreach (var ch in Names(channel))
+            JsonNode reply;
+            try { reply = await ChatHub.Get(service + path); }
+            catch (Exception e) { ChatHub.Post(() => failed(e)); return; }
+            ChatHub.Post(() => done(reply));
+        }
+
+        // Reply to connectCallback: [1, "Connected", "channel"], once the service has the channel.
+        public void Subscribe<T>(string channel, Action<T> userCallback, Action<T> connectCallback, Action<PubnubClientError> errorCallback) =>
+            Listen(Names(channel), "", "Connected", userCallback, connectCallback, errorCallback);
+
+        // Reply to connectCallback: [1, "Presence Connected", "channel"]; to userCallback: [{"action", "uuid", "occupancy", "timestamp"}, "timetoken", "channel"].
+        public void Presence<T>(string channel, Action<T> userCallback, Action<T> connectCallback, Action<PubnubClientError> errorCallback) =>
+            Listen(Names(channel), Pres, "Presence Connected", userCallback, connectCallback, errorCallback);
+
+        // Reply to disconnectCallback: [0, "Unsubscribed from channel", "channel"], once the service has let the channel go.
+        public void Unsubscribe<T>(string channel, Action<T> userCallback, Action<T> connectCallback, Action<T> disconnectCallback, Action<PubnubClientError> errorCallback) =>
+            Drop(Names(channel), "", "Unsubscribed from ", disconnectCallback, errorCallback);
+
+        public void PresenceUnsubscribe<T>(string channel, Action<T> userCallback, Action<T> connectCallback, Action<T> disconnectCallback, Action<PubnubClientError> errorCallback) =>
+            Drop(Names(channel), Pres, "Presence Unsubscribed from ", disconnectCallback, errorCallback);
+
+        void Listen<T>(IEnumerable<string> names, string suffix, string state, Action<T> userCallback, Action<T> connectCallback, Action<PubnubClientError> errorCallback)
+        {
+            lock (gate)
+            {
+                foreach (var ch in names)
                 {
-                    if (!ChatHub.Join(ChatHub.Subscribers, ch, this, json => userCallback?.Invoke((T)(object)json)))
+                    if (channels.ContainsKey(ch + suffix))
                     {
                         ChatHub.Post(Fail(errorCallback, ch, "Already subscribed"));
                         continue;
                     }
-                    ChatHub.Post(Reply(connectCallback, 1, "Connected", ch));
-                    ChatHub.Announce(ch, "join", SessionUUID);
+                    channels[ch + suffix] = (json => userCallback?.Invoke((T)(object)json), errorCallback);
+                    connecting[ch + suffix] = Reply(connectCallback, new JsonArray(1, state, ch));
                 }
+                Restart();
+            }
         }
 
-        public void Unsubscribe<T>(string channel, Action<T> userCallback, Action<T> connectCallback, Action<T> disconnectCallback, Action<PubnubClientError> errorCallback)
+        void Drop<T>(IEnumerable<string> names, string suffix, string state, Action<T> disconnectCallback, Action<PubnubClientError> errorCallback)
         {
-            lock (ChatHub.Gate)
-                foreach (var ch in Names(channel))
-                {
-                    if (!ChatHub.Leave(ChatHub.Subscribers, ch, this))
-                    {
-                        ChatHub.Post(Fail(errorCallback, ch, "Not subscribed"));
-                        continue;
-                    }
-                    ChatHub.Post(Reply(disconnectCallback, 0, "Unsubscribed from " + ch, ch));
-                    ChatHub.Announce(ch, "leave", SessionUUID);
-                }
-        }
-
-        public void Presence<T>(string channel, Action<T> userCallback, Action<T> connectCallback, Action<PubnubClientError> errorCallback)
-        {
-            lock (ChatHub.Gate)
-                foreach (var ch in Names(channel))
-                {
-                    if (!ChatHub.Join(ChatHub.Watchers, ch, this, json => userCallback?.Invoke((T)(object)json)))
-                        ChatHub.Post(Fail(errorCallback, ch, "Already watching presence"));
-                    else
-                        ChatHub.Post(Reply(connectCallback, 1, "Presence Connected", ch));
-                }
-        }
-
-        public void PresenceUnsubscribe<T>(string channel, Action<T> userCallback, Action<T> connectCallback, Action<T> disconnectCallback, Action<PubnubClientError> errorCallback)
-        {
-            lock (ChatHub.Gate)
-                foreach (var ch in Names(channel))
-                {
-                    if (!ChatHub.Leave(ChatHub.Watchers, ch, this))
-                        ChatHub.Post(Fail(errorCallback, ch, "Not watching presence"));
-                    else
-                        ChatHub.Post(Reply(disconnectCallback, 0, "Presence Unsubscribed from " + ch, ch));
-                }
-        }
-
-        // Reply: [message, "timetoken", "channel"] to each subscriber; [1, "Sent", "timetoken"] to the publisher.
-        public void Publish<T>(string channel, object message, Action<T> userCallback, Action<PubnubClientError> errorCallback)
-        {
-            lock (ChatHub.Gate)
+            lock (gate)
             {
-                var tt = ChatHub.Publish(channel, message);
-                ChatHub.Post(Reply(userCallback, 1, "Sent", tt.ToString()));
+                var gone = new List<string>();
+                foreach (var ch in names)
+                {
+                    connecting.Remove(ch + suffix);
+                    if (channels.Remove(ch + suffix)) gone.Add(ch);
+                    else ChatHub.Post(Fail(errorCallback, ch, "Not subscribed"));
+                }
+                if (gone.Count == 0) return;
+                Restart();
+                Action disconnected = () => { foreach (var ch in gone) Reply(disconnectCallback, new JsonArray(0, state + ch, ch))(); };
+                // A subscriber leaves the channels' presence; a presence watch just ends.
+                if (suffix == Pres) ChatHub.Post(disconnected);
+                else Call(Leave(gone), _ => disconnected(), e => errorCallback?.Invoke(ChatHub.Error(string.Join(",", gone), e)));
+            }
+        }
+
+        string Leave(IEnumerable<string> names) => $"v2/presence/sub-key/{Key}/channel/{ChatHub.Esc(string.Join(",", names))}/leave?uuid={ChatHub.Esc(SessionUUID)}";
+
+        // Ends the running poll and, while there are channels, starts one for them all from the last timetoken.
+        void Restart()
+        {
+            poll?.Cancel();
+            poll = null;
+            if (channels.Count == 0) return;
+            lock (ChatHub.Clients) if (!ChatHub.Clients.Contains(this)) ChatHub.Clients.Add(this);
+            poll = new CancellationTokenSource();
+            _ = Poll(poll.Token);
+        }
+
+        // The subscribe loop: [[messages...], "timetoken", "channel of each message"] each time the service has news.
+        async Task Poll(CancellationToken cancel)
+        {
+            while (true)
+            {
+                string set;
+                long tt;
+                lock (gate) { set = string.Join(",", channels.Keys); tt = timetoken; }
+                JsonNode reply;
+                try
+                {
+                    reply = await ChatHub.Get($"{service}subscribe/{Key}/{ChatHub.Esc(set)}/0/{tt}?uuid={ChatHub.Esc(SessionUUID)}", cancel);
+                }
+                catch (Exception e)
+                {
+                    lock (gate)
+                    {
+                        if (cancel.IsCancellationRequested) return;
+                        foreach (var (ch, callbacks) in channels) ChatHub.Post(() => callbacks.error?.Invoke(ChatHub.Error(Bare(ch), e)));
+                        poll = null;
+                    }
+                    return;
+                }
+                lock (gate)
+                {
+                    // A poll that was ended leaves its news to the next one, which starts from the same timetoken.
+                    if (cancel.IsCancellationRequested) return;
+                    var token = (string)reply[1];
+                    timetoken = long.Parse(token);
+                    foreach (var ch in Names(set))
+                        if (connecting.Remove(ch, out var connected)) ChatHub.Post(connected);
+                    var messages = reply[0].AsArray();
+                    var from = ((string)reply[2]).Split(',');
+                    for (int i = 0; i < messages.Count; i++)
+                        if (channels.TryGetValue(from[i], out var callbacks))
+                        {
+                            var json = new JsonArray(messages[i].DeepClone(), token, Bare(from[i])).ToJsonString();
+                            ChatHub.Post(() => callbacks.message(json));
+                        }
+                }
             }
         }
 
         // Reply: [[{"message": m, "timetoken": t}...], first, last, "channel"], the last `count` messages oldest first.
-        public void DetailedHistory<T>(string channel, int count, bool includeToken, Action<T> userCallback, Action<PubnubClientError> errorCallback)
-        {
-            lock (ChatHub.Gate)
-            {
-                var all = ChatHub.History.TryGetValue(channel, out var h) ? h : new List<(long timetoken, object message)>();
-                var last = all.Skip(Math.Max(0, all.Count - count)).ToList();
-                var items = last.Select(m => includeToken
-                    ? (object)new Dictionary<string, object> { ["message"] = m.message, ["timetoken"] = m.timetoken }
-                    : m.message).ToList();
-                ChatHub.Post(Reply(userCallback, items, last.Count > 0 ? last[0].timetoken : 0, last.Count > 0 ? last[^1].timetoken : 0, channel));
-            }
-        }
+        public void DetailedHistory<T>(string channel, int count, bool includeToken, Action<T> userCallback, Action<PubnubClientError> errorCallback) =>
+            Call($"v2/history/sub-key/{Key}/channel/{ChatHub.Esc(channel)}?count={count}&include_token={(includeToken ? "true" : "false")}",
+                reply => Reply(userCallback, Append(reply, channel))(), e => errorCallback?.Invoke(ChatHub.Error(channel, e)));
 
         // Reply: [{"status": 200, "uuids": [{"uuid": u}...], "occupancy": n}, "channel"].
-        public void HereNow<T>(string channel, bool showUUIDList, bool includeUserState, Action<T> userCallback, Action<PubnubClientError> errorCallback)
-        {
-            lock (ChatHub.Gate)
-            {
-                var uuids = ChatHub.Uuids(channel);
-                var status = new Dictionary<string, object> { ["status"] = 200L, ["occupancy"] = (long)uuids.Count };
-                if (showUUIDList)
-                    status["uuids"] = uuids.Select(u => (object)new Dictionary<string, object> { ["uuid"] = u }).ToList();
-                ChatHub.Post(Reply(userCallback, status, channel));
-            }
-        }
+        public void HereNow<T>(string channel, bool showUUIDList, bool includeUserState, Action<T> userCallback, Action<PubnubClientError> errorCallback) =>
+            Call($"v2/presence/sub-key/{Key}/channel/{ChatHub.Esc(channel)}?disable_uuids={(showUUIDList ? 0 : 1)}&state={(includeUserState ? 1 : 0)}",
+                reply => Reply(userCallback, new JsonArray(reply, channel))(), e => errorCallback?.Invoke(ChatHub.Error(channel, e)));
 
         // Reply: [{"status": 200, "payload": {"channels": [...]}}, "uuid"]. A uuid also matches the client uuids "<uuid>.<device>".
-        public void WhereNow<T>(string uuid, Action<T> userCallback, Action<PubnubClientError> errorCallback)
+        public void WhereNow<T>(string uuid, Action<T> userCallback, Action<PubnubClientError> errorCallback) =>
+            Call($"v2/presence/sub-key/{Key}/uuid/{ChatHub.Esc(uuid)}",
+                reply => Reply(userCallback, new JsonArray(reply, uuid))(), e => errorCallback?.Invoke(ChatHub.Error(uuid, e)));
+
+        static JsonNode Append(JsonNode list, string item)
         {
-            lock (ChatHub.Gate)
+            list.AsArray().Add(item);
+            return list;
+        }
+
+        // Ends the poll and leaves this client's channels.
+        public void EndPendingRequests()
+        {
+            lock (gate)
             {
-                var channels = ChatHub.Subscribers.Where(kv => kv.Value.Any(s => s.client.SessionUUID == uuid || s.client.SessionUUID.StartsWith(uuid + ".")))
-                    .Select(kv => (object)kv.Key).ToList();
-                var payload = new Dictionary<string, object> { ["channels"] = channels };
-                ChatHub.Post(Reply(userCallback, new Dictionary<string, object> { ["status"] = 200L, ["payload"] = payload }, uuid));
+                var subscribed = channels.Keys.Where(c => !c.EndsWith(Pres)).ToList();
+                Stop();
+                if (subscribed.Count > 0) Call(Leave(subscribed), _ => { }, _ => { });
             }
         }
 
-        // Drops this client's subscriptions and presence watches.
-        public void EndPendingRequests()
+        internal void Stop()
         {
-            lock (ChatHub.Gate)
+            lock (gate)
             {
-                foreach (var ch in ChatHub.Subscribers.Keys.ToList())
-                    if (ChatHub.Leave(ChatHub.Subscribers, ch, this))
-                        ChatHub.Announce(ch, "leave", SessionUUID);
-                foreach (var ch in ChatHub.Watchers.Keys.ToList())
-                    ChatHub.Leave(ChatHub.Watchers, ch, this);
+                channels.Clear();
+                connecting.Clear();
+                Restart();
             }
         }
     }
