@@ -1,5 +1,6 @@
 // Stands in for the game's server, which can't be had (see README): routes of the *Messages classes (login, social, missions, ships, shuttles).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -23,8 +24,15 @@ namespace GameServer
 			// FriendMessages: the friends live on the player; invites are mail of store SOCIAL.FRIEND.INVITE.
 			Route(r => Reply(PlayerFields("friends")), "friend/get_friends_and_blocked", "friend/get_friends");
 			Route(r => {
-				var dbid = r.Int("dbid") != 0 ? r.Int("dbid") : 2000 + ((JsonArray)Social["sent_invites"]).Count;
-				((JsonArray)Social["sent_invites"]).Add(dbid);
+				// An invite goes to a captain the server knows, by name or dbid; the refusal names the field (FriendPanel lists it).
+				var field = r["username"] != null ? "username" : "dbid";
+				var captain = field == "username" ? Captains().FirstOrDefault(c => Same(c["display_name"], r["username"].Trim())) : Captains().FirstOrDefault(c => Num(c, "dbid") == r.Int("dbid"));
+				if (captain == null || Num(captain, "dbid") == Num(Player, "dbid")) {
+					var text = captain != null ? "You can't invite yourself." : string.IsNullOrWhiteSpace(r[field]) ? "Enter a captain's name." : field == "dbid" ? "No captain has the id " + r[field] + "." : "No captain is named " + r[field] + ".";
+					throw new Refused("no_such_player", new JsonObject { [field] = new JsonArray(text) });
+				}
+				var dbid = Num(captain, "dbid");
+				if (!((JsonArray)Social["sent_invites"]).Any(n => n.GetValue<int>() == dbid)) ((JsonArray)Social["sent_invites"]).Add(dbid);
 				return Reply(Ephemeral(new JsonObject { ["friend_status"] = FriendStatus(dbid) }));
 			}, "friend/invite_friend");
 			Route(r => {
@@ -74,11 +82,25 @@ namespace GameServer
 			}, "fleet/set_motd");
 
 			// GameTimerMessages, LootMessages, PackMessages.
-			Route(r => Reply(Ephemeral(new JsonObject { ["global_timer"] = Copy(Doc("platform")["timers"][r["symbol"] ?? "global_daily_reset"] ?? Doc("platform")["timers"]["global_daily_reset"]) })),
-				"game_timer/get_timer");
 			Route(r => {
-				var days = (JsonArray)Char["daily_rewards_state"]["reward_days"];
-				var loot = Enumerable.Range(0, Math.Max(1, r.Int("count"))).Select(i => Copy(days[i % days.Count]["rewards"][0])).ToArray();
+				// The daily reset is the one the daily activities run to.
+				var timer = (JsonObject)Copy(Doc("platform")["timers"][r["symbol"] ?? "global_daily_reset"] ?? Doc("platform")["timers"]["global_daily_reset"]);
+				if ((string)timer["name"] == "global_daily_reset") {
+					timer["secsTillFire"] = SecondsUntil(_dayEnd, DateTime.UtcNow);
+					timer["nextFire"] = 1000 * Epoch(_dayEnd);
+				}
+				return Reply(Ephemeral(new JsonObject { ["global_timer"] = timer }));
+			}, "game_timer/get_timer");
+			Route(r => {
+				// The wheel's other prizes: count entries of the bought bundle's loot besides the one won.
+				var content = ((JsonObject)Doc("store")["layouts"]).SelectMany(l => Contents(l.Value)).FirstOrDefault(c => (string)c["symbol"] == r["purchase_symbol"]);
+				var others = ((JsonArray)content?["loot"] ?? new JsonArray()).Where(l => (string)l["symbol"] != r["item_symbol"]).ToList();
+				if (others.Count == 0) return Error("no_offer");
+				var loot = Enumerable.Range(0, Math.Max(0, r.Int("count"))).Select(i => {
+					var row = (JsonObject)Copy(others[i % others.Count]);
+					row.Remove("weight");
+					return (JsonNode)row;
+				}).ToArray();
 				return Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = new JsonArray(loot) } }));
 			}, "loot/get_dabo_preview_loot");
 			Route(r => Reply(CharFields("open_packs", new JsonArray())), "pack/choose");
@@ -97,10 +119,17 @@ namespace GameServer
 					Ephemeral(new JsonObject { ["archetypes"] = new JsonArray(found.Select(Copy).ToArray()) }));
 			}, "item/description");
 			Route(r => {
+				// The item goes into the crew's "equipment" ([slot, archetype] pairs): the slot's archetype, at the slot's level, once.
 				var crew = CrewById(r.Int("crew_id"));
 				var item = Find(List(Char, "items"), r.Int("item_id"));
+				var slots = (JsonArray)crew["equipment_slots"];
+				int index = r.Int("index");
 				if (item == null) return Error("no_item");
-				crew["equipment_slots"][r.Int("index")]["archetype"] = Num(item, "archetype_id");
+				if (index < 0 || index >= slots.Count || Num(slots[index], "archetype") != Num(item, "archetype_id")) return Error("wrong_item");
+				if (Num(slots[index], "level") > Num(crew, "level")) return Error("slot_locked");
+				var equipment = List(crew, "equipment");
+				if (equipment.Any(e => e[0].GetValue<int>() == index)) return Error("slot_full");
+				equipment.Add(new JsonArray(index, Num(item, "archetype_id")));
 				return Reply(Update("crew", crew), UseItem(Id(item), 1));
 			}, "item/equip");
 			Route(r => {
@@ -186,27 +215,40 @@ namespace GameServer
 
 			// ShipMessages, ShipSchematicMessages.
 			Route(r => { Char["current_ship_id"] = r.Int("id"); return Reply(CharFields("current_ship_id", r.Int("id"))); }, "ship/switch");
-			Route(r => Reply(Ephemeral(new JsonObject { ["schematics"] = new JsonArray(List(Char, "ships").Select(s => (JsonNode)new JsonObject {
-				["id"] = Num(s, "schematic_id"), ["icon"] = Copy(s["schematic_icon"]), ["cost"] = 10 * Num(s, "schematic_cost_multiplier"), ["ship"] = Copy(s) }).ToArray()) })),
+			// A schematic archetype (archetypes.json) names the ship it builds and how many schematics that takes.
+			Route(r => Reply(Ephemeral(new JsonObject { ["schematics"] = new JsonArray(Schematics().Where(a => !OwnsShip(a["ship"])).Select(a => (JsonNode)new JsonObject {
+				["id"] = Id(a), ["icon"] = Copy(a["icon"]), ["cost"] = Num(a, "cost"), ["ship"] = Copy(a["ship"]) }).ToArray()) })),
 				"ship_schematic/list");
 			Route(r => {
 				var item = Find(List(Char, "items"), r.Int("id"));
-				var ship = List(Char, "ships").OfType<JsonObject>().FirstOrDefault(s => Num(s, "schematic_id") == Num(item, "archetype_id"));
-				if (item == null || ship == null) return Error("no_schematic");
-				ship["level"] = Num(ship, "level") + 1;
-				return Reply(UseItem(Id(item), Num(ship, "schematic_cost_multiplier")), CharFields("ships", new JsonArray(Copy(ship))), Ephemeral(new JsonObject { ["new_ship"] = Id(ship) }));
+				var schematic = Schematics().FirstOrDefault(a => Id(a) == Num(item, "archetype_id"));
+				if (item == null || schematic == null) return Error("no_schematic");
+				if (OwnsShip(schematic["ship"])) return Error("ship_owned");
+				if (Num(item, "quantity") < Num(schematic, "cost")) return Error("not_enough_schematics");
+				var ship = (JsonObject)Copy(schematic["ship"]);
+				ship["id"] = ++_nextId;
+				ship["level"] = 1;
+				ship["schematic_id"] = Id(schematic);
+				ship["schematic_icon"] = Copy(schematic["icon"]);
+				List(Char, "ships").Add(ship);
+				return Reply(UseItem(Id(item), Num(schematic, "cost")), CharFields("ships", new JsonArray(Copy(ship))), Ephemeral(new JsonObject { ["new_ship"] = Id(ship) }));
 			}, "ship_schematic/gain_ship");
 
-			// ShuttleMessages: a started shuttle finishes at once and succeeds.
+			// ShuttleMessages: a shuttle flies its adventure's completes_in_seconds with a crew member in every slot, then
+			// succeeds; a speed-up ends it at once for one PremiumPurchasable per speedup_seconds_per_currency_unit left (the
+			// cost Shuttle.SpeedUpCost shows). Collecting it frees the crew and reveals the mission again.
+			Route(r => StartShuttle(r.Int("id"), r.Ints("crew_ids"), r.Int("item_id")), "shuttle/start");
+			Route(r => ShuttleState(r.Int("id"), null, null), "shuttle/update");
+			Route(r => ShuttleState(r.Int("id"), null, true), "shuttle/complete");
 			Route(r => {
-				var used = r.Int("item_id") != 0 ? UseItem(r.Int("item_id"), 1) : null;
-				var reply = ShuttleState(r.Int("id"), "InProcess", null);
-				if (used != null) reply.Add(used);
-				return reply;
-			}, "shuttle/start");
-			Route(r => ShuttleState(r.Int("id"), "Completed", null), "shuttle/update");
-			Route(r => ShuttleState(r.Int("id"), "Completed", true), "shuttle/complete");
-			Route(r => Pay(new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = 1 }) ? ShuttleState(r.Int("id"), "Completed", true) : Error("insufficient_funds"), "shuttle/speedup");
+				var shuttle = Shuttle(r.Int("id"));
+				if ((string)shuttle["state"] != "InProcess") return Error("not_in_process");
+				var unit = Math.Max(1, Num(Doc("config")["shuttle_adventures"], "speedup_seconds_per_currency_unit"));
+				var left = (_user.ShuttleEnds.TryGetValue(Id(shuttle), out var end) ? end : DateTime.UtcNow) - DateTime.UtcNow;
+				if (!Pay(new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = (int)Math.Ceiling(Math.Max(0, left.TotalSeconds) / unit) })) return Error("insufficient_funds");
+				_user.ShuttleEnds[Id(shuttle)] = DateTime.UtcNow;
+				return ShuttleState(Id(shuttle), null, true);
+			}, "shuttle/speedup");
 			Route(r => {
 				if (!Pay(Char["next_shuttle_bay_cost"])) return Error("insufficient_funds");
 				Char["shuttle_bays"] = Num(Char, "shuttle_bays") + 1;
@@ -218,18 +260,44 @@ namespace GameServer
 			}, "shuttle/redeem_token");
 		}
 
+		/// <summary>A player as PlayerPublic reads it. fleet_eligible: in no fleet and at the level that unlocks fleets.</summary>
 		JsonObject Inspect(int playerId)
 		{
-			if (playerId == 0 || playerId == Id(Player)) return new JsonObject { ["id"] = Id(Player), ["dbid"] = Copy(Player["dbid"]), ["character"] = new JsonObject { ["id"] = Id(Char), ["display_name"] = Copy(Char["display_name"]), ["level"] = Copy(Char["level"]) } };
+			var unlock = Num(Doc("config")["features_unlock_config"]["feature_unlocks"]["gf_fleets"], "character_unlock_level");
+			if (playerId == 0 || playerId == Id(Player)) {
+				return new JsonObject { ["id"] = Id(Player), ["dbid"] = Copy(Player["dbid"]), ["character"] = new JsonObject { ["id"] = Id(Char), ["display_name"] = Copy(Char["display_name"]), ["level"] = Copy(Char["level"]) },
+					["fleet"] = Copy(Player["fleet"]), ["fleet_eligible"] = Num(Player["fleet"], "id") == 0 && Num(Char, "level") >= unlock };
+			}
 			var friend = ((JsonArray)Player["friends"]["players"]).Concat((JsonArray)Player["friends"]["blocked"]).FirstOrDefault(f => Num(f, "player_id") == playerId || Num(f, "id") == playerId);
-			var dbid = friend != null ? Num(friend, "id") : 1000 + playerId;
+			var captain = Captains().FirstOrDefault(c => Id(c) == playerId);
+			var dbid = friend != null ? Num(friend, "id") : captain != null ? Num(captain, "dbid") : 1000 + playerId;
+			var name = Copy(friend?["display_name"] ?? captain?["display_name"]) ?? "Captain " + playerId;
+			var avatar = friend?["crew_avatar"] ?? captain?["crew_avatar"];
+			var level = captain != null ? Num(captain, "level") : 4;
+			// A captain is in the player's fleet when among its members; the stand-in knows no other fleet's members.
+			var fleet = Num(Player["fleet"], "id") != 0 && ((JsonArray)Social["fleet_members"]).Any(m => Num(m, "dbid") == dbid)
+				? new JsonObject { ["id"] = Copy(Player["fleet"]["id"]), ["slabel"] = Copy(Player["fleet"]["slabel"]), ["sinsignia"] = Copy(Player["fleet"]["sinsignia"]) } : new JsonObject { ["id"] = 0 };
 			return new JsonObject {
 				["id"] = playerId, ["dbid"] = dbid, ["lang"] = "en",
-				["character"] = new JsonObject { ["id"] = playerId, ["display_name"] = Copy(friend?["display_name"]) ?? "Captain " + playerId, ["level"] = 4, ["crew_avatar"] = Copy(friend?["crew_avatar"]) },
-				["display_name"] = Copy(friend?["display_name"]) ?? "Captain " + playerId, ["crew_avatar"] = Copy(friend?["crew_avatar"]),
-				["friend_status"] = FriendStatus(dbid), ["online_status"] = new JsonObject { ["online"] = Num(friend, "heartbeat") > 0, ["lastSeen"] = 0 },
+				["character"] = new JsonObject { ["id"] = playerId, ["display_name"] = Copy(name), ["level"] = level, ["crew_avatar"] = Copy(avatar) },
+				["display_name"] = Copy(name), ["crew_avatar"] = Copy(avatar),
+				["fleet"] = fleet, ["fleet_eligible"] = Num(fleet, "id") == 0 && level >= unlock,
+				["friend_status"] = FriendStatus(dbid), ["online_status"] = new JsonObject { ["online"] = friend != null && Online(friend), ["lastSeen"] = friend?["last_seen_seconds"] != null ? Num(friend, "last_seen_seconds") : -1 },
 			};
 		}
+
+		/// <summary>Every captain the server knows: the players of its accounts and the other captains of social.json.</summary>
+		IEnumerable<JsonObject> Captains() => _users.Select(u => new JsonObject {
+			["id"] = Id(u.Player), ["dbid"] = Copy(u.Player["dbid"]), ["display_name"] = Copy(u.Player["character"]["display_name"]),
+			["level"] = Copy(u.Player["character"]["level"]), ["crew_avatar"] = Copy(u.Player["character"]["crew_avatar"]) })
+			.Concat(((JsonArray)Social["captains"]).OfType<JsonObject>());
+
+		/// <summary>Online as the client counts it (Notification.IsPlayerOnline): a heartbeat within the last 30 seconds.</summary>
+		static bool Online(JsonNode friend) => (friend?["heartbeat"]?.GetValue<long>() ?? 0) > Epoch(DateTime.UtcNow) - 30;
+
+		IEnumerable<JsonObject> Schematics() => ((JsonArray)Doc("archetypes")["archetypes"]).OfType<JsonObject>().Where(a => (string)a["type"] == "ShipSchematic" && a["ship"] != null);
+
+		bool OwnsShip(JsonNode ship) => List(Char, "ships").Any(s => Num(s, "archetype_id") == Num(ship, "archetype_id"));
 
 		JsonObject FriendStatus(int dbid)
 		{
@@ -265,7 +333,8 @@ namespace GameServer
 			var changes = new[] { PlayerFields("mailbox") };
 			if (accept && store == "SOCIAL.FRIEND.INVITE") {
 				var p = msg["player"];
-				((JsonArray)Player["friends"]["players"]).Add(new JsonObject { ["player_id"] = Id(p), ["id"] = Copy(p["dbid"]), ["display_name"] = Copy(p["display_name"]), ["crew_avatar"] = Copy(p["crew_avatar"]), ["heartbeat"] = 1 });
+				((JsonArray)Player["friends"]["players"]).Add(new JsonObject { ["player_id"] = Id(p), ["id"] = Copy(p["dbid"]), ["display_name"] = Copy(p["display_name"]), ["crew_avatar"] = Copy(p["crew_avatar"]),
+					["heartbeat"] = Epoch(DateTime.UtcNow), ["last_seen_seconds"] = 0 });
 				return Reply(changes.Append(PlayerFields("friends")).ToArray());
 			}
 			return accept ? Rewarded((JsonArray)Copy(msg["rewardDetails"]?["rewards"]), changes) : Reply(changes);
@@ -372,18 +441,64 @@ namespace GameServer
 				["league_id"] = 1, ["league_name"] = "Ensign League" }).ToArray()),
 		};
 
-		/// <summary>Sets a shuttle's state; completing one pays its rewards with a plain success.</summary>
-		JsonArray ShuttleState(int shuttleId, string state, bool? success)
+		JsonObject Shuttle(int shuttleId) => List(Char, "shuttle_adventures").SelectMany(a => (JsonArray)a["shuttles"]).OfType<JsonObject>().FirstOrDefault(s => Id(s) == shuttleId)
+			?? throw new Refused("no_shuttle");
+
+		JsonObject AdventureOf(JsonObject shuttle) => List(Char, "shuttle_adventures").OfType<JsonObject>().First(a => ((JsonArray)a["shuttles"]).Contains(shuttle));
+
+		/// <summary>shuttle/start: a revealed shuttle, a free bay, an idle crew member in each slot (crew_ids[] in slot order, 0
+		/// for an empty one), and the consumable when one is given (ItemSlotControl sends its archetype id) or required.</summary>
+		JsonArray StartShuttle(int shuttleId, int[] crewIds, int consumable)
 		{
-			var adventure = List(Char, "shuttle_adventures").OfType<JsonObject>().FirstOrDefault(a => Find((JsonArray)a["shuttles"], shuttleId) != null);
-			if (adventure == null) return Error("no_shuttle");
-			var shuttle = Find((JsonArray)adventure["shuttles"], shuttleId);
+			var shuttle = Shuttle(shuttleId);
+			var adventure = AdventureOf(shuttle);
+			var slots = (JsonArray)shuttle["slots"];
+			if ((string)shuttle["state"] != "Revealed") return Error("shuttle_busy");
+			var flying = List(Char, "shuttle_adventures").SelectMany(a => (JsonArray)a["shuttles"]).Count(s => (string)s["state"] == "InProcess");
+			if (flying >= Num(Char, "shuttle_bays")) return Error("no_free_bay");
+			if (crewIds.Length != slots.Count || crewIds.Any(id => id == 0) || crewIds.Distinct().Count() != crewIds.Length) return Error("empty_crew_slot");
+			var crew = crewIds.Select(CrewById).ToList();
+			if (crew.Any(c => (string)c["active_status"] is string status && status != "Idle")) return Error("crew_busy");
+			JsonObject used = null;
+			if (consumable != 0 || adventure["consumable_required"]?.GetValue<bool>() == true) {
+				var item = List(Char, "items").OfType<JsonObject>().FirstOrDefault(i => (Id(i) == consumable || Num(i, "archetype_id") == consumable)
+					&& ((JsonArray)adventure["consumables"] ?? new JsonArray()).Any(a => Id(a) == Num(i, "archetype_id")));
+				if (item == null) return Error("no_consumable");
+				used = UseItem(Id(item), 1);
+			}
+			for (int i = 0; i < crew.Count; i++) {
+				crew[i]["active_status"] = "OnShuttle";
+				crew[i]["active_id"] = shuttleId;
+				crew[i]["active_index"] = i;
+			}
+			shuttle["state"] = "InProcess";
+			_user.ShuttleEnds[shuttleId] = DateTime.UtcNow.AddSeconds(Num(adventure, "completes_in_seconds"));
+			shuttle["expires_in"] = Num(adventure, "completes_in_seconds");
+			return Reply(new[] { Update("shuttle", shuttle), used }.Concat(crew.Select(c => Update("crew", c))).ToArray());
+		}
+
+		/// <summary>A shuttle as of now: a flight whose time is up is Completed. Collecting (collect true) a completed one pays
+		/// its rewards with a plain success, frees its crew and reveals the mission again.</summary>
+		JsonArray ShuttleState(int shuttleId, string state, bool? collect)
+		{
+			var shuttle = Shuttle(shuttleId);
 			if (state != null) shuttle["state"] = state;
-			shuttle["expires_in"] = state == "InProcess" ? Num(adventure, "completes_in_seconds") : state == "Completed" ? 0 : Num(shuttle, "expires_in");
-			var change = Update("shuttle", shuttle);
-			if (success == null) return Reply(change);
-			var o = Rewarded((JsonArray)Copy(shuttle["rewards"]), change);
-			o[o.Count - 1]["shuttle_results"] = new JsonObject { ["success"] = true, ["message"] = "The shuttle came home." };
+			if ((string)shuttle["state"] == "InProcess" && _user.ShuttleEnds.TryGetValue(shuttleId, out var end) && end <= DateTime.UtcNow) {
+				shuttle["state"] = "Completed";
+				shuttle["expires_in"] = 0;
+				_user.ShuttleEnds.Remove(shuttleId);
+			}
+			if (collect == null) return Reply(Update("shuttle", shuttle));
+			if ((string)shuttle["state"] != "Completed") return Error("not_completed");
+			var crew = List(Char, "crew").OfType<JsonObject>().Where(c => (string)c["active_status"] == "OnShuttle" && Num(c, "active_id") == shuttleId).ToList();
+			foreach (var c in crew) {
+				c["active_status"] = "Idle";
+				c["active_id"] = 0;
+			}
+			shuttle["state"] = "Revealed";
+			shuttle["expires_in"] = 86400;
+			var o = Rewarded((JsonArray)Copy(shuttle["rewards"]), new[] { Update("shuttle", shuttle) }.Concat(crew.Select(c => Update("crew", c))).ToArray());
+			o[o.Count - 1]["shuttle_results"] = new JsonObject { ["success"] = true, ["message"] = "The shuttle came home.", ["crew"] = new JsonArray(crew.Select(c => (JsonNode)Id(c)).ToArray()) };
 			return o;
 		}
 	}

@@ -19,14 +19,26 @@ namespace GameServer
 
 		void BuildRoutes()
 		{
-			// Sign-in (OAuth2Client, PlatformUser, UpdateAccountPanel): a guest, a token, the user.
-			Route(r => r.Method == "GET" ? Doc("platform")["user"].DeepClone() : Token(), "api/user");
-			Route(r => Token(), "oauth2/token");
+			// Sign-in (OAuth2Client, PlatformUser, UpdateAccountPanel): a new guest and its player, a token for a user
+			// name (or e-mail) and password that match, a refreshed token, the token's user.
+			Route(r => r.Method == "GET" ? PublicUser(_user) : Session(Register(r["username"], r["password"])), "api/user");
+			Route(r => Session(r["grant_type"] switch {
+				"password" => _users.FirstOrDefault(u => SignsIn(u, r["username"], r["password"])),
+				"refresh_token" => _sessions.GetValueOrDefault("refresh:" + r["refresh_token"]) ?? _users[0],
+				_ => null,
+			} ?? throw new Refused("invalid_grant")), "oauth2/token");
 			Route(r => {
-				foreach (var key in new[] { "username", "email" }) {
-					if (r[key] != null) Doc("platform")["user"][key] = r[key];
+				// The account form: its field errors go back as {field: [messages]}, which UpdateAccountPanel lists.
+				var email = r["email"];
+				if (email != null && _users.Any(u => u != _user && Same(u.Platform["email"], email))) {
+					return new JsonObject { ["email"] = new JsonArray("An account with this e-mail already exists.") };
 				}
-				return Doc("platform")["user"].DeepClone();
+				if (r["password.password1"] != r["password.password2"]) return new JsonObject { ["password.password2"] = new JsonArray("The passwords differ.") };
+				foreach (var key in new[] { "username", "email" }) {
+					if (r[key] != null) _user.Platform[key] = r[key];
+				}
+				if (!string.IsNullOrEmpty(r["password.password1"])) _user.Platform["password"] = r["password.password1"];
+				return PublicUser(_user);
 			}, "api/user/update");
 
 			// Config and the player (LoginMessages, AutoSignInPanel).
@@ -38,7 +50,10 @@ namespace GameServer
 			Route(r => new JsonObject { ["ok"] = true }, "report/custom/", "presence/heartbeat/", "thorium/payment/");
 			Route(r => new JsonObject { ["nonce"] = "n" + (++_tokens), ["txid"] = _tokens }, "thorium/iapnonce");
 			Route(r => {
-				if (r.Rest.EndsWith("/skip")) { Player["npe_complete"] = true; Player["environment"]["current_tutorial"] = null; }
+				// tutorial/{cid}/{pid}/{gt}/skip comes without a token: the player is the one of that dbid.
+				var parts = r.Rest.Split('/');
+				var player = _users.Select(u => u.Player).FirstOrDefault(p => parts.Length > 2 && Num(p, "dbid").ToString() == parts[2]);
+				if (r.Rest.EndsWith("/skip") && player != null) { player["npe_complete"] = true; player["environment"]["current_tutorial"] = null; }
 				return new JsonObject { ["ok"] = true };
 			}, "tutorial/");
 			Route(r => Doc("platform")["status"].DeepClone(), "status/stt.txt");
@@ -50,7 +65,7 @@ namespace GameServer
 			Route(r => new JsonObject { ["subscribeKey"] = "sub-local", ["playerChannel"] = "player-" + Num(Player, "dbid"), ["gameNotificationChannel"] = "game-notifications", ["authenticationKey"] = "auth-local" },
 				"notification/subscriber_details");
 			Route(r => new JsonObject { ["renewals"] = new JsonArray(), ["dailies"] = new JsonArray() }, "notification/monthly_card_info");
-			Route(r => new JsonObject { ["onlineFriendsList"] = new JsonArray(((JsonArray)Player["friends"]["players"]).Where(f => Num(f, "heartbeat") > 0).Select(f => (JsonNode)Num(f, "id")).ToArray()) },
+			Route(r => new JsonObject { ["onlineFriendsList"] = new JsonArray(((JsonArray)Player["friends"]["players"]).Where(Online).Select(f => (JsonNode)Num(f, "id")).ToArray()) },
 				"friend/online_friends");
 			Route(r => Reply(PlayerFields("chats")), "notification/refresh_chat");
 			Route(r => Reply(Ephemeral(new JsonObject { ["ad_config"] = new JsonObject { ["ios"] = new JsonObject(), ["android"] = new JsonObject() } })), "ad/");
@@ -73,7 +88,10 @@ namespace GameServer
 				Char["crew_avatar"] = Copy(avatar);
 				return Reply(CharFields("crew_avatar", avatar));
 			}, "character/update_crew_avatar");
-			Route(r => Reply(CharFields("daily_activities", Char["daily_activities"])), "character/update_all_daily_refresh", "daily_activity/refresh");
+			// The day's activities as a "replace", so the client takes the list anew (DailyActivitiesRefreshed), and the next reset.
+			Route(r => Reply(new JsonObject { ["action"] = "replace", ["character"] = new JsonObject { ["id"] = Id(Char),
+				["daily_activities"] = Copy(Char["daily_activities"]), ["next_daily_activity_reset"] = Copy(Char["next_daily_activity_reset"]) } }),
+				"character/update_all_daily_refresh", "daily_activity/refresh");
 			Route(r => { Player["npe_complete"] = true; return Reply(PlayerFields("npe_complete")); }, "character/skip_npe_content");
 			Route(r => SellCrew(r.Int("id")), "crew/sell");
 			Route(r => {
@@ -83,9 +101,12 @@ namespace GameServer
 				return Reply(CharFields("crew", new JsonArray(Copy(crew))), DeleteFromChar("crew", r.Int("other_crew_id")));
 			}, "crew/fuse");
 			Route(r => {
+				// A rank up takes a crew whose every slot is equipped and empties them (a null "equipment" clears the client's).
 				var crew = CrewById(r.Int("id"));
+				var equipped = ((JsonArray)crew["equipment"] ?? new JsonArray()).Select(e => e[0].GetValue<int>()).ToHashSet();
+				if (Enumerable.Range(0, ((JsonArray)crew["equipment_slots"]).Count).Any(i => !equipped.Contains(i))) return Error("slots_not_full");
 				crew["equipment_rank"] = Num(crew, "equipment_rank") + 1;
-				foreach (var slot in (JsonArray)crew["equipment_slots"]) slot["archetype"] = 0;
+				crew["equipment"] = null;
 				return Reply(Update("crew", crew));
 			}, "crew/rank_up");
 			Route(r => {
@@ -109,17 +130,31 @@ namespace GameServer
 
 			// Daily activities and rewards.
 			Route(r => {
-				var activity = Find((JsonArray)Char["daily_activities"], r.Int("id"));
+				// A claimed activity pays once and leaves the day's list (DailyActivity.Claimable reads only progress and goal);
+				// it comes back at the next reset.
+				var activity = Find(List(Char, "daily_activities"), r.Int("id")) ?? throw new Refused("already_claimed");
+				if ((string)activity["category"] == "daily_rewards" || Num(activity, "progress") < Num(activity, "goal") || Num(activity, "min_level") > Num(Char, "level")) {
+					return Error("not_complete");
+				}
+				List(Char, "daily_activities").Remove(activity);
 				activity["status"] = "claimed";
-				return Rewarded(Copy(activity["rewards"]) as JsonArray, Update("daily_activity", activity));
+				_user.Claimed.Add(activity);
+				return Rewarded(Copy(activity["rewards"]) as JsonArray, DeleteFromChar("daily_activities", Id(activity)));
 			}, "daily_activity/complete");
 			Route(r => Reply(CharFields("daily_rewards_state", Char["daily_rewards_state"])), "daily_rewards/refresh", "daily_rewards/seconds_until_next_reward");
 			Route(r => {
+				// Today's reward, once a day (the next one at the daily reset), doubled from the day's double_at_vip on.
 				var state = Char["daily_rewards_state"];
-				int day = Num(state, "today_reward_day_index");
-				var rewards = ((JsonArray)state["reward_days"])[day % ((JsonArray)state["reward_days"]).Count]["rewards"].DeepClone().AsArray();
-				state["today_reward_day_index"] = day + 1;
-				state["seconds_until_next_reward"] = 86400;
+				if (Num(state, "seconds_until_next_reward") > 0) return Error("already_claimed");
+				var days = (JsonArray)state["reward_days"];
+				var today = days[Num(state, "today_reward_day_index") % days.Count];
+				var rewards = today["rewards"].DeepClone().AsArray();
+				if (Num(today, "double_at_vip") > 0 && Num(Player, "vip_level") >= Num(today, "double_at_vip")) {
+					foreach (var reward in rewards) reward["quantity"] = 2 * Num(reward, "quantity");
+				}
+				state["today_reward_day_index"] = (Num(state, "today_reward_day_index") + 1) % days.Count;
+				_user.NextReward = _dayEnd;
+				state["seconds_until_next_reward"] = SecondsUntil(_dayEnd, DateTime.UtcNow);
 				return Rewarded(rewards, CharFields("daily_rewards_state", state));
 			}, "daily_rewards/claim_today");
 
@@ -151,15 +186,17 @@ namespace GameServer
 			Route(r => Reply(CharFields("items", Char["items"])), "player/resync_inventory");
 			Route(r => Reply(PlayerFields("featured_offers")), "commerce/refresh_featured_offers");
 			Route(r => Exchange(r.Int("source"), r.Int("target"), Math.Max(1, r.Int("count"))), "player/exchange_currency");
-			Route(r => Buy(r["id"] ?? r["hash_key"]), "commerce/buy_item_bundle", "commerce/buy_game_item", "commerce/buy_direct_offer", "commerce/redeem_layaway");
+			Route(r => Buy(r["id"] ?? r["hash_key"], r["layout"]), "commerce/buy_item_bundle", "commerce/buy_game_item", "commerce/buy_direct_offer", "commerce/redeem_layaway");
 			Route(r => {
-				// A currency bundle bought with an entitlement: its "obtain" amounts are added.
+				// A currency bundle bought with an entitlement: its "obtain" amounts are added (the "vip" one to the VIP points).
 				var bundle = FindBy((JsonArray)Doc("config")["platform"]["commerce"]["currency_bundles"], "symbol", r["id"]) ?? throw new Refused("no_offer");
 				foreach (var amount in (JsonArray)bundle["obtain"]) {
-					var key = CurrencyKey((string)amount["currency"]);
+					var key = (string)amount["currency"] == "vip" ? "vip_points" : CurrencyKey((string)amount["currency"]);
 					Player[key] = Num(Player, key) + Num(amount, "amount");
 				}
-				return Reply(Currencies());
+				var levels = (JsonArray)Doc("config")["vip"]["points_for_level"];
+				Player["vip_level"] = Math.Max(0, levels.Count(l => l.GetValue<int>() <= Num(Player, "vip_points")) - 1);
+				return Reply(Currencies(), PlayerFields("vip_points", "vip_level"));
 			}, "commerce/e_buy_cur_bundle");
 
 
@@ -168,11 +205,30 @@ namespace GameServer
 
 		// ---- plain changes ----
 
-		JsonObject Token()
+		/// <summary>api/user POST: a new guest; with a user name and password, a new account under them (refused when taken).</summary>
+		User Register(string username, string password)
 		{
-			var n = ++_tokens;
-			// expires_in is a lifetime in milliseconds (AccessToken): 30 days.
-			return new JsonObject { ["access_token"] = "token-" + n, ["refresh_token"] = "refresh-" + n, ["expires_in"] = 2592000000L, ["token_type"] = "bearer" };
+			if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password)) return NewGuest();
+			if (_users.Any(u => Same(u.Platform["username"], username) || Same(u.Platform["email"], username))) throw new Refused("username_taken");
+			var user = NewGuest();
+			user.Platform["username"] = username;
+			user.Platform["email"] = username;
+			user.Platform["password"] = password;
+			return user;
+		}
+
+		static bool Same(JsonNode value, string text) => value != null && string.Equals((string)value, text, StringComparison.OrdinalIgnoreCase);
+
+		/// <summary>The password grant: the user name or e-mail (LoginUser sends the e-mail field as username) and the password.</summary>
+		static bool SignsIn(User user, string name, string password) =>
+			!string.IsNullOrEmpty(password) && (string)user.Platform["password"] == password && (Same(user.Platform["username"], name) || Same(user.Platform["email"], name));
+
+		/// <summary>The platform user as UserInfoRequest reads it (id, email, username, firstName, lastName): all but the password.</summary>
+		static JsonObject PublicUser(User user)
+		{
+			var o = (JsonObject)Copy(user.Platform);
+			o.Remove("password");
+			return o;
 		}
 
 		static int Num(JsonNode o, string key) => o?[key]?.GetValue<int>() ?? 0;
@@ -257,13 +313,40 @@ namespace GameServer
 			return reply;
 		}
 
+		/// <summary>A store layout as CysaDex's StoreLayout reads it: grids of one primary content each, with its click
+		/// action and cost. "faction" is the shop of the faction whose home is the player's system, "standalone_X" the
+		/// currency store's tile of bundle X; an offer shows what this player may still buy of it. The contents' "loot"
+		/// (what a bundle gives) stays on the server.</summary>
 		JsonObject Layout(string symbol)
 		{
-			var layout = Doc("store")["layouts"][symbol] ?? Doc("store")["layouts"]["default"];
-			var o = (JsonObject)layout.DeepClone();
-			o["symbol"] = symbol;
-			return o;
+			var layout = (JsonObject)Copy(StoreLayout(symbol)) ?? throw new Refused("no_layout");
+			foreach (var content in Contents(layout)) {
+				content.Remove("loot");
+				var offer = content["offer"];
+				if (offer != null && Num(offer, "purchase_limit") > 0) offer["purchase_avail"] = Math.Max(0, Num(offer, "purchase_limit") - Bought((string)content["symbol"]));
+			}
+			layout["symbol"] = symbol;
+			return layout;
 		}
+
+		JsonNode StoreLayout(string symbol)
+		{
+			var layouts = (JsonObject)Doc("store")["layouts"];
+			if (symbol == "faction") {
+				var faction = List(Char, "factions").FirstOrDefault(f => (string)f["home_system"] == (string)Char["location"]?["system"]);
+				return faction == null ? null : layouts[(string)faction["shop_layout"]];
+			}
+			if (symbol != null && symbol.StartsWith("standalone_")) {
+				var grid = ((JsonArray)layouts["currency"]["grids"]).FirstOrDefault(g => (string)g["primary_content"][0]["symbol"] == symbol.Substring("standalone_".Length));
+				return grid == null ? null : new JsonObject { ["refreshable"] = false, ["grids"] = new JsonArray(Copy(grid)) };
+			}
+			return symbol == null ? null : layouts[symbol];
+		}
+
+		static IEnumerable<JsonObject> Contents(JsonNode layout) => ((JsonArray)layout["grids"])
+			.SelectMany(g => ((JsonArray)g["primary_content"] ?? new JsonArray()).Concat((JsonArray)g["secondary_content"] ?? new JsonArray())).OfType<JsonObject>();
+
+		int Bought(string symbol) => _user.Bought.TryGetValue(symbol ?? "", out var n) ? n : 0;
 
 		static readonly string[] CurrencyNames = { "Invalid", "Nonpremium", "PremiumEarnable", "PremiumPurchasable", "Energy" };
 
@@ -286,18 +369,45 @@ namespace GameServer
 			return Reply(Currencies(), PlayerFields("currency_exchanges"));
 		}
 
-		/// <summary>The store's buy routes: finds the offer by symbol or hash key, pays its cost, adds its item.</summary>
-		JsonArray Buy(string key)
+		/// <summary>The store's buy routes: finds the content in the layout bought from (any, when none is named) by its symbol
+		/// ("symbol:hash_key" for an offer with an item) or its item's hash key, pays its cost and adds what it gives: a
+		/// bundle's loot (one entry by weight for a wheel like the Dabo's), else its item. An offer without a cost is
+		/// sold for real money only (billing); one at its purchase limit is refused.</summary>
+		JsonArray Buy(string key, string layout)
 		{
-			var content = ((JsonObject)Doc("store")["layouts"]).SelectMany(l => (JsonArray)l.Value["grids"])
-				.SelectMany(g => ((JsonArray)g["primary_content"]).Concat((JsonArray)g["secondary_content"] ?? new JsonArray()))
-				.FirstOrDefault(c => (string)c["symbol"] == key || (string)c["game_item"]?["hash_key"] == key);
+			var symbol = key?.Split(':')[0];
+			var source = layout == null ? null : StoreLayout(layout);
+			var contents = source != null ? Contents(source) : ((JsonObject)Doc("store")["layouts"]).SelectMany(l => Contents(l.Value));
+			var content = contents.FirstOrDefault(c => (string)c["symbol"] == symbol || (string)c["game_item"]?["hash_key"] == key);
 			if (content == null) return Error("no_offer");
 			var cost = content["cost"] ?? content["offer"]?["cost"] ?? content["item_bundle"]?["cost"];
+			if (cost == null) return Error("billing_only");
+			var limit = Num(content["offer"], "purchase_limit");
+			if (limit > 0 && Bought((string)content["symbol"]) >= limit) return Error("purchase_limit");
 			if (!Pay(cost)) return Error("insufficient_funds");
-			var item = (JsonObject)Copy(content["game_item"] ?? content["offer"]?["game_item"]);
-			if (item != null) item["quantity"] = Math.Max(1, Num(content, "count"));
-			return Rewarded(item == null ? new JsonArray() : new JsonArray(item));
+			_user.Bought[(string)content["symbol"]] = Bought((string)content["symbol"]) + 1;
+			var loot = (JsonArray)Copy(content["loot"]);
+			if (loot != null && loot.Any(l => l["weight"] != null)) loot = new JsonArray(Copy(Weighted(loot)));
+			if (loot == null) {
+				var item = (JsonObject)Copy(content["game_item"] ?? content["offer"]?["game_item"]);
+				if (item != null && content["count"] != null) item["quantity"] = Math.Max(1, Num(content, "count"));
+				loot = item == null ? new JsonArray() : new JsonArray(item);
+			}
+			foreach (var row in loot) ((JsonObject)row).Remove("weight");
+			return Rewarded(loot);
+		}
+
+		readonly Random _random = new Random();
+
+		/// <summary>One entry of a loot list, each as likely as its weight.</summary>
+		JsonNode Weighted(JsonArray loot)
+		{
+			var roll = _random.Next(loot.Sum(l => Math.Max(0, Num(l, "weight"))));
+			foreach (var row in loot) {
+				roll -= Math.Max(0, Num(row, "weight"));
+				if (roll < 0) return row;
+			}
+			return loot[loot.Count - 1];
 		}
 	}
 }

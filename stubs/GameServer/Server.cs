@@ -13,10 +13,10 @@ using System.Web;
 
 namespace GameServer
 {
-	/// <summary>One request as the routes see it: the route after the host, the query and form fields, the verb.</summary>
+	/// <summary>One request as the routes see it: the route after the host, the query and form fields, the verb, the Authorization bearer.</summary>
 	public sealed class Req
 	{
-		public string Route, Rest, Method;
+		public string Route, Rest, Method, Bearer;
 		public Dictionary<string, string> Fields = new Dictionary<string, string>();
 
 		/// <summary>The first of the given fields that was sent.</summary>
@@ -42,6 +42,7 @@ namespace GameServer
 			foreach (var file in Directory.GetFiles(dataDir, "*.json")) {
 				_data[Path.GetFileNameWithoutExtension(file)] = JsonNode.Parse(File.ReadAllText(file));
 			}
+			LoadUsers();
 			BuildRoutes();
 			_listener.Prefixes.Add($"http://127.0.0.1:{port}/");
 		}
@@ -65,7 +66,9 @@ namespace GameServer
 
 		void Answer(HttpListenerContext ctx)
 		{
-			var req = new Req { Method = ctx.Request.HttpMethod, Route = ctx.Request.Url.AbsolutePath.TrimStart('/') };
+			var auth = ctx.Request.Headers["Authorization"];
+			var req = new Req { Method = ctx.Request.HttpMethod, Route = ctx.Request.Url.AbsolutePath.TrimStart('/'),
+				Bearer = auth != null && auth.StartsWith("Bearer ") ? auth.Substring(7) : null };
 			AddFields(req, ctx.Request.Url.Query.TrimStart('?'));
 			if (ctx.Request.HasEntityBody) {
 				using var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8);
@@ -76,7 +79,7 @@ namespace GameServer
 				lock (_lock) { reply = Dispatch(req); }
 			} catch (Exception e) {
 				Log.WriteLine($"error {req.Route}: {e.Message}");
-				reply = new JsonObject { ["error"] = e.Message, ["message"] = e.Message.Replace('_', ' '), ["ecode"] = (e as Refused)?.Ecode ?? 500 };
+				reply = new JsonObject { ["error"] = Copy((e as Refused)?.Errors) ?? e.Message, ["message"] = e.Message.Replace('_', ' '), ["ecode"] = (e as Refused)?.Ecode ?? 500 };
 				ctx.Response.StatusCode = e is Refused ? 400 : 500;
 			}
 			var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(((JsonNode)reply).ToJsonString(Plain));
@@ -112,12 +115,125 @@ namespace GameServer
 			}
 			req.Rest = req.Route.Substring(key.Length);
 			Log.WriteLine($"{req.Method} {req.Route}");
+			_user = UserOf(req);
+			Tick();
 			return _routes[key](req);
+		}
+
+		// ---- the accounts: a platform user and the player behind each token ----
+
+		/// <summary>One account: its platform user (data/platform.json's "user" for the stock one), its player, and the
+		/// moments its timers run to (the data holds seconds from now; Tick writes them back as of each request).</summary>
+		sealed class User
+		{
+			public JsonObject Platform, Player;
+			public DateTime Day, NextReward;
+			public readonly List<JsonObject> Claimed = new List<JsonObject>();
+			public readonly Dictionary<int, DateTime> ShuttleEnds = new Dictionary<int, DateTime>();
+			public readonly Dictionary<string, int> Bought = new Dictionary<string, int>();
+		}
+
+		readonly List<User> _users = new List<User>();
+		readonly Dictionary<string, User> _sessions = new Dictionary<string, User>();
+		User _user;
+		JsonObject _stockPlayer;
+		DateTime _dayEnd;
+
+		/// <summary>The stock user and player of data/ (the returning player), and the first daily reset.</summary>
+		void LoadUsers()
+		{
+			var now = DateTime.UtcNow;
+			_dayEnd = now.AddSeconds(Num(Doc("platform")["timers"]["global_daily_reset"], "secsTillFire"));
+			_stockPlayer = (JsonObject)Copy(_data["player"]);
+			_users.Add(NewUser((JsonObject)Doc("platform")["user"], (JsonObject)_data["player"]));
+		}
+
+		User NewUser(JsonObject platform, JsonObject player)
+		{
+			var seconds = Num(player["character"]["daily_rewards_state"], "seconds_until_next_reward");
+			return new User { Platform = platform, Player = player, Day = _dayEnd, NextReward = DateTime.UtcNow.AddSeconds(seconds) };
+		}
+
+		/// <summary>A new guest (api/user POST): a copy of the stock player under a new id and dbid, who has not
+		/// finished the tutorial (the first of its tutorials is current) and still has the default name.</summary>
+		User NewGuest()
+		{
+			int id = 100 + _users.Count, dbid = 1000 + id;
+			var player = (JsonObject)Copy(_stockPlayer);
+			player["id"] = id;
+			player["dbid"] = dbid;
+			player["npe_complete"] = false;
+			player["environment"]["current_tutorial"] = Copy(player["environment"]["tutorials"]?[0]);
+			player["character"]["id"] = id;
+			player["character"]["display_name"] = "Captain " + dbid;
+			player["character"]["using_default_name"] = true;
+			var platform = new JsonObject { ["id"] = dbid, ["email"] = dbid + "@jalvolio.com", ["username"] = "", ["firstName"] = "", ["lastName"] = "" };
+			var user = NewUser(platform, player);
+			_users.Add(user);
+			return user;
+		}
+
+		/// <summary>An access and a refresh token for the user. expires_in is a lifetime in milliseconds (AccessToken): 30 days.</summary>
+		JsonObject Session(User user)
+		{
+			string access = Guid.NewGuid().ToString("N"), refresh = Guid.NewGuid().ToString("N");
+			_sessions[access] = user;
+			_sessions["refresh:" + refresh] = user;
+			return new JsonObject { ["access_token"] = access, ["refresh_token"] = refresh, ["expires_in"] = 2592000000L, ["token_type"] = "bearer" };
+		}
+
+		/// <summary>The user whose token the request carries: NetMsg sends it base64'd in Authorization on a POST and as
+		/// access_token on a GET, the platform requests plain in Authorization. A token this server did not hand out (none,
+		/// or one from before it started) is the stock user's, the returning player of data/.</summary>
+		User UserOf(Req r)
+		{
+			var decoded = r.Bearer == null ? null : FromBase64(r.Bearer);
+			foreach (var token in new[] { r["access_token"], r.Bearer, decoded }) {
+				if (token != null && _sessions.TryGetValue(token, out var user)) return user;
+			}
+			return _users[0];
+		}
+
+		static string FromBase64(string text)
+		{
+			try { return Encoding.UTF8.GetString(Convert.FromBase64String(text)); } catch (FormatException) { return null; }
+		}
+
+		static long Epoch(DateTime t) => (long)(t - DateTime.UnixEpoch).TotalSeconds;
+		static int SecondsUntil(DateTime t, DateTime now) => (int)Math.Max(0, Math.Ceiling((t - now).TotalSeconds));
+
+		/// <summary>Brings the request's player up to now: friends' heartbeats (the epoch second they were last seen, from
+		/// their last_seen_seconds), running shuttles' expires_in, the daily rewards' wait, and a new day for the daily
+		/// activities once the reset has passed (claimed ones come back, progress starts over).</summary>
+		void Tick()
+		{
+			var now = DateTime.UtcNow;
+			while (_dayEnd <= now) _dayEnd = _dayEnd.AddDays(1);
+			foreach (var list in new[] { "players", "blocked" }) {
+				foreach (var friend in ((JsonArray)Player["friends"]?[list] ?? new JsonArray()).OfType<JsonObject>().Where(f => f["last_seen_seconds"] != null)) {
+					friend["heartbeat"] = Epoch(now) - Num(friend, "last_seen_seconds");
+				}
+			}
+			foreach (var shuttle in List(Char, "shuttle_adventures").SelectMany(a => (JsonArray)a["shuttles"]).OfType<JsonObject>()) {
+				if ((string)shuttle["state"] == "InProcess" && _user.ShuttleEnds.TryGetValue(Id(shuttle), out var end)) shuttle["expires_in"] = SecondsUntil(end, now);
+			}
+			Char["daily_rewards_state"]["seconds_until_next_reward"] = SecondsUntil(_user.NextReward, now);
+			if (_user.Day < _dayEnd) {
+				var activities = List(Char, "daily_activities");
+				foreach (var claimed in _user.Claimed) activities.Add(claimed);
+				_user.Claimed.Clear();
+				foreach (var activity in activities) {
+					activity["progress"] = 0;
+					activity["status"] = "active";
+				}
+				_user.Day = _dayEnd;
+			}
+			Char["next_daily_activity_reset"] = SecondsUntil(_dayEnd, now);
 		}
 
 		// ---- the player's data and the reply shapes NetMsg reads ----
 
-		JsonObject Player => (JsonObject)_data["player"];
+		JsonObject Player => _user.Player;
 		JsonObject Char => (JsonObject)Player["character"];
 		JsonObject Doc(string name) => (JsonObject)_data[name];
 		JsonArray List(JsonObject o, string key) => (JsonArray)(o[key] ??= new JsonArray());
@@ -179,11 +295,13 @@ namespace GameServer
 		/// <summary>A refused change: answered 400 with {"error", "message"}, which NetMsg hands to the error callback and ErrorPanel shows.</summary>
 		static JsonArray Error(string code) => throw new Refused(code);
 
-		/// <summary>The ecode the callers read: 300 = not enough currency, 206 = can't join the fleet, 210 = already in a fleet.</summary>
+		/// <summary>The ecode the callers read: 300 = not enough currency, 206 = can't join the fleet, 210 = already in a fleet.
+		/// Errors, when given, goes out as "error": {field: [messages]}, the shape ErrorHandlingUtil lists.</summary>
 		sealed class Refused : Exception
 		{
 			public readonly int Ecode;
-			public Refused(string code) : base(code) { Ecode = code switch { "insufficient_funds" => 300, "no_fleet" => 206, "in_fleet" => 210, _ => 400 }; }
+			public readonly JsonObject Errors;
+			public Refused(string code, JsonObject errors = null) : base(code) { Ecode = code switch { "insufficient_funds" => 300, "no_fleet" => 206, "in_fleet" => 210, _ => 400 }; Errors = errors; }
 		}
 
 		/// <summary>A blank 1x1 PNG for every image the client asks for.</summary>

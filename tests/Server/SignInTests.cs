@@ -54,11 +54,12 @@ public class SignInTests : IDisposable
         LoginMessages.Player(r => player = true, r => throw new Exception("player refused"));
         Wait(() => player);
 
+        // A guest is a new player: the stock one's copy under its own dbid, before the tutorial.
         var account = Account.Instance;
-        Assert.Equal(1001, account.dbid);
+        Assert.NotEqual(1001, account.dbid);
         Assert.Equal(5000, account.money);
-        Assert.True(account.npe_complete);
-        Assert.Equal("Captain Vale", account.character.display_name);
+        Assert.False(account.npe_complete);
+        Assert.Equal("Captain " + account.dbid, account.character.display_name);
         Assert.Equal(3, account.character.crew.Count);
         Assert.Equal(2, account.friendInfo.friends.Count);
         Assert.Equal(1L, ConfigFromServer.Instance.platform.realm.cid);
