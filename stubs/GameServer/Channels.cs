@@ -209,7 +209,7 @@ namespace GameServer
 		JsonObject Tutorial(Req r)
 		{
 			var p = r.Rest.Split('/');
-			var player = p.Length == 4 && int.TryParse(p[2], out var dbid) && Num(Player, "dbid") == dbid ? Player : throw new Refused("no_player");
+			var player = _users.Select(u => u.Player).FirstOrDefault(u => p.Length == 4 && Num(u, "dbid").ToString() == p[2]) ?? throw new Refused("no_player");
 			var env = (JsonObject)player["environment"];
 			if (p[3] == "restore") {
 				PublishTutorialStep(player);
