@@ -42,6 +42,8 @@ namespace GameServer
 			foreach (var file in Directory.GetFiles(dataDir, "*.json")) {
 				_data[Path.GetFileNameWithoutExtension(file)] = JsonNode.Parse(File.ReadAllText(file));
 			}
+			// The bundles and images are this server's own (config.json names the port that ./start uses).
+			Doc("config")["asset_server"] = $"http://127.0.0.1:{port}/";
 			LoadUsers();
 			BuildRoutes();
 			_listener.Prefixes.Add($"http://127.0.0.1:{port}/");
