@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using TalreRia;
+using UnityEngine;
+using Xunit;
+
+// The game as `./start` plays it: the server stand-in (in-process, on a free port), the host's first scene, sign-in,
+// then the host's console commands, whose output a test reads.
+public sealed class Game : IDisposable
+{
+    public readonly GameServer.Server Server;
+    readonly StringWriter log = new StringWriter();
+
+    // A returning player (a token the server did not hand out is the stock player's) or a brand-new guest.
+    public Game(bool returning = true)
+    {
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid()));
+        EngineLoop.Reset();
+        NetMsg.Reset();
+        Account.FullReset();
+        ConfigFromServer.Reset();
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        Server = new GameServer.Server(port) { Log = log };
+        Server.Start();
+        Config.Init();
+        foreach (var key in new[] { "server", "platform", "asset_server" }) Config.SetString(key, $"http://127.0.0.1:{port}/");
+        if (returning) AccessToken.SaveInstance(new AccessToken("from-an-earlier-start", "refresh", 3600000));
+        Host.Scene.Load();
+        Until(() => Screen().Contains("HUD/topHudBar/playerContainer/nameTxt"), 40f);
+    }
+
+    public void Dispose() => Server.Stop();
+
+    // The server's log: each route it answered.
+    public string ServerLog => log.ToString();
+
+    // Runs a console command and answers what it printed; a wait runs the game that long.
+    public string Run(string command)
+    {
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        float wait;
+        try { wait = Host.Commands.Run(command); }
+        finally { Console.SetOut(console); }
+        if (wait > 0) EngineLoop.RunUntil(() => false, wait);
+        return output.ToString();
+    }
+
+    public string Screen() => Run("screen");
+
+    // Runs the game until the condition holds, failing with the game's exceptions when it doesn't.
+    public void Until(Func<bool> done, float seconds = 10f) =>
+        Assert.True(EngineLoop.RunUntil(done, seconds), "timed out; exceptions:\n" + string.Join("\n", EngineLoop.Exceptions.Select(e => e.ToString())) + "\nserver:\n" + ServerLog + "\nscreen:\n" + Screen() + " abm=" + AssetBundleManager.instance.isReady + " cloud=" + CloudOnceDelegate.IsCloudInitialized);
+
+    // Clicks and runs the game until the screen shows the text.
+    public string Click(string path, string shows)
+    {
+        var said = Run("click " + path);
+        Assert.DoesNotContain("> no ", said);
+        Assert.DoesNotContain("> several ", said);
+        string screen = null;
+        Until(() => (screen = Screen()).Contains(shows));
+        return screen;
+    }
+}
