@@ -128,11 +128,13 @@ namespace GameServer
 		/// <summary>{"action": "update", type: obj}: NetMsg merges obj into the object of that type and id.</summary>
 		static JsonObject Update(string type, JsonNode obj) => new JsonObject { ["action"] = "update", [type] = Copy(obj) };
 
-		/// <summary>{"action": "ephemeral", ...}: an ad-hoc dictionary the caller reads with DeserializeInto.</summary>
+		/// <summary>{"action": "ephemeral", ...}: an ad-hoc dictionary the caller reads with DeserializeInto. The marker wins
+		/// over a field of the same name (a quest's own "action"), which NetMsg would take for the verb.</summary>
 		static JsonObject Ephemeral(JsonObject fields)
 		{
-			var o = new JsonObject { ["action"] = "ephemeral" };
+			var o = new JsonObject();
 			foreach (var p in fields) o[p.Key] = Copy(p.Value);
+			o["action"] = "ephemeral";
 			return o;
 		}
 
