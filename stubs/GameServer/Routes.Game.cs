@@ -1,5 +1,6 @@
 // Stands in for the game's server, which can't be had (see README): routes of the *Messages classes (login, social, missions, ships, shuttles).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -8,7 +9,6 @@ namespace GameServer
 	public sealed partial class Server
 	{
 		JsonObject Social => Doc("social");
-		int _battleQuest;
 
 		void BuildGameRoutes()
 		{
@@ -119,50 +119,44 @@ namespace GameServer
 			}, "item/craft");
 			Route(r => SellCrew(r.Int("id")), "item/expire_crew");
 
-			// MissionMessages: travel moves the ship; quests start; a conflict or battle ends in a plain win.
-			Route(r => Travel(r["place"]), "mission/navigate_to_place", "mission/arrive");
-			Route(r => Reply(Update("mission", Find(List(Char, "accepted_missions"), r.Int("id")))), "mission/info");
+			// MissionMessages: navigating sets the destination and arriving the location; a quest plays at its own place; a
+			// conflict's results come from the chosen crew's skills against each challenge; completing a quest pays its mastery
+			// level's rewards and xp and moves its mission on.
+			Route(r => Navigate(r["place"]), "mission/navigate_to_place");
+			Route(r => Arrive(r["place"]), "mission/arrive");
+			Route(r => Reply(Update("mission", Find(List(Char, "accepted_missions"), r.Int("id")) ?? throw new Refused("no_mission"))), "mission/info");
 			Route(r => {
-				var mission = List(Char, "accepted_missions").OfType<JsonObject>().FirstOrDefault(m => ((JsonArray)m["quests"]).Any(q => Id(q) == r.Int("id")));
-				if (mission == null) return Reply();
+				var (mission, row, _) = QuestRow(r.Int("id"));
+				if (mission == null || Id(mission["current_quest"]) != Id(row)) return Error("not_current_quest");
 				mission["state"] = "Started";
-				mission["current_quest"] = QuestBody(Find((JsonArray)mission["quests"], r.Int("id")), "Started");
+				mission["current_quest"] = QuestBody(row, "Started");
 				return Reply(Update("mission", mission));
 			}, "mission/start_quest");
+			Route(r => StartConflict(r.Int("id"), r.Int("mastery"), r.Ints("crew_ids")), "mission/start_conflict");
+			Route(r => ChooseChallenge(r.Int("challenge_id"), r.Int("crew_id")), "mission/choose_challenge");
 			Route(r => {
-				var quest = QuestOf(r.Int("id"));
-				Char["active_conflict"] = new JsonObject { ["id"] = r.Int("id"), ["title"] = Copy(quest["name"]), ["crew"] = new JsonArray(r.Ints("crew_ids").Select(i => (JsonNode)i).ToArray()),
-					["starting_challenge_id"] = 1, ["stages"] = new JsonArray(new JsonObject { ["grid_x"] = 0, ["text"] = "Approach" }, new JsonObject { ["grid_x"] = 1, ["text"] = "Resolve" }),
-					["challenges"] = new JsonArray(
-						new JsonObject { ["id"] = 1, ["grid_x"] = 0, ["grid_y"] = 0, ["skill"] = "command_skill", ["difficulty"] = 50, ["name"] = "Hail the ship", ["children"] = new JsonArray(2) },
-						new JsonObject { ["id"] = 2, ["grid_x"] = 1, ["grid_y"] = 0, ["skill"] = "science_skill", ["difficulty"] = 80, ["name"] = "Scan the hull", ["children"] = new JsonArray() }),
-					["results"] = new JsonArray(), ["text"] = Copy(quest["name"]) };
-				return Reply(CharFields("active_conflict", Char["active_conflict"]));
-			}, "mission/start_conflict");
+				var conflict = (JsonObject)Char["active_conflict"] ?? throw new Refused("no_conflict");
+				conflict["status"] = "Completed";
+				return Reply(CharFields("active_conflict", new JsonObject { ["id"] = Id(conflict), ["status"] = "Completed" }));
+			}, "mission/resign_conflict");
 			Route(r => {
-				var conflict = Char["active_conflict"] ?? throw new Refused("no_conflict");
-				((JsonArray)conflict["results"]).Add(new JsonObject { ["id"] = r.Int("challenge_id"), ["crew"] = r.Int("crew_id"), ["competency"] = 100, ["success"] = true, ["text"] = "Success." });
-				return Reply(CharFields("active_conflict", conflict));
-			}, "mission/choose_challenge");
-			Route(r => { Char["active_conflict"] = null; return Reply(CharFields("active_conflict", null)); }, "mission/resign_conflict", "ship_battle/resign");
-			Route(r => Reply(Ephemeral(QuestOf(r.Int("id")))), "mission/conflict_info", "ship_battle/replay_description");
-			Route(r => CompleteQuest(r.Int("id")), "mission/complete_animation", "mission/warp", "mission/redeem_gather");
-			Route(r => {
-				var quest = Char["active_conflict"]?["id"]?.GetValue<int>() ?? r.Int("id");
-				Char["active_conflict"] = null;
-				var reply = CompleteQuest(quest);
-				reply.Insert(0, CharFields("active_conflict", null));
+				// The quest, and where the server's conflict of that quest stands (a finished one is over: the next opens the crew selection).
+				var conflict = Char["active_conflict"];
+				var reply = Reply(Ephemeral(QuestBody(QuestRow(r.Int("id")).Row, "Started")));
+				if (Id(conflict) == r.Int("id")) reply.Add(CharFields("active_conflict", new JsonObject { ["id"] = Id(conflict), ["status"] = Copy(conflict["status"]) }));
 				return reply;
-			}, "mission/complete_conflict");
+			}, "mission/conflict_info");
+			Route(r => Reply(Ephemeral(QuestBody(QuestRow(r.Int("id")).Row, "Started"))), "ship_battle/replay_description");
 			Route(r => {
-				if (_battleQuest != 0) return CompleteQuest(_battleQuest);
-				Char["pvp_battles_today"] = Num(Char, "pvp_battles_today") + 1;
-				var won = (r["result"] ?? "").ToLowerInvariant().Contains("win") || (r["result"] ?? "").ToLowerInvariant().Contains("victory");
-				var reply = Rewarded(new JsonArray(new JsonObject { ["type"] = "currency", ["id"] = 1, ["symbol"] = "nonpremium", ["name"] = "Credits", ["quantity"] = won ? 100 : 20 }),
-					CharFields("pvp_battles_today", Num(Char, "pvp_battles_today")));
-				reply[reply.Count - 1]["pvp"] = new JsonObject { ["won"] = won, ["base_score"] = won ? 10 : 0, ["bonus_score"] = 0 };
-				return reply;
-			}, "ship_battle/complete");
+				var (mission, row, _) = QuestRow(r.Int("id"));
+				if ((string)row["quest_type"] != "AnimationQuest" || Id(mission?["current_quest"]) != Id(row)) return Error("not_current_quest");
+				return QuestCompleted(mission, row, 0, Array.Empty<int>());
+			}, "mission/complete_animation");
+			Route(r => Warp(r.Int("id"), r.Int("mastery"), Math.Max(1, r.Int("factor"))), "mission/warp");
+			Route(r => RedeemGather(r.Int("id")), "mission/redeem_gather");
+			Route(r => CompleteConflict(), "mission/complete_conflict");
+			Route(r => CompleteBattle(r["result"]), "ship_battle/complete");
+			Route(r => { Char.Remove(BattleKey); return Reply(); }, "ship_battle/resign");
 
 
 			// ShipBattleMessages, PvpMessages, ScanMessages.
@@ -171,18 +165,21 @@ namespace GameServer
 				c["id"] = i + 2; c["league"] = 1; c["rank"] = i + 1;
 				return (JsonNode)c;
 			}).ToArray()))), "ship_battle/opponents");
-			Route(r => Reply(Ephemeral(new JsonObject { ["ship_battle"] = Battle(_battleQuest = r.Int("id")) })), "ship_battle/start_for_quest");
-			Route(r => { _battleQuest = 0; return Reply(Ephemeral(new JsonObject { ["ship_battle"] = Battle(0) })); }, "ship_battle/create_for_id");
+			Route(r => StartQuestBattle(r.Int("id"), r.Int("mastery")), "ship_battle/start_for_quest");
+			Route(r => {
+				// A league opponent (the ids ship_battle/opponents gave), while the day's battles last.
+				var opponents = (JsonArray)Social["pvp_opponents"];
+				var index = r.Int("id") - 2;
+				if (index < 0 || index >= opponents.Count) return Error("no_opponent");
+				if (Num(Char, "pvp_battles_today") >= Num(Doc("config")["pvp"], "battles_per_day")) return Error("pvp_limit");
+				var battle = Battle("Pvp", 0, 0, opponents[index]);
+				Char[BattleKey] = new JsonObject { ["type"] = "Pvp" };
+				return Reply(Ephemeral(new JsonObject { ["ship_battle"] = battle }));
+			}, "ship_battle/create_for_id");
 			Route(r => Reply(Ephemeral(new JsonObject { ["league"] = League(), ["rankings"] = Copy(League()["rankings"]) })), "pvp/league_rankings", "pvp/friend_rankings", "pvp/fleetmate_rankings");
 			Route(r => Reply(CharFields("pvp_rank", League()["player"])), "pvp/player_rank");
-			Route(r => {
-				if (r.Route.Contains("premium") && !Pay(new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = 5 })) return Error("insufficient_funds");
-				Char["seconds_to_scan_cooldown"] = 600;
-				var reply = Rewarded(new JsonArray(new JsonObject { ["type"] = "currency", ["id"] = 1, ["symbol"] = "nonpremium", ["name"] = "Credits", ["quantity"] = 75 }),
-					Update("character", new JsonObject { ["id"] = Id(Char), ["seconds_to_scan_cooldown"] = 600 }));
-				reply[reply.Count - 1]["scan"] = new JsonObject { ["name"] = "Derelict freighter", ["description"] = "Salvage drifts in the wreck's wake." };
-				return reply;
-			}, "scan/do_scan", "scan/do_premium_scan");
+			Route(r => Scan(false), "scan/do_scan");
+			Route(r => Scan(true), "scan/do_premium_scan");
 
 			// ShipMessages, ShipSchematicMessages.
 			Route(r => { Char["current_ship_id"] = r.Int("id"); return Reply(CharFields("current_ship_id", r.Int("id"))); }, "ship/switch");
@@ -315,53 +312,460 @@ namespace GameServer
 			return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } }));
 		}
 
-		JsonArray Travel(string place)
+		// ---- travel ----
+
+		JsonObject PlaceRow(string place) => List((JsonObject)Char["navmap"], "places").OfType<JsonObject>().FirstOrDefault(p => (string)p["symbol"] == place);
+
+		/// <summary>mission/navigate_to_place: the ship heads for the place. The client warps to another system and then
+		/// arrives; within the system it moves at once (SectorMapPanel's local travel) and sends no arrive, so there the
+		/// location moves with the destination (the client sets its own).</summary>
+		JsonArray Navigate(string place)
 		{
-			var row = List((JsonObject)Char["navmap"], "places").OfType<JsonObject>().FirstOrDefault(p => (string)p["symbol"] == place);
-			if (row == null) return Error("no_place");
+			var row = PlaceRow(place) ?? throw new Refused("no_place");
+			Char["destination"] = new JsonObject { ["system"] = Copy(row["system"]), ["place"] = place };
+			var reply = Reply(Update("character", new JsonObject { ["id"] = Id(Char), ["destination"] = Copy(Char["destination"]) }));
+			if ((string)row["system"] == (string)Char["location"]?["system"]) {
+				Char["location"] = Copy(Char["destination"]);
+				row["visited"] = true;
+				reply.Add(Update("character", new JsonObject { ["id"] = Id(Char), ["navmap"] = new JsonObject { ["places"] = new JsonArray(Copy(row)) } }));
+			}
+			return reply;
+		}
+
+		/// <summary>mission/arrive: the ship reaches its destination, which becomes its location (the destination is not sent
+		/// again: the client has cleared its own, and a new one would start another trip).</summary>
+		JsonArray Arrive(string place)
+		{
+			if ((string)Char["destination"]?["place"] != place) return Error("not_destination");
+			var row = PlaceRow(place) ?? throw new Refused("no_place");
 			row["visited"] = true;
-			Char["location"] = new JsonObject { ["system"] = Copy(row["system"]), ["place"] = place };
-			Char["destination"] = Copy(Char["location"]);
-			return Reply(Update("character", new JsonObject { ["id"] = Id(Char), ["location"] = Copy(Char["location"]), ["destination"] = Copy(Char["destination"]) }),
-				Update("character", new JsonObject { ["id"] = Id(Char), ["navmap"] = new JsonObject { ["places"] = new JsonArray(Copy(row)) } }));
+			Char["location"] = Copy(Char["destination"]);
+			return Reply(Update("character", new JsonObject { ["id"] = Id(Char), ["location"] = Copy(Char["location"]), ["navmap"] = new JsonObject { ["places"] = new JsonArray(Copy(row)) } }));
 		}
 
-		/// <summary>A quest row of a mission as the quest readers take it (polymorphic by quest_type).</summary>
-		static JsonObject QuestBody(JsonNode row, string status) => new JsonObject {
-			["id"] = Id(row), ["symbol"] = Copy(row["symbol"]), ["name"] = Copy(row["name"]), ["action"] = Copy(row["action"]), ["quest_type"] = Copy(row["quest_type"]),
-			["status"] = status, ["place"] = "luna", ["mastery_levels"] = Copy(row["mastery_levels"]) ?? new JsonArray(),
-		};
+		// ---- quests ----
 
-		JsonObject QuestOf(int questId)
+		/// <summary>A quest's row (its whole definition, typed by quest_type) in a mission of the character, or as an event's stage.</summary>
+		(JsonObject Mission, JsonObject Row, JsonObject Event) QuestRow(int questId)
 		{
-			var row = List(Char, "accepted_missions").SelectMany(m => (JsonArray)m["quests"]).FirstOrDefault(q => Id(q) == questId);
-			return row == null ? new JsonObject { ["id"] = questId } : QuestBody(row, "Started");
+			foreach (var mission in List(Char, "accepted_missions").OfType<JsonObject>()) {
+				var row = Find((JsonArray)mission["quests"], questId);
+				if (row != null) return (mission, row, null);
+			}
+			foreach (var e in List(Char, "events").OfType<JsonObject>()) {
+				var stage = ((JsonArray)e["stages"] ?? new JsonArray()).FirstOrDefault(s => Id(s["quest"]) == questId);
+				if (stage != null) return (null, (JsonObject)stage["quest"], e);
+			}
+			throw new Refused("no_quest");
 		}
 
-		/// <summary>Completes a quest with a plain win: one more star, the mission's loot and xp.</summary>
-		JsonArray CompleteQuest(int questId)
+		/// <summary>A quest as the quest readers take it (Quest.QuestFactory by quest_type): its row with a status.</summary>
+		static JsonObject QuestBody(JsonNode row, string status)
 		{
-			var mission = List(Char, "accepted_missions").OfType<JsonObject>().FirstOrDefault(m => ((JsonArray)m["quests"]).Any(q => Id(q) == questId));
-			if (mission == null) return Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = new JsonArray() } }));
-			mission["stars_earned"] = Math.Min(Num(mission, "stars_earned") + 1, Num(mission, "total_stars"));
-			var quests = (JsonArray)mission["quests"];
-			var next = quests.SkipWhile(q => Id(q) != questId).Skip(1).FirstOrDefault();
-			if (next != null) next["locked"] = false;
-			if (next == null) mission["state"] = "Completed";
-			mission["current_quest"] = next == null ? null : QuestBody(next, "Unstarted");
-			Char["xp"] = Num(Char, "xp") + Num(mission, "character_xp_reward");
-			return Rewarded((JsonArray)Copy(mission["loot_rewards"]), Update("mission", mission), CharFields("xp", Num(Char, "xp")));
+			var o = (JsonObject)Copy(row);
+			o["status"] = status;
+			return o;
 		}
 
-		JsonObject Battle(int questId)
+		static JsonObject Mastery(JsonNode row, int mastery) =>
+			(JsonObject)((JsonArray)row["mastery_levels"])?.ElementAtOrDefault(mastery) ?? throw new Refused("no_mastery");
+
+		static bool Done(JsonNode mastery) => Num(mastery["progress"], "goal_progress") >= Math.Max(1, Num(mastery["progress"], "goals"));
+
+		/// <summary>A quest may be played at a mastery level that is unlocked, of a quest that is unlocked, at its place (a warp plays it from anywhere).</summary>
+		JsonObject Playable(JsonNode row, int mastery, bool here = true)
 		{
-			var ship = List(Char, "ships").OfType<JsonObject>().FirstOrDefault(s => Id(s) == Num(Char, "current_ship_id"));
-			var enemy = Social["pvp_opponents"][0];
-			JsonObject Unit(JsonNode s) => new JsonObject { ["model"] = Copy(s["model"]) ?? "ship_scout", ["max_shields"] = Num(s, "shields"), ["max_hull"] = Num(s, "hull"), ["seed"] = 1,
-				["attack"] = Num(s, "attack"), ["attacks_per_second"] = Copy(s["attacks_per_second"]), ["shield_regen"] = Num(s, "shield_regen"), ["crit_chance"] = Num(s, "crit_chance"),
-				["crit_bonus"] = Num(s, "crit_bonus"), ["accuracy"] = Num(s, "accuracy"), ["evasion"] = Num(s, "evasion"), ["actions"] = new JsonArray() };
-			return new JsonObject { ["player"] = Unit(ship), ["enemy"] = Unit(enemy), ["quest_id"] = questId, ["opponent_name"] = Copy(enemy["name"]), ["time_limit"] = 60,
-				["config"] = new JsonObject { ["sigmoid_midpoint"] = 100, ["sigmoid_steepness"] = 0.1, ["condensed_to_raw"] = Copy(Doc("config")["ship"]["condensed_to_raw"]), ["crit_chance_curve"] = new JsonArray(0, 10, 20) } };
+			var level = Mastery(row, mastery);
+			if (row["locked"]?.GetValue<bool>() == true || level["locked"]?.GetValue<bool>() == true) throw new Refused("quest_locked");
+			if (here && row["place"] != null && (string)row["place"] != (string)Char["location"]?["place"]) throw new Refused("not_at_place");
+			return level;
+		}
+
+		/// <summary>A quest won at a mastery level: the level's progress and the next level's lock, its rewards (and the given
+		/// loot) with the character's and the crew's xp, and, when it was its mission's current quest, the mission moves to
+		/// the next quest (the current one is deleted, which completes the client's quest object).</summary>
+		JsonArray QuestCompleted(JsonObject mission, JsonObject row, int mastery, int[] crewIds, JsonArray extraLoot = null, JsonObject extra = null)
+		{
+			var level = Mastery(row, mastery);
+			var progress = (JsonObject)(level["progress"] ??= new JsonObject { ["goal_progress"] = 0, ["goals"] = 1 });
+			var before = Copy(progress);
+			progress["goal_progress"] = Math.Min(Math.Max(1, Num(progress, "goals")), Num(progress, "goal_progress") + 1);
+			var response = new JsonObject { ["progress"] = new JsonObject { ["level"] = mastery, ["before"] = before, ["after"] = Copy(progress) } };
+			var next = ((JsonArray)row["mastery_levels"]).ElementAtOrDefault(mastery + 1);
+			if (Done(level) && next != null && next["locked"]?.GetValue<bool>() == true) {
+				next["locked"] = false;
+				response["mastery_unlocked"] = mastery + 1;
+			}
+			var changes = new List<JsonObject>();
+			if (mission != null) {
+				if (Id(mission["current_quest"]) == Id(row)) {
+					var following = ((JsonArray)mission["quests"]).SkipWhile(q => Id(q) != Id(row)).Skip(1).FirstOrDefault();
+					changes.Add(new JsonObject { ["action"] = "delete", ["mission"] = new JsonObject { ["id"] = Id(mission), ["current_quest"] = new JsonObject { ["id"] = Id(row) } } });
+					if (following != null) following["locked"] = false;
+					mission["current_quest"] = following == null ? null : QuestBody(following, "Unstarted");
+					if (following == null) mission["state"] = "Completed";
+				}
+				var stars = ((JsonArray)mission["quests"]).Sum(q => ((JsonArray)q["mastery_levels"] ?? new JsonArray()).Count(Done));
+				mission["stars_earned"] = Math.Min(stars, Num(mission, "total_stars"));
+				changes.Add(Update("mission", mission));
+			}
+			var loot = (JsonArray)Copy(level["rewards"]) ?? new JsonArray();
+			foreach (var reward in extraLoot ?? new JsonArray()) loot.Add(Copy(reward));
+			var characterXp = level["character_xp"] != null ? Num(level, "character_xp") : Num(mission, "character_xp_reward");
+			return WithXp(Rewarded(loot, changes.ToArray()), characterXp, Num(level, "crew_xp"), crewIds, response, extra);
+		}
+
+		/// <summary>Adds xp to a rewards reply: the character's and each crew member's, each level passed raising the level
+		/// (Character.Serialize flags the level-up the rewards screen shows), and the reply's rewards name them.</summary>
+		JsonArray WithXp(JsonArray reply, int characterXp, int crewXp, int[] crewIds, params JsonObject[] fields)
+		{
+			var ephemeral = (JsonObject)reply[reply.Count - 1];
+			var rewards = (JsonObject)ephemeral["rewards"];
+			var changes = new List<JsonObject>();
+			if (characterXp > 0) {
+				GainXp(Char, characterXp);
+				changes.Add(Update("character", Pick(Char, "id", "level", "xp", "xp_for_current_level", "xp_for_next_level")));
+			}
+			rewards["character_xp"] = characterXp;
+			var crewRows = new JsonArray();
+			foreach (var crew in crewIds.Where(id => id != 0).Select(CrewById)) {
+				if (crewXp <= 0) break;
+				GainXp(crew, crewXp);
+				changes.Add(Update("crew", Pick(crew, "id", "level", "xp", "xp_for_current_level", "xp_for_next_level")));
+				crewRows.Add(new JsonObject { ["crew_id"] = Id(crew), ["xp"] = crewXp });
+			}
+			rewards["crew_xp"] = crewRows;
+			foreach (var field in fields.Where(f => f != null).SelectMany(f => f.ToList())) ephemeral[field.Key] = Copy(field.Value);
+			foreach (var change in changes) reply.Insert(reply.Count - 1, change);
+			return reply;
+		}
+
+		static JsonObject Pick(JsonObject o, params string[] keys) => new JsonObject(keys.Where(o.ContainsKey).Select(k => KeyValuePair.Create(k, Copy(o[k]))));
+
+		/// <summary>xp toward the next level's threshold; each threshold passed is a level, the one after it a span of
+		/// xp_span_growth_percent of the last one further on (up to max_level).</summary>
+		void GainXp(JsonObject who, int xp)
+		{
+			who["xp"] = Num(who, "xp") + xp;
+			var growth = Math.Max(100, Num(Doc("config")["levels"], "xp_span_growth_percent"));
+			while (Num(who, "xp") >= Num(who, "xp_for_next_level") && Num(who, "xp_for_next_level") > 0 && (who["max_level"] == null || Num(who, "level") < Num(who, "max_level"))) {
+				int current = Num(who, "xp_for_current_level"), next = Num(who, "xp_for_next_level");
+				who["level"] = Num(who, "level") + 1;
+				who["xp_for_current_level"] = next;
+				who["xp_for_next_level"] = next + Math.Max(1, (next - current) * growth / 100);
+			}
+		}
+
+		/// <summary>Replay energy (Character.ReplayEnergy): the overflow above the max, else one unit per rate seconds since
+		/// the basis, up to the max. Spending moves the overflow or the basis; false when the balance is short.</summary>
+		bool SpendEnergy(int cost, List<JsonObject> changes)
+		{
+			if (cost <= 0) return true;
+			var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			Char["replay_energy_basis_at"] ??= now - Num(Char, "seconds_from_replay_energy_basis");
+			long basis = Char["replay_energy_basis_at"].GetValue<long>();
+			int max = Num(Char, "replay_energy_max"), rate = Math.Max(1, Num(Char, "replay_energy_rate")), overflow = Num(Char, "replay_energy_overflow");
+			var balance = overflow > 0 ? max + overflow : (int)Math.Min(max, (now - basis) / rate);
+			if (balance < cost) return false;
+			var left = balance - cost;
+			Char["replay_energy_overflow"] = Math.Max(0, left - max);
+			if (left <= max) Char["replay_energy_basis_at"] = now - (long)left * rate;
+			Char["seconds_from_replay_energy_basis"] = now - Char["replay_energy_basis_at"].GetValue<long>();
+			changes.Add(Update("character", Pick(Char, "id", "replay_energy_overflow", "seconds_from_replay_energy_basis")));
+			return true;
+		}
+
+		/// <summary>mission/warp: a quest whose mastery level is done, won again factor times at once for its energy.</summary>
+		JsonArray Warp(int questId, int mastery, int factor)
+		{
+			var (mission, row, _) = QuestRow(questId);
+			var level = Playable(row, mastery, false);
+			if (!Done(level)) return Error("warp_locked");
+			var changes = new List<JsonObject>();
+			if (!SpendEnergy(Num(level, "energy_cost") * factor, changes)) return Error("insufficient_funds");
+			var loot = new JsonArray(((JsonArray)level["rewards"] ?? new JsonArray()).Select(reward => {
+				var o = (JsonObject)Copy(reward);
+				o["quantity"] = Num(reward, "quantity") * factor;
+				return (JsonNode)o;
+			}).ToArray());
+			var characterXp = level["character_xp"] != null ? Num(level, "character_xp") : Num(mission, "character_xp_reward");
+			return WithXp(Rewarded(loot, changes.ToArray()), characterXp * factor, 0, Array.Empty<int>());
+		}
+
+		/// <summary>mission/redeem_gather: at one of its destinations, with every demand met, the demanded items leave the
+		/// inventory and the quest is won.</summary>
+		JsonArray RedeemGather(int questId)
+		{
+			var (mission, row, _) = QuestRow(questId);
+			if ((string)row["quest_type"] != "GatherQuest" || Id(mission?["current_quest"]) != Id(row)) return Error("not_current_quest");
+			if (!((JsonArray)row["destinations"]).Any(d => (string)d["place"] == (string)Char["location"]?["place"])) return Error("not_at_destination");
+			var items = List(Char, "items").OfType<JsonObject>().ToList();
+			foreach (var demand in (JsonArray)row["demands"]) {
+				if (items.Where(i => Num(i, "archetype_id") == Num(demand, "archetype_id")).Sum(i => Num(i, "quantity")) < Num(demand, "count")) return Error("demands_not_met");
+			}
+			var used = new List<JsonObject>();
+			foreach (var demand in (JsonArray)row["demands"]) {
+				var left = Num(demand, "count");
+				foreach (var item in items.Where(i => Num(i, "archetype_id") == Num(demand, "archetype_id"))) {
+					var take = Math.Min(left, Num(item, "quantity"));
+					if (take > 0) used.Add(UseItem(Id(item), take));
+					left -= take;
+				}
+			}
+			var reply = QuestCompleted(mission, row, 0, Array.Empty<int>());
+			for (int i = 0; i < used.Count; i++) reply.Insert(i, used[i]);
+			return reply;
+		}
+
+		// ---- conflicts ----
+
+		/// <summary>mission/start_conflict: the quest's conflict at a mastery level (its difficulty_percent of each challenge's
+		/// difficulty) with the chosen crew: each idle, one meeting the crew requirements, the energy paid. The last
+		/// conflict is deleted first so the client reads this one into a new ConflictProgress.</summary>
+		JsonArray StartConflict(int questId, int mastery, int[] crewIds)
+		{
+			var (mission, row, _) = QuestRow(questId);
+			if ((string)row["quest_type"] != "ConflictQuest") return Error("not_a_conflict");
+			var level = Playable(row, mastery);
+			if (crewIds.Length == 0 || crewIds.Contains(0) || crewIds.Distinct().Count() != crewIds.Length) return Error("empty_crew_slot");
+			var crew = crewIds.Select(CrewById).ToList();
+			if (crew.Any(c => c["active_status"] != null && (string)c["active_status"] != "Idle")) return Error("crew_busy");
+			var needs = row["crew_requirements"];
+			bool Meets(JsonObject c) => (needs?["skill"] == null || (string)needs["skill"] == "none" || Num(c["skills"]?[(string)needs["skill"]], "core") >= Num(needs, "skill_value"))
+				&& (needs?["trait"] == null || ((JsonArray)c["traits"]).Any(t => (string)t == (string)needs["trait"]));
+			if (!crew.Any(Meets)) return Error("crew_requirements");
+			var changes = new List<JsonObject>();
+			if (!SpendEnergy(Num(level, "energy_cost"), changes)) return Error("insufficient_funds");
+			var old = Char["active_conflict"];
+			if (old != null) changes.Insert(0, new JsonObject { ["action"] = "delete", ["character"] = new JsonObject { ["id"] = Id(Char), ["active_conflict"] = new JsonObject { ["id"] = Id(old) } } });
+			var percent = level["difficulty_percent"] != null ? Num(level, "difficulty_percent") : 100;
+			var challenges = (JsonArray)Copy(row["challenges"]);
+			foreach (var challenge in challenges.OfType<JsonObject>()) {
+				challenge["difficulty"] = Num(challenge, "difficulty") * percent / 100;
+				if (challenge["critical"] != null) challenge["critical"]["claimed"] = Jackpot(level, Id(challenge))?["claimed"]?.GetValue<bool>() ?? false;
+			}
+			Char["active_conflict"] = new JsonObject {
+				["id"] = questId, ["title"] = Copy(row["name"]), ["crew"] = new JsonArray(crewIds.Select(i => (JsonNode)i).ToArray()), ["mastery"] = mastery,
+				["stages"] = Copy(row["stages"]), ["starting_challenge_id"] = Copy(row["starting_challenge_id"]), ["challenges"] = challenges,
+				["star_background"] = row["star_background"]?.GetValue<bool>() ?? false, ["material_bundle"] = Copy(row["material_bundle"]),
+				["status"] = "Started", ["results"] = new JsonArray(), ["text"] = Copy(row["description"]), ["tired_crew_id"] = 0,
+				["difficulty_modifiers"] = new JsonObject(), ["pending_rewards"] = new JsonObject { ["loot"] = new JsonArray() },
+			};
+			changes.Add(CharFields("active_conflict", Char["active_conflict"]));
+			return Reply(changes.ToArray());
+		}
+
+		static JsonObject Jackpot(JsonNode level, int challengeId) => ((JsonArray)level["jackpots"] ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(j => Id(j) == challengeId);
+
+		/// <summary>mission/choose_challenge: a crew member of the conflict takes the next challenge (the starting one, then a
+		/// child of the last), which its locks allow. Competency: the crew's core skill in the challenge's skill (else its
+		/// lowest, times untrained_skill_coefficient; the crew who took the last challenge is tired, times
+		/// tired_crew_coefficient) plus its trait bonuses plus a roll in the skill's range; at least the difficulty succeeds,
+		/// at least the critical threshold above it is critical and claims the mastery level's unclaimed jackpot. After the
+		/// last challenge of the path the conflict has Succeeded when every challenge did, else Failed.</summary>
+		JsonArray ChooseChallenge(int challengeId, int crewId)
+		{
+			var conflict = (JsonObject)Char["active_conflict"];
+			if (conflict == null || (string)conflict["status"] != "Started") return Error("no_conflict");
+			var challenges = ((JsonArray)conflict["challenges"]).OfType<JsonObject>().ToList();
+			var results = (JsonArray)conflict["results"];
+			var last = results.Count == 0 ? null : challenges.First(c => Id(c) == Id(results[results.Count - 1]));
+			var allowed = last == null ? new[] { Num(conflict, "starting_challenge_id") } : ((JsonArray)last["children"]).Select(n => n.GetValue<int>()).ToArray();
+			var challenge = challenges.FirstOrDefault(c => Id(c) == challengeId);
+			if (challenge == null || !allowed.Contains(challengeId)) return Error("challenge_not_open");
+			if (!((JsonArray)conflict["crew"]).Any(n => n.GetValue<int>() == crewId)) return Error("not_in_conflict");
+			var crew = CrewById(crewId);
+			var traits = ((JsonArray)crew["traits"]).Select(t => (string)t).ToList();
+			foreach (var lockRow in (JsonArray)challenge["locks"] ?? new JsonArray()) {
+				if (lockRow["trait"] != null && !traits.Contains((string)lockRow["trait"])) return Error("challenge_locked");
+				if (lockRow["success_on_node_id"] != null && results.FirstOrDefault(x => Id(x) == Num(lockRow, "success_on_node_id"))?["success"]?.GetValue<bool>() != true) return Error("challenge_locked");
+			}
+
+			var config = Doc("config")["conflict"];
+			var skills = (JsonObject)crew["skills"];
+			var skill = skills[(string)challenge["skill"]] ?? skills.Select(p => p.Value).OrderBy(v => Num(v, "core")).First();
+			var factor = skills[(string)challenge["skill"]] != null ? 1.0 : (double)config["untrained_skill_coefficient"];
+			if (crewId == Num(conflict, "tired_crew_id")) factor *= (double)config["tired_crew_coefficient"];
+			int core = (int)(Num(skill, "core") * factor), min = (int)(Num(skill, "range_min") * factor), max = (int)(Num(skill, "range_max") * factor);
+			var bonuses = new JsonArray(((JsonObject)challenge["trait_bonuses"] ?? new JsonObject()).Where(b => traits.Contains(b.Key)).Select(b => (JsonNode)new JsonObject {
+				["type"] = "Trait", ["name"] = Copy(Doc("config")["trait_names"]?[b.Key]) ?? b.Key, ["value"] = b.Value.GetValue<int>() }).ToArray());
+			var roll = _rolls.Next(min, max + 1);
+			var competency = core + bonuses.Sum(b => Num(b, "value")) + roll;
+			var difficulty = Num(challenge, "difficulty") + Num(conflict["difficulty_modifiers"], challengeId.ToString());
+			var success = competency >= difficulty;
+			var critical = success && challenge["critical"] != null && competency >= difficulty + Num(challenge["critical"], "threshold");
+
+			var loot = success ? (JsonArray)Copy(challenge["loot"]) ?? new JsonArray() : new JsonArray();
+			var jackpot = critical ? Jackpot(Mastery(QuestRow(Id(conflict)).Row, Num(conflict, "mastery")), challengeId) : null;
+			var claimed = jackpot != null && jackpot["claimed"]?.GetValue<bool>() != true;
+			if (claimed) {
+				jackpot["claimed"] = true;
+				challenge["critical"]["claimed"] = true;
+				foreach (var reward in (JsonArray)jackpot["reward"] ?? new JsonArray()) loot.Add(Copy(reward));
+			}
+			foreach (var reward in loot) ((JsonArray)conflict["pending_rewards"]["loot"]).Add(Copy(reward));
+			results.Add(new JsonObject {
+				["id"] = challengeId, ["crew"] = crewId, ["competency"] = competency, ["competency_bonus"] = roll, ["min_competency_bonus"] = min, ["max_competency_bonus"] = max,
+				["bonuses_applied"] = bonuses, ["success"] = success, ["critical_success"] = critical, ["jackpot_claimed"] = claimed,
+				["text"] = Copy(challenge[success ? "success_text" : "failure_text"]) ?? (success ? "Success." : "Failure."), ["rewards"] = new JsonObject { ["loot"] = loot },
+			});
+			conflict["tired_crew_id"] = crewId;
+			if (((JsonArray)challenge["children"]).Count == 0) {
+				var won = results.All(x => x["success"].GetValue<bool>());
+				var row = QuestRow(Id(conflict)).Row;
+				conflict["status"] = won ? "Succeeded" : "Failed";
+				conflict["text"] = Copy(row[won ? "success_text" : "failure_text"]) ?? Copy(row["description"]);
+			}
+			return Reply(CharFields("active_conflict", conflict));
+		}
+
+		readonly Random _rolls = new Random();
+
+		/// <summary>mission/complete_conflict: a conflict that Succeeded wins its quest at its mastery level, with what its
+		/// challenges earned and the jackpots' progress; one that Failed pays nothing. Either is over (status Completed on
+		/// the server; the reply leaves the client's Succeeded or Failed for ConflictPanel to read).</summary>
+		JsonArray CompleteConflict()
+		{
+			var conflict = (JsonObject)Char["active_conflict"];
+			var status = (string)conflict?["status"];
+			if (status != "Succeeded" && status != "Failed") return Error("conflict_not_over");
+			conflict["status"] = "Completed";
+			if (status == "Failed") return Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = new JsonArray() } }));
+			var (mission, row, _) = QuestRow(Id(conflict));
+			var mastery = Num(conflict, "mastery");
+			var jackpots = ((JsonArray)Mastery(row, mastery)["jackpots"] ?? new JsonArray()).ToList();
+			var claimedBefore = jackpots.Count(j => j["claimed"]?.GetValue<bool>() == true) - ((JsonArray)conflict["results"]).Count(x => x["jackpot_claimed"]?.GetValue<bool>() == true);
+			var jackpotProgress = new JsonObject { ["level"] = mastery,
+				["before"] = new JsonObject { ["goal_progress"] = claimedBefore, ["goals"] = jackpots.Count },
+				["after"] = new JsonObject { ["goal_progress"] = jackpots.Count(j => j["claimed"]?.GetValue<bool>() == true), ["goals"] = jackpots.Count } };
+			var crewIds = ((JsonArray)conflict["crew"]).Select(n => n.GetValue<int>()).ToArray();
+			return QuestCompleted(mission, row, mastery, crewIds, (JsonArray)conflict["pending_rewards"]["loot"], new JsonObject { ["jackpot_progress"] = jackpotProgress });
+		}
+
+		// ---- ship battles ----
+
+		/// <summary>Where the battle in progress lives on the character (the server's own: Character reads no such key).</summary>
+		const string BattleKey = "ship_battle_in_progress";
+
+		/// <summary>ship_battle/start_for_quest: a ship battle quest of a mission at an unlocked mastery level, against that
+		/// level's opponent, for its energy.</summary>
+		JsonArray StartQuestBattle(int questId, int mastery)
+		{
+			var (mission, row, e) = QuestRow(questId);
+			if ((string)row["quest_type"] != "ShipBattleQuest" || e != null) return Error("not_a_ship_battle");
+			var level = Playable(row, mastery);
+			var changes = new List<JsonObject>();
+			if (!SpendEnergy(Num(level, "energy_cost"), changes)) return Error("insufficient_funds");
+			Char[BattleKey] = new JsonObject { ["type"] = "Quest", ["quest_id"] = questId, ["mastery"] = mastery };
+			changes.Add(Ephemeral(new JsonObject { ["ship_battle"] = Battle("Quest", questId, 0, level["opponent"]) }));
+			return Reply(changes.ToArray());
+		}
+
+		/// <summary>ship_battle/complete: the client fought the battle out and sends its result ("player_won", "enemy_won",
+		/// "timeout"). A won quest battle wins its quest with the battle stations' crew; a won event stage adds its
+		/// victory points and opens the next stage; a league battle counts toward the day's battles.</summary>
+		JsonArray CompleteBattle(string result)
+		{
+			var battle = (JsonObject)Char[BattleKey] ?? throw new Refused("no_battle");
+			Char.Remove(BattleKey);
+			var won = result == "player_won";
+			var stations = List(Char, "crew").Where(c => (string)c["passive_status"] == "InBattleStation").Select(Id).ToArray();
+			switch ((string)battle["type"]) {
+			case "Quest": {
+				if (!won) return Reply();
+				var (mission, row, _) = QuestRow(Num(battle, "quest_id"));
+				return QuestCompleted(mission, row, Num(battle, "mastery"), stations);
+			}
+			case "Event": {
+				var e = List(Char, "events").OfType<JsonObject>().First(o => Id(o) == Num(battle, "event_id"));
+				if (!won) return Reply(CharFields("events", new JsonArray(Copy(e))));
+				var stages = (JsonArray)e["stages"];
+				var index = Num(e["stage"], "index");
+				var stage = stages[index];
+				e["victory_points"] = Num(e, "victory_points") + Num(stage, "victory_points");
+				if (index + 1 < stages.Count) {
+					e["stage"] = Stage(stages, index + 1);
+					e["status"] = "StageReady";
+				} else {
+					e["status"] = "Complete";
+				}
+				var level = Mastery(stage["quest"], 0);
+				return WithXp(Rewarded((JsonArray)Copy(level["rewards"]), CharFields("events", new JsonArray(Copy(e)))), Num(level, "character_xp"), Num(level, "crew_xp"), stations);
+			}
+			default: {
+				Char["pvp_battles_today"] = Num(Char, "pvp_battles_today") + 1;
+				var reply = Rewarded(new JsonArray(new JsonObject { ["type"] = "currency", ["id"] = 1, ["symbol"] = "nonpremium", ["name"] = "Credits", ["quantity"] = won ? 100 : 20 }),
+					CharFields("pvp_battles_today", Num(Char, "pvp_battles_today")));
+				reply[reply.Count - 1]["pvp"] = new JsonObject { ["won"] = won, ["base_score"] = won ? 10 : 0, ["bonus_score"] = 0 };
+				return reply;
+			}
+			}
+		}
+
+		/// <summary>An event's stage as GameEvent.ShipBattleStage reads it, from the event's stages.</summary>
+		static JsonObject Stage(JsonArray stages, int index) => new JsonObject {
+			["index"] = index, ["hull"] = Copy(stages[index]["hull"]), ["shields"] = Copy(stages[index]["shields"]), ["restore_cost"] = Copy(stages[index]["restore_cost"]),
+			["quest"] = QuestBody(stages[index]["quest"], "Started") };
+
+		/// <summary>A battle as NewShipBattle.Battle reads it: the current ship (with its battle stations' crew bonuses and
+		/// actions) against the opponent. Stats keep the data's units but for the crit bonus, a percent in the data and basis
+		/// points to ShipBattleUnit; the crit chance curve (config ship_battle) maps the crit chance to basis points.</summary>
+		JsonObject Battle(string type, int questId, int contextId, JsonNode enemy)
+		{
+			var ship = List(Char, "ships").OfType<JsonObject>().FirstOrDefault(s => Id(s) == Num(Char, "current_ship_id")) ?? throw new Refused("no_ship");
+			var stations = List(Char, "crew").Where(c => (string)c["passive_status"] == "InBattleStation").ToList();
+			JsonObject Stats(JsonNode s) => new JsonObject { ["attack"] = Num(s, "attack"), ["attacks_per_second"] = Copy(s?["attacks_per_second"]) ?? 0, ["shield_regen"] = Num(s, "shield_regen"),
+				["crit_chance"] = Num(s, "crit_chance"), ["crit_bonus"] = 100 * Num(s, "crit_bonus"), ["accuracy"] = Num(s, "accuracy"), ["evasion"] = Num(s, "evasion") };
+			var bonuses = Stats(null);
+			foreach (var key in new[] { "accuracy", "evasion", "crit_chance", "crit_bonus" }) {
+				bonuses[key] = stations.Sum(c => Num(c["ship_battle"], key)) * (key == "crit_bonus" ? 100 : 1);
+			}
+			var actions = ((JsonArray)ship["actions"] ?? new JsonArray()).Select(Copy).Concat(stations.Where(c => c["action"] != null).Select(c => {
+				var action = (JsonObject)Copy(c["action"]);
+				action["crew"] = Id(c);
+				return (JsonNode)action;
+			})).ToArray();
+			JsonObject Unit(JsonNode s) => new JsonObject { ["model"] = Copy(s["model"]) ?? "ship_scout", ["max_shields"] = Num(s, "shields"), ["max_hull"] = Num(s, "hull"),
+				["seed"] = _rolls.Next(1, int.MaxValue), ["stats"] = Stats(s) };
+			var player = Unit(ship);
+			player["bonuses"] = bonuses;
+			player["actions"] = new JsonArray(actions);
+			var settings = Doc("config")["ship_battle"];
+			return new JsonObject { ["player"] = player, ["enemy"] = Unit(enemy), ["type"] = type, ["quest_id"] = questId, ["context_id"] = contextId,
+				["opponent_name"] = Copy(enemy["name"]), ["opponent_icon"] = Copy(enemy["icon"]), ["time_limit"] = Copy(settings["time_limit"]), ["background_battles"] = new JsonArray(),
+				["config"] = new JsonObject { ["sigmoid_midpoint"] = Copy(settings["sigmoid_midpoint"]), ["sigmoid_steepness"] = Copy(settings["sigmoid_steepness"]),
+					["condensed_to_raw"] = Copy(Doc("config")["ship"]["condensed_to_raw"]), ["crit_chance_curve"] = Copy(settings["crit_chance_curve"]) } };
+		}
+
+		// ---- scans ----
+
+		/// <summary>scan/do_scan, scan/do_premium_scan: a scan of the current place finds what its row's scan holds, then
+		/// cools down (config scans cooldown_seconds). A premium scan speeds a cooling one up for one PremiumPurchasable per
+		/// speedup_seconds_per_currency_unit left (ScansConfig.PredictSpeedupCost), at most the VIP level's
+		/// scan_speedups_per_day a day (-1: no limit), counted in scan_speedups_today.</summary>
+		JsonArray Scan(bool premium)
+		{
+			var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+			var left = Math.Max(0, (Char["scan_ready_at"]?.GetValue<long>() ?? 0) - now);
+			var changes = new List<JsonObject>();
+			if (left > 0) {
+				if (!premium) return Error("scan_cooling_down");
+				var limits = (JsonArray)Doc("config")["vip"]["values"]["scan_speedups_per_day"];
+				var limit = limits == null ? -1 : limits[Math.Min(Num(Player, "vip_level"), limits.Count - 1)].GetValue<int>();
+				if (limit >= 0 && Num(Char, "scan_speedups_today") >= limit) return Error("scan_speedup_limit");
+				var unit = Math.Max(1, Num(Doc("config")["scans"], "speedup_seconds_per_currency_unit"));
+				if (!Pay(new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = (int)Math.Ceiling((double)left / unit) })) return Error("insufficient_funds");
+				Char["scan_speedups_today"] = Num(Char, "scan_speedups_today") + 1;
+			}
+			var place = PlaceRow((string)Char["location"]?["place"]);
+			var scan = place?["scan"] ?? throw new Refused("nothing_to_scan");
+			var cooldown = Num(Doc("config")["scans"], "cooldown_seconds");
+			Char["scan_ready_at"] = now + cooldown;
+			Char["seconds_to_scan_cooldown"] = cooldown;
+			changes.Add(Update("character", Pick(Char, "id", "seconds_to_scan_cooldown", "scan_speedups_today")));
+			var reply = Rewarded((JsonArray)Copy(scan["loot"]), changes.ToArray());
+			reply[reply.Count - 1]["scan"] = new JsonObject { ["name"] = Copy(scan["name"]), ["description"] = Copy(scan["description"]) };
+			return reply;
 		}
 
 		JsonObject League() => new JsonObject {

@@ -133,16 +133,24 @@ namespace GameServer
 			Route(r => Reply(StartMission(r.Int("mission_id"))), "dispute/start_resolution");
 			Route(r => EventChange(r, e => e["status"] = "StageReady"), "event/open");
 			Route(r => EventChange(r, e => e["ticket_id"] = r.Int("ticket_id")), "event/redeem_ticket");
+			Route(r => {
+				// The event's current stage (its stages in order, the next once one is won) as a ship battle against the stage's opponent.
+				var reply = EventChange(r, e => {
+					if (e["stages"] == null || (string)e["status"] == "Unstarted" || (string)e["status"] == "Complete") throw new Refused("no_stage");
+					e["status"] = "StageInProgress";
+					e["stage"] = Stage((JsonArray)e["stages"], Num(e["stage"], "index"));
+				});
+				var started = List(Char, "events").OfType<JsonObject>().First(o => Id(o) == r.Int("id") || (string)o["symbol"] == r["symbol"]);
+				var quest = started["stage"]["quest"];
+				Char[BattleKey] = new JsonObject { ["type"] = "Event", ["event_id"] = Id(started), ["quest_id"] = Id(quest) };
+				reply.Add(Ephemeral(new JsonObject { ["ship_battle"] = Battle("Event", Id(quest), Id(started), Mastery(quest, 0)["opponent"]) }));
+				return reply;
+			}, "event/start_stage");
 			Route(r => EventChange(r, e => {
-				_battleQuest = 7000 + Id(e);
-				e["status"] = "StageInProgress";
-				e["stage"] = new JsonObject { ["index"] = 0, ["hull"] = 300, ["shields"] = 120, ["restore_cost"] = new JsonObject { ["currency"] = "PremiumPurchasable", ["amount"] = 10 },
-					["quest"] = new JsonObject { ["id"] = 7000 + Id(e), ["quest_type"] = "ShipBattleQuest", ["symbol"] = Copy(e["symbol"]), ["name"] = Copy(e["name"]), ["status"] = "Started" } };
-			}), "event/start_stage");
-			Route(r => EventChange(r, e => {
-				if (!Pay(e["stage"]?["restore_cost"])) Error("insufficient_funds");
-				e["stage"]["hull"] = 300;
-				e["stage"]["shields"] = 120;
+				if (e["stage"] == null || !Pay(e["stage"]["restore_cost"])) Error("insufficient_funds");
+				var stage = e["stages"][Num(e["stage"], "index")];
+				e["stage"]["hull"] = Copy(stage["hull"]);
+				e["stage"]["shields"] = Copy(stage["shields"]);
 			}), "event/restore");
 
 			// Store (CommerceMessages).
@@ -244,6 +252,9 @@ namespace GameServer
 			var mission = Find(List(Char, "accepted_missions"), missionId);
 			if (mission == null) return null;
 			if ((string)mission["state"] == "Unstarted") mission["state"] = "Started";
+			// Its current quest: the first of its quests not yet won (at any mastery level).
+			var first = ((JsonArray)mission["quests"]).FirstOrDefault(q => !((JsonArray)q["mastery_levels"] ?? new JsonArray()).Any(Done));
+			if (mission["current_quest"] == null && first != null && (string)mission["state"] == "Started") mission["current_quest"] = QuestBody(first, "Unstarted");
 			return Update("mission", mission);
 		}
 
@@ -252,9 +263,7 @@ namespace GameServer
 		{
 			var e = List(Char, "events").OfType<JsonObject>().FirstOrDefault(o => Id(o) == r.Int("id") || (string)o["symbol"] == r["symbol"]) ?? throw new Refused("no_event");
 			change(e);
-			var reply = Reply(CharFields("events", new JsonArray(Copy(e))), Currencies());
-			if (e["stage"] != null) reply.Add(Ephemeral(new JsonObject { ["ship_battle"] = Battle(_battleQuest) }));
-			return reply;
+			return Reply(CharFields("events", new JsonArray(Copy(e))), Currencies());
 		}
 
 		JsonObject Layout(string symbol)
