@@ -206,8 +206,8 @@ namespace GameServer
 		static int SecondsUntil(DateTime t, DateTime now) => (int)Math.Max(0, Math.Ceiling((t - now).TotalSeconds));
 
 		/// <summary>Brings the request's player up to now: friends' heartbeats (the epoch second they were last seen, from
-		/// their last_seen_seconds), running shuttles' expires_in, the daily rewards' wait, and a new day for the daily
-		/// activities once the reset has passed (claimed ones come back, progress starts over).</summary>
+		/// their last_seen_seconds), running shuttles' expires_in, the daily rewards' wait, the scan's cooldown, and a new day
+		/// once the reset has passed (claimed daily activities come back, progress starts over, the day's counts are 0).</summary>
 		void Tick()
 		{
 			var now = DateTime.UtcNow;
@@ -221,6 +221,7 @@ namespace GameServer
 				if ((string)shuttle["state"] == "InProcess" && _user.ShuttleEnds.TryGetValue(Id(shuttle), out var end)) shuttle["expires_in"] = SecondsUntil(end, now);
 			}
 			Char["daily_rewards_state"]["seconds_until_next_reward"] = SecondsUntil(_user.NextReward, now);
+			if (Char["scan_ready_at"] != null) Char["seconds_to_scan_cooldown"] = Math.Max(0, Char["scan_ready_at"].GetValue<long>() - Epoch(now));
 			if (_user.Day < _dayEnd) {
 				var activities = List(Char, "daily_activities");
 				foreach (var claimed in _user.Claimed) activities.Add(claimed);
@@ -230,6 +231,8 @@ namespace GameServer
 					activity["status"] = "active";
 				}
 				_user.Day = _dayEnd;
+				Char["scan_speedups_today"] = 0;
+				Char["pvp_battles_today"] = 0;
 			}
 			Char["next_daily_activity_reset"] = SecondsUntil(_dayEnd, now);
 		}
