@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -49,12 +51,14 @@ namespace Host
     public static class Scene
     {
         public const string First = "Login";
-        const int MaxDepth = 2;
+        const string Space = "scene";   // the space world's scene, which GameInit.LoadScene loads for each place
         static readonly Assembly game = typeof(SingletonTeardown).Assembly;
-        static readonly Dictionary<string, Type> types = game.GetTypes().OrderBy(t => t.IsNested).GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
+        // The game's types, then the components of the assemblies it uses (a scene may hold those too).
+        static readonly Dictionary<string, Type> types = game.GetTypes().Concat(game.GetReferencedAssemblies().SelectMany(Components))
+            .OrderBy(t => t.Assembly != game).ThenBy(t => t.IsNested).GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
         public static readonly Type UIPanel = Find("UIPanel");
         static readonly Dictionary<string, List<Type>> scenes = new Dictionary<string, List<Type>>();
-        static bool hooked;
+        static bool hooked, filling;
         // Scene files of NavigationLoader whose panel class has another name.
         static readonly Dictionary<string, string[]> aliases = new Dictionary<string, string[]> {
             ["MainHUD"] = new[] { "HUD" }, ["HUDMenuPanel"] = new[] { "MenuPanel" }, ["MailboxPanel"] = new[] { "MailPanel" },
@@ -62,24 +66,36 @@ namespace Host
             ["NavMissionResponsePanel"] = new[] { "MissionResponsePanel" },
             ["SectorMap"] = new[] { "SectorMapPanel", "SectorMapUIPanel", "SectorMapCamera" },
         };
-        // Components a scene puts beside a wired one, because the game's code asks the object for them.
-        static readonly Dictionary<string, Type[]> extras = new Dictionary<string, Type[]> {
-            ["AutoSignInPanel.playBtn"] = new[] { typeof(CanvasGroup) },
-            ["AutoSignInPanel.alvatraLogo"] = new[] { typeof(RawImage) },
-            ["AutoSignInPanel.startrekLogo"] = new[] { typeof(Image) },
+        // What a scene sets that the code can't tell: a value, an array's length, or an array's elements named
+        // (each element's object named after its string, which its string field holds); null leaves a field empty.
+        static readonly Dictionary<string, object> values = new Dictionary<string, object> {
+            ["UIPanel.EscapeButton"] = null, ["UIPanel.ParticleCamera"] = null,        // most panels have neither
+            ["HUD.CoversScreen"] = false, ["HUDHideable.CoversScreen"] = false,        // the HUD frames the world
+            // The main menu: the panels that the game reaches through it and from nowhere else.
+            ["MenuPanel.entries"] = new[] { "FriendPanel", "MailPanel", "FleetPanel", "ItemsInventoryPanel", "ShipSelectPanel",
+                "LeaderboardPanel", "SettingsPanel", "ContactSupportPanel" },
+            ["CrewCard.eqpSlots"] = 4, ["CrewCardXL.eqpSlots"] = 4,                    // a crew member's equipment slots
+            // The challenge grid: 8 columns of 3 rows; a node's lines reach the rows 2 above to 2 below its own.
+            ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
         };
 
-        // Fields a scene leaves empty on most panels (no escape button, no particle camera).
-        static readonly HashSet<string> unwired = new HashSet<string> { "UIPanel.EscapeButton", "UIPanel.ParticleCamera" };
-
         static Type Find(string name) => types.TryGetValue(name, out var t) ? t : null;
+
+        static IEnumerable<Type> Components(AssemblyName name)
+        {
+            try { return Assembly.Load(name).GetExportedTypes().Where(t => typeof(Component).IsAssignableFrom(t)); }
+            catch (Exception) { return Type.EmptyTypes; }
+        }
 
         // Decides where each object lives, builds the first scene and builds the others when the game loads them.
         public static void Load()
         {
+            Code.Read(game);
+            Placeholder.Named = name => Code.Assets.TryGetValue(name, out var t) ? t : null;
+            Placeholder.Loaded = Loaded;
             Put(First, typeof(EventSystem));
             foreach (var n in new[] { "GameInit", "MasterMixer", "LoadingBarPanel", "AutoSignInPanel", "ErrorPanel" }) Put(First, n);
-            foreach (var n in new[] { "SpaceCamera", "BattleShotManager" }) Put("scene", n);   // the space world's scene
+            foreach (var n in new[] { "SpaceWorld", "FeatureSetup" }) Put(Space, n);
             string ui = First;
             var nav = Find("NavigationLoader");
             if (nav != null)
@@ -94,18 +110,23 @@ namespace Host
                     }
                 }
             Put("UISectorMap", "SectorMapCamera");
-            foreach (var t in types.Values.Where(t => !t.IsAbstract && !t.IsGenericType))
-                if (UIPanel != null && UIPanel.IsAssignableFrom(t)) Put(ui, t.Name);
-                else if (IsSingleton(t, "DontCreateOnRequest")) Put(First, t.Name);
+            // Every other panel is in the first UI scene; a singleton that the game doesn't make itself is in the
+            // first scene, or in the space scene when it goes with its scene (not kept across loads).
+            foreach (var t in game.GetTypes().Where(t => !t.IsAbstract && !t.IsGenericType))
+                if (UIPanel != null && UIPanel.IsAssignableFrom(t)) Put(ui, t);
+                else if (IsSingleton(t, "DontCreateOnRequest"))
+                    Put((bool)t.GetMethod("IsDontDestroyOnLoad", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(RuntimeHelpers.GetUninitializedObject(t), null) ? First : Space, t);
             if (!hooked) SceneManager.sceneLoaded += (scene, mode) => Build(scene.name);
             hooked = true;
             Build(First);
         }
 
         static void Put(string scene, string typeName) => Put(scene, Find(typeName));
+        // A type that the game loads as a prefab (BattleShotManager) is in no scene.
         static void Put(string scene, Type t)
         {
-            if (t == null || !typeof(MonoBehaviour).IsAssignableFrom(t) || scenes.Values.Any(l => l.Contains(t))) return;
+            if (t == null || !typeof(MonoBehaviour).IsAssignableFrom(t) || scenes.Values.Any(l => l.Contains(t)) || Code.Assets.ContainsValue(t)) return;
             if (!scenes.TryGetValue(scene, out var list)) scenes[scene] = list = new List<Type>();
             list.Add(t);
         }
@@ -118,28 +139,38 @@ namespace Host
             return false;
         }
 
-        // Makes the scene's objects inactive, wires them, then activates them all (Awake, then Start on the next frame).
+        static bool IsPanel(Type t) => UIPanel != null && UIPanel.IsAssignableFrom(t);
+
+        // A panel or singleton is not made twice: the scene points at the one it holds.
+        static bool Shared(Type t) => IsPanel(t) || IsSingleton(t);
+
+        // Makes the scene's objects inactive, wires them, then activates them all (Awake, then Start on the next
+        // frame). A scene named after a component holds it (TheGame); the space scene's objects sit under its
+        // world, whose object GameInit destroys to unload it.
         public static void Build(string scene)
         {
-            if (!scenes.TryGetValue(scene, out var list)) return;
+            if (!scenes.TryGetValue(scene, out var list) && Find(scene) is Type named && typeof(MonoBehaviour).IsAssignableFrom(named))
+                list = new List<Type> { named };
+            if (list == null) return;
             var made = new List<GameObject>();
             foreach (var t in list)
             {
                 if (Object.FindObjectOfType(t) != null) continue;
-                bool panel = UIPanel != null && UIPanel.IsAssignableFrom(t);
                 var go = new GameObject(t.Name == "LoadingBarPanel" ? "CanvasLoadingbar" : t.Name);
                 go.SetActive(false);
-                if (panel || t.Name.EndsWith("Panel"))
-                {
-                    go.AddComponent<RectTransform>();
-                    go.AddComponent<Canvas>();
-                    go.AddComponent<CanvasGroup>();
-                }
-                if (panel) go.transform.SetParent(UIRoot().transform, false);
-                Add(go, t, 0, t.Name);
+                if (IsPanel(t) || t.Name.EndsWith("Panel")) Canvas(go);
+                if (IsPanel(t)) go.transform.SetParent(UIRoot().transform, false);
+                else if (scene == Space && made.Count > 0) go.transform.SetParent(made[0].transform, false);
+                Add(go, t, new List<object>());
                 made.Add(go);
             }
             foreach (var go in made) go.SetActive(true);
+        }
+
+        static void Canvas(GameObject go)
+        {
+            foreach (var t in new[] { typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup) })
+                if (go.GetComponent(t) == null) go.AddComponent(t);
         }
 
         static GameObject UIRoot()
@@ -154,73 +185,173 @@ namespace Host
             return root;
         }
 
-        // Adds a component (with those it requires) and wires its fields when it is the game's own.
-        static Component Add(GameObject go, Type type, int depth, string key)
+        // A prefab that the game loads (Resources, asset bundles): its game components, and those that the game
+        // adds to a copy of it, are wired as a scene's are.
+        static void Loaded(Component c)
         {
-            foreach (var t in extras.TryGetValue(key, out var e) ? e : Type.EmptyTypes)
-                if (go.GetComponent(t) == null) go.AddComponent(t);
+            var t = c.GetType();
+            if (filling || t.Assembly != game) return;
+            filling = true;
+            try
+            {
+                if (IsPanel(t)) Canvas(c.gameObject);
+                Add(c.gameObject, t, new List<object>());
+            }
+            finally { filling = false; }
+        }
+
+        // Adds a component as a scene holds it: Unity's own parts with what they come with, the game's with their
+        // fields wired; then what the code asks the object for (by its class, or through the field it was made for).
+        // path: the objects being wired, outermost first (a field that points back up gets the one on the path).
+        static Component Add(GameObject go, Type type, List<object> path, IEnumerable<Code.Use> asked = null)
+        {
             var c = go.GetComponent(type) ?? go.AddComponent(type);
-            if (c is ScrollRect scroll && scroll.content == null) scroll.content = (RectTransform)Child(go, "Content").AddComponent(typeof(RectTransform));
-            if (type.Assembly == game && depth <= MaxDepth) Wire(c, go, depth);
+            Dress(c);
+            if (type.Assembly == game && !path.Contains(c))
+            {
+                path.Add(c);
+                Wire(c, go, path, asked);
+                for (var t = type; t != null && t.Assembly == game; t = t.BaseType)
+                    foreach (var u in Code.Of(t)) Ask(go, u, path);
+                path.Remove(c);
+            }
+            foreach (var u in asked ?? Enumerable.Empty<Code.Use>()) Ask(go, u, path);
             return c;
         }
 
-        // Gives each serialized field left empty what a scene would hold: a child with the component, a template
-        // for a prefab, a blank asset, an empty string, array or list, a new serializable object.
-        static void Wire(object target, GameObject owner, int depth)
+        // What Unity's own parts come with: a button its Image (as its target graphic) and a label; a scroll view its
+        // content; a renderer its material.
+        static void Dress(Component c)
         {
+            if (c is Button b && b.targetGraphic == null)
+            {
+                b.targetGraphic = c.GetComponent<Graphic>() ?? c.gameObject.AddComponent<Image>();
+                if (c.GetComponentInChildren<TMP_Text>(true) == null) Child(c.gameObject, "label", g => g.AddComponent<TextMeshProUGUI>());
+            }
+            if (c is ScrollRect scroll && scroll.content == null) scroll.content = (RectTransform)Child(c.gameObject, "Content").transform;
+            if (c is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Resources.Load(c.name, typeof(Material));
+        }
+
+        // A component that the code asks an object for: beside it, or on a child when it looks among the children.
+        static void Ask(GameObject go, Code.Use u, List<object> path)
+        {
+            var ct = u.Type == null ? null : Concrete(u.Type);
+            if (ct == null || !typeof(Component).IsAssignableFrom(ct) || Shared(ct)) return;
+            if (u.Kind == Code.Beside && go.GetComponent(u.Type) == null) Add(go, ct, path);
+            else if (u.Kind == Code.Child && go.GetComponentInChildren(u.Type, true) == null) Child(go, ct.Name, g => Add(g, ct, path));
+        }
+
+        // Gives each serialized field left empty what a scene would hold (see Make), and an array the code made
+        // its elements; a value of the table where the code can't tell. Several toggles of one class are one group.
+        static void Wire(object target, GameObject owner, List<object> path, IEnumerable<Code.Use> asked)
+        {
+            var cell = asked?.FirstOrDefault(u => u.Kind == Code.Cell)?.Type;
             for (var t = target.GetType(); t != null && t.Assembly == game; t = t.BaseType)
+            {
+                var toggles = new List<Toggle>();
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
-                        || unwired.Contains(t.Name + "." + f.Name)) continue;
+                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                    bool given = values.TryGetValue(t.Name + "." + f.Name, out var value);
+                    if (given && (value == null || f.FieldType.IsInstanceOfType(value)))
+                    {
+                        if (value != null) f.SetValue(target, value);
+                        continue;
+                    }
                     var v = f.GetValue(target);
-                    if (v is Object o ? o != null : v != null) continue;
-                    var value = Make(f.FieldType, f.Name, owner, depth, t.Name + "." + f.Name);
-                    if (value != null) f.SetValue(target, value);
+                    if (v is Array items) Fill(items, f.Name, owner, Code.Of(f), path);
+                    else if (v is Object o ? o == null : v == null)
+                    {
+                        // A serializable object's "obj" or "go" is the object holding its parts.
+                        var made = !(target is Component) && f.FieldType == typeof(GameObject) && (f.Name == "obj" || f.Name == "go") ? owner
+                            : Make(f.FieldType, f.Name, owner, value, Code.Of(f), path, cell);
+                        if (made != null) f.SetValue(target, made);
+                    }
+                    if (f.GetValue(target) is Toggle toggle) toggles.Add(toggle);
                 }
+                if (toggles.Count > 1)
+                {
+                    var group = owner.GetComponent<ToggleGroup>() ?? owner.AddComponent<ToggleGroup>();
+                    foreach (var toggle in toggles) toggle.group = group;
+                }
+            }
         }
 
         static bool IsPart(Type t) => typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject);
 
-        static object Make(Type ft, string name, GameObject owner, int depth, string key)
+        static bool Serializable(Type t) => t.IsClass && !t.IsAbstract && (t.IsSerializable || t.Namespace == "UnityEngine.Events")
+            && t.Namespace?.StartsWith("System") != true && t.GetConstructor(Type.EmptyTypes) != null;
+
+        // What a scene holds in a field: a part on a child named after the field (a template for a prefab: a list's
+        // carrying the row component that its source asks for), a blank asset, an empty string, an array or list as
+        // long as the code reads it (an array of a class with kinds of its own: one element of each kind), a new
+        // serializable object with its parts under a child named after the field.
+        static object Make(Type ft, string name, GameObject owner, object given, IEnumerable<Code.Use> uses, List<object> path, Type cell = null)
         {
             if (ft == typeof(string)) return "";
-            if (ft.IsArray)
+            var et = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+            if (et != null)
             {
-                var et = ft.GetElementType();
-                var arr = Array.CreateInstance(et, IsPart(et) ? 2 : 0);
-                for (int i = 0; i < arr.Length; i++) arr.SetValue(Make(et, name + i, owner, depth, key), i);
-                return arr;
-            }
-            if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
-            {
+                var names = given as string[];
+                var kinds = Serializable(et) ? et.GetFields().FirstOrDefault(k => k.FieldType.IsEnum && k.FieldType.DeclaringType == et) : null;
+                int n = given as int? ?? names?.Length ?? (kinds != null ? Enum.GetValues(kinds.FieldType).Length : IsPart(et) ? 2 : 0);
+                n = Math.Max(n, uses.Where(u => u.Kind == Code.Index).Select(u => u.N).DefaultIfEmpty(0).Max());
+                var items = Array.CreateInstance(et, n);
+                if (n > 0 && Serializable(et)) Child(owner, name, g => Fill(items, name, g, uses, path, names, kinds));
+                else Fill(items, name, owner, uses, path, names, kinds);
+                if (ft.IsArray) return items;
                 var list = (System.Collections.IList)Activator.CreateInstance(ft);
-                var et = ft.GetGenericArguments()[0];
-                for (int i = 0; IsPart(et) && i < 2; i++) list.Add(Make(et, name + i, owner, depth, key));
+                foreach (var x in items) list.Add(x);
                 return list;
             }
             bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
             if (ft == typeof(GameObject))
-                return prefab ? Template(name, NamedComponent(name), depth, key).gameObject : Child(owner, name);
+            {
+                if (prefab) return Template(name, cell ?? NamedComponent(name), path, uses);
+                return Place(owner, name, uses, g => { foreach (var u in uses) Ask(g, u, path); });
+            }
             if (typeof(Component).IsAssignableFrom(ft))
             {
                 var ct = Concrete(ft);
                 if (ct == null) return null;
-                // A panel or singleton is not made twice: the scene points at the one it holds (if any yet).
-                if ((UIPanel != null && UIPanel.IsAssignableFrom(ct)) || IsSingleton(ct)) return Object.FindObjectOfType(ct);
-                return prefab ? Template(name, ct, depth, key) : Add(Child(owner, name), ct, depth + 1, key);
+                if (Shared(ct)) return Object.FindObjectOfType(ct);
+                if (path.OfType<Component>().LastOrDefault(ct.IsInstanceOfType) is Component up) return up;
+                if (prefab) return Template(name, ct, path, uses).GetComponent(ct);
+                Component made = null;
+                Place(owner, name, uses, g => made = Add(g, ct, path, uses));
+                return made;
             }
             if (typeof(Object).IsAssignableFrom(ft))
                 return ft.IsAbstract || ft == typeof(Object) ? null : Resources.Load(name, ft);
-            if (ft.IsClass && !ft.IsAbstract && (ft.IsSerializable || ft.Namespace == "UnityEngine.Events")
-                && ft.Namespace?.StartsWith("System") != true && ft.GetConstructor(Type.EmptyTypes) != null && depth <= MaxDepth + 2)
+            if (Serializable(ft) && !path.Any(p => p.GetType() == ft))
             {
                 var o = Activator.CreateInstance(ft);
-                if (ft.Assembly == game) Wire(o, owner, depth + 1);
+                if (ft.Assembly == game)
+                {
+                    path.Add(o);
+                    Child(owner, name, g => Wire(o, g, path, null));
+                    path.Remove(o);
+                }
                 return o;
             }
             return null;
+        }
+
+        // Gives each empty element of an array what a scene holds there (named after the field and its index,
+        // or after its name or kind).
+        static void Fill(Array items, string name, GameObject owner, IEnumerable<Code.Use> uses, List<object> path, string[] names = null, FieldInfo kinds = null)
+        {
+            var et = items.GetType().GetElementType();
+            for (int i = 0; i < items.Length; i++)
+            {
+                if (items.GetValue(i) is object v && (!(v is Object o) || o != null)) continue;
+                var kind = kinds != null ? Enum.GetValues(kinds.FieldType).GetValue(i) : null;
+                var e = Make(et, names?[i] ?? kind?.ToString() ?? name + i, owner, null, uses, path);
+                if (e == null) continue;
+                if (names != null) et.GetFields().First(f => f.FieldType == typeof(string)).SetValue(e, names[i]);
+                if (kind != null) kinds.SetValue(e, kind);
+                items.SetValue(e, i);
+            }
         }
 
         static Type Concrete(Type t)
@@ -231,7 +362,7 @@ namespace Host
             return t.Assembly.GetTypes().FirstOrDefault(s => s.IsSubclassOf(t) && !s.IsAbstract);
         }
 
-        // A game component named after a prefab field (mailItemPrefab -> MailItemPrefab, crewCardPrefab -> CrewCard).
+        // A component named after a prefab field (mailItemPrefab -> MailItemPrefab, crewCardPrefab -> CrewCard).
         static Type NamedComponent(string field)
         {
             var upper = char.ToUpperInvariant(field[0]) + field.Substring(1);
@@ -240,21 +371,203 @@ namespace Host
             return null;
         }
 
-        static GameObject Child(GameObject parent, string name)
+        // A child object, filled while inactive (its components wake once it is whole).
+        static GameObject Child(GameObject parent, string name, Action<GameObject> fill = null)
         {
             var go = new GameObject(name);
+            go.SetActive(false);
             go.AddComponent<RectTransform>();
             go.transform.SetParent(parent.transform, false);
+            fill?.Invoke(go);
+            go.SetActive(true);
             return go;
         }
 
-        // A prefab: an object outside the scene (an asset) that Instantiate copies.
-        static Component Template(string name, Type type, int depth, string key)
+        // The object of a field's part: a child named after the field, inside as many objects of its own as the
+        // code climbs up from it (cam.transform.parent.parent: the camera's pivot and its rig).
+        static GameObject Place(GameObject owner, string name, IEnumerable<Code.Use> uses, Action<GameObject> fill)
         {
-            var go = (GameObject)Resources.Load(name, typeof(GameObject));
-            go.AddComponent<RectTransform>();
-            return type == null ? go.transform : Add(go, type, depth + 1, key);
+            for (int up = uses.Where(u => u.Kind == Code.Parents).Select(u => u.N).DefaultIfEmpty(0).Max(); up > 0; up--)
+                owner = Child(owner, name + "Parent" + up);
+            return Child(owner, name, fill);
         }
+
+        // A prefab: an object outside the scene (an asset) that Instantiate copies.
+        static GameObject Template(string name, Type type, List<object> path, IEnumerable<Code.Use> uses)
+        {
+            var go = GameObject.CreateAsset(name);
+            go.AddComponent<RectTransform>();
+            if (type != null) Add(go, type, path, uses);
+            else foreach (var u in uses) Ask(go, u, path);
+            return go;
+        }
+    }
+
+    // What the game's code does with the objects a scene gives it, read once from its IL: the components it asks
+    // a field's object (or its own) for, beside it or among its children; the constant indexes it reads an array
+    // or list at; how far up it climbs from a field's transform; the row component that a list's source asks its
+    // rows for; and for an asset loaded by name, the type its user casts it to or the component it asks a copy for.
+    public static class Code
+    {
+        public const string Beside = "beside", Child = "child", Index = "index", Parents = "parents", Cell = "cell";
+        public sealed class Use { public string Kind; public Type Type; public int N; }
+        public static readonly Dictionary<string, Type> Assets = new Dictionary<string, Type>();
+        static readonly Dictionary<object, List<Use>> uses = new Dictionary<object, List<Use>>();
+        static readonly Dictionary<short, OpCode> ops = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
+            .Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
+        const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        static Assembly read;
+
+        // What the code does with a field's object, with an object of a class, or with a method's parameter.
+        public static IEnumerable<Use> Of(MemberInfo m) => uses.TryGetValue(Key(m), out var l) ? l : Enumerable.Empty<Use>();
+        static object Key(MemberInfo m) => m is Type t ? (t.IsGenericType ? t.GetGenericTypeDefinition() : t) : (object)(m.Module, m.MetadataToken);
+
+        static void Note(object on, string kind, Type type, int n = 0)
+        {
+            if (on == null || (type != null && type.ContainsGenericParameters)) return;
+            var key = Key((MemberInfo)on);
+            if (!uses.TryGetValue(key, out var l)) uses[key] = l = new List<Use>();
+            var same = l.FirstOrDefault(u => u.Kind == kind && u.Type == type);
+            if (same == null) l.Add(new Use { Kind = kind, Type = type, N = n });
+            else same.N = Math.Max(same.N, n);
+        }
+
+        public static void Read(Assembly game)
+        {
+            if (read == game) return;
+            read = game;
+            foreach (var t in game.GetTypes())
+            {
+                var self = t;
+                while (self.IsNested && self.Name.StartsWith("<")) self = self.DeclaringType;   // closures and iterators act for their class
+                foreach (var m in t.GetMethods(All).Cast<MethodBase>().Concat(t.GetConstructors(All)))
+                    Read(m, self);
+            }
+            // A list's source: a class asks its rows for the components in its SetItem; SimpleSource<T, TView> for TView.
+            foreach (var l in uses.Values)
+                foreach (var u in l.Where(u => u.Kind == Cell))
+                    u.Type = u.Type.IsGenericType ? u.Type.GetGenericArguments().FirstOrDefault(a => typeof(Component).IsAssignableFrom(a))
+                        : !typeof(VirtualList.IListSource).IsAssignableFrom(u.Type) ? null : u.Type.GetInterfaceMap(typeof(VirtualList.IListSource)).TargetMethods.Where(m => m.Name.EndsWith("SetItem"))
+                            .SelectMany(m => Of(m)).Select(x => x.Type).FirstOrDefault(x => x.Assembly == game);
+        }
+
+        static T Resolve<T>(Func<T> f) where T : class { try { return f(); } catch (Exception) { return null; } }
+
+        // Follows each method's instructions, keeping what the value on top of the stack came from: a field (or
+        // this, or a parameter), through indexing, casts, copies (Instantiate), .gameObject/.transform/.parent and
+        // the locals it is kept in. An ask checked against null at once (GetComponent<T>() != null) asks for nothing.
+        static void Read(MethodBase m, Type self)
+        {
+            var il = Resolve(() => m.GetMethodBody()?.GetILAsByteArray());
+            if (il == null) return;
+            var mod = m.Module;
+            Type[] ta = m.DeclaringType.IsGenericType ? m.DeclaringType.GetGenericArguments() : null, ma = m.IsGenericMethod ? m.GetGenericArguments() : null;
+            object target = null, list = null;   // what the top value came from; the list whose source is being set
+            Type source = null, token = null;
+            int index = -1, up = 0;
+            string text = null, asset = null, loading = null;   // asset: the name of the asset load on top
+            (object on, string kind, Type type)? ask = null;
+            bool maybe = false;   // the ask was followed by ldnull: a comparison next drops it
+            var held = new Dictionary<object, (object target, string asset)>();   // what the locals (and iterators' fields) hold
+            for (int i = 0; i < il.Length;)
+            {
+                var op = il[i] == 0xFE ? ops[unchecked((short)(0xFE00 | il[i + 1]))] : ops[il[i]];
+                i += op.Size;
+                int arg = 0;
+                switch (op.OperandType)
+                {
+                    case OperandType.InlineNone: break;
+                    case OperandType.ShortInlineI: arg = (sbyte)il[i++]; break;
+                    case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineVar: arg = il[i++]; break;
+                    case OperandType.InlineVar: arg = BitConverter.ToUInt16(il, i); i += 2; break;
+                    case OperandType.InlineI8: case OperandType.InlineR: i += 8; break;
+                    case OperandType.InlineSwitch: i += 4 + 4 * BitConverter.ToInt32(il, i); break;
+                    default: arg = BitConverter.ToInt32(il, i); i += 4; break;
+                }
+                string name = op.Name, was = text, load = loading;
+                var c = name == "call" || name == "callvirt" || name == "newobj" ? Resolve(() => mod.ResolveMethod(arg, ta, ma)) : null;
+                var n = c?.Name ?? "";
+                if (ask is var (on, kind, type) && n != "op_Implicit" && !(maybe && (n == "op_Equality" || n == "op_Inequality")))
+                {
+                    if (name == "ldnull" && !maybe) { maybe = true; continue; }
+                    Note(on, kind, type);
+                }
+                maybe = false;
+                text = loading = null;
+                ask = null;
+                if (load != null && !name.StartsWith("st")) asset = load;   // used at once: Resources.Load("x") as T
+                int local = name.Length > 6 && char.IsDigit(name[6]) ? name[6] - '0' : arg;   // ldloc.N, stloc.N, ldarg.N
+                if (name == "ldstr") text = Resolve(() => mod.ResolveString(arg));
+                else if (name.StartsWith("ldc.i4")) index = op.OperandType == OperandType.InlineNone ? (name == "ldc.i4.m1" ? -1 : name[7] - '0') : arg;
+                else if (name == "ldtoken") token = Resolve(() => mod.ResolveType(arg, ta, ma));
+                else if (name == "ldarg.0" && !m.IsStatic && m.DeclaringType == self) target ??= self;
+                else if (name.StartsWith("ldarg") && target == null)
+                {
+                    var ps = m.GetParameters();
+                    int p = m.IsStatic ? local : local - 1;
+                    if (p >= 0 && p < ps.Length && IsPart(ps[p].ParameterType)) target = m;
+                }
+                else if (name.StartsWith("ldloc") || name == "ldfld" || name == "ldsfld")
+                {
+                    var f = name.StartsWith("ldloc") ? null : Resolve(() => mod.ResolveField(arg, ta, ma));
+                    if (held.TryGetValue(f != null ? Key(f) : local, out var h)) { if (target == null || f != null) (target, asset) = h; }
+                    else if (f == null) { if (!name.StartsWith("ldloc")) target = null; }
+                    else if (f.FieldType == self) target = self;
+                    else if (!f.FieldType.IsPrimitive && !f.FieldType.IsEnum)
+                    {
+                        target = f; up = 0; index = -1;
+                        if (typeof(VirtualList.AbstractVirtualList).IsAssignableFrom(f.FieldType)) { list = f; source = null; }
+                    }
+                }
+                else if (name.StartsWith("stloc") || name == "stfld")
+                {
+                    var key = name == "stfld" ? Resolve(() => mod.ResolveField(arg, ta, ma)) is FieldInfo f ? Key(f) : null : (object)local;
+                    if (key != null && (target != null || load != null || asset != null)) held[key] = (target, load ?? asset);
+                    target = null; asset = null;
+                }
+                else if (name.StartsWith("ldelem"))
+                {
+                    if (target is FieldInfo && index >= 0) Note(target, Index, null, index + 1);
+                    index = -1;
+                }
+                else if (name == "isinst" || name == "castclass" || name == "unbox.any")
+                {
+                    var t = Resolve(() => mod.ResolveType(arg, ta, ma));
+                    if (asset != null && t != null && t != typeof(GameObject) && t != typeof(Object)) Assets.TryAdd(asset, t);
+                }
+                else if (c != null)
+                {
+                    var g = c.IsGenericMethod ? c.GetGenericArguments()[0] : null;
+                    if (name == "newobj" && typeof(VirtualList.IListSource).IsAssignableFrom(c.DeclaringType)) source = c.DeclaringType;
+                    else if (n == "SetSource" && list != null) { Note(list, Cell, source ?? self); list = null; }
+                    else if (n == "get_Item")
+                    {
+                        if (target is FieldInfo && index >= 0) Note(target, Index, null, index + 1);
+                        index = -1;
+                    }
+                    else if (n == "get_parent") { if (target is FieldInfo) Note(target, Parents, null, ++up); }
+                    else if (n == "GetComponent" || n == "GetComponentInChildren" || n == "FindOrCreate")
+                    {
+                        var x = g ?? (c.GetParameters().FirstOrDefault()?.ParameterType == typeof(Type) ? token : null);
+                        if (x != null)
+                        {
+                            ask = (target, n == "GetComponentInChildren" ? Child : Beside, x);
+                            if (asset != null && typeof(Component).IsAssignableFrom(x) && x.Assembly == mod.Assembly) Assets.TryAdd(asset, x);
+                        }
+                        target = null; asset = null;
+                    }
+                    else if (n == "ConvertObject" || (n == "GetAsset" && g != null))
+                    {
+                        if (asset != null && g != typeof(GameObject) && g != typeof(Object)) Assets.TryAdd(asset, g);
+                    }
+                    else if (n.StartsWith("Load") && was != null) { loading = was.Substring(was.LastIndexOf('/') + 1); target = null; }
+                    else if (n != "get_gameObject" && n != "get_transform" && n != "Instantiate" && n != "GetAsset" && n != "GetTypeFromHandle") { target = null; asset = null; }
+                }
+                else if (!name.StartsWith("ldarg") && !name.StartsWith("conv") && name != "dup" && name != "nop") { target = null; asset = null; }
+            }
+        }
+
+        static bool IsPart(Type t) => typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject);
     }
 
     // The console commands, run on the main thread between frames; each returns how long to run frames before the next.

@@ -50,6 +50,8 @@ namespace UnityEngine
             foreach (var s in scripts.ToArray())
                 if (s.started && s.isActiveAndEnabled) Send(s, "LateUpdate");
             Call(AfterLateUpdate);
+            foreach (var s in scripts.ToArray())
+                if (s.started && s.isActiveAndEnabled) Send(s, "OnGUI");
             inEndOfFrame = true;
             StepCoroutines();
             inEndOfFrame = false;

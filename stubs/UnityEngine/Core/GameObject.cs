@@ -13,6 +13,8 @@ namespace UnityEngine
         // Prefab-like objects (from Resources or asset bundles, or copies being built) are not in the scene:
         // their components get no messages until a copy of them enters the scene.
         internal bool isAsset;
+        // Made by the asset system (a loaded prefab), or a copy of one: components added to it go to Placeholder.Loaded.
+        internal bool loaded;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
@@ -83,6 +85,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.Attach(this);
             components.Add(c);
+            if (transform.SelfAndAncestors().Any(t => t.gameObject.loaded)) Placeholder.Loaded?.Invoke(c);
             if (isLive) EngineLoop.ComponentAdded(c);
             return c;
         }
@@ -153,7 +156,7 @@ namespace UnityEngine
         // Copies the hierarchy under src as assets (no messages yet), recording old -> new for objects and components.
         internal static GameObject CopyTree(GameObject src, Dictionary<object, object> map)
         {
-            var copy = new GameObject(src.name, true) { layer = src.layer, tag = src.tag, activeSelfValue = src.activeSelfValue };
+            var copy = new GameObject(src.name, true) { layer = src.layer, tag = src.tag, activeSelfValue = src.activeSelfValue, loaded = src.loaded };
             map[src] = copy;
             if (src.transform.GetType() != typeof(Transform)) copy.AddComponent(src.transform.GetType());
             copy.transform.CopyLocalFrom(src.transform);

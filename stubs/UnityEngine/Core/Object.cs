@@ -59,7 +59,14 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => FindAll(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindAll(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => FindAll(type).ToArray();
+        // An array of the asked type, as Unity's (so `as Animation[]` holds).
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var found = FindAll(type).ToArray();
+            var array = Array.CreateInstance(type, found.Length);
+            found.CopyTo(array, 0);
+            return (Object[])array;
+        }
 
         // Active scene objects only, as Unity does.
         static IEnumerable<Object> FindAll(Type type)

@@ -11,6 +11,12 @@ namespace UnityEngine
     {
         static readonly ConcurrentDictionary<string, Type> typesByName = new ConcurrentDictionary<string, Type>();
 
+        // Set by the player (stubs/Host), which knows the game's prefabs from its code: the type an asset of this
+        // name stands for when no type has its name, and the wiring of a game component on a loaded prefab (or on
+        // a copy of one), called as the component is added, before its Awake.
+        internal static Func<string, Type> Named;
+        internal static Action<Component> Loaded;
+
         // A blank asset of the asked type named after the path's last part. An asked GameObject (or any
         // Object) carries the game's component of that name where one exists; a type of that name that is not
         // a component (e.g. AssetBundleManifest) is made itself when it fits the asked type.
@@ -19,13 +25,14 @@ namespace UnityEngine
             var name = path.Substring(path.LastIndexOf('/') + 1);
             int dot = name.LastIndexOf('.');
             if (dot > 0) name = name.Substring(0, dot);
-            var named = FindType(name);
+            var named = FindType(name) ?? Named?.Invoke(name);
             bool general = type == typeof(Object) || type == typeof(GameObject);
             if (named != null && !typeof(Component).IsAssignableFrom(named) && type.IsAssignableFrom(named))
                 return New(named, name);
             if (general || typeof(Component).IsAssignableFrom(type))
             {
                 var go = GameObject.CreateAsset(name);
+                go.loaded = true;
                 if (named != null && typeof(Component).IsAssignableFrom(named) && !typeof(Transform).IsAssignableFrom(named)
                     && (general || type.IsAssignableFrom(named)))
                     go.AddComponent(named);
