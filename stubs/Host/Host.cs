@@ -1,8 +1,9 @@
 // Stand-in for the Unity player (see README): it does the player's part and no more. It loads the first scene
 // (the objects a scene would hold: GameInit, the DontCreateOnRequest singletons, the sign-in panel and loading
-// bar), builds the UI scenes the game loads later (on SceneManager.sceneLoaded) and runs frames, reading
-// commands from the console so that a person can play: screen, click, type, toggle, wait, quit.
-// Scenes aren't written: each object gets the children its serialized fields ask for (see Scene).
+// bar), builds the scenes the game loads later (on SceneManager.sceneLoaded) and runs frames, reading commands
+// from the console so that a person can play: screen, click, type, toggle, slide, choose, wait, quit.
+// Scenes and prefabs aren't written: each object gets what its serialized fields and the game's code ask of it
+// (see Scene and Code), and a short table holds what the code can't tell.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -57,6 +58,7 @@ namespace Host
         static readonly Dictionary<string, Type> types = game.GetTypes().Concat(game.GetReferencedAssemblies().SelectMany(Components))
             .OrderBy(t => t.Assembly != game).ThenBy(t => t.IsNested).GroupBy(t => t.Name).ToDictionary(g => g.Key, g => g.First());
         public static readonly Type UIPanel = Find("UIPanel");
+        static readonly Type UIReactionRoot = Find("UIReactionRoot");
         static readonly Dictionary<string, List<Type>> scenes = new Dictionary<string, List<Type>>();
         static bool hooked, filling;
         // Scene files of NavigationLoader whose panel class has another name.
@@ -77,6 +79,12 @@ namespace Host
             ["CrewCard.eqpSlots"] = 4, ["CrewCardXL.eqpSlots"] = 4,                    // a crew member's equipment slots
             // The challenge grid: 8 columns of 3 rows; a node's lines reach the rows 2 above to 2 below its own.
             ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
+        };
+
+        // Where the game's 3D objects are tapped: a RaycastClickable with a collider on an object of the class, or
+        // on a field's part, with the filter name that the click handler (SectorMapPanel.OnRaycastClick) tells them by.
+        static readonly Dictionary<string, string> clickables = new Dictionary<string, string> {
+            ["SectorMapStar"] = "map_system", ["MapPlaces.ring"] = "map_place",
         };
 
         static Type Find(string name) => types.TryGetValue(name, out var t) ? t : null;
@@ -111,8 +119,9 @@ namespace Host
                 }
             Put("UISectorMap", "SectorMapCamera");
             // Every other panel is in the first UI scene; a singleton that the game doesn't make itself is in the
-            // first scene, or in the space scene when it goes with its scene (not kept across loads).
-            foreach (var t in game.GetTypes().Where(t => !t.IsAbstract && !t.IsGenericType))
+            // first scene, or in the space scene when it goes with its scene (not kept across loads). A type that
+            // the game loads as a prefab (UpdateAccountPanel, BattleShotManager) is not.
+            foreach (var t in game.GetTypes().Where(t => !t.IsAbstract && !t.IsGenericType && !Code.Assets.ContainsValue(t)))
                 if (UIPanel != null && UIPanel.IsAssignableFrom(t)) Put(ui, t);
                 else if (IsSingleton(t, "DontCreateOnRequest"))
                     Put((bool)t.GetMethod("IsDontDestroyOnLoad", BindingFlags.Instance | BindingFlags.NonPublic)
@@ -123,10 +132,9 @@ namespace Host
         }
 
         static void Put(string scene, string typeName) => Put(scene, Find(typeName));
-        // A type that the game loads as a prefab (BattleShotManager) is in no scene.
         static void Put(string scene, Type t)
         {
-            if (t == null || !typeof(MonoBehaviour).IsAssignableFrom(t) || scenes.Values.Any(l => l.Contains(t)) || Code.Assets.ContainsValue(t)) return;
+            if (t == null || !typeof(MonoBehaviour).IsAssignableFrom(t) || scenes.Values.Any(l => l.Contains(t))) return;
             if (!scenes.TryGetValue(scene, out var list)) scenes[scene] = list = new List<Type>();
             list.Add(t);
         }
@@ -167,10 +175,12 @@ namespace Host
             foreach (var go in made) go.SetActive(true);
         }
 
-        static void Canvas(GameObject go)
+        // A canvas the size of the (phone's) screen.
+        static void Canvas(GameObject go, bool group = true)
         {
             foreach (var t in new[] { typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup) })
-                if (go.GetComponent(t) == null) go.AddComponent(t);
+                if (go.GetComponent(t) == null && (group || t != typeof(CanvasGroup))) go.AddComponent(t);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height);
         }
 
         static GameObject UIRoot()
@@ -179,8 +189,7 @@ namespace Host
             if (root == null)
             {
                 root = new GameObject("UIRoot");
-                root.AddComponent<RectTransform>();
-                root.AddComponent<Canvas>();
+                Canvas(root, false);
             }
             return root;
         }
@@ -210,17 +219,26 @@ namespace Host
             if (type.Assembly == game && !path.Contains(c))
             {
                 path.Add(c);
-                Wire(c, go, path, asked);
+                // A screen's parts sit under one child, its content, which entering and leaving show and hide.
+                if (UIReactionRoot != null && UIReactionRoot.IsAssignableFrom(type)) Child(go, "content", g => Wire(c, g, path, asked));
+                else Wire(c, go, path, asked);
                 for (var t = type; t != null && t.Assembly == game; t = t.BaseType)
                     foreach (var u in Code.Of(t)) Ask(go, u, path);
                 path.Remove(c);
             }
             foreach (var u in asked ?? Enumerable.Empty<Code.Use>()) Ask(go, u, path);
+            if (clickables.TryGetValue(type.Name, out var filter)) Tappable(go, filter);
             return c;
         }
 
+        static void Tappable(GameObject go, string filter)
+        {
+            if (go.GetComponent<Collider>() == null) go.AddComponent<Collider>();
+            (go.GetComponent<RaycastClickable>() ?? go.AddComponent<RaycastClickable>()).filterName = filter;
+        }
+
         // What Unity's own parts come with: a button its Image (as its target graphic) and a label; a scroll view its
-        // content; a renderer its material.
+        // content; a renderer its material. And what makes a 3D object tappable (clickables).
         static void Dress(Component c)
         {
             if (c is Button b && b.targetGraphic == null)
@@ -228,7 +246,16 @@ namespace Host
                 b.targetGraphic = c.GetComponent<Graphic>() ?? c.gameObject.AddComponent<Image>();
                 if (c.GetComponentInChildren<TMP_Text>(true) == null) Child(c.gameObject, "label", g => g.AddComponent<TextMeshProUGUI>());
             }
-            if (c is ScrollRect scroll && scroll.content == null) scroll.content = (RectTransform)Child(c.gameObject, "Content").transform;
+            if (c is ScrollRect scroll)
+            {
+                // A list's view fills the screen; its content hangs from the view's top left, as wide as it.
+                var size = new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height);
+                ((RectTransform)c.transform).sizeDelta = size;
+                if (scroll.content == null) scroll.content = (RectTransform)Child(c.gameObject, "Content").transform;
+                scroll.content.anchorMin = scroll.content.anchorMax = scroll.content.pivot = new Vector2(0f, 1f);
+                scroll.content.sizeDelta = new Vector2(size.x, 0f);
+                scroll.content.anchoredPosition = Vector2.zero;
+            }
             if (c is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Resources.Load(c.name, typeof(Material));
         }
 
@@ -243,15 +270,23 @@ namespace Host
 
         // Gives each serialized field left empty what a scene would hold (see Make), and an array the code made
         // its elements; a value of the table where the code can't tell. Several toggles of one class are one group.
+        // A CanvasGroup named after other fields (friendListGroup: friendListRoot) is on the object that holds their
+        // parts, so that it shows and hides them; one named group, canvas, canvasGroup or panelGroup is the object's own.
         static void Wire(object target, GameObject owner, List<object> path, IEnumerable<Code.Use> asked)
         {
             var cell = asked?.FirstOrDefault(u => u.Kind == Code.Cell)?.Type;
             for (var t = target.GetType(); t != null && t.Assembly == game; t = t.BaseType)
             {
                 var toggles = new List<Toggle>();
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                var fields = t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)).ToList();
+                string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && g.Name.EndsWith("Group") && g.Name.Length > 5 ? g.Name.Substring(0, g.Name.Length - 5) : null;
+                FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Holds(g) is string h && f.Name.StartsWith(h)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
+                foreach (var f in fields.OrderBy(f => Holds(f) is string h && fields.Any(x => x != f && x.Name.StartsWith(h)) ? h.Length : int.MaxValue))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)) continue;
+                    var holder = (GroupOf(f)?.GetValue(target) as CanvasGroup)?.gameObject ?? owner;
+                    if (f.FieldType == typeof(CanvasGroup) && new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name) && f.GetValue(target) == null)
+                        f.SetValue(target, owner.GetComponent<CanvasGroup>() ?? owner.AddComponent<CanvasGroup>());
                     bool given = values.TryGetValue(t.Name + "." + f.Name, out var value);
                     if (given && (value == null || f.FieldType.IsInstanceOfType(value)))
                     {
@@ -259,14 +294,16 @@ namespace Host
                         continue;
                     }
                     var v = f.GetValue(target);
-                    if (v is Array items) Fill(items, f.Name, owner, Code.Of(f), path);
+                    if (v is Array items) Fill(items, f.Name, holder, Code.Of(f), path);
                     else if (v is Object o ? o == null : v == null)
                     {
                         // A serializable object's "obj" or "go" is the object holding its parts.
                         var made = !(target is Component) && f.FieldType == typeof(GameObject) && (f.Name == "obj" || f.Name == "go") ? owner
-                            : Make(f.FieldType, f.Name, owner, value, Code.Of(f), path, cell);
+                            : Make(f.FieldType, f.Name, holder, value, Code.Of(f), path, cell);
                         if (made != null) f.SetValue(target, made);
                     }
+                    if (clickables.TryGetValue(t.Name + "." + f.Name, out var filter) && f.GetValue(target) is Object part && part != null)
+                        Tappable(part is Component pc ? pc.gameObject : (GameObject)part, filter);
                     if (f.GetValue(target) is Toggle toggle) toggles.Add(toggle);
                 }
                 if (toggles.Count > 1)
@@ -282,8 +319,9 @@ namespace Host
         static bool Serializable(Type t) => t.IsClass && !t.IsAbstract && (t.IsSerializable || t.Namespace == "UnityEngine.Events")
             && t.Namespace?.StartsWith("System") != true && t.GetConstructor(Type.EmptyTypes) != null;
 
-        // What a scene holds in a field: a part on a child named after the field (a template for a prefab: a list's
-        // carrying the row component that its source asks for), a blank asset, an empty string, an array or list as
+        // What a scene holds in a field: a part on a child named after the field; a template for a prefab (a part
+        // that the code copies, or named a prefab, and never uses in place; a list's carries the row component that
+        // its source asks for); a blank asset, an empty string, an array or list as
         // long as the code reads it (an array of a class with kinds of its own: one element of each kind), a new
         // serializable object with its parts under a child named after the field.
         static object Make(Type ft, string name, GameObject owner, object given, IEnumerable<Code.Use> uses, List<object> path, Type cell = null)
@@ -304,7 +342,8 @@ namespace Host
                 foreach (var x in items) list.Add(x);
                 return list;
             }
-            bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
+            bool prefab = (uses.Any(u => u.Kind == Code.Copied) || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0
+                || name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0) && !uses.Any(u => u.Kind == Code.Used);
             if (ft == typeof(GameObject))
             {
                 if (prefab) return Template(name, cell ?? NamedComponent(name), path, uses);
@@ -351,6 +390,9 @@ namespace Host
                 if (names != null) et.GetFields().First(f => f.FieldType == typeof(string)).SetValue(e, names[i]);
                 if (kind != null) kinds.SetValue(e, kind);
                 items.SetValue(e, i);
+                // An array's parts sit side by side, apart from each other (a star's places, a list's slots).
+                var t = e is Component ec ? ec.transform : (e as GameObject)?.transform;
+                if (t != null && !t.gameObject.isAsset) t.localPosition = new Vector3(1.5f * (i + 1), 0f, 0f);
             }
         }
 
@@ -409,7 +451,7 @@ namespace Host
     // rows for; and for an asset loaded by name, the type its user casts it to or the component it asks a copy for.
     public static class Code
     {
-        public const string Beside = "beside", Child = "child", Index = "index", Parents = "parents", Cell = "cell";
+        public const string Beside = "beside", Child = "child", Index = "index", Parents = "parents", Cell = "cell", Copied = "copied", Used = "used";
         public sealed class Use { public string Kind; public Type Type; public int N; }
         public static readonly Dictionary<string, Type> Assets = new Dictionary<string, Type>();
         static readonly Dictionary<object, List<Use>> uses = new Dictionary<object, List<Use>>();
@@ -422,8 +464,11 @@ namespace Host
         public static IEnumerable<Use> Of(MemberInfo m) => uses.TryGetValue(Key(m), out var l) ? l : Enumerable.Empty<Use>();
         static object Key(MemberInfo m) => m is Type t ? (t.IsGenericType ? t.GetGenericTypeDefinition() : t) : (object)(m.Module, m.MetadataToken);
 
+        sealed class Copy { public FieldInfo Of; }
+
         static void Note(object on, string kind, Type type, int n = 0)
         {
+            if (on is Copy copy) on = copy.Of;
             if (on == null || (type != null && type.ContainsGenericParameters)) return;
             var key = Key((MemberInfo)on);
             if (!uses.TryGetValue(key, out var l)) uses[key] = l = new List<Use>();
@@ -561,7 +606,16 @@ namespace Host
                         if (asset != null && g != typeof(GameObject) && g != typeof(Object)) Assets.TryAdd(asset, g);
                     }
                     else if (n.StartsWith("Load") && was != null) { loading = was.Substring(was.LastIndexOf('/') + 1); target = null; }
-                    else if (n != "get_gameObject" && n != "get_transform" && n != "Instantiate" && n != "GetAsset" && n != "GetTypeFromHandle") { target = null; asset = null; }
+                    else if (n == "Instantiate")
+                    {
+                        Note(target as FieldInfo, Copied, null);
+                        if (target is FieldInfo f) target = new Copy { Of = f };   // a copy: asked as its template is, not used in place
+                    }
+                    else if (n != "get_gameObject" && n != "get_transform" && n != "GetAsset" && n != "GetTypeFromHandle")
+                    {
+                        if (target is FieldInfo && !c.IsStatic && typeof(Object).IsAssignableFrom(c.DeclaringType)) Note(target, Used, null);
+                        target = null; asset = null;
+                    }
                 }
                 else if (!name.StartsWith("ldarg") && !name.StartsWith("conv") && name != "dup" && name != "nop") { target = null; asset = null; }
             }
@@ -571,88 +625,161 @@ namespace Host
     }
 
     // The console commands, run on the main thread between frames; each returns how long to run frames before the next.
+    // They act on what a person sees (Views), at a PATH as screen prints it or a unique ending of one.
     public static class Commands
     {
+        const string Help = "commands: screen | click PATH | type PATH TEXT | toggle PATH | slide PATH VALUE | choose PATH N | wait SECONDS | quit";
+        static readonly IFormatProvider number = System.Globalization.CultureInfo.InvariantCulture;
+
         public static float Run(string line)
         {
             var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return 0;
+            string value = parts.Length > 2 ? parts[2] : null;
+            if ((parts[0] == "slide" || parts[0] == "choose") && value == null) { Out("missing VALUE"); return 0; }
             switch (parts[0])
             {
                 case "screen": Screen(); return 0;
-                case "wait": return float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture);
+                case "wait": return float.Parse(parts[1], number);
                 case "quit": Application.Quit(); return 0;
-                case "click": Get<Button>(parts)?.OnPointerClick(new PointerEventData(EventSystem.current)); return 0;
-                case "toggle": { var t = Get<Toggle>(parts); if (t != null) t.isOn = !t.isOn; return 0; }
+                case "click": Click(parts); return 0;
+                case "toggle": if (Get<Toggle>(parts) is Toggle t) t.isOn = !t.isOn; return 0;
                 case "type":
-                {
-                    var input = Get<InputField>(parts);
-                    if (input == null) return 0;
-                    input.ActivateInputField();
-                    input.text = parts.Length > 2 ? parts[2] : "";
-                    input.DeactivateInputField();
+                    if (Get<InputField>(parts) is InputField input)
+                    {
+                        input.ActivateInputField();
+                        input.text = value ?? "";
+                        input.DeactivateInputField();
+                    }
                     return 0;
-                }
+                // A slider dragged to VALUE, a dropdown's option N picked: as by hand, their onValueChanged runs.
+                case "slide": if (Get<Slider>(parts) is Slider s) s.value = float.Parse(value, number); return 0;
+                case "choose": if (Get<Dropdown>(parts) is Dropdown d) d.value = int.Parse(value); return 0;
             }
-            Out("commands: screen | click PATH | type PATH TEXT | toggle PATH | wait SECONDS | quit");
+            Out(Help);
             return 0;
         }
 
         static void Out(string s) => Console.WriteLine("> " + s);
 
-        static IEnumerable<Component> Entered() => Scene.UIPanel == null ? Enumerable.Empty<Component>() :
-            Object.FindObjectsOfType(Scene.UIPanel).Cast<Component>().Where(p => (bool)Scene.UIPanel.GetProperty("Entered").GetValue(p));
-
-        // Every object showing in an entered panel (active, not faded out by a CanvasGroup), with its path.
-        static IEnumerable<(string path, GameObject go)> Showing() => Entered().SelectMany(Showing);
-
-        static IEnumerable<(string path, GameObject go)> Showing(Component panel)
+        // A button's click; a place of the 3D world (a RaycastClickable) is tapped: a touch begins and, a frame
+        // later, ends on its point of the screen, where the game's raycast finds it.
+        static void Click(string[] parts)
         {
-            foreach (var (path, go) in Tree(panel.transform, panel.name))
+            var c = Get<Component>(parts, x => x is Button || (x is RaycastClickable && x.GetComponent<Collider>() != null));
+            if (c is Button b)
             {
-                bool hidden = false;
-                for (var t = go.transform; t != null && !hidden; t = t == panel.transform ? null : t.parent)
-                    hidden = t.GetComponents<CanvasGroup>().Any(g => g.enabled && g.alpha <= 0f);
-                if (go.activeInHierarchy && !hidden) yield return (path, go);
+                if (!b.IsActive() || !b.IsInteractable()) Out(parts[1] + " is disabled");
+                else b.OnPointerClick(new PointerEventData(EventSystem.current));
+            }
+            else if (c != null)
+            {
+                if (!(OnScreen(c.transform) is Vector3 at)) { Out(parts[1] + " is not on the screen"); return; }
+                var touch = new Touch { position = new Vector2(at.x, at.y), phase = TouchPhase.Began };
+                Input.touches = new[] { touch };
+                Action step = null;
+                step = () =>
+                {
+                    if (touch.phase == TouchPhase.Began) { touch.phase = TouchPhase.Ended; Input.touches = new[] { touch }; return; }
+                    Input.touches = new Touch[0];
+                    EngineLoop.AfterLateUpdate -= step;
+                };
+                EngineLoop.AfterLateUpdate += step;
             }
         }
+
+        // Where a 3D object shows on the screen, seen by the camera that taps go through; null when off it.
+        static Vector3? OnScreen(Transform t)
+        {
+            var cam = RaycastClickable.raycastCamera != null ? RaycastClickable.raycastCamera : Camera.main;
+            if (cam == null) return null;
+            var at = cam.WorldToScreenPoint(t.position);
+            return at.z > 0f && at.x >= 0f && at.y >= 0f && at.x <= UnityEngine.Screen.width && at.y <= UnityEngine.Screen.height ? at : (Vector3?)null;
+        }
+
+        // What a person sees: each entered panel that shows (no panel above hides its canvas), then each canvas
+        // outside the panels (the sector map's, with its markers and places).
+        static IEnumerable<Component> Views()
+        {
+            var panel = Scene.UIPanel;
+            if (panel == null) yield break;
+            foreach (Component p in Object.FindObjectsOfType(panel))
+                if ((bool)panel.GetProperty("Entered").GetValue(p) && p.GetComponent<Canvas>()?.enabled != false) yield return p;
+            foreach (var c in Object.FindObjectsOfType<Canvas>())
+                if (c.enabled && c.transform.parent?.GetComponentInParent<Canvas>() == null && c.gameObject.GetComponentInChildren(panel, true) == null
+                    && !c.transform.SelfAndAncestors().Any(t => t.GetComponent(panel) != null))
+                    yield return c;
+        }
+
+        // The objects showing in a view, with their paths: active, not under a disabled canvas or a faded-out
+        // CanvasGroup. Siblings that share a name are told apart by their place among the showing ones (row#2).
+        static IEnumerable<(string path, GameObject go)> Showing(Component view) =>
+            Hidden(view.transform) ? Enumerable.Empty<(string, GameObject)>() : Tree(view.transform, view.name);
+
+        static bool Hidden(Transform t) => !t.gameObject.activeInHierarchy || t.GetComponents<CanvasGroup>().Any(g => g.enabled && g.alpha <= 0f)
+            || t.GetComponents<Canvas>().Any(c => !c.enabled);
 
         static IEnumerable<(string, GameObject)> Tree(Transform t, string path)
         {
             yield return (path, t.gameObject);
-            foreach (Transform c in t)
-                foreach (var x in Tree(c, path + "/" + c.name)) yield return x;
-        }
-
-        static void Screen()
-        {
-            foreach (var panel in Entered())
+            var shown = t.Cast<Transform>().Where(c => !Hidden(c)).ToList();
+            foreach (var c in shown)
             {
-                Out("panel " + panel.name);
-                foreach (var (path, go) in Showing(panel))
-                    foreach (var c in go.GetComponents<Component>())
-                        switch (c)
-                        {
-                            case TMP_Text t: Out("  text   " + path + " = \"" + t.text + "\""); break;
-                            case Text t: Out("  text   " + path + " = \"" + t.text + "\""); break;
-                            case Button b: Out("  button " + path + (b.interactable ? "" : " (disabled)")); break;
-                            case Toggle t: Out("  toggle " + path + " = " + (t.isOn ? "on" : "off")); break;
-                            case Slider s: Out("  slider " + path + " = " + s.value); break;
-                            case InputField i: Out("  input  " + path + " = \"" + i.text + "\""); break;
-                        }
+                var same = shown.Where(k => k.name == c.name).ToList();
+                foreach (var x in Tree(c, path + "/" + c.name + (same.Count > 1 ? "#" + (same.IndexOf(c) + 1) : ""))) yield return x;
             }
         }
 
-        // The showing component at PATH (a path printed by screen, or a unique ending of one).
-        static T Get<T>(string[] parts) where T : Component
+        static string TextOf(GameObject go) => go == null ? null : go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<Text>()?.text;
+
+        // Each view, and what shows in it: texts (not empty; a button's label on its line), buttons, toggles,
+        // sliders, input fields, dropdowns with their options, and places of the 3D world that can be tapped.
+        static void Screen()
+        {
+            foreach (var view in Views())
+            {
+                var lines = new List<string>();
+                foreach (var (path, go) in Showing(view))
+                    foreach (var c in go.GetComponents<Component>())
+                        switch (c)
+                        {
+                            case Graphic _ when TextOf(go) is string text:
+                                if (text != "" && !(go.name == "label" && go.transform.parent.GetComponent<Button>() != null)) lines.Add("text     " + path + " = \"" + text + "\"");
+                                break;
+                            case Button b:
+                                var label = TextOf(b.transform.Find("label")?.gameObject);
+                                lines.Add("button   " + path + (string.IsNullOrEmpty(label) ? "" : " \"" + label + "\"") + (b.IsInteractable() ? "" : " (disabled)"));
+                                break;
+                            case Toggle t: lines.Add("toggle   " + path + " = " + (t.isOn ? "on" : "off")); break;
+                            case Slider s: lines.Add("slider   " + path + " = " + s.value.ToString(number)); break;
+                            case InputField i: lines.Add("input    " + path + " = \"" + i.text + "\""); break;
+                            case Dropdown d:
+                                lines.Add("dropdown " + path + " = " + d.value + (d.value < d.options.Count ? " \"" + d.options[d.value].text + "\"" : "")
+                                    + " of " + string.Join(" | ", d.options.Select((o, n) => n + " \"" + o.text + "\"")));
+                                break;
+                            case RaycastClickable _ when go.GetComponent<Collider>() != null:
+                                lines.Add("place    " + path + (OnScreen(go.transform) == null ? " (off the screen)" : ""));
+                                break;
+                        }
+                bool panel = Scene.UIPanel.IsInstanceOfType(view);
+                if (panel || lines.Count > 0) Out((panel ? "panel " : "canvas ") + view.name);
+                foreach (var l in lines) Out("  " + l);
+            }
+        }
+
+        // The showing component at PATH that fits (a path printed by screen, or a unique ending of one).
+        static T Get<T>(string[] parts, Func<Component, bool> fits = null) where T : Component
         {
             if (parts.Length < 2) { Out("missing PATH"); return null; }
             var path = parts[1];
-            var found = Showing().Where(x => x.go.GetComponent<T>() != null).ToList();
+            var found = Views().SelectMany(Showing)
+                .SelectMany(x => x.go.GetComponents<T>().Where(c => fits == null || fits(c)).Take(1).Select(c => (x.path, c))).ToList();
             var exact = found.Where(x => x.path == path).ToList();
             var hits = exact.Count > 0 ? exact : found.Where(x => x.path.EndsWith("/" + path)).ToList();
-            if (hits.Count != 1) { Out((hits.Count == 0 ? "no " : "several ") + typeof(T).Name + " at " + path); return null; }
-            return hits[0].go.GetComponent<T>();
+            if (hits.Count == 1) return hits[0].c;
+            var what = fits == null ? typeof(T).Name : "button or place";
+            Out(hits.Count == 0 ? "no " + what + " at " + path : "several: " + string.Join(", ", hits.Select(h => h.path)));
+            return null;
         }
     }
 }

@@ -1,4 +1,7 @@
-// Stand-in for Unity's physics (see README): colliders and bodies keep their settings; rays hit nothing.
+// Stand-in for Unity's physics (see README): colliders and bodies keep their settings; a ray hits the colliders' boxes
+// (a mesh collider's mesh bounds, any other a unit cube on its transform), nearest first. No simulation runs.
+using System.Linq;
+
 namespace UnityEngine
 {
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
@@ -16,18 +19,45 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-        { hitInfo = default; return false; }
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => new RaycastHit[0];
+        {
+            var hits = RaycastAll(ray, maxDistance, layerMask);
+            hitInfo = hits.FirstOrDefault();
+            return hits.Length > 0;
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0)
+                .Select(c => (c, d: c.Distance(ray))).Where(h => h.d >= 0f && h.d <= maxDistance).OrderBy(h => h.d)
+                .Select(h => new RaycastHit { collider = h.c, distance = h.d, point = ray.GetPoint(h.d) }).ToArray();
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
+
+        internal virtual Bounds LocalBox => new Bounds(Vector3.zero, Vector3.one);
+
+        // How far along the ray it enters the box (in the collider's own space), or -1.
+        internal float Distance(Ray ray)
+        {
+            Vector3 o = transform.InverseTransformPoint(ray.origin), d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
+            Bounds box = LocalBox;
+            float near = 0f, far = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Mathf.Abs(d[i]) < 1e-9f) { if (o[i] < box.min[i] || o[i] > box.max[i]) return -1f; continue; }
+                float a = (box.min[i] - o[i]) / d[i], b = (box.max[i] - o[i]) / d[i];
+                near = Mathf.Max(near, Mathf.Min(a, b));
+                far = Mathf.Min(far, Mathf.Max(a, b));
+            }
+            return near <= far ? near : -1f;
+        }
     }
 
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
+        internal override Bounds LocalBox => sharedMesh != null && sharedMesh.vertexCount > 0 ? sharedMesh.bounds : base.LocalBox;
     }
 
     /// <summary>No simulation runs: forces change the velocities kept here, and sleeping is recorded.</summary>

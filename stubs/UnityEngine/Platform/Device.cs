@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.Screen, SystemInfo, DeviceType, Input, Touch and TouchPhase (see README): a desktop with nothing pressed.
+// Stand-in for Unity's UnityEngine.Screen, SystemInfo, DeviceType, Input, Touch and TouchPhase (see README): a desktop
+// with nothing pressed; the player (stubs/Host) taps the screen as its console's click asks.
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -48,8 +49,10 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static int touchCount => 0;
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+        internal static Touch[] touches = new Touch[0];
+
+        public static int touchCount => touches.Length;
+        public static Touch GetTouch(int index) => index >= 0 && index < touches.Length ? touches[index] : throw new ArgumentException("Index out of bounds.");
         public static bool GetMouseButton(int button) => false;
         public static Vector3 mousePosition => Vector3.zero;
         public static float GetAxis(string axisName) => 0f;
