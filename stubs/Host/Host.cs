@@ -270,8 +270,9 @@ namespace Host
 
         // Gives each serialized field left empty what a scene would hold (see Make), and an array the code made
         // its elements; a value of the table where the code can't tell. Several toggles of one class are one group.
-        // A CanvasGroup named after other fields (friendListGroup: friendListRoot) is on the object that holds their
-        // parts, so that it shows and hides them; one named group, canvas, canvasGroup or panelGroup is the object's own.
+        // A CanvasGroup named after other fields (friendListGroup: friendListRoot; nextButtonCanvas: nextButton) is on
+        // the object that holds their parts, so that it shows and hides them; one named group, canvas, canvasGroup or
+        // panelGroup is the object's own.
         static void Wire(object target, GameObject owner, List<object> path, IEnumerable<Code.Use> asked)
         {
             var cell = asked?.FirstOrDefault(u => u.Kind == Code.Cell)?.Type;
@@ -280,7 +281,8 @@ namespace Host
                 var toggles = new List<Toggle>();
                 var fields = t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)).ToList();
-                string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && g.Name.EndsWith("Group") && g.Name.Length > 5 ? g.Name.Substring(0, g.Name.Length - 5) : null;
+                string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && (g.Name.EndsWith("Group") || g.Name.EndsWith("Canvas")) && g.Name.Length > 6
+                    ? g.Name.Substring(0, g.Name.Length - (g.Name.EndsWith("Group") ? 5 : 6)) : null;
                 FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Holds(g) is string h && f.Name.StartsWith(h)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
                 foreach (var f in fields.OrderBy(f => Holds(f) is string h && fields.Any(x => x != f && x.Name.StartsWith(h)) ? h.Length : int.MaxValue))
                 {
@@ -613,7 +615,7 @@ namespace Host
                     }
                     else if (n != "get_gameObject" && n != "get_transform" && n != "GetAsset" && n != "GetTypeFromHandle")
                     {
-                        if (target is FieldInfo && !c.IsStatic && typeof(Object).IsAssignableFrom(c.DeclaringType)) Note(target, Used, null);
+                        if (target is FieldInfo && !c.IsStatic && typeof(Object).IsAssignableFrom(c.DeclaringType) && !n.StartsWith("GetComponent")) Note(target, Used, null);
                         target = null; asset = null;
                     }
                 }
