@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using TalreRia;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 // The game as `./start` plays it: the server stand-in (in-process, on a free port), the host's first scene, sign-in,
@@ -32,7 +33,7 @@ public sealed class Game : IDisposable
         foreach (var key in new[] { "server", "platform", "asset_server" }) Config.SetString(key, $"http://127.0.0.1:{port}/");
         if (returning) AccessToken.SaveInstance(new AccessToken("from-an-earlier-start", "refresh", 3600000));
         Host.Scene.Load();
-        Until(() => Screen().Contains("HUD/topHudBar/playerContainer/nameTxt"), 40f);
+        Until(() => Object.FindObjectOfType<HUD>()?.Entered == true, 40f);
     }
 
     public void Dispose() => Server.Stop();
@@ -57,16 +58,32 @@ public sealed class Game : IDisposable
 
     // Runs the game until the condition holds, failing with the game's exceptions when it doesn't.
     public void Until(Func<bool> done, float seconds = 10f) =>
-        Assert.True(EngineLoop.RunUntil(done, seconds), "timed out; exceptions:\n" + string.Join("\n", EngineLoop.Exceptions.Select(e => e.ToString())) + "\nserver:\n" + ServerLog + "\nscreen:\n" + Screen() + " abm=" + AssetBundleManager.instance.isReady + " cloud=" + CloudOnceDelegate.IsCloudInitialized);
+        Assert.True(EngineLoop.RunUntil(done, seconds), "timed out; exceptions:\n" + string.Join("\n", EngineLoop.Exceptions.Select(e => e.ToString())) + "\nserver:\n" + ServerLog + "\nscreen:\n" + Screen());
 
-    // Clicks and runs the game until the screen shows the text.
-    public string Click(string path, string shows)
+    // Runs a command that acts on a path (click, type, toggle, slide, choose) once that path shows, then the game until
+    // the screen shows the text; answers that screen.
+    public string Do(string command, string shows)
     {
-        var said = Run("click " + path);
-        Assert.DoesNotContain("> no ", said);
-        Assert.DoesNotContain("> several ", said);
-        string screen = null;
-        Until(() => (screen = Screen()).Contains(shows));
+        var said = Run(command);
+        for (float waited = 0; said.Contains("> no ") && waited < 10f; waited += 0.25f)
+        {
+            EngineLoop.RunUntil(() => false, 0.25f);
+            said = Run(command);   // what it acts on isn't showing yet: nothing was done
+        }
+        Assert.True(!said.Contains("> no ") && !said.Contains("> several ") && !said.Contains("> error"), said);
+        return Shows(shows);
+    }
+
+    // Runs the game until the screen shows the text (looked at four times a second); answers that screen.
+    public string Shows(string text, float seconds = 10f)
+    {
+        string screen = Screen();
+        for (float waited = 0; !screen.Contains(text) && waited < seconds; waited += 0.25f)
+        {
+            EngineLoop.RunUntil(() => false, 0.25f);
+            screen = Screen();
+        }
+        Assert.True(screen.Contains(text), "not shown: " + text + "\nexceptions:\n" + string.Join("\n", EngineLoop.Exceptions) + "\nscreen:\n" + screen);
         return screen;
     }
 }

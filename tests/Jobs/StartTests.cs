@@ -1,14 +1,26 @@
+using UnityEngine;
 using Xunit;
 
-// Jobs 1 and 2: the start, and signing in as a returning player and as a new one.
+// Jobs 1 and 2: the start (settings, loading, no exception) and signing in as a returning player and as a new one.
 public class StartTests
 {
     [Fact]
-    public void ReturningPlayerIsLoadedIntoTheHud()
+    public void ReturningPlayerIsLoadedIntoTheHudWithoutAnException()
     {
         using var game = new Game();
-        var screen = game.Screen();
-        Assert.Contains("HUD/topHudBar/playerContainer/nameTxt = \"Captain Vale\"", screen);
-        Assert.Contains("HUD/topHudBar/creditsTxt = \"5000\"", screen);
+        var screen = game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        Assert.Contains("playerContainer/nameTxt = \"Captain Vale\"", screen);
+        Assert.Contains("playerContainer/levelTxt = \"5\"", screen);
+        Assert.Contains("topHudBar/creditsTxt = \"5000\"", screen);
+        Assert.Contains("GET login/player", game.ServerLog);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void NewGuestIsANewPlayerWhoseTutorialStarts()
+    {
+        using var game = new Game(returning: false);
+        Assert.Contains("POST api/user", game.ServerLog);
+        game.Shows("characterTxt = \"Welcome aboard, Captain 1");
     }
 }
