@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using TalreRia;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -23,6 +24,8 @@ public sealed class Game : IDisposable
         NetMsg.Reset();
         Account.FullReset();
         ConfigFromServer.Reset();
+        // A new process has no token yet; AccessToken keeps the last one in a static that nothing clears.
+        typeof(AccessToken).GetField("_tokenInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
