@@ -341,7 +341,7 @@ namespace GameServer
 				return faction == null ? null : layouts[(string)faction["shop_layout"]];
 			}
 			if (symbol != null && symbol.StartsWith("standalone_")) {
-				var grid = ((JsonArray)layouts["currency"]["grids"]).FirstOrDefault(g => (string)g["primary_content"][0]["symbol"] == symbol.Substring("standalone_".Length));
+				var grid = ((JsonArray)layouts["store_layout_currency"]["grids"]).FirstOrDefault(g => (string)g["primary_content"][0]["symbol"] == symbol.Substring("standalone_".Length));
 				return grid == null ? null : new JsonObject { ["refreshable"] = false, ["grids"] = new JsonArray(Copy(grid)) };
 			}
 			return symbol == null ? null : layouts[symbol];

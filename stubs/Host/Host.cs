@@ -77,6 +77,9 @@ namespace Host
             ["MenuPanel.entries"] = new[] { "FriendPanel", "MailPanel", "FleetPanel", "ItemsInventoryPanel", "ShipSelectPanel",
                 "LeaderboardPanel", "SettingsPanel", "ContactSupportPanel" },
             ["CrewCard.eqpSlots"] = 4, ["CrewCardXL.eqpSlots"] = 4,                    // a crew member's equipment slots
+            ["PurchaseResultsPanel.rewardList"] = 10,                                  // a purchase's rewards, shown up to ten
+            // A store layout's grid formats, the first for any format not listed; a format's prefab is its kind's (DaboStorePrefab).
+            ["LayoutInsert.formats"] = new[] { "pack", "dabo" },
             // The challenge grid: 8 columns of 3 rows; a node's lines reach the rows 2 above to 2 below its own.
             ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
         };
@@ -289,7 +292,7 @@ namespace Host
                     var holder = (GroupOf(f)?.GetValue(target) as CanvasGroup)?.gameObject ?? owner;
                     if (f.FieldType == typeof(CanvasGroup) && new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name) && f.GetValue(target) == null)
                         f.SetValue(target, owner.GetComponent<CanvasGroup>() ?? owner.AddComponent<CanvasGroup>());
-                    bool given = values.TryGetValue(t.Name + "." + f.Name, out var value);
+                    bool given = values.TryGetValue(target.GetType().Name + "." + f.Name, out var value) || values.TryGetValue(t.Name + "." + f.Name, out value);
                     if (given && (value == null || f.FieldType.IsInstanceOfType(value)))
                     {
                         if (value != null) f.SetValue(target, value);
@@ -357,7 +360,7 @@ namespace Host
                 if (ct == null) return null;
                 if (Shared(ct)) return Object.FindObjectOfType(ct);
                 if (path.OfType<Component>().LastOrDefault(ct.IsInstanceOfType) is Component up) return up;
-                if (prefab) return Template(name, ct, path, uses).GetComponent(ct);
+                if (prefab) return Template(name, Kind(ct, owner.name) ?? ct, path, uses).GetComponent(ct);
                 Component made = null;
                 Place(owner, name, uses, g => made = Add(g, ct, path, uses));
                 return made;
@@ -405,6 +408,10 @@ namespace Host
             if (t == typeof(Graphic) || t == typeof(MaskableGraphic)) return typeof(Image);
             return t.Assembly.GetTypes().FirstOrDefault(s => s.IsSubclassOf(t) && !s.IsAbstract);
         }
+
+        // In an element that the table names (a format "dabo"), a template of the class named after it (DaboStorePrefab).
+        static Type Kind(Type t, string element) => values.Values.OfType<string[]>().Any(a => a.Contains(element))
+            ? t.Assembly.GetTypes().FirstOrDefault(s => s.IsSubclassOf(t) && !s.IsAbstract && s.Name.StartsWith(element, StringComparison.OrdinalIgnoreCase)) : null;
 
         // A component named after a prefab field (mailItemPrefab -> MailItemPrefab, crewCardPrefab -> CrewCard).
         static Type NamedComponent(string field)
