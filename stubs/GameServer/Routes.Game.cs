@@ -348,6 +348,8 @@ namespace GameServer
 
 		JsonArray LeaveFleet()
 		{
+			var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
+			if (fleet != null) fleet["cursize"] = Math.Max(0, Num(fleet, "cursize") - 1);
 			Player["fleet"] = new JsonObject { ["id"] = 0, ["slabel"] = "", ["rank"] = "" };
 			return Reply(PlayerFields("fleet"));
 		}
@@ -836,13 +838,18 @@ namespace GameServer
 			return reply;
 		}
 
-		JsonObject League() => new JsonObject {
-			["id"] = 1, ["name"] = "Ensign League", ["size"] = 3, ["state"] = "Active", ["relegates_in"] = 86400, ["rewards"] = new JsonArray(),
-			["player"] = new JsonObject { ["rank"] = 2, ["league_id"] = 1, ["league_name"] = "Ensign League" },
-			["rankings"] = new JsonArray(((JsonArray)Social["leaderboard"]).Select(e => (JsonNode)new JsonObject {
-				["id"] = Copy(e["pid"]), ["rank"] = Copy(e["rank"]), ["level"] = 5, ["name"] = Copy(e["display_name"]), ["wins"] = Num(e, "score") / 10, ["score"] = Copy(e["score"]),
-				["league_id"] = 1, ["league_name"] = "Ensign League" }).ToArray()),
-		};
+		/// <summary>The league: its captains ranked by score, each at its captain's level; "player" is the player's own entry.</summary>
+		JsonObject League()
+		{
+			var rankings = ((JsonArray)Social["leaderboard"]).OrderByDescending(e => Num(e, "score")).Select((e, i) => new JsonObject {
+				["id"] = Copy(e["pid"]), ["rank"] = i + 1, ["level"] = Num(Captains().FirstOrDefault(c => Num(c, "dbid") == Num(e, "gamer_tag")), "level"),
+				["name"] = Copy(e["display_name"]), ["wins"] = Num(e, "score") / 10, ["score"] = Copy(e["score"]), ["league_id"] = 1, ["league_name"] = "Ensign League" }).ToList();
+			var player = (JsonObject)Copy(rankings.FirstOrDefault(e => Num(e, "id") == Id(Player))) ?? new JsonObject { ["id"] = Id(Player), ["rank"] = 0, ["league_id"] = 1, ["league_name"] = "Ensign League" };
+			return new JsonObject {
+				["id"] = 1, ["name"] = "Ensign League", ["size"] = rankings.Count, ["state"] = "Active", ["relegates_in"] = 86400, ["rewards"] = new JsonArray(),
+				["player"] = player, ["rankings"] = new JsonArray(rankings.ToArray()),
+			};
+		}
 
 		JsonObject Shuttle(int shuttleId) => List(Char, "shuttle_adventures").SelectMany(a => (JsonArray)a["shuttles"]).OfType<JsonObject>().FirstOrDefault(s => Id(s) == shuttleId)
 			?? throw new Refused("no_shuttle");

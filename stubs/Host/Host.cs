@@ -286,11 +286,15 @@ namespace Host
                     .Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)).ToList();
                 string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && (g.Name.EndsWith("Group") || g.Name.EndsWith("Canvas")) && g.Name.Length > 6
                     ? g.Name.Substring(0, g.Name.Length - (g.Name.EndsWith("Group") ? 5 : 6)) : null;
-                FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Holds(g) is string h && f.Name.StartsWith(h)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
-                foreach (var f in fields.OrderBy(f => Holds(f) is string h && fields.Any(x => x != f && x.Name.StartsWith(h)) ? h.Length : int.MaxValue))
+                // (Btn is read as Button too: dismissBtnGroup holds dismissButton.)
+                bool Under(string field, string h) => field.StartsWith(h) || h.EndsWith("Btn") && field.StartsWith(h.Substring(0, h.Length - 3) + "Button");
+                FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Holds(g) is string h && Under(f.Name, h)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
+                foreach (var f in fields.OrderBy(f => Holds(f) is string h && fields.Any(x => x != f && Under(x.Name, h)) ? h.Length : int.MaxValue))
                 {
                     var holder = (GroupOf(f)?.GetValue(target) as CanvasGroup)?.gameObject ?? owner;
-                    if (f.FieldType == typeof(CanvasGroup) && new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name) && f.GetValue(target) == null)
+                    // (So is one named after a part of the object's name that holds no other field: fleetViewState's viewStateCanvas.)
+                    if (f.FieldType == typeof(CanvasGroup) && (new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name)
+                        || Holds(f) is string own && !fields.Any(x => x != f && Under(x.Name, own)) && owner.name.IndexOf(own, StringComparison.OrdinalIgnoreCase) >= 0) && f.GetValue(target) == null)
                         f.SetValue(target, owner.GetComponent<CanvasGroup>() ?? owner.AddComponent<CanvasGroup>());
                     bool given = values.TryGetValue(target.GetType().Name + "." + f.Name, out var value) || values.TryGetValue(t.Name + "." + f.Name, out value);
                     if (given && (value == null || f.FieldType.IsInstanceOfType(value)))
@@ -358,8 +362,8 @@ namespace Host
             {
                 var ct = Concrete(ft);
                 if (ct == null) return null;
-                if (Shared(ct)) return Object.FindObjectOfType(ct);
                 if (path.OfType<Component>().LastOrDefault(ct.IsInstanceOfType) is Component up) return up;
+                if (Shared(ct)) return Object.FindObjectOfType(ct);
                 if (prefab) return Template(name, Kind(ct, owner.name) ?? ct, path, uses).GetComponent(ct);
                 Component made = null;
                 Place(owner, name, uses, g => made = Add(g, ct, path, uses));
