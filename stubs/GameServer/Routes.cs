@@ -11,6 +11,7 @@ namespace GameServer
 		readonly Dictionary<string, Func<Req, object>> _routes = new Dictionary<string, Func<Req, object>>();
 		int _nextId = 9000;
 		int _tokens;
+		readonly HashSet<long> _paid = new HashSet<long>();   // the nonce pairs that a payment has used
 
 		void Route(Func<Req, object> answer, params string[] routes)
 		{
@@ -47,7 +48,21 @@ namespace GameServer
 			Route(r => Reply(Update("config", new JsonObject { ["id"] = Id(Doc("config")), ["platform"] = Copy(Doc("config")["platform"]) })), "config/platform");
 
 			// Analytics, presence, tutorial skip, purchases, status, bundles and images.
-			Route(r => new JsonObject { ["ok"] = true }, "report/custom/", "presence/heartbeat/", "thorium/payment/");
+			Route(r => new JsonObject { ["ok"] = true }, "report/custom/", "presence/heartbeat/");
+			Route(r => {
+				// A store's payment, sent once billing has paid (PurchaseDelegate): the receipt is the store's purchase data,
+				// whose productId is the currency bundle bought. With a nonce pair that thorium/iapnonce handed out and no
+				// payment has used, the bundle goes to the player of dbid, and COMMERCE.PROVISION on its channel tells the client.
+				long txid = r.Int("txid");
+				if (r["nonce"] != "n" + txid || txid < 1 || txid > _tokens || !_paid.Add(txid)) throw new Refused("bad_nonce");
+				string product;
+				try { product = (string)JsonNode.Parse(r["receipt"] ?? "")["productId"]; }
+				catch (Exception) { throw new Refused("bad_receipt"); }
+				_user = _users.FirstOrDefault(u => Num(u.Player, "dbid") == r.Int("dbid")) ?? throw new Refused("no_player");
+				Provision(product);
+				Notice(Player, "COMMERCE.PROVISION", product, Array.Empty<string>());
+				return new JsonObject { ["ok"] = true };
+			}, "thorium/payment/");
 			Route(r => new JsonObject { ["nonce"] = "n" + (++_tokens), ["txid"] = _tokens }, "thorium/iapnonce");
 			Route(Tutorial, "tutorial/");
 			Route(r => Doc("platform")["status"].DeepClone(), "status/stt.txt");
@@ -184,22 +199,12 @@ namespace GameServer
 
 			// Store (CommerceMessages).
 			Route(r => Reply(Ephemeral(Layout(r.Rest))), "commerce/store_layout/", "commerce/refresh_store_layout/");
-			Route(r => Reply(Currencies()), "player/resync_currency");
+			Route(r => Reply(Currencies(), PlayerFields("vip_points", "vip_level")), "player/resync_currency");   // VIP points are a bundle's currency too
 			Route(r => Reply(CharFields("items", Char["items"])), "player/resync_inventory");
 			Route(r => Reply(PlayerFields("featured_offers")), "commerce/refresh_featured_offers");
 			Route(r => Exchange(r.Int("source"), r.Int("target"), Math.Max(1, r.Int("count"))), "player/exchange_currency");
 			Route(r => Buy(r["id"] ?? r["hash_key"], r["layout"]), "commerce/buy_item_bundle", "commerce/buy_game_item", "commerce/buy_direct_offer", "commerce/redeem_layaway");
-			Route(r => {
-				// A currency bundle bought with an entitlement: its "obtain" amounts are added (the "vip" one to the VIP points).
-				var bundle = FindBy((JsonArray)Doc("config")["platform"]["commerce"]["currency_bundles"], "symbol", r["id"]) ?? throw new Refused("no_offer");
-				foreach (var amount in (JsonArray)bundle["obtain"]) {
-					var key = (string)amount["currency"] == "vip" ? "vip_points" : CurrencyKey((string)amount["currency"]);
-					Player[key] = Num(Player, key) + Num(amount, "amount");
-				}
-				var levels = (JsonArray)Doc("config")["vip"]["points_for_level"];
-				Player["vip_level"] = Math.Max(0, levels.Count(l => l.GetValue<int>() <= Num(Player, "vip_points")) - 1);
-				return Reply(Currencies(), PlayerFields("vip_points", "vip_level"));
-			}, "commerce/e_buy_cur_bundle");
+			Route(r => Provision(r["id"]), "commerce/e_buy_cur_bundle");
 
 
 			BuildGameRoutes();
@@ -315,6 +320,20 @@ namespace GameServer
 			var e = List(Char, "events").OfType<JsonObject>().FirstOrDefault(o => Id(o) == r.Int("id") || (string)o["symbol"] == r["symbol"]) ?? throw new Refused("no_event");
 			change(e);
 			return Reply(CharFields("events", new JsonArray(Copy(e))), Currencies());
+		}
+
+		/// <summary>A currency bundle bought (with an entitlement, or paid): its "obtain" amounts are added (the "vip" one to the
+		/// VIP points).</summary>
+		JsonArray Provision(string symbol)
+		{
+			var bundle = FindBy((JsonArray)Doc("config")["platform"]["commerce"]["currency_bundles"], "symbol", symbol) ?? throw new Refused("no_offer");
+			foreach (var amount in (JsonArray)bundle["obtain"]) {
+				var key = (string)amount["currency"] == "vip" ? "vip_points" : CurrencyKey((string)amount["currency"]);
+				Player[key] = Num(Player, key) + Num(amount, "amount");
+			}
+			var levels = (JsonArray)Doc("config")["vip"]["points_for_level"];
+			Player["vip_level"] = Math.Max(0, levels.Count(l => l.GetValue<int>() <= Num(Player, "vip_points")) - 1);
+			return Reply(Currencies(), PlayerFields("vip_points", "vip_level"));
 		}
 
 		/// <summary>A store layout as CysaDex's StoreLayout reads it: grids of one primary content each, with its click

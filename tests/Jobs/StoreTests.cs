@@ -1,0 +1,83 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Jobs 27 to 31: the store fronts, the currency store through billing, special offers, the Dabo wheel and VIP.
+public class StoreTests
+{
+    const string Buy = "storeButtons/storeButtons0/buyBtn/button";
+
+    static Game AtTheHud()
+    {
+        var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        return game;
+    }
+
+    [Fact]
+    public void APackIsBoughtWithCreditsFromTheStoreFrontsLayout()
+    {
+        using var game = AtTheHud();
+        int trainings = Account.Instance.character.items.Single(i => i.symbol == "training_basic").Quantity;
+        game.Do("click btnShop", "costTxt = \"500 Credits\"");
+        Assert.Contains("GET commerce/store_layout/store_layout_crew", game.ServerLog);   // the "crew" store front's symbol
+        game.Do("click prefab(Clone)#1/" + Buy, "rewardList0/rewardName = \"Basic Training\"");
+        game.Shows("PurchaseResultsPanel/content/topHudBar/creditsTxt = \"4500\"");
+        Assert.Equal(trainings + 3, Account.Instance.character.items.Single(i => i.symbol == "training_basic").Quantity);
+    }
+
+    [Fact]
+    public void ACurrencyBundleUnpaidCreditsNothingAndOncePaidIsProvisioned()
+    {
+        using var game = AtTheHud();
+        game.Do("click topHudBar/dilithiumBtn", "titleTxt = \"100 Dilithium\"");
+        game.Do("click prefab(Clone)#1/" + Buy, "Purchase Failed");
+        game.Run("wait 1");
+        Assert.Equal(120, Account.Instance.premiumPurchasable);
+        Assert.DoesNotContain("thorium/payment", game.ServerLog);
+
+        Unibiller.PayFor = item => "{\"productId\": \"" + item.Id + "\"}";   // only a test pays
+        game.Do("click bigConfirm/confirmBtn", "panel CurrencyStorePanel");
+        game.Do("click prefab(Clone)#1/" + Buy, "Purchase Successful");
+        Assert.Equal(220, Account.Instance.premiumPurchasable);
+        Assert.Equal(250, Account.Instance.vipPoints);
+    }
+
+    [Fact]
+    public void TheHudPollsTheSpecialOfferWhosePanelSellsTheWeeklyOne()
+    {
+        using var game = AtTheHud();
+        game.Shows("specialOfferPopup/titleTxt = \"Starter Offer\"");
+        Assert.Contains("GET commerce/store_layout/mini_offers", game.ServerLog);
+        game.Do("click specialOfferPopup/mainBtn", "titleTxt = \"Weekly Offer\"");
+        game.Do("click prefab(Clone)#2/" + Buy, "rewardList0/txtAmount = \"5\"");
+        game.Shows("PurchaseResultsPanel/content/topHudBar/dilithiumTxt = \"70\"");
+        Assert.Contains("POST commerce/buy_direct_offer", game.ServerLog);
+    }
+
+    [Fact]
+    public void TheDaboWheelSpinIsPaidAndItsPrizeFromTheBundleCredited()
+    {
+        using var game = AtTheHud();
+        game.Do("click btnShop", "costTxt = \"10 Dilithium\"");
+        game.Do("click prefab(Clone)#3/" + Buy, "panel DaboWheelPanel");
+        var screen = game.Do("click stopBtn", "bigRewardItem/rewardName");
+        var prize = screen.Split('\n').First(l => l.Contains("bigRewardItem/rewardName")).Split('"')[1];
+        var prizes = new[] { "Credits", "Merits", "Basic Training", "Tricorder", "Dilithium" };
+        Assert.Contains(prize, prizes);
+        Assert.Equal(prize == "Dilithium" ? 160 : 110, Account.Instance.premiumPurchasable);
+        Assert.Equal(prize == "Credits" ? 5250 : 5000, Account.Instance.money);
+        Assert.Contains("GET loot/get_dabo_preview_loot", game.ServerLog);
+    }
+
+    [Fact]
+    public void VipShowsTheLevelItsProgressAndBenefits()
+    {
+        using var game = AtTheHud();
+        game.Do("click topHudBar/dilithiumBtn", "panel CurrencyStorePanel");
+        var screen = game.Do("click vipButton", "panel VipPanel");
+        Assert.Contains("VipPanel/content/pointsTxt = \"150 / 500\"", screen);
+        Assert.Contains("vipProgressSlider = 150", screen);
+        Assert.Contains("benefitsDescTxt = \"+10% dilithium on purchases\"", screen);
+    }
+}
