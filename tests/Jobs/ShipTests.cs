@@ -1,0 +1,27 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Job 32: ship select, and building a ship from its schematics.
+public class ShipTests
+{
+    [Fact]
+    public void AShipIsBuiltFromEnoughSchematicsAndAnotherOneSelected()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnMenu", "panel MenuPanel");
+        var screen = game.Do("click ShipSelectPanel/button", "shipPreview(Clone)#3/countTxt = \"5/4\"");
+        Assert.Contains("shipPreview(Clone)#4/countTxt = \"2/10\"", screen);
+        Assert.Contains("shipPreview(Clone)#4/selectBtn (disabled)", screen);   // too few Aegis schematics
+
+        game.Do("click shipPreview(Clone)#3/selectBtn", "detailsPreview/nameTxt = \"Corsair\"");
+        game.Until(() => Account.Instance.character.ships.Any(s => s.name == "Corsair"));
+        Assert.Equal(1, Account.Instance.character.items.Single(i => i.symbol == "schematic_corsair").Quantity);
+
+        game.Do("click detailsBack", "shipPreview(Clone)#2/nameTxt = \"Halcyon\"");
+        game.Do("click shipPreview(Clone)#2/selectBtn", "panel HUD");
+        game.Until(() => Account.Instance.character.currentShipId == Account.Instance.character.ships.Single(s => s.name == "Halcyon").id);
+        Assert.Contains("POST ship/switch", game.ServerLog);
+    }
+}

@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+// Jobs 33 to 38: friends, the player inspector (from a friend, a fleet member or a chat row), chat, mail, fleets and the
+// PvP league.
+public class SocialTests
+{
+    static Game AtTheMenu(string entry, string shows)
+    {
+        var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        if (entry != null)
+        {
+            game.Do("click btnMenu", "panel MenuPanel");
+            game.Do("click " + entry + "/button", shows);
+        }
+        return game;
+    }
+
+    // Another captain (a new guest of the same server) says something on a chat channel, as its game would.
+    static void AnotherCaptainSays(Game game, string channel, string text)
+    {
+        using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{game.Server.Port}/") };
+        var session = http.PostAsync("api/user", new FormUrlEncodedContent(new Dictionary<string, string>())).Result.Content.ReadAsStringAsync().Result;
+        var token = (string)JsonNode.Parse(session)["access_token"];
+        var said = http.PostAsync("notification/publish_game_chat?access_token=" + token,
+            new FormUrlEncodedContent(new Dictionary<string, string> { ["channel"] = channel, ["message"] = text })).Result;
+        Assert.True(said.IsSuccessStatusCode);
+    }
+
+    [Fact]
+    public void FriendsAreListedInvitedByAKnownNameAndRemoved()
+    {
+        using var game = AtTheMenu("FriendPanel", "friendItemPrefab(Clone)#2/playerName = \"Captain Osei\"");
+        Assert.Contains("friendItemPrefab(Clone)#2/lastSeenText = \"Last seen 2 hours ago\"", game.Screen());
+        game.Do("click addButton", "addFriendInputField");
+        game.Do("click addFriendSendBtn", "addFriendResponseText = \"Enter a name first.\"");
+        game.Do("type addFriendInputField Captain Nobody", "addFriendInputField = \"Captain Nobody\"");
+        game.Do("click addFriendSendBtn", "No captain is named Captain Nobody.");
+        game.Do("click ErrorPanel/content/CloseButton", "panel FriendPanel");
+        game.Do("type addFriendInputField Captain Tamsin", "addFriendInputField = \"Captain Tamsin\"");
+        game.Do("click addFriendSendBtn", "addFriendResponseText = \"Friend request sent\"");
+
+        game.Run("click removeButton");   // the rows' remove buttons start shown here (the host's rows have no hidden state)
+        game.Run("click removeButton");
+        var screen = game.Do("click friendItemPrefab(Clone)#2/removeFriendBtn", "onlineFriendCount = \"1/1\"");
+        Assert.DoesNotContain("Captain Osei", screen);
+        Assert.Contains("POST friend/unfriend", game.ServerLog);
+    }
+
+    [Fact]
+    public void TheInspectorShowsAFriendFromItsRow()
+    {
+        using var game = AtTheMenu("FriendPanel", "friendItemPrefab(Clone)#1/playerName = \"Captain Reyes\"");
+        var screen = game.Do("click friendItemPrefab(Clone)#1/inspectionBtn", "captainName = \"Captain Reyes\"");
+        Assert.Contains("captainLevel = \"Lvl12\"", screen);
+        Assert.Contains("lastSeenLabel = \"Online\"", screen);
+        Assert.Contains("friendBtn \"Unfriend\"", screen);
+    }
+
+    [Fact]
+    public void AChatMessageIsSentOnItsChannelAndAnotherCaptainsArrivesWithTheirName()
+    {
+        using var game = AtTheMenu(null, null);
+        game.Do("click btnChat", "chatCategoryTitle = \"Global Chat\"");
+        game.Do("click contentCategoryItem(Clone)#1/categoryButton", "chatMessageInput");
+        // A message is sent when its typing ends (the field's onEndEdit) or by the send button; an empty one is not sent.
+        game.Do("type chatMessageInput Hello sector", "playerResponseItem(Clone)/playerResponse = \"Hello sector\"");
+        game.Do("type chatMessageInput Hello sector", "playerResponseItem(Clone)#2/playerResponse = \"Hello sector\"");
+        game.Do("click chatSendButton", "chatMessageInput = \"\"");
+        game.Run("wait 1");
+        Assert.Equal(2, Regex.Matches(game.ServerLog, "POST notification/publish_game_chat").Count);
+        Assert.Equal(2, Regex.Matches(game.Screen(), "playerResponse = \"Hello sector\"").Count);
+
+        AnotherCaptainSays(game, "global-en", "Hail, Captain Vale");
+        game.Shows("incomingTextItem(Clone)/chatContentText = \"Hail, Captain Vale\"");
+        game.Shows("incomingTextItem(Clone)/chatPlayerName = \"Captain 1101\"");
+        game.Do("click incomingTextItem(Clone)/button", "PlayerInspectorPanel/content/captainName = \"Captain 1101\"");   // job 34, from a chat row
+    }
+
+    [Fact]
+    public void MailIsListedReadItsRewardAcceptedAndASystemMailDeleted()
+    {
+        using var game = AtTheMenu("MailPanel", "mailItemPrefab(Clone)#1/itemSubject = \"Welcome, Captain\"");
+        var screen = game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"A small gift for a new captain.\"");
+        Assert.Contains("rewardName = \"Credits\"", screen);
+        Assert.Contains("confirmButtonText = \"Claim\"", screen);
+        game.Do("click confirmButton", "mailItemPrefab(Clone)#1/itemSubject = \"Scheduled maintenance\"");
+        game.Until(() => Account.Instance.money == 5500);
+
+        game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"Docks close briefly tomorrow.\"");
+        screen = game.Do("click confirmButton", "mailItemPrefab(Clone)/itemSubject = \"Spare parts\"");   // the one mail left
+        Assert.DoesNotContain("itemSubject = \"Scheduled maintenance\"", screen);
+        Assert.Contains("POST mailbox/deny", game.ServerLog);
+    }
+
+    [Fact]
+    public void AFleetIsFoundAndJoinedItsMembersShownAndInspectedThenLeft()
+    {
+        using var game = AtTheMenu("FleetPanel", "fleetListPrefab(Clone)#1/fleetNameTxt = \"SILVER WING\"");
+        game.Do("click fleetListPrefab(Clone)#1/fleetJoinButton", "Do you wish to join the fleet");
+        var screen = game.Do("click normalConfirm/confirmBtn", "fleetMemberPrefab(Clone)#3/memberNameText = \"Captain Vale\"");
+        Assert.Contains("fleetPanelTitleTxt = \"Silver Wing\"", screen);
+        Assert.Contains("fleetMemberPrefab(Clone)#1/memberRankText = \"Leader\"", screen);
+
+        game.Do("click fleetMemberPrefab(Clone)#2/memberImage/button", "captainName = \"Captain Osei\"");
+        game.Do("click closePanelButton", "panel FleetPanel");
+
+        game.Do("click leaveFleetBtn", "Leave the Fleet?");
+        screen = game.Do("click normalConfirm/confirmBtn", "fleetListPrefab(Clone)#1/fleetMembersCountTxt = \"12\"");
+        Assert.DoesNotContain("fleetMemberPrefab", screen);
+        Assert.Equal(0, Account.Instance.fleetInfo.fleetID);
+    }
+
+    [Fact]
+    public void TheLeagueLeaderboardRanksItsCaptainsByScore()
+    {
+        using var game = AtTheMenu("LeaderboardPanel", "prefab(Clone)#3/playerName = \"Captain Osei\"");
+        var screen = game.Screen();
+        Assert.Contains("prefab(Clone)#1/playerName = \"Captain Reyes\"", screen);
+        Assert.Contains("prefab(Clone)#1/playerLevel = \"12\"", screen);
+        Assert.Contains("myLeaderboard/rank = \"2\"", screen);
+        Assert.Contains("myLeaderboard/score = \"120\"", screen);
+        Assert.Contains("GET pvp/league_rankings", game.ServerLog);
+    }
+}
