@@ -23,6 +23,8 @@ public sealed class Game : IDisposable
         NetMsg.Reset();
         Account.FullReset();
         ConfigFromServer.Reset();
+        // A process starts with no token: one kept from an earlier game of this process would sign the new guest in.
+        typeof(AccessToken).GetField("_tokenInstance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
