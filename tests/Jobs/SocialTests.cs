@@ -59,7 +59,7 @@ public class SocialTests
     {
         using var game = AtTheMenu("FriendPanel", "friendItemPrefab(Clone)#1/playerName = \"Captain Reyes\"");
         var screen = game.Do("click friendItemPrefab(Clone)#1/inspectionBtn", "captainName = \"Captain Reyes\"");
-        Assert.Contains("captainLevel = \"Lvl12\"", screen);
+        Assert.Contains("captainLevel = \"Lvl 12\"", screen);
         Assert.Contains("lastSeenLabel = \"Online\"", screen);
         Assert.Contains("friendBtn \"Unfriend\"", screen);
     }
