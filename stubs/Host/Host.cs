@@ -77,6 +77,9 @@ namespace Host
             ["MenuPanel.entries"] = new[] { "FriendPanel", "MailPanel", "FleetPanel", "ItemsInventoryPanel", "ShipSelectPanel",
                 "LeaderboardPanel", "SettingsPanel", "ContactSupportPanel" },
             ["CrewCard.eqpSlots"] = 4, ["CrewCardXL.eqpSlots"] = 4,                    // a crew member's equipment slots
+            ["PurchaseResultsPanel.rewardList"] = 10,                                  // a purchase's rewards, shown up to ten
+            // A store layout's grid formats, the first for any format not listed; a format's prefab is its kind's (DaboStorePrefab).
+            ["LayoutInsert.formats"] = new[] { "pack", "dabo" },
             // The challenge grid: 8 columns of 3 rows; a node's lines reach the rows 2 above to 2 below its own.
             ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
         };
@@ -283,13 +286,17 @@ namespace Host
                     .Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)).ToList();
                 string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && (g.Name.EndsWith("Group") || g.Name.EndsWith("Canvas")) && g.Name.Length > 6
                     ? g.Name.Substring(0, g.Name.Length - (g.Name.EndsWith("Group") ? 5 : 6)) : null;
-                FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Holds(g) is string h && f.Name.StartsWith(h)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
-                foreach (var f in fields.OrderBy(f => Holds(f) is string h && fields.Any(x => x != f && x.Name.StartsWith(h)) ? h.Length : int.MaxValue))
+                // (Btn is read as Button too: dismissBtnGroup holds dismissButton.)
+                bool Under(string field, string h) => field.StartsWith(h) || h.EndsWith("Btn") && field.StartsWith(h.Substring(0, h.Length - 3) + "Button");
+                FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Holds(g) is string h && Under(f.Name, h)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
+                foreach (var f in fields.OrderBy(f => Holds(f) is string h && fields.Any(x => x != f && Under(x.Name, h)) ? h.Length : int.MaxValue))
                 {
                     var holder = (GroupOf(f)?.GetValue(target) as CanvasGroup)?.gameObject ?? owner;
-                    if (f.FieldType == typeof(CanvasGroup) && new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name) && f.GetValue(target) == null)
+                    // (So is one named after a part of the object's name that holds no other field: fleetViewState's viewStateCanvas.)
+                    if (f.FieldType == typeof(CanvasGroup) && (new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name)
+                        || Holds(f) is string own && !fields.Any(x => x != f && Under(x.Name, own)) && owner.name.IndexOf(own, StringComparison.OrdinalIgnoreCase) >= 0) && f.GetValue(target) == null)
                         f.SetValue(target, owner.GetComponent<CanvasGroup>() ?? owner.AddComponent<CanvasGroup>());
-                    bool given = values.TryGetValue(t.Name + "." + f.Name, out var value);
+                    bool given = values.TryGetValue(target.GetType().Name + "." + f.Name, out var value) || values.TryGetValue(t.Name + "." + f.Name, out value);
                     if (given && (value == null || f.FieldType.IsInstanceOfType(value)))
                     {
                         if (value != null) f.SetValue(target, value);
@@ -355,9 +362,9 @@ namespace Host
             {
                 var ct = Concrete(ft);
                 if (ct == null) return null;
-                if (Shared(ct)) return Object.FindObjectOfType(ct);
                 if (path.OfType<Component>().LastOrDefault(ct.IsInstanceOfType) is Component up) return up;
-                if (prefab) return Template(name, ct, path, uses).GetComponent(ct);
+                if (Shared(ct)) return Object.FindObjectOfType(ct);
+                if (prefab) return Template(name, Kind(ct, owner.name) ?? ct, path, uses).GetComponent(ct);
                 Component made = null;
                 Place(owner, name, uses, g => made = Add(g, ct, path, uses));
                 return made;
@@ -405,6 +412,10 @@ namespace Host
             if (t == typeof(Graphic) || t == typeof(MaskableGraphic)) return typeof(Image);
             return t.Assembly.GetTypes().FirstOrDefault(s => s.IsSubclassOf(t) && !s.IsAbstract);
         }
+
+        // In an element that the table names (a format "dabo"), a template of the class named after it (DaboStorePrefab).
+        static Type Kind(Type t, string element) => values.Values.OfType<string[]>().Any(a => a.Contains(element))
+            ? t.Assembly.GetTypes().FirstOrDefault(s => s.IsSubclassOf(t) && !s.IsAbstract && s.Name.StartsWith(element, StringComparison.OrdinalIgnoreCase)) : null;
 
         // A component named after a prefab field (mailItemPrefab -> MailItemPrefab, crewCardPrefab -> CrewCard).
         static Type NamedComponent(string field)
