@@ -219,8 +219,10 @@ namespace Host
             if (type.Assembly == game && !path.Contains(c))
             {
                 path.Add(c);
-                // A screen's parts sit under one child, its content, which entering and leaving show and hide.
-                if (UIReactionRoot != null && UIReactionRoot.IsAssignableFrom(type)) Child(go, "content", g => Wire(c, g, path, asked));
+                // A screen's parts sit under one child, its content, which entering and leaving show and hide; a part
+                // screen's (not a panel, which hides its own: CrewDetailsPanel's craftingPanel) is hidden until entered.
+                if (UIReactionRoot != null && UIReactionRoot.IsAssignableFrom(type))
+                    Child(go, "content", g => Wire(c, g, path, asked)).SetActive(IsPanel(type));
                 else Wire(c, go, path, asked);
                 for (var t = type; t != null && t.Assembly == game; t = t.BaseType)
                     foreach (var u in Code.Of(t)) Ask(go, u, path);
@@ -272,7 +274,7 @@ namespace Host
         // its elements; a value of the table where the code can't tell. Several toggles of one class are one group.
         // A CanvasGroup named after other fields (friendListGroup: friendListRoot; nextButtonCanvas: nextButton) is on
         // the object that holds their parts, so that it shows and hides them; one named group, canvas, canvasGroup or
-        // panelGroup is the object's own.
+        // panelGroup is the object's own. One named X+Obj holds the field named ...X (amountObj: txtAmount, its text).
         static void Wire(object target, GameObject owner, List<object> path, IEnumerable<Code.Use> asked)
         {
             var cell = asked?.FirstOrDefault(u => u.Kind == Code.Cell)?.Type;
@@ -281,10 +283,12 @@ namespace Host
                 var toggles = new List<Toggle>();
                 var fields = t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                     .Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)).ToList();
-                string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && (g.Name.EndsWith("Group") || g.Name.EndsWith("Canvas")) && g.Name.Length > 6
-                    ? g.Name.Substring(0, g.Name.Length - (g.Name.EndsWith("Group") ? 5 : 6)) : null;
-                FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Holds(g) is string h && f.Name.StartsWith(h)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
-                foreach (var f in fields.OrderBy(f => Holds(f) is string h && fields.Any(x => x != f && x.Name.StartsWith(h)) ? h.Length : int.MaxValue))
+                string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && (g.Name.EndsWith("Group") || g.Name.EndsWith("Canvas") || g.Name.EndsWith("Obj")) && g.Name.Length > 6
+                    ? g.Name.Substring(0, g.Name.Length - (g.Name.EndsWith("Group") ? 5 : g.Name.EndsWith("Obj") ? 3 : 6)) : null;
+                bool In(FieldInfo f, FieldInfo g) => f != g && Holds(g) is string h
+                    && (g.Name.EndsWith("Obj") ? f.Name.EndsWith(char.ToUpperInvariant(h[0]) + h.Substring(1)) : f.Name.StartsWith(h));
+                FieldInfo GroupOf(FieldInfo f) => fields.Where(g => In(f, g)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
+                foreach (var f in fields.OrderBy(f => Holds(f) is string h && fields.Any(x => In(x, f)) ? h.Length : int.MaxValue))
                 {
                     var holder = (GroupOf(f)?.GetValue(target) as CanvasGroup)?.gameObject ?? owner;
                     if (f.FieldType == typeof(CanvasGroup) && new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name) && f.GetValue(target) == null)
