@@ -89,9 +89,14 @@ namespace GameServer
 			Route(r => { Player["npe_complete"] = true; return Reply(PlayerFields("npe_complete")); }, "character/skip_npe_content");
 			Route(r => SellCrew(r.Int("id")), "crew/sell");
 			Route(r => {
+				// The fused crew has the higher rarity of the two plus one, and the higher level with its xp and skills (FusionPanel's preview).
 				var crew = CrewById(r.Int("id"));
-				crew["rarity"] = Math.Min(Num(crew, "rarity") + 1, Num(crew, "max_rarity"));
-				List(Char, "crew").Remove(CrewById(r.Int("other_crew_id")));
+				var other = CrewById(r.Int("other_crew_id"));
+				crew["rarity"] = Math.Min(Math.Max(Num(crew, "rarity"), Num(other, "rarity")) + 1, Num(crew, "max_rarity"));
+				if (Num(other, "level") > Num(crew, "level")) {
+					foreach (var key in new[] { "level", "xp", "xp_for_current_level", "xp_for_next_level", "skills" }) crew[key] = Copy(other[key]);
+				}
+				List(Char, "crew").Remove(other);
 				return Reply(CharFields("crew", new JsonArray(Copy(crew))), DeleteFromChar("crew", r.Int("other_crew_id")));
 			}, "crew/fuse");
 			Route(r => {

@@ -60,7 +60,7 @@ public class SignInTests : IDisposable
         Assert.Equal(5000, account.money);
         Assert.False(account.npe_complete);
         Assert.Equal("Captain " + account.dbid, account.character.display_name);
-        Assert.Equal(3, account.character.crew.Count);
+        Assert.Equal(4, account.character.crew.Count);
         Assert.Equal(2, account.friendInfo.friends.Count);
         Assert.Equal(1L, ConfigFromServer.Instance.platform.realm.cid);
 
@@ -68,7 +68,7 @@ public class SignInTests : IDisposable
         bool sold = false;
         CrewMessages.Sell(103, r => sold = true, r => throw new Exception("sale refused"));
         Wait(() => sold);
-        Assert.Equal(2, account.character.crew.Count);
+        Assert.Equal(3, account.character.crew.Count);
         Assert.Null(account.character.crew.Find(c => c.id == 103));
         Assert.Equal(5050, account.money);
     }
