@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using TalreRia;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -72,6 +73,16 @@ public sealed class Game : IDisposable
         }
         Assert.True(!said.Contains("> no ") && !said.Contains("> several ") && !said.Contains("> error"), said);
         return Shows(shows);
+    }
+
+    // The path of the list row (a path up to its last "#N") whose lines on the screen show each of the texts.
+    public string Row(params string[] texts)
+    {
+        var lines = Screen().Split('\n');
+        var row = lines.Select(l => Regex.Match(l, @"^>\s+\w+\s+(\S*#\d+)/")).Where(m => m.Success).Select(m => m.Groups[1].Value).Distinct()
+            .FirstOrDefault(r => texts.All(t => lines.Any(l => l.Contains(r + "/") && l.Contains(t))));
+        Assert.True(row != null, "no row shows " + string.Join(", ", texts) + "\n" + string.Join("\n", lines));
+        return row;
     }
 
     // Runs the game until the screen shows the text (looked at four times a second); answers that screen.

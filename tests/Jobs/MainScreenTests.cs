@@ -1,0 +1,52 @@
+using TalreRia;
+using Xunit;
+
+// Jobs 8 to 10: the HUD, its top bar and main menu; the message of the day, the HUD's counters and the daily reward;
+// the daily activities.
+public class MainScreenTests
+{
+    // Job 8: the menu's entries and the top bar's buttons open the panels they name.
+    [Fact]
+    public void HudMenuAndTopBarOpenWhatTheyName()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click HUD/content/btnMenu", "entries/FriendPanel/button");
+        game.Do("click entries/FriendPanel/button", "playerName = \"Captain Reyes\"");
+        game.Do("click FriendPanel/content/closeButton", "panel HUD");
+        game.Do("click topHudBar/meritsBtn", "messageTxt = \"Complete daily missions to earn more.\"");
+        game.Do("click normalConfirm/confirmBtn", "panel DailyActivityPanel");
+    }
+
+    // Job 9: the message of the day, the counters of unread mail and claimable activities, and today's reward: paid
+    // once, doubled from the VIP level that the day names (250 credits, doubled at VIP 1, for a VIP 1 player).
+    [Fact]
+    public void MotdCountersAndTodaysRewardPaidOnce()
+    {
+        using var game = new Game();
+        game.Shows("subjectTxt = \"Welcome aboard\"");
+        var hud = game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        Assert.Contains("menuNotification/countTxt = \"" + Account.Instance.mailboxCounts.received + "\"", hud);
+        Assert.Contains("activitiesNotification/countTxt = \"2\"", hud);
+        game.Do("click HUD/content/btnActivities", "description = \"Claim today's reward.\"");
+        game.Do("click " + game.Row("description = \"Claim today's reward.\"") + "/actionBtn", "panel DailyRewardsPanel");
+        game.Do("click DailyRewardsPanel/content/claimBtn", "itemView/amountObj/txtAmount = \"500\"");
+        var after = game.Shows("creditsTxt = \"5500\"");
+        Assert.Contains("claimBtn (disabled)", after);
+        Assert.Contains("activitiesNotification/countTxt = \"1\"", after);
+    }
+
+    // Job 10: the activities with their progress; a finished one is claimed, pays its reward and leaves the list.
+    [Fact]
+    public void DailyActivityIsClaimedOnce()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        var list = game.Do("click HUD/content/btnActivities", "description = \"Send a shuttle adventure.\"");
+        Assert.Contains(game.Row("description = \"Scan two places.\"") + "/progressBar = 0.5", list);
+        game.Do("click " + game.Row("description = \"Send a shuttle adventure.\"") + "/actionBtn", "meritsTxt = \"310\"");
+        game.Until(() => !game.Screen().Contains("Send a shuttle adventure."));
+        Assert.DoesNotContain(Account.Instance.character.dailyActivities, a => a.description == "Send a shuttle adventure.");
+        Assert.Contains("POST daily_activity/complete", game.ServerLog);
+    }
+}
