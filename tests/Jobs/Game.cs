@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using TalreRia;
 using UnityEngine;
@@ -32,6 +33,8 @@ public sealed class Game : IDisposable
         Server.Start();
         Config.Init();
         foreach (var key in new[] { "server", "platform", "asset_server" }) Config.SetString(key, $"http://127.0.0.1:{port}/");
+        // A new start holds no token until it signs in or reads a saved one (the process keeps the last test's).
+        typeof(AccessToken).GetField("_tokenInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         if (returning) AccessToken.SaveInstance(new AccessToken("from-an-earlier-start", "refresh", 3600000));
         Host.Scene.Load();
         Until(() => Object.FindObjectOfType<HUD>()?.Entered == true, 40f);
