@@ -110,7 +110,7 @@ namespace GameServer
 			}, "crew/rank_up");
 			Route(r => {
 				var crew = CrewById(r.Int("crew_id"));
-				crew["xp"] = Num(crew, "xp") + 100;
+				GainXp(crew, 100);   // each level passed raises the crew's level, as a mission's crew xp does
 				return Reply(Update("crew", crew), UseItem(r.Int("training_id"), 1));
 			}, "crew/use_experience_training");
 			Route(r => {
