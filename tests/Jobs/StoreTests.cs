@@ -50,7 +50,7 @@ public class StoreTests
         game.Shows("specialOfferPopup/titleTxt = \"Starter Offer\"");
         Assert.Contains("GET commerce/store_layout/mini_offers", game.ServerLog);
         game.Do("click specialOfferPopup/mainBtn", "titleTxt = \"Weekly Offer\"");
-        game.Do("click prefab(Clone)#2/" + Buy, "rewardList0/txtAmount = \"5\"");
+        game.Do("click prefab(Clone)#2/" + Buy, "rewardList0/amountObj/txtAmount = \"5\"");
         game.Shows("PurchaseResultsPanel/content/topHudBar/dilithiumTxt = \"70\"");
         Assert.Contains("POST commerce/buy_direct_offer", game.ServerLog);
     }
