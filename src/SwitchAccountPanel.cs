@@ -172,7 +172,7 @@ public class SwitchAccountPanel : UIPanel
 			oauth2Client.PerformTokenRequest(new UserInfoRequest(), AccessToken.TokenInstance, (Dictionary<string, object> userData) => {
 				if (userData.ContainsKey("email")) {
 					string email = userData["email"].ToString();
-					string guestEmail = string.Format("{0}@disruptorbeam.com", Account.Instance.dbid.ToString());
+					string guestEmail = string.Format("{0}@jalvolio.com", Account.Instance.dbid.ToString());
 
 					//if we are merging an email account, attempt to merge the guest account
 					if(email == guestEmail) {

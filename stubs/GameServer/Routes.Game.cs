@@ -14,7 +14,8 @@ namespace GameServer
 		{
 			// LoginMessages.
 			Route(r => Reply(Update("player", Player), Update("item_archetype_cache", Doc("archetypes"))), "login/sign_in");
-			Route(r => new JsonObject { ["player_exists"] = true }, "login/check_player_exists");
+			// Whether the platform user of that dbid has a player (here each account has one from its start).
+			Route(r => new JsonObject { ["player_exists"] = _users.Any(u => Num(u.Platform, "id") == r.Int("dbid") && u.Player != null) }, "login/check_player_exists");
 			Route(r => new JsonObject { ["success"] = true }, "login/merge_account");
 			Route(r => Reply(Ephemeral(new JsonObject { ["player"] = Inspect(r.Int("id")) })), "login/player_inspect");
 			Route(r => { Char["tng_the_game_level"] = r.Int("level"); return Reply(CharFields("tng_the_game_level", r.Int("level"))); }, "login/complete_tng_the_game_level");
