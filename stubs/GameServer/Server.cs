@@ -141,6 +141,7 @@ namespace GameServer
 		User _user;
 		JsonObject _stockPlayer;
 		DateTime _dayEnd;
+		int _staff;
 
 		/// <summary>The stock user and player of data/ (the returning player), and the first daily reset.</summary>
 		void LoadUsers()
@@ -149,6 +150,19 @@ namespace GameServer
 			_dayEnd = now.AddSeconds(Num(Doc("platform")["timers"]["global_daily_reset"], "secsTillFire"));
 			_stockPlayer = (JsonObject)Copy(_data["player"]);
 			_users.Add(NewUser((JsonObject)Doc("platform")["user"], (JsonObject)_data["player"]));
+			// The staff's accounts (data/platform.json "staff", e.g. an admin): each a copy of the stock player under the
+			// account's dbid and name, with the account's entitlements.
+			foreach (var staff in ((JsonArray)Doc("platform")["staff"] ?? new JsonArray()).OfType<JsonObject>()) {
+				var user = (JsonObject)Copy(staff["user"]);
+				var player = (JsonObject)Copy(_stockPlayer);
+				player["id"] = Num(user, "id") - 1000;
+				player["character"]["id"] = Num(user, "id") - 1000;
+				player["dbid"] = Num(user, "id");
+				player["character"]["display_name"] = Copy(user["username"]);
+				player["entitlements"] = Copy(staff["entitlements"]);
+				_users.Add(NewUser(user, player));
+				_staff++;
+			}
 		}
 
 		User NewUser(JsonObject platform, JsonObject player)
@@ -161,7 +175,7 @@ namespace GameServer
 		/// finished the tutorial (the first of its tutorials is current) and still has the default name.</summary>
 		User NewGuest()
 		{
-			int id = 100 + _users.Count, dbid = 1000 + id;
+			int id = 100 + _users.Count - _staff, dbid = 1000 + id;
 			var player = (JsonObject)Copy(_stockPlayer);
 			player["id"] = id;
 			player["dbid"] = dbid;
