@@ -47,7 +47,12 @@ namespace GameServer
 			Route(r => Reply(Update("config", new JsonObject { ["id"] = Id(Doc("config")), ["platform"] = Copy(Doc("config")["platform"]) })), "config/platform");
 
 			// Analytics, presence, tutorial skip, purchases, status, bundles and images.
-			Route(r => new JsonObject { ["ok"] = true }, "report/custom/", "presence/heartbeat/", "thorium/payment/");
+			Route(r => new JsonObject { ["ok"] = true }, "presence/heartbeat/", "thorium/payment/");
+			// An analytics event (CustomEvent): its name, category, subcategory and value, kept in the log.
+			Route(r => {
+				Log.WriteLine($"  event {r["e"]} c={r["c"]} sc={r["sc"]} v={r["v"]}");
+				return new JsonObject { ["ok"] = true };
+			}, "report/custom/");
 			Route(r => new JsonObject { ["nonce"] = "n" + (++_tokens), ["txid"] = _tokens }, "thorium/iapnonce");
 			Route(Tutorial, "tutorial/");
 			Route(r => Doc("platform")["status"].DeepClone(), "status/stt.txt");

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using TalreRia;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -15,19 +16,21 @@ public sealed class Game : IDisposable
     public readonly GameServer.Server Server;
     readonly StringWriter log = new StringWriter();
 
-    // A returning player (a token the server did not hand out is the stock player's) or a brand-new guest.
-    public Game(bool returning = true)
+    // A returning player (a token the server did not hand out is the stock player's) or a brand-new guest; data: the
+    // server's data folder when not its own.
+    public Game(bool returning = true, string data = null)
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid()));
         EngineLoop.Reset();
         NetMsg.Reset();
         Account.FullReset();
         ConfigFromServer.Reset();
+        NoToken();
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        Server = new GameServer.Server(port) { Log = log };
+        Server = new GameServer.Server(port, data) { Log = log };
         Server.Start();
         Config.Init();
         foreach (var key in new[] { "server", "platform", "asset_server" }) Config.SetString(key, $"http://127.0.0.1:{port}/");
@@ -37,6 +40,23 @@ public sealed class Game : IDisposable
     }
 
     public void Dispose() => Server.Stop();
+
+    // The player quits and starts the game again: the same persistent data (PlayerPrefs, the token), the same server.
+    public void Restart()
+    {
+        Application.Quit();
+        EngineLoop.Reset();
+        NetMsg.Reset();
+        Account.FullReset();
+        ConfigFromServer.Reset();
+        NoToken();
+        Config.Init();
+        Host.Scene.Load();
+        Until(() => Object.FindObjectOfType<HUD>()?.Entered == true, 40f);
+    }
+
+    // A new process holds no token until the game loads the saved one (the game never sets its token back to none).
+    static void NoToken() => typeof(AccessToken).GetField("_tokenInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
     // The server's log: each route it answered.
     public string ServerLog => log.ToString();
@@ -71,6 +91,7 @@ public sealed class Game : IDisposable
             said = Run(command);   // what it acts on isn't showing yet: nothing was done
         }
         Assert.True(!said.Contains("> no ") && !said.Contains("> several ") && !said.Contains("> error"), said);
+        EngineLoop.RunFrame();   // what it opened starts (its Start adds its buttons' listeners) before anyone looks at it
         return Shows(shows);
     }
 

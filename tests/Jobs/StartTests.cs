@@ -22,5 +22,12 @@ public class StartTests
         using var game = new Game(returning: false);
         Assert.Contains("POST api/user", game.ServerLog);
         game.Shows("characterTxt = \"Welcome aboard, Captain 1");
+        Assert.False(Account.Instance.npe_complete);
+
+        // Started again, the saved token signs in as the same player, not as another new one.
+        long dbid = Account.Instance.dbid;
+        game.Restart();
+        Assert.Equal(dbid, Account.Instance.dbid);
+        Assert.Single(game.ServerLog.Split('\n'), line => line == "POST api/user");
     }
 }

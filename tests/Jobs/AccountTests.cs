@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Jobs 3 to 7: the account (switch, create), the settings kept across starts, contact support, the tutorial.
+public class AccountTests
+{
+    // Job 3: a guest signs in to an e-mail account, is told of that account's game, and is that player once started again.
+    [Fact]
+    public void GuestSwitchesToAnEmailAccountAndIsItsPlayerOnTheNextStart()
+    {
+        using var game = new Game(returning: false);
+        game.Do("click MOTDPanel/content/btnClose", "btnMenu");
+        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click SettingsPanel/button", "createAccountBtn");
+        game.Do("click createAccountBtn", "backBtn");
+        game.Do("click backBtn", "SwitchAccountPanel/content/emailField");
+        game.Run("type emailField vale@example.com");
+        game.Run("type passwordField engage");
+        game.Do("click submitBtn", "We've detected an existing Star Trek Timelines game in this account.");
+        game.Do("click confirmBtn", "Title = \"Account Switched\"");
+        Assert.Contains("GET login/check_player_exists", game.ServerLog);
+
+        game.Restart();
+        game.Do("click MOTDPanel/content/btnClose", "nameTxt = \"Captain Vale\"");
+    }
+
+    // Job 4: a guest creates an account (an e-mail that is taken is refused); the settings then show it signed in.
+    [Fact]
+    public void GuestCreatesAnAccount()
+    {
+        using var game = new Game(returning: false);
+        game.Do("click MOTDPanel/content/btnClose", "btnMenu");
+        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click SettingsPanel/button", "createAccountBtn");
+        game.Do("click createAccountBtn", "UpdateAccountPanel(Clone)/content/emailField");
+        game.Run("type emailField vale@example.com");
+        game.Run("type passwordField secret");
+        game.Do("click submitBtn", "An account with this e-mail already exists.");
+        game.Do("click CloseButton", "submitBtn\n");
+        game.Run("type emailField new@example.com");
+        game.Do("click submitBtn", "Your account has been created.");
+        game.Do("click confirmBtn", "panel HUD");
+
+        game.Do("click SettingsPanel/button", "switchAcctText = \"Logged in as new@example.com\"");
+    }
+
+    // Job 5: the volume and the language, kept across starts (the volume on the device, the language by the server).
+    [Fact]
+    public void VolumeAndLanguageAreKeptAcrossStarts()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click SettingsPanel/button", "soundSlider");
+        game.Do("slide soundSlider 0.35", "txtVolumeAmount = \"35%\"");
+        game.Do("toggle germanToggle", "Switch the game to German?");
+        game.Run("click confirmBtn");
+        game.Until(() => game.ServerLog.Contains("POST preference/change_language"));
+
+        game.Restart();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnMenu", "SettingsPanel/button");
+        var screen = game.Do("click SettingsPanel/button", "germanToggle = on");
+        Assert.Contains("txtVolumeAmount = \"35%\"", screen);
+        Assert.Contains("englishToggle = off", screen);
+        Assert.Equal(0.35f, AudioListener.volume, 3);
+    }
+
+    // Job 6: the support mail's link carries the player's id.
+    [Fact]
+    public void SupportMailCarriesThePlayersId()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnMenu", "ContactSupportPanel/button");
+        game.Do("click ContactSupportPanel/button", "emailSupportBtn");
+        var said = game.Run("click emailSupportBtn");
+        Assert.Contains("OpenURL: mailto:support@helpdesk.example?subject=", said);
+        Assert.Contains("DBID%3A%201001%0A", said);
+    }
+
+    // Job 7: a new player's tutorial runs its steps to its end, which skips the rest of the new player's content; an
+    // account reset makes a new player, whose tutorial starts again.
+    [Fact]
+    public void TutorialRunsItsStepsToItsSkipAndAResetStartsItAgain()
+    {
+        using var game = new Game(returning: false);
+        game.Do("click characterContinueBtn", "Open the chat with the chat button.");
+        game.Run("click characterContinueBtn");
+        game.Run("click MOTDPanel/content/btnClose");
+        game.Do("click btnChat", "Say hello when you're ready.");
+        game.Do("click characterContinueBtn", "That's all from me for now");
+        game.Run("click characterContinueBtn");
+        game.Until(() => game.ServerLog.Contains("POST character/skip_npe_content") && Account.Instance.npe_complete);
+        Assert.Contains("POST crew/remove_all_npe", game.ServerLog);
+
+        long dbid = Account.Instance.dbid;
+        game.Run("click ChatPanel/content/closeButton");
+        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click SettingsPanel/button", "createAccountBtn");
+        game.Do("click createAccountBtn", "backBtn");
+        game.Do("click backBtn", "resetAccountBtn");
+        game.Do("click resetAccountBtn", "Are you sure you want to reset your account?");
+        game.Do("click confirmBtn", "Title = \"Account Switched\"");
+        game.Restart();
+        Assert.NotEqual(dbid, Account.Instance.dbid);
+        game.Shows("characterTxt = \"Welcome aboard, Captain " + Account.Instance.dbid);
+    }
+}

@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using TalreRia;
+using UnityEngine;
+using Xunit;
+
+// Jobs 39 and 41 to 45: popups, the mini-game, the admin's cheats, analytics and the heartbeat, local notifications,
+// the daily refresh.
+public class ToolsTests
+{
+    // Job 39: a wrong password shows an error, answered by closing it; a confirmation cancelled changes nothing.
+    [Fact]
+    public void ErrorOnAWrongPasswordIsClosedAndACancelledConfirmationChangesNothing()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click SettingsPanel/button", "switchAccountBtn");
+        game.Do("click switchAccountBtn", "SwitchAccountPanel/content/emailField");
+        game.Run("type emailField vale@example.com");
+        game.Run("type passwordField wrong");
+        game.Do("click submitBtn", "Title = \"Invalid Credentials\"");
+        var screen = game.Do("click CloseButton", "SwitchAccountPanel/content/submitBtn\n");
+        Assert.DoesNotContain("panel ErrorPanel", screen);
+
+        game.Run("click SwitchAccountPanel/content/closeBtn");
+        game.Do("click SettingsPanel/button", "englishToggle = on");
+        game.Do("toggle frenchToggle", "Switch the game to French?");
+        screen = game.Do("click cancelBtn", "englishToggle = on");
+        Assert.Contains("frenchToggle = off", screen);
+        Assert.DoesNotContain("preference/change_language", game.ServerLog);
+    }
+
+    // Job 41: the mini-game opens from the settings and marks its first level as reached.
+    [Fact]
+    public void MiniGameLaunchesFromTheSettings()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click SettingsPanel/button", "btnTheGame");
+        game.Do("click btnTheGame", "TheGameLauncherPanel/content/btnToggleCamera");
+        game.Until(() => Account.Instance.character.tng_the_game_level == 1);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<DisruptorGame.TheGame>());
+        Assert.Contains("POST login/complete_tng_the_game_level", game.ServerLog);
+    }
+
+    // Job 42: an admin player gets a "Cheat It To Me" row among an item's sources, which gives the item.
+    [Fact]
+    public void AdminCheatsAnItemIn()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click SettingsPanel/button", "switchAccountBtn");
+        game.Do("click switchAccountBtn", "SwitchAccountPanel/content/emailField");
+        game.Run("type emailField reyes@example.com");
+        game.Run("type passwordField command");
+        game.Do("click submitBtn", "Title = \"Account Switched\"");
+        game.Restart();
+        game.Do("click MOTDPanel/content/btnClose", "nameTxt = \"Admiral Reyes\"");
+        game.Do("click btnCrew", "detailCrewCard/eqpSlots3/buttonGroup/button");
+        game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/actionBtn");
+        game.Do("click equipItemPanel/content/actionBtn", "itemComponentPrefab(Clone)/txtAmount = \"2 / 2\"");
+        game.Do("click itemComponentPrefab(Clone)/btn", "getListPrefab(Clone)#1/questNameTxt = \"Cheat It To Me\"");
+        game.Do("click getListPrefab(Clone)#1/actionBtn", "itemComponentPrefab(Clone)/txtAmount = \"3 / 2\"");
+        Assert.Contains("admin/give_item", game.ServerLog);
+    }
+
+    // Job 43: the game's analytics events reach the server with their names and values; the heartbeat repeats.
+    [Fact]
+    public void AnalyticsEventsAndTheHeartbeatReachTheServer()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Until(() => game.ServerLog.Contains("event ui:game_start"));
+        Assert.Contains("event load:loading_complete c=enter_game", game.ServerLog);
+        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click SettingsPanel/button", "soundSlider");
+        game.Run("slide soundSlider 0.5");
+        game.Until(() => game.ServerLog.Contains("event preferences c=sound_value_set sc= v=0.5"));
+        game.Until(() => game.ServerLog.Split('\n').Count(l => l == "POST presence/heartbeat/1/game-client/1001/30") == 2, 35f);
+    }
+
+    // Job 44: at sign-in the engagement notifications are cancelled, then scheduled from the server's definitions.
+    [Fact]
+    public void SignInCancelsAndSchedulesTheEngagementNotifications()
+    {
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        Game game;
+        try { game = new Game(); }
+        finally { Console.SetOut(console); }
+        using (game)
+        {
+            var said = output.ToString();
+            int cancelled = said.IndexOf("cancel notification " + "STT.ENGAGEMENT".GetHashCode() + "\n");
+            Assert.True(cancelled >= 0, said);
+            Assert.True(said.IndexOf("notification " + "STT.ENGAGEMENT.1".GetHashCode() + " in 86399 s: Your crew awaits.") > cancelled, said);
+            Assert.Contains("notification " + "STT.ENGAGEMENT.3".GetHashCode() + " in 604799 s: Starfleet has new orders for you.", said);
+            Assert.Contains("event STT.ENGAGEMENT.2 c=note:schedule sc=local v=2", game.ServerLog);
+        }
+    }
+
+    // Job 45: the daily refresh counts down and, at the reset, the day's activities start over and the next day's count begins.
+    [Fact]
+    public void DailyRefreshCountsDownAndRefreshesAtTheReset()
+    {
+        var data = Path.Combine(Path.GetTempPath(), "jobs-data-" + Guid.NewGuid());
+        Directory.CreateDirectory(data);
+        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"))) File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+        var platform = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "platform.json")));
+        platform["timers"]["global_daily_reset"]["secsTillFire"] = 25;
+        File.WriteAllText(Path.Combine(data, "platform.json"), platform.ToJsonString());
+
+        using var game = new Game(data: data);
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnActivities", "activityItemPrefab(Clone)#3/status = \"completed\"");
+        string Timer() => game.Screen().Split('\n').Single(l => l.Contains("refreshMissionsTimerLabel"));
+        var before = Timer();
+        game.Run("wait 2");
+        Assert.NotEqual(before, Timer());
+        Assert.DoesNotContain("23h", before);
+
+        game.Shows("refreshMissionsTimerLabel = \"23h 59m", 30f);
+        Assert.DoesNotContain("status = \"completed\"", game.Screen());
+        game.Until(() => game.ServerLog.Contains("POST character/update_all_daily_refresh")
+            && game.ServerLog.Split('\n').Count(l => l == "GET game_timer/get_timer") == 2);
+    }
+}
