@@ -48,7 +48,7 @@ namespace GameServer
 			Route(r => Reply(Update("config", new JsonObject { ["id"] = Id(Doc("config")), ["platform"] = Copy(Doc("config")["platform"]) })), "config/platform");
 
 			// Analytics, presence, tutorial skip, purchases, status, bundles and images.
-			Route(r => new JsonObject { ["ok"] = true }, "report/custom/", "presence/heartbeat/");
+			Route(r => new JsonObject { ["ok"] = true }, "presence/heartbeat/");
 			Route(r => {
 				// A store's payment, sent once billing has paid (PurchaseDelegate): the receipt is the store's purchase data,
 				// whose productId is the currency bundle bought. With a nonce pair that thorium/iapnonce handed out and no
@@ -63,6 +63,11 @@ namespace GameServer
 				Notice(Player, "COMMERCE.PROVISION", product, Array.Empty<string>());
 				return new JsonObject { ["ok"] = true };
 			}, "thorium/payment/");
+			// An analytics event (CustomEvent): its name, category, subcategory and value, kept in the log.
+			Route(r => {
+				Log.WriteLine($"  event {r["e"]} c={r["c"]} sc={r["sc"]} v={r["v"]}");
+				return new JsonObject { ["ok"] = true };
+			}, "report/custom/");
 			Route(r => new JsonObject { ["nonce"] = "n" + (++_tokens), ["txid"] = _tokens }, "thorium/iapnonce");
 			Route(Tutorial, "tutorial/");
 			Route(r => Doc("platform")["status"].DeepClone(), "status/stt.txt");
