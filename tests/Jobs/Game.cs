@@ -26,6 +26,7 @@ public sealed class Game : IDisposable
         NetMsg.Reset();
         Account.FullReset();
         ConfigFromServer.Reset();
+        LanguageManager.SetLanguage("en");   // a new process speaks the default language until the player's is read
         NoToken();
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();

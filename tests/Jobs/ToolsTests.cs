@@ -56,16 +56,16 @@ public class ToolsTests
         game.Do("click btnMenu", "SettingsPanel/button");
         game.Do("click SettingsPanel/button", "switchAccountBtn");
         game.Do("click switchAccountBtn", "SwitchAccountPanel/content/emailField");
-        game.Run("type emailField reyes@example.com");
+        game.Run("type emailField hale@example.com");
         game.Run("type passwordField command");
         game.Do("click submitBtn", "Title = \"Account Switched\"");
         game.Restart();
-        game.Do("click MOTDPanel/content/btnClose", "nameTxt = \"Admiral Reyes\"");
+        game.Do("click MOTDPanel/content/btnClose", "nameTxt = \"Admiral Hale\"");
         game.Do("click btnCrew", "detailCrewCard/eqpSlots3/buttonGroup/button");
         game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/actionBtn");
-        game.Do("click equipItemPanel/content/actionBtn", "itemComponentPrefab(Clone)/txtAmount = \"2 / 2\"");
+        game.Do("click equipItemPanel/content/actionBtn", "itemComponentPrefab(Clone)/amountObj/txtAmount = \"2 / 2\"");
         game.Do("click itemComponentPrefab(Clone)/btn", "getListPrefab(Clone)#1/questNameTxt = \"Cheat It To Me\"");
-        game.Do("click getListPrefab(Clone)#1/actionBtn", "itemComponentPrefab(Clone)/txtAmount = \"3 / 2\"");
+        game.Do("click getListPrefab(Clone)#1/actionBtn", "itemComponentPrefab(Clone)/amountObj/txtAmount = \"3 / 2\"");
         Assert.Contains("admin/give_item", game.ServerLog);
     }
 
