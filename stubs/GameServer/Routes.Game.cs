@@ -252,7 +252,9 @@ namespace GameServer
 				return Reply(Currencies(), CharFields("shuttle_bays", Num(Char, "shuttle_bays")));
 			}, "shuttle/purchase_shuttle_bay");
 			Route(r => {
-				var adventure = List(Char, "shuttle_adventures").OfType<JsonObject>().FirstOrDefault();
+				// The token's faction mission (the adventure of the token's archetype).
+				var token = Find(List(Char, "items"), r.Int("id")) ?? throw new Refused("no_item");
+				var adventure = List(Char, "shuttle_adventures").OfType<JsonObject>().FirstOrDefault(a => Num(a, "token_archetype_id") == Num(token, "archetype_id"));
 				return Reply(UseItem(r.Int("id"), 1), Ephemeral(new JsonObject { ["shuttle"] = new JsonObject { ["shuttle_id"] = Id(adventure?["shuttles"]?[0]) } }));
 			}, "shuttle/redeem_token");
 		}

@@ -243,7 +243,7 @@ namespace Host
         }
 
         // What Unity's own parts come with: a button its Image (as its target graphic) and a label; a scroll view its
-        // content; a renderer its material. And what makes a 3D object tappable (clickables).
+        // content; an animation its clip; a renderer its material. And what makes a 3D object tappable (clickables).
         static void Dress(Component c)
         {
             if (c is Button b && b.targetGraphic == null)
@@ -261,6 +261,7 @@ namespace Host
                 scroll.content.sizeDelta = new Vector2(size.x, 0f);
                 scroll.content.anchoredPosition = Vector2.zero;
             }
+            if (c is Animation a && a.clip == null) a.clip = new AnimationClip { name = c.name };   // its clip (DeployShuttlePanel plays it by name)
             if (c is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Resources.Load(c.name, typeof(Material));
         }
 
