@@ -184,7 +184,7 @@ namespace GameServer
 				dispute["started"] = true;
 				return Reply(Update("dispute", dispute));
 			}, "dispute/accept");
-			Route(r => Reply(StartMission(r.Int("mission_id"))), "dispute/start_resolution");
+			Route(r => Reply(StartMission(r.Int("mission_id")) ?? throw new Refused("no_mission")), "dispute/start_resolution");   // a resolution mission the player holds
 			Route(r => EventChange(r, e => e["status"] = "StageReady"), "event/open");
 			Route(r => EventChange(r, e => e["ticket_id"] = r.Int("ticket_id")), "event/redeem_ticket");
 			Route(r => {
