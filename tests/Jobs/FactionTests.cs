@@ -1,0 +1,71 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Jobs 24 to 26: shuttle missions of the factions, the faction store, the sector map's disputes and events.
+public class FactionTests
+{
+    const string Crew = "/selectCrewPanel/content/crewList/scrollRect/Content/prefab(Clone)#";
+
+    static Game AtTheHud()
+    {
+        var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        return game;
+    }
+
+    [Fact]
+    public void AShuttleGoesWithACrewInEachSlotAndASpeedUpPaysItsRewards()
+    {
+        using var game = AtTheHud();
+        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
+        game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "descriptionTxt = \"Map an uncharted nebula.\"");
+        game.Do("click ShuttlePanel/content/btn/button", "empty crew slot");   // refused with its slots empty
+        game.Do("click ErrorPanel/content/CloseButton", "panel ShuttlePanel");
+        game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "1/crewName = \"Lan\"");
+        game.Do("click crewSlots0" + Crew + "1/button", "crewSlots0/crewCard/crewName = \"Lan\"");
+        game.Do("click crewSlots1/btn", "crewSlots1" + Crew + "2/crewName = \"Mira\"");
+        game.Do("click crewSlots1" + Crew + "2/button", "chanceText = \"60%\"");
+        game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
+        game.Do("click " + game.Row("missionTitle = \"In Progress\"") + "/actionButton", "timeRemaining = \"59m");   // the timer runs
+        game.Do("click speedUpBtn/button", "Speedup now for 60 Dilithium?");
+        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "characterRewards/rewardRoot/rewardItemPrefab(Clone)/rewardName = \"Credits\"");
+        Assert.Equal(60, Account.Instance.premiumPurchasable);
+        Assert.Equal(5200, Account.Instance.money);
+        Assert.Equal(new[] { "error shuttle/start: empty_crew_slot" }, game.ServerLog.Split('\n').Where(l => l.StartsWith("error")).Select(l => l.Trim()));
+    }
+
+    [Fact]
+    public void TheFactionStoreOfThePlacesFactionSellsForMerits()
+    {
+        using var game = AtTheHud();
+        int tokens = Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity;
+        game.Do("click locationInfoPanel/factionShopBtn", "headerText = \"Vanguard League Faction Store\"");
+        Assert.Contains("GET commerce/store_layout/faction_store_vanguard", game.ServerLog);   // the faction's shop_layout, not the front's default
+        game.Do("click " + game.Row("titleTxt = \"Vanguard Token\"") + "/storeButtons/storeButtons0/buyBtn/button", "rewardList0/rewardName = \"Vanguard Token\"");
+        game.Shows("PurchaseResultsPanel/content/topHudBar/meritsTxt = \"260\"");
+        Assert.Equal(tokens + 1, Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity);
+    }
+
+    [Fact]
+    public void TheSectorMapsEventAndDisputeMarkersOpenTheirStageAndIntro()
+    {
+        using var game = AtTheHud();
+        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#1/infoTxt = \"Border Dispute\"");
+        var screen = game.Do("click eventInfoPrefab(Clone)#1/button", "ShipBattleStartPanel/content/titleText = \"The Outer Drift\"");
+        Assert.Contains("opponentItem/playerName = \"Captain Idris\"", screen);   // the event's first stage
+        game.Do("click ShipBattleStartPanel/content/closeBtn", "panel HUD");
+        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#1/button");
+
+        game.Do("click disputeInfoPrefab(Clone)#1/button", "speakerNameTxt = \"Vanguard Command\"");   // its intro
+        screen = game.Do("click MissionResponsePanel/content/confirmBtn", "disputeTxt = \"Border Dispute\"");
+        Assert.Contains("factionItems0/currentAmountTxt = \"40%\"", screen);
+        Assert.DoesNotContain("victorious", screen);
+        game.Do("click tl/scroll/Content/itemPrefab(Clone)/btn", "questName = \"Convoy\"");
+        game.Until(() => !UIMgr.Instance.IsUILocked);   // the popup has read the quest's place
+        game.Do("click QuestPopup/content/actionBtn", "panel");
+        game.Shows("MissionResponsePanel/content/confirmBtnTxt = \"Red alert\"", 30f);   // travelled on to the stage's mission, its intro
+        Assert.Equal("kepler_b", Account.Instance.character.location.place);
+        Assert.Contains("POST mission/navigate_to_place", game.ServerLog);
+    }
+}
