@@ -57,7 +57,11 @@ public class TimelineQuestItem : MonoBehaviour
             .CurrentQuest(quest)
             .State(state)
             .MasteryLevel(_mastery)
-            .OnSelected(fullQuest => (fullQuest ?? quest.GetMission().current_quest).TravelAndResumeNoConfirm())
+            .OnSelected(fullQuest =>
+            {
+                UIMgr.Instance.ClosePanel<DisputePanel>();
+                (fullQuest ?? quest.GetMission().current_quest).TravelAndResumeNoConfirm();
+            })
             .Show();
     }
 }
