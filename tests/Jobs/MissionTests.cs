@@ -1,0 +1,91 @@
+using Xunit;
+
+// Jobs 17, 18 and 21 to 23: travel on the sector map, a quest from a mission's timeline, the gather quest, the rewards
+// screen with a level-up, and scans.
+public class MissionTests
+{
+    static Game AtTheHud()
+    {
+        var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        return game;
+    }
+
+    [Fact]
+    public void TheSectorMapTravelsToAPlaceOfAnotherSystem()
+    {
+        using var game = AtTheHud();
+        game.Do("click btnSectorMap", "poiTxtName = \"KEPLER B\"");
+        game.Do("click nodes/Kepler/mapPlaces1/ring", "txtInfo = \"Travel to Kepler b?\"");
+        game.Do("click btnEngage", "panel HUD");
+        game.Shows("txtOrbitalName = \"Kepler b\"", 30f);   // warped, then arrived
+        Assert.Equal("kepler_b", Account.Instance.character.location.place);
+        Assert.Contains("POST mission/arrive", game.ServerLog);
+    }
+
+    [Fact]
+    public void ANarrativeQuestsPopupTravelsToItsMissionsQuest()
+    {
+        using var game = AtTheHud();
+        game.Do("click btnSectorMap", "First Light");
+        game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Distress Call\"");
+        game.Do("click itemPrefab(Clone)#1/btn", "questName = \"Distress Call\"");
+        var screen = game.Do("click QuestPopup/content/actionBtn", "confirmBtnTxt = \"Board her\"");   // Boarding's intro, at Luna
+        Assert.DoesNotContain("panel DisputePanel", screen);
+        Assert.Equal("luna", Account.Instance.character.location.place);
+        Assert.Contains("POST mission/navigate_to_place", game.ServerLog);
+        Assert.Contains("POST mission/start_quest", game.ServerLog);
+    }
+
+    // The gather quest "Medical Supplies" from its mission's timeline, delivered at Luna after travelling there.
+    static string DeliverMedicalSupplies(Game game)
+    {
+        game.Do("click btnSectorMap", "First Light");
+        game.Do("click mainStoryMissionPrefab(Clone)#3/button", "nameTxt = \"Medical Supplies\"");
+        game.Do("click itemPrefab(Clone)/btn", "questName = \"Medical Supplies\"");
+        game.Do("click QuestPopup/content/actionBtn", "progressTxt = \"Collected 5/2\"");
+        game.Do("click locBtnPrefab(Clone)#1", "txtInfo = \"Travel to Luna?\"");
+        game.Do("click btnEngage", "txtOrbitalName = \"Luna\"");
+        return game.Do("click locBtnPrefab(Clone)#1", "rewardName = \"Captain XP\"");
+    }
+
+    [Fact]
+    public void TheGatherQuestsDemandedItemsLeaveTheInventory()
+    {
+        using var game = AtTheHud();
+        DeliverMedicalSupplies(game);
+        Assert.Equal(0, Account.Instance.character.GetItemCount(501));
+        Assert.Equal(3, Account.Instance.character.GetItemCount(503));
+        Assert.Contains("POST mission/redeem_gather", game.ServerLog);
+    }
+
+    [Fact]
+    public void TheRewardsScreenShowsTheXpThatPassesALevel()
+    {
+        using var game = AtTheHud();
+        DeliverMedicalSupplies(game);
+        game.Shows("rewardItemPrefab(Clone)#1/amountObj/txtAmount = \"800\"");   // 1200 + 800 xp passes 2000
+        game.Shows("rewardItemPrefab(Clone)#2/rewardName = \"Credits\"");
+        game.Do("click RewardsPanel/content/actionBtn", "levelUpNumber = \"6\"");
+        Assert.Equal(6, Account.Instance.character.level);
+    }
+
+    [Fact]
+    public void AScanIsSpedUpForWhatTheClientShowsUpToTheDailyLimit()
+    {
+        using var game = AtTheHud();
+        game.Do("click openScanBtn", "scanBuyBtn/actionTxt = \"Scan\"");
+        game.Do("click scanBuyBtn/button", "titleTxt = \"Orbital debris\"");
+        Assert.Equal(5060, Account.Instance.money);
+        for (int i = 0; i < 3; i++) {
+            game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
+            game.Do("click scanBuyBtn/button", $"exchangeLimitTxt = \"Speed-ups today: {i} of 3\"");
+            game.Shows("initialTxt = \"Speed up the scan for 10 Dilithium?\"");
+            game.Do("click PurchasePopupPanel/content/confirmBtn/button", "titleTxt = \"Orbital debris\"");
+            Assert.Equal(110 - 10 * i, Account.Instance.premiumPurchasable);
+        }
+        game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
+        game.Do("click scanBuyBtn/button", "You can speed up scans 3 times a day.");
+        Assert.Equal(90, Account.Instance.premiumPurchasable);
+    }
+}
