@@ -619,8 +619,8 @@ namespace GameServer
 				["id"] = questId, ["title"] = Copy(row["name"]), ["crew"] = new JsonArray(crewIds.Select(i => (JsonNode)i).ToArray()), ["mastery"] = mastery,
 				["stages"] = Copy(row["stages"]), ["starting_challenge_id"] = Copy(row["starting_challenge_id"]), ["challenges"] = challenges,
 				["star_background"] = row["star_background"]?.GetValue<bool>() ?? false, ["material_bundle"] = Copy(row["material_bundle"]),
-				["status"] = "Started", ["results"] = new JsonArray(), ["text"] = Copy(row["description"]), ["tired_crew_id"] = 0,
-				["difficulty_modifiers"] = new JsonObject(), ["pending_rewards"] = new JsonObject { ["loot"] = new JsonArray() },
+				["status"] = "Started", ["results"] = new JsonArray(new JsonObject { ["id"] = Copy(row["starting_challenge_id"]), ["crew"] = 0 }), ["text"] = Copy(row["description"]), ["tired_crew_id"] = 0,
+				["difficulty_modifiers"] = new JsonObject(), ["pending_rewards"] = new JsonObject { ["loot"] = new JsonArray(), ["crew_xp"] = new JsonArray() },
 			};
 			changes.Add(CharFields("active_conflict", Char["active_conflict"]));
 			return Reply(changes.ToArray());
@@ -640,7 +640,8 @@ namespace GameServer
 			if (conflict == null || (string)conflict["status"] != "Started") return Error("no_conflict");
 			var challenges = ((JsonArray)conflict["challenges"]).OfType<JsonObject>().ToList();
 			var results = (JsonArray)conflict["results"];
-			var last = results.Count == 0 ? null : challenges.First(c => Id(c) == Id(results[results.Count - 1]));
+			var taken = results.Where(x => Num(x, "crew") != 0).ToList();   // the open challenge has crew 0 until it is taken
+			var last = taken.Count == 0 ? null : challenges.First(c => Id(c) == Id(taken[taken.Count - 1]));
 			var allowed = last == null ? new[] { Num(conflict, "starting_challenge_id") } : ((JsonArray)last["children"]).Select(n => n.GetValue<int>()).ToArray();
 			var challenge = challenges.FirstOrDefault(c => Id(c) == challengeId);
 			if (challenge == null || !allowed.Contains(challengeId)) return Error("challenge_not_open");
@@ -675,6 +676,7 @@ namespace GameServer
 				foreach (var reward in (JsonArray)jackpot["reward"] ?? new JsonArray()) loot.Add(Copy(reward));
 			}
 			foreach (var reward in loot) ((JsonArray)conflict["pending_rewards"]["loot"]).Add(Copy(reward));
+			foreach (var open in results.Except(taken).ToList()) results.Remove(open);
 			results.Add(new JsonObject {
 				["id"] = challengeId, ["crew"] = crewId, ["competency"] = competency, ["competency_bonus"] = roll, ["min_competency_bonus"] = min, ["max_competency_bonus"] = max,
 				["bonuses_applied"] = bonuses, ["success"] = success, ["critical_success"] = critical, ["jackpot_claimed"] = claimed,

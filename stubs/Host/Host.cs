@@ -82,6 +82,8 @@ namespace Host
             ["LayoutInsert.formats"] = new[] { "pack", "dabo" },
             // The challenge grid: 8 columns of 3 rows; a node's lines reach the rows 2 above to 2 below its own.
             ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
+            ["ConflictOverlay.ExclusiveToLayer"] = false,                             // an overlay on the conflict, which keeps taking input
+            ["DragSource.dragLayer"] = null,                                           // a layer outside the dragged card (none: it moves where it is)
         };
 
         // Where the game's 3D objects are tapped: a RaycastClickable with a collider on an object of the class, or
