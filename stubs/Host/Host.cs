@@ -104,7 +104,7 @@ namespace Host
         public static void Load()
         {
             Code.Read(game);
-            Placeholder.Named = name => Code.Assets.TryGetValue(name, out var t) ? t : null;
+            Placeholder.Named = name => Code.Assets.TryGetValue(name, out var t) ? t : name.StartsWith("ship_") ? Find("SpaceShipModel") : null;   // a ship's model, named by the server's data
             Placeholder.Loaded = Loaded;
             Put(First, typeof(EventSystem));
             foreach (var n in new[] { "GameInit", "MasterMixer", "LoadingBarPanel", "AutoSignInPanel", "ErrorPanel" }) Put(First, n);
