@@ -1,0 +1,45 @@
+using System.Linq;
+using TalreRia;
+using Xunit;
+
+// Jobs 19 (away mission: a conflict), 20 (ship battle) and 40 (the space world during a battle).
+public class BattleTests
+{
+    [Fact]
+    public void TheBoardingConflictIsPlayedByTwoCrewToItsResult()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnSectorMap", "mainStoryMissionPrefab(Clone)#1/button");
+        game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Boarding\"");
+        game.Do("click itemPrefab(Clone)#2/btn", "questName = \"Boarding\"");
+        game.Do("click QuestPopup/content/actionBtn", "confirmBtnTxt = \"Board her\"");   // travels to Luna first
+        var screen = game.Do("click MissionResponsePanel/content/confirmBtn", "panel ConflictCrewSelectPanel");
+        Assert.Contains("startButton/button (disabled)", screen);   // no crew chosen yet
+
+        game.Do("click crewSlots0/btn", "Lan Torres");
+        game.Do("click " + game.Row("Lan Torres") + "/button", "crewSlots0/crewCard/crewName = \"Lan\"");
+        game.Do("click crewSlots1/btn", "Mira Okafor");
+        game.Do("click " + game.Row("Mira Okafor") + "/button", "crewSlots1/crewCard/crewName = \"Mira\"");
+        game.Do("click startButton/button", "conflictButtons0/title = \"Talk the airlock open\"");
+
+        // Each challenge: a crew card, then the challenge it takes; its roll and result play until the next one shows.
+        void Take(string crew, string challenge, string next)
+        {
+            game.Do("click " + crew, "panel ConflictPanel");
+            game.Do("click " + challenge, "challengeResult/resultsText");
+            for (int i = 0; i < 20 && !game.Screen().Contains(next); i++) { game.Run("click challengeResult/btn"); game.Run("wait 1"); }
+        }
+        Take("crewCards0/button", "conflictButtons0/button", "stageTitle = \"The decks\"");
+        Take("crewCards1/button", "conflictButtons1/button", "stageTitle = \"The bridge\"");   // Treat the wounded
+        Take("crewCards0/button", "conflictButtons0/button", "panel RewardsPanel");           // Read the logs
+        screen = game.Shows("storyTxt");
+
+        var results = Account.Instance.character.activeConflict.results;
+        Assert.Equal(new[] { 1, 2, 4 }, results.Select(r => r.id));
+        bool won = results.All(r => r.success);
+        Assert.Contains(won ? "storyTxt = \"The freighter's crew is safe aboard.\"" : "storyTxt = \"The team pulled back to the shuttle.\"", screen);
+        Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
+        Assert.Contains("POST mission/complete_conflict", game.ServerLog);
+    }
+}
