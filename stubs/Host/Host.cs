@@ -82,6 +82,8 @@ namespace Host
             ["LayoutInsert.formats"] = new[] { "pack", "dabo" },
             // The challenge grid: 8 columns of 3 rows; a node's lines reach the rows 2 above to 2 below its own.
             ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
+            ["ConflictOverlay.ExclusiveToLayer"] = false,                             // an overlay on the conflict, which keeps taking input
+            ["DragSource.dragLayer"] = null,                                           // a layer outside the dragged card (none: it moves where it is)
         };
 
         // Where the game's 3D objects are tapped: a RaycastClickable with a collider on an object of the class, or
@@ -102,7 +104,7 @@ namespace Host
         public static void Load()
         {
             Code.Read(game);
-            Placeholder.Named = name => Code.Assets.TryGetValue(name, out var t) ? t : null;
+            Placeholder.Named = name => Code.Assets.TryGetValue(name, out var t) ? t : name.StartsWith("ship_") ? Find("SpaceShipModel") : null;   // a ship's model, named by the server's data
             Placeholder.Loaded = Loaded;
             Put(First, typeof(EventSystem));
             foreach (var n in new[] { "GameInit", "MasterMixer", "LoadingBarPanel", "AutoSignInPanel", "ErrorPanel" }) Put(First, n);
