@@ -7,17 +7,10 @@ public class FactionTests
 {
     const string Crew = "/selectCrewPanel/content/crewList/scrollRect/Content/prefab(Clone)#";
 
-    static Game AtTheHud()
-    {
-        var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
-        return game;
-    }
-
     [Fact]
     public void AShuttleGoesWithACrewInEachSlotAndASpeedUpPaysItsRewards()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "descriptionTxt = \"Map an uncharted nebula.\"");
         game.Do("click ShuttlePanel/content/btn/button", "empty crew slot");   // refused with its slots empty
@@ -38,7 +31,7 @@ public class FactionTests
     [Fact]
     public void TheFactionStoreOfThePlacesFactionSellsForMerits()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         int tokens = Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity;
         game.Do("click locationInfoPanel/factionShopBtn", "headerText = \"Vanguard League Faction Store\"");
         Assert.Contains("GET commerce/store_layout/faction_store_vanguard", game.ServerLog);   // the faction's shop_layout, not the front's default
@@ -50,7 +43,7 @@ public class FactionTests
     [Fact]
     public void TheSectorMapsEventAndDisputeMarkersOpenTheirStageAndIntro()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#1/infoTxt = \"Border Dispute\"");
         var screen = game.Do("click eventInfoPrefab(Clone)#1/button", "ShipBattleStartPanel/content/titleText = \"The Outer Drift\"");
         Assert.Contains("opponentItem/playerName = \"Captain Idris\"", screen);   // the event's first stage

@@ -43,6 +43,14 @@ public sealed class Game : IDisposable
 
     public void Dispose() => Server.Stop();
 
+    // A returning player's game at the HUD, the message of the day closed.
+    public static Game AtTheHud()
+    {
+        var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        return game;
+    }
+
     // The player quits and starts the game again: the same persistent data (PlayerPrefs, the token), the same server.
     public void Restart()
     {

@@ -4,17 +4,10 @@ using Xunit;
 // screen with a level-up, and scans.
 public class MissionTests
 {
-    static Game AtTheHud()
-    {
-        var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
-        return game;
-    }
-
     [Fact]
     public void TheSectorMapTravelsToAPlaceOfAnotherSystem()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "poiTxtName = \"KEPLER B\"");
         game.Do("click nodes/Kepler/mapPlaces1/ring", "txtInfo = \"Travel to Kepler b?\"");
         game.Do("click btnEngage", "panel HUD");
@@ -26,7 +19,7 @@ public class MissionTests
     [Fact]
     public void ANarrativeQuestsPopupTravelsToItsMissionsQuest()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "First Light");
         game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Distress Call\"");
         game.Do("click itemPrefab(Clone)#1/btn", "questName = \"Distress Call\"");
@@ -52,7 +45,7 @@ public class MissionTests
     [Fact]
     public void TheGatherQuestsDemandedItemsLeaveTheInventory()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         DeliverMedicalSupplies(game);
         Assert.Equal(0, Account.Instance.character.GetItemCount(501));
         Assert.Equal(3, Account.Instance.character.GetItemCount(503));
@@ -62,7 +55,7 @@ public class MissionTests
     [Fact]
     public void TheRewardsScreenShowsTheXpThatPassesALevel()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         DeliverMedicalSupplies(game);
         game.Shows("rewardItemPrefab(Clone)#1/amountObj/txtAmount = \"800\"");   // 1200 + 800 xp passes 2000
         game.Shows("rewardItemPrefab(Clone)#2/rewardName = \"Credits\"");
@@ -73,7 +66,7 @@ public class MissionTests
     [Fact]
     public void AScanIsSpedUpForWhatTheClientShowsUpToTheDailyLimit()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         game.Do("click openScanBtn", "scanBuyBtn/actionTxt = \"Scan\"");
         game.Do("click scanBuyBtn/button", "titleTxt = \"Orbital debris\"");
         Assert.Equal(5060, Account.Instance.money);

@@ -7,17 +7,10 @@ public class StoreTests
 {
     const string Buy = "storeButtons/storeButtons0/buyBtn/button";
 
-    static Game AtTheHud()
-    {
-        var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
-        return game;
-    }
-
     [Fact]
     public void APackIsBoughtWithCreditsFromTheStoreFrontsLayout()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         int trainings = Account.Instance.character.items.Single(i => i.symbol == "training_basic").Quantity;
         game.Do("click btnShop", "costTxt = \"500 Credits\"");
         Assert.Contains("GET commerce/store_layout/store_layout_crew", game.ServerLog);   // the "crew" store front's symbol
@@ -29,7 +22,7 @@ public class StoreTests
     [Fact]
     public void ACurrencyBundleUnpaidCreditsNothingAndOncePaidIsProvisioned()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         game.Do("click topHudBar/dilithiumBtn", "titleTxt = \"100 Dilithium\"");
         game.Do("click prefab(Clone)#1/" + Buy, "Purchase Failed");
         game.Run("wait 1");
@@ -46,7 +39,7 @@ public class StoreTests
     [Fact]
     public void TheHudPollsTheSpecialOfferWhosePanelSellsTheWeeklyOne()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         game.Shows("specialOfferPopup/titleTxt = \"Starter Offer\"");
         Assert.Contains("GET commerce/store_layout/mini_offers", game.ServerLog);
         game.Do("click specialOfferPopup/mainBtn", "titleTxt = \"Weekly Offer\"");
@@ -58,7 +51,7 @@ public class StoreTests
     [Fact]
     public void TheDaboWheelSpinIsPaidAndItsPrizeFromTheBundleCredited()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         game.Do("click btnShop", "costTxt = \"10 Dilithium\"");
         game.Do("click prefab(Clone)#3/" + Buy, "panel DaboWheelPanel");
         var screen = game.Do("click stopBtn", "bigRewardItem/rewardName");
@@ -73,7 +66,7 @@ public class StoreTests
     [Fact]
     public void VipShowsTheLevelItsProgressAndBenefits()
     {
-        using var game = AtTheHud();
+        using var game = Game.AtTheHud();
         game.Do("click topHudBar/dilithiumBtn", "panel CurrencyStorePanel");
         var screen = game.Do("click vipButton", "panel VipPanel");
         Assert.Contains("VipPanel/content/pointsTxt = \"150 / 500\"", screen);
