@@ -84,6 +84,8 @@ namespace Host
             ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
             ["ConflictOverlay.ExclusiveToLayer"] = false,                             // an overlay on the conflict, which keeps taking input
             ["DragSource.dragLayer"] = null,                                           // a layer outside the dragged card (none: it moves where it is)
+            ["ShipBattlePanel.ParticleCamera"] = "made",                               // the battle's damage numbers show in it (made as any part)
+            ["BattleShotManager.buckets"] = Buckets(),                                  // the battle's camera shots, one blank clip each
         };
 
         // Where the game's 3D objects are tapped: a RaycastClickable with a collider on an object of the class, or
@@ -91,6 +93,15 @@ namespace Host
         static readonly Dictionary<string, string> clickables = new Dictionary<string, string> {
             ["SectorMapStar"] = "map_system", ["MapPlaces.ring"] = "map_place",
         };
+
+        // The shot buckets that the prefab holds as its editor set-up (InitBuckets) made them, each with a clip named after it.
+        static object Buckets()
+        {
+            var m = (TelveVia.BattleShotManager)RuntimeHelpers.GetUninitializedObject(typeof(TelveVia.BattleShotManager));
+            m.InitBuckets();
+            foreach (var b in m.buckets) b.clips = new[] { new AnimationClip { name = b.name } };
+            return m.buckets;
+        }
 
         static Type Find(string name) => types.TryGetValue(name, out var t) ? t : null;
 
@@ -264,7 +275,16 @@ namespace Host
                 scroll.content.anchoredPosition = Vector2.zero;
             }
             if (c is Animation a && a.clip == null) a.clip = new AnimationClip { name = c.name };   // its clip (DeployShuttlePanel plays it by name)
+            if (c is MeshCollider mc && mc.sharedMesh == null) mc.sharedMesh = Quad();   // a hull's collider: a plain quad (hits land on its vertices)
             if (c is Renderer r && r.sharedMaterial == null) r.sharedMaterial = (Material)Resources.Load(c.name, typeof(Material));
+        }
+
+        static Mesh Quad()
+        {
+            var m = new Mesh { name = "quad", vertices = new[] { new Vector3(-1, -1, 0), new Vector3(1, -1, 0), new Vector3(1, 1, 0), new Vector3(-1, 1, 0) } };
+            m.triangles = new[] { 0, 2, 1, 0, 3, 2 };
+            m.RecalculateNormals();
+            return m;
         }
 
         // A component that the code asks an object for: beside it, or on a child when it looks among the children.
@@ -316,6 +336,13 @@ namespace Host
                         var made = !(target is Component) && f.FieldType == typeof(GameObject) && (f.Name == "obj" || f.Name == "go") ? owner
                             : Make(f.FieldType, f.Name, holder, value, Code.Of(f), path, cell);
                         if (made != null) f.SetValue(target, made);
+                    }
+                    else if (!(v is Object) && v.GetType().Assembly == game && Serializable(v.GetType()) && !path.Contains(v))
+                    {
+                        // One that the code makes itself (ship1 = new BattleShip()) still has its parts from the scene.
+                        path.Add(v);
+                        Child(holder, f.Name, g => Wire(v, g, path, null));
+                        path.Remove(v);
                     }
                     if (clickables.TryGetValue(t.Name + "." + f.Name, out var filter) && f.GetValue(target) is Object part && part != null)
                         Tappable(part is Component pc ? pc.gameObject : (GameObject)part, filter);
