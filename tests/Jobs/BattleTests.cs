@@ -1,5 +1,7 @@
 using System.Linq;
 using TalreRia;
+using TelveVia;
+using UnityEngine;
 using Xunit;
 
 // Jobs 19 (away mission: a conflict), 20 (ship battle) and 40 (the space world during a battle).
@@ -42,5 +44,31 @@ public class BattleTests
         Assert.Contains(won ? "storyTxt = \"The freighter's crew is safe aboard.\"" : "storyTxt = \"The team pulled back to the shuttle.\"", screen);
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
+    }
+    // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs.
+    [Fact]
+    public void AShipBattleIsFoughtWithItsActionToItsRewards()
+    {
+        using var game = new Game();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
+        game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Outer Drift\"");
+        game.Do("click opponentItem/btn", "confirmBtnTxt = \"Start Battle\"");
+        game.Do("click normalConfirm/confirmBtn", "enemyDisplay/characterName = \"Captain Idris\"");
+        game.Shows("actionButtons0/button\n");   // ready after its initial cooldown
+
+        var shots = BattleShotManager.instance.controller;
+        Assert.NotNull(FeatureSetup.currentSetup);
+        Assert.Same(SpaceShip.instance.model, shots.ship1.model);
+        Assert.NotNull(shots.ship2.model);
+        Assert.Matches("^(intro|idle|combat)_", shots.GetComponent<Animation>().clip.name);
+        Assert.Empty(EngineLoop.Exceptions);
+
+        game.Do("click actionButtons0/button", "textSmall = \"Full Impulse\"");
+        Assert.Contains("actionButtons0/button (disabled)", game.Screen());   // active, then cooling down
+        var screen = game.Shows("panel RewardsPanel", 90);
+        Assert.Contains("successTxt = \"Success\"", screen);
+        Assert.Contains("creditsTxt = \"5100\"", screen);
+        Assert.Contains("POST ship_battle/complete", game.ServerLog);
     }
 }
