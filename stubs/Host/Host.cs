@@ -94,6 +94,17 @@ namespace Host
             ["SectorMapStar"] = "map_system", ["MapPlaces.ring"] = "map_place",
         };
 
+        // Prefabs that hold no game component, by name: the children that the code reads from them.
+        static readonly Dictionary<string, Action<GameObject>> prefabs = new Dictionary<string, Action<GameObject>> {
+            // A ship's name label (SpaceShipModel.CreateNameLabel): its text, then its decal's renderer.
+            ["ship_label"] = go => {
+                new GameObject("name", typeof(TMPro.TextMeshPro)).transform.SetParent(go.transform);
+                var decal = new GameObject("decal", typeof(MeshRenderer));
+                decal.transform.SetParent(go.transform);
+                decal.GetComponent<MeshRenderer>().sharedMaterial = (Material)Resources.Load("decal", typeof(Material));
+            },
+        };
+
         // The shot buckets that the prefab holds as its editor set-up (InitBuckets) made them, each with a clip named after it.
         static object Buckets()
         {
@@ -115,8 +126,9 @@ namespace Host
         public static void Load()
         {
             Code.Read(game);
-            Placeholder.Named = name => Code.Assets.TryGetValue(name, out var t) ? t : name.StartsWith("ship_") ? Find("SpaceShipModel") : null;   // a ship's model, named by the server's data
+            Placeholder.Named = name => Code.Assets.TryGetValue(name, out var t) ? t : name.StartsWith("ship_") && !prefabs.ContainsKey(name) ? Find("SpaceShipModel") : null;   // a ship's model, named by the server's data
             Placeholder.Loaded = Loaded;
+            Placeholder.Made = go => { if (prefabs.TryGetValue(go.name, out var parts)) parts(go); };
             Put(First, typeof(EventSystem));
             foreach (var n in new[] { "GameInit", "MasterMixer", "LoadingBarPanel", "AutoSignInPanel", "ErrorPanel" }) Put(First, n);
             foreach (var n in new[] { "SpaceWorld", "FeatureSetup" }) Put(Space, n);

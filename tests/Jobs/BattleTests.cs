@@ -70,5 +70,6 @@ public class BattleTests
         Assert.Contains("successTxt = \"Success\"", screen);
         Assert.Contains("creditsTxt = \"5100\"", screen);
         Assert.Contains("POST ship_battle/complete", game.ServerLog);
+        Assert.Empty(EngineLoop.Exceptions);   // the place's ships back with their name labels
     }
 }

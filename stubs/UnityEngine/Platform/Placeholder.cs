@@ -16,6 +16,8 @@ namespace UnityEngine
         // a copy of one), called as the component is added, before its Awake.
         internal static Func<string, Type> Named;
         internal static Action<Component> Loaded;
+        // Set by the player: the parts of a loaded prefab that holds no game component, by its name.
+        internal static Action<GameObject> Made;
 
         // A blank asset of the asked type named after the path's last part. An asked GameObject (or any
         // Object) carries the game's component of that name where one exists; a type of that name that is not
@@ -33,6 +35,7 @@ namespace UnityEngine
             {
                 var go = GameObject.CreateAsset(name);
                 go.loaded = true;
+                if (named == null) Made?.Invoke(go);
                 if (named != null && typeof(Component).IsAssignableFrom(named) && !typeof(Transform).IsAssignableFrom(named)
                     && (general || type.IsAssignableFrom(named)))
                     go.AddComponent(named);
