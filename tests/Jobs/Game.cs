@@ -105,12 +105,19 @@ public sealed class Game : IDisposable
         return Shows(shows);
     }
 
-    // The path of the list row (a path up to its last "#N") whose lines on the screen show each of the texts.
+    // The path of the list row (a path up to its last "#N") whose lines on the screen show each of the texts, once
+    // one does.
     public string Row(params string[] texts)
     {
-        var lines = Screen().Split('\n');
-        var row = lines.Select(l => Regex.Match(l, @"^>\s+\w+\s+(\S*#\d+)/")).Where(m => m.Success).Select(m => m.Groups[1].Value).Distinct()
-            .FirstOrDefault(r => texts.All(t => lines.Any(l => l.Contains(r + "/") && l.Contains(t))));
+        string[] lines = null;
+        string row = null;
+        for (float waited = 0; row == null && waited < 10f; waited += 0.25f)
+        {
+            if (lines != null) EngineLoop.RunUntil(() => false, 0.25f);
+            lines = Screen().Split('\n');
+            row = lines.Select(l => Regex.Match(l, @"^>\s+\w+\s+(\S*#\d+)/")).Where(m => m.Success).Select(m => m.Groups[1].Value).Distinct()
+                .FirstOrDefault(r => texts.All(t => lines.Any(l => l.Contains(r + "/") && l.Contains(t))));
+        }
         Assert.True(row != null, "no row shows " + string.Join(", ", texts) + "\n" + string.Join("\n", lines));
         return row;
     }

@@ -61,7 +61,8 @@ public class ToolsTests
         game.Do("click submitBtn", "Title = \"Account Switched\"");
         game.Restart();
         game.Do("click MOTDPanel/content/btnClose", "nameTxt = \"Admiral Hale\"");
-        game.Do("click btnCrew", "detailCrewCard/eqpSlots3/buttonGroup/button");
+        game.Do("click btnCrew", "crewInventoryTxt");
+        game.Do("click " + game.Row("crewLongName = \"Lan Torres\"") + "/button", "detailCrewCard/crewLongName = \"Lan Torres\"");
         game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/actionBtn");
         game.Do("click equipItemPanel/content/actionBtn", "itemComponentPrefab(Clone)/amountObj/txtAmount = \"2 / 2\"");
         game.Do("click itemComponentPrefab(Clone)/btn", "getListPrefab(Clone)#1/questNameTxt = \"Cheat It To Me\"");
