@@ -99,9 +99,9 @@ namespace Host
             // A ship's name label (SpaceShipModel.CreateNameLabel): its text, then its decal's renderer.
             ["ship_label"] = go => {
                 new GameObject("name", typeof(TMPro.TextMeshPro)).transform.SetParent(go.transform);
-                var decal = new GameObject("decal", typeof(MeshRenderer));
+                var decal = new GameObject("decal");
                 decal.transform.SetParent(go.transform);
-                decal.GetComponent<MeshRenderer>().sharedMaterial = (Material)Resources.Load("decal", typeof(Material));
+                Dress(decal.AddComponent<MeshRenderer>());   // with its material, as any renderer
             },
         };
 

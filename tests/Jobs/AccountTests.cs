@@ -51,8 +51,7 @@ public class AccountTests
     [Fact]
     public void VolumeAndLanguageAreKeptAcrossStarts()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click btnMenu", "SettingsPanel/button");
         game.Do("click SettingsPanel/button", "soundSlider");
         game.Do("slide soundSlider 0.35", "txtVolumeAmount = \"35%\"");
@@ -73,8 +72,7 @@ public class AccountTests
     [Fact]
     public void SupportMailCarriesThePlayersId()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click btnMenu", "ContactSupportPanel/button");
         game.Do("click ContactSupportPanel/button", "emailSupportBtn");
         var said = game.Run("click emailSupportBtn");

@@ -10,8 +10,7 @@ public class BattleTests
     [Fact]
     public void TheBoardingConflictIsPlayedByTwoCrewToItsResult()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "mainStoryMissionPrefab(Clone)#1/button");
         game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Boarding\"");
         game.Do("click itemPrefab(Clone)#2/btn", "questName = \"Boarding\"");
@@ -49,8 +48,7 @@ public class BattleTests
     [Fact]
     public void AShipBattleIsFoughtWithItsActionToItsRewards()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
         game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Outer Drift\"");
         game.Do("click opponentItem/btn", "confirmBtnTxt = \"Start Battle\"");

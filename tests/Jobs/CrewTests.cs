@@ -8,8 +8,7 @@ static class Roster
     // Opens the roster from the HUD and chooses the row that shows each of the texts.
     public static Game Open(params string[] row)
     {
-        var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        var game = Game.AtTheHud();
         game.Do("click HUD/content/btnCrew", "crewInventoryTxt = \"4/40\"");
         if (row.Length > 0) game.Do("click " + game.Row(row) + "/button", "detailCrewCard/" + row[0]);
         return game;
@@ -111,8 +110,7 @@ public class InventoryTests
     [Fact]
     public void InventoryFiltersByTypeAndShowsAnItemsInfo()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click HUD/content/btnMenu", "entries/ItemsInventoryPanel/button");
         var all = game.Do("click entries/ItemsInventoryPanel/button", "rewardName = \"Basic Training\"");
         Assert.Contains("currentTotalAmount = \"8\"", all);
@@ -131,8 +129,7 @@ public class BattleStationsTests
     [Fact]
     public void CrewIsAssignedToAStation()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click HUD/content/btnMenu", "entries/LeaderboardPanel/button");
         game.Do("click entries/LeaderboardPanel/button", "panel LeaderboardPanel");
         game.Do("click LeaderboardPanel/content/actionBtn", "battleStations/battleStationsCount = \"0/2\"");

@@ -94,12 +94,7 @@ public sealed class Game : IDisposable
     // the screen shows the text; answers that screen.
     public string Do(string command, string shows)
     {
-        var said = Run(command);
-        for (float waited = 0; said.Contains("> no ") && waited < 10f; waited += 0.25f)
-        {
-            EngineLoop.RunUntil(() => false, 0.25f);
-            said = Run(command);   // what it acts on isn't showing yet: nothing was done
-        }
+        var said = Again(() => Run(command), s => !s.Contains("> no "));   // what it acts on isn't showing yet: nothing was done
         Assert.True(!said.Contains("> no ") && !said.Contains("> several ") && !said.Contains("> error"), said);
         EngineLoop.RunFrame();   // what it opened starts (its Start adds its buttons' listeners) before anyone looks at it
         return Shows(shows);
@@ -110,14 +105,12 @@ public sealed class Game : IDisposable
     public string Row(params string[] texts)
     {
         string[] lines = null;
-        string row = null;
-        for (float waited = 0; row == null && waited < 10f; waited += 0.25f)
+        var row = Again(() =>
         {
-            if (lines != null) EngineLoop.RunUntil(() => false, 0.25f);
             lines = Screen().Split('\n');
-            row = lines.Select(l => Regex.Match(l, @"^>\s+\w+\s+(\S*#\d+)/")).Where(m => m.Success).Select(m => m.Groups[1].Value).Distinct()
+            return lines.Select(l => Regex.Match(l, @"^>\s+\w+\s+(\S*#\d+)/")).Where(m => m.Success).Select(m => m.Groups[1].Value).Distinct()
                 .FirstOrDefault(r => texts.All(t => lines.Any(l => l.Contains(r + "/") && l.Contains(t))));
-        }
+        }, r => r != null);
         Assert.True(row != null, "no row shows " + string.Join(", ", texts) + "\n" + string.Join("\n", lines));
         return row;
     }
@@ -125,13 +118,21 @@ public sealed class Game : IDisposable
     // Runs the game until the screen shows the text (looked at four times a second); answers that screen.
     public string Shows(string text, float seconds = 10f)
     {
-        string screen = Screen();
-        for (float waited = 0; !screen.Contains(text) && waited < seconds; waited += 0.25f)
-        {
-            EngineLoop.RunUntil(() => false, 0.25f);
-            screen = Screen();
-        }
+        var screen = Again(Screen, s => s.Contains(text), seconds);
         Assert.True(screen.Contains(text), "not shown: " + text + "\nexceptions:\n" + string.Join("\n", EngineLoop.Exceptions) + "\nscreen:\n" + screen);
         return screen;
+    }
+
+    // Looks (a command's output, the screen) four times a second, running the game between, until what it saw is done
+    // or the seconds have passed; answers what it saw last.
+    static T Again<T>(Func<T> look, Func<T, bool> done, float seconds = 10f)
+    {
+        var seen = look();
+        for (float waited = 0; !done(seen) && waited < seconds; waited += 0.25f)
+        {
+            EngineLoop.RunUntil(() => false, 0.25f);
+            seen = look();
+        }
+        return seen;
     }
 }

@@ -9,8 +9,7 @@ public class MainScreenTests
     [Fact]
     public void HudMenuAndTopBarOpenWhatTheyName()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click HUD/content/btnMenu", "entries/FriendPanel/button");
         game.Do("click entries/FriendPanel/button", "playerName = \"Captain Reyes\"");
         game.Do("click FriendPanel/content/closeButton", "panel HUD");
@@ -40,8 +39,7 @@ public class MainScreenTests
     [Fact]
     public void DailyActivityIsClaimedOnce()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         var list = game.Do("click HUD/content/btnActivities", "description = \"Send a shuttle adventure.\"");
         Assert.Contains(game.Row("description = \"Scan two places.\"") + "/progressBar = 0.5", list);
         game.Do("click " + game.Row("description = \"Send a shuttle adventure.\"") + "/actionBtn", "meritsTxt = \"310\"");

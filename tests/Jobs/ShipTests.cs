@@ -8,8 +8,7 @@ public class ShipTests
     [Fact]
     public void AShipIsBuiltFromEnoughSchematicsAndAnotherOneSelected()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click btnMenu", "panel MenuPanel");
         var screen = game.Do("click ShipSelectPanel/button", "shipPreview(Clone)#3/countTxt = \"5/4\"");
         Assert.Contains("shipPreview(Clone)#4/countTxt = \"2/10\"", screen);

@@ -13,8 +13,7 @@ public class SocialTests
 {
     static Game AtTheMenu(string entry, string shows)
     {
-        var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        var game = Game.AtTheHud();
         if (entry != null)
         {
             game.Do("click btnMenu", "panel MenuPanel");

@@ -14,8 +14,7 @@ public class ToolsTests
     [Fact]
     public void ErrorOnAWrongPasswordIsClosedAndACancelledConfirmationChangesNothing()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click btnMenu", "SettingsPanel/button");
         game.Do("click SettingsPanel/button", "switchAccountBtn");
         game.Do("click switchAccountBtn", "SwitchAccountPanel/content/emailField");
@@ -37,8 +36,7 @@ public class ToolsTests
     [Fact]
     public void MiniGameLaunchesFromTheSettings()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click btnMenu", "SettingsPanel/button");
         game.Do("click SettingsPanel/button", "btnTheGame");
         game.Do("click btnTheGame", "TheGameLauncherPanel/content/btnToggleCamera");
@@ -51,8 +49,7 @@ public class ToolsTests
     [Fact]
     public void AdminCheatsAnItemIn()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Do("click btnMenu", "SettingsPanel/button");
         game.Do("click SettingsPanel/button", "switchAccountBtn");
         game.Do("click switchAccountBtn", "SwitchAccountPanel/content/emailField");
@@ -74,8 +71,7 @@ public class ToolsTests
     [Fact]
     public void AnalyticsEventsAndTheHeartbeatReachTheServer()
     {
-        using var game = new Game();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        using var game = Game.AtTheHud();
         game.Until(() => game.ServerLog.Contains("event ui:game_start"));
         Assert.Contains("event load:loading_complete c=enter_game", game.ServerLog);
         game.Do("click btnMenu", "SettingsPanel/button");
