@@ -58,6 +58,7 @@ public class AccountTests
         game.Do("toggle germanToggle", "Switch the game to German?");
         game.Run("click confirmBtn");
         game.Until(() => game.ServerLog.Contains("POST preference/change_language"));
+        Assert.DoesNotContain("panel SettingsPanel", game.Shows("panel MOTDPanel"));   // the game restarted afresh
 
         game.Restart();
         game.Do("click MOTDPanel/content/btnClose", "panel HUD");
@@ -81,7 +82,7 @@ public class AccountTests
     }
 
     // Job 7: a new player's tutorial runs its steps to its end, which skips the rest of the new player's content; an
-    // account reset makes a new player, whose tutorial starts again.
+    // account reset makes a new player, whose tutorial starts again once the game restarts (here by a language switch).
     [Fact]
     public void TutorialRunsItsStepsToItsSkipAndAResetStartsItAgain()
     {
@@ -103,8 +104,13 @@ public class AccountTests
         game.Do("click backBtn", "resetAccountBtn");
         game.Do("click resetAccountBtn", "Are you sure you want to reset your account?");
         game.Do("click confirmBtn", "Title = \"Account Switched\"");
-        game.Restart();
+        game.Run("click CloseButton");
+        game.Do("click SettingsPanel/button", "germanToggle");
+        game.Do("toggle germanToggle", "Switch the game to German?");
+        game.Run("click confirmBtn");
+        var screen = game.Shows("characterTxt = \"Welcome aboard, Captain ", 20f);
         Assert.NotEqual(dbid, Account.Instance.dbid);
-        game.Shows("characterTxt = \"Welcome aboard, Captain " + Account.Instance.dbid);
+        Assert.Contains("Captain " + Account.Instance.dbid + ".", screen);
+        Assert.DoesNotContain("SettingsPanel", screen);
     }
 }

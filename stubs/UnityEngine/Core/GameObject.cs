@@ -15,6 +15,8 @@ namespace UnityEngine
         internal bool isAsset;
         // Made by the asset system (a loaded prefab), or a copy of one: components added to it go to Placeholder.Loaded.
         internal bool loaded;
+        // Kept across a Single scene load (Object.DontDestroyOnLoad).
+        internal bool kept;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }

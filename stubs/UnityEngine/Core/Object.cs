@@ -53,8 +53,12 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        // Scenes are only recorded in this stand-in, so nothing is unloaded; the object is kept as asked.
-        public static void DontDestroyOnLoad(Object target) { }
+        // The object (with all under it, while it is a root) outlives a Single scene load.
+        public static void DontDestroyOnLoad(Object target)
+        {
+            if (target is GameObject go) go.kept = true;
+            else if (target is Component c) c.gameObject.kept = true;
+        }
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => FindAll(type).FirstOrDefault();

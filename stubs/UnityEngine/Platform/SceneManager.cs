@@ -1,4 +1,6 @@
-// Stand-in for Unity's UnityEngine.SceneManagement (see README): loading a scene only records it and raises sceneLoaded.
+// Stand-in for Unity's UnityEngine.SceneManagement (see README): loading a scene records it and raises sceneLoaded (the host
+// builds its objects); a Single load first destroys the objects of the scenes it replaces, all but those kept with
+// Object.DontDestroyOnLoad.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -22,7 +24,12 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
-            if (mode == LoadSceneMode.Single) loaded.Clear();
+            if (mode == LoadSceneMode.Single)
+            {
+                loaded.Clear();
+                foreach (var go in EngineLoop.SceneObjects())
+                    if (go.transform.parent == null && !go.kept) Object.DestroyNow(go);
+            }
             var scene = new Scene { name = sceneName };
             loaded.Add(scene);
             Debug.Log("Scene loaded: " + sceneName + " (" + mode + ")");
