@@ -88,8 +88,11 @@ namespace Host
             ["BattleShotManager.buckets"] = Buckets(),                                  // the battle's camera shots, one blank clip each
             // A Text that is an input field's text (its textComponent): of the object's field, or of one made under that name.
             ["FleetCreatePanel.fleetNameTxt"] = new TextOf("fleetInputName"), ["FleetJoinPanel.searchResultTxt"] = new TextOf("searchInput"),
+            // A part that the object it sits in holds (the equip panel goes back to the crew details' roster).
+            ["EquipItemPanel.selectCrewPanel"] = new PartOf("CrewDetailsPanel", "selectCrewPanel"),
         };
         sealed class TextOf { public readonly string Input; public TextOf(string input) => Input = input; }
+        sealed class PartOf { public readonly string Owner, Field; public PartOf(string owner, string field) => (Owner, Field) = (owner, field); }
 
         // Where the game's 3D objects are tapped: a RaycastClickable with a collider on an object of the class, or
         // on a field's part, with the filter name that the click handler (SectorMapPanel.OnRaycastClick) tells them by.
@@ -349,6 +352,11 @@ namespace Host
                             input?.SetValue(target, field);
                         }
                         f.SetValue(target, field.textComponent);
+                        continue;
+                    }
+                    if (value is PartOf held && path.OfType<Component>().LastOrDefault(p => p.GetType().Name == held.Owner) is Component by)
+                    {
+                        f.SetValue(target, by.GetType().GetField(held.Field).GetValue(by));
                         continue;
                     }
                     if (given && (value == null || f.FieldType.IsInstanceOfType(value)))

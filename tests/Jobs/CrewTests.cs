@@ -68,6 +68,8 @@ public class CrewDetailsTests
         game.Do("click CrewDetailsPanel/content/equipBoostBtn", "panel ConfirmationPopupPanel");
         game.Do("click bigConfirm/confirmBtn", "panel CrewDetailsPanel");
         game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/equipTxt = \"Equip\"");
+        game.Do("click equipItemPanel/content/btnBack", "selectCrewPanel/content/crewList/");   // back to the roster's rows
+        game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/equipTxt = \"Equip\"");
         game.Do("click equipItemPanel/content/equipBtn", "selectCrewPanel/content/infoButton");
         game.Until(() => Find(103).equipment[3] == 502);
         Assert.Equal(0, Account.Instance.character.GetItemCount(502));
