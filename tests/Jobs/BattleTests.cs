@@ -44,16 +44,24 @@ public class BattleTests
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
     }
-    // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs.
+    // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
+    // Mira and Lan at the battle stations bring their actions besides the ship's own.
     [Fact]
-    public void AShipBattleIsFoughtWithItsActionToItsRewards()
+    public void AShipBattleIsFoughtWithItsActionsToItsRewards()
     {
         using var game = Game.AtTheHud();
+        game.Do("click btnMenu", "entries/LeaderboardPanel/button");
+        game.Do("click entries/LeaderboardPanel/button", "panel LeaderboardPanel");
+        game.Do("click LeaderboardPanel/content/actionBtn", "battleStationsCount = \"0/2\"");
+        game.Do("click actionSlots0/button", "crewLongName = \"Mira Okafor\"");
+        game.Do("click " + game.Row("crewLongName = \"Mira Okafor\"") + "/button", "battleStationsCount = \"1/2\"");
+        game.Do("click actionSlots1/button", "crewLongName = \"Lan Torres\"");
+        game.Do("click " + game.Row("crewLongName = \"Lan Torres\"") + "/button", "battleStationsCount = \"2/2\"");
+        game.Do("click ShipBattleStartPanel/content/closeBtn", "panel MenuPanel");
         game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
         game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Outer Drift\"");
-        game.Do("click opponentItem/btn", "confirmBtnTxt = \"Start Battle\"");
-        game.Do("click normalConfirm/confirmBtn", "enemyDisplay/characterName = \"Captain Idris\"");
-        game.Shows("actionButtons0/button\n");   // ready after its initial cooldown
+        game.Do("click opponentItem/btn", "enemyDisplay/characterName = \"Captain Idris\"");   // no open station to ask about
+        game.Shows("actionButtons2/button\n");   // ready after their initial cooldowns
 
         var shots = BattleShotManager.instance.controller;
         Assert.NotNull(FeatureSetup.currentSetup);
@@ -64,6 +72,8 @@ public class BattleTests
 
         game.Do("click actionButtons0/button", "textSmall = \"Full Impulse\"");
         Assert.Contains("actionButtons0/button (disabled)", game.Screen());   // active, then cooling down
+        game.Do("click actionButtons1/button", "textSmall = \"Evasive Pattern\"");
+        game.Do("click actionButtons2/button", "textSmall = \"Target Lock\"");
         var screen = game.Shows("panel RewardsPanel", 90);
         Assert.Contains("successTxt = \"Success\"", screen);
         Assert.Contains("creditsTxt = \"5100\"", screen);
