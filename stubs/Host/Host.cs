@@ -78,6 +78,7 @@ namespace Host
                 "LeaderboardPanel", "SettingsPanel", "ContactSupportPanel" },
             ["CrewCard.eqpSlots"] = 4, ["CrewCardXL.eqpSlots"] = 4,                    // a crew member's equipment slots
             ["PurchaseResultsPanel.rewardList"] = 10,                                  // a purchase's rewards, shown up to ten
+            ["DaboWheelPanel.rewardList"] = 5,                                         // the wheel's prizes: the one won and the four others
             ["ShipBattlePanel.actionButtons"] = 7,                                     // a battle's actions: a ship's own (two) and one a battle station (five)
             // A store layout's grid formats, the first for any format not listed; a format's prefab is its kind's (DaboStorePrefab).
             ["LayoutInsert.formats"] = new[] { "pack", "dabo" },

@@ -54,9 +54,11 @@ public class StoreTests
         using var game = Game.AtTheHud();
         game.Do("click btnShop", "costTxt = \"10 Dilithium\"");
         game.Do("click prefab(Clone)#3/" + Buy, "panel DaboWheelPanel");
+        var prizes = new[] { "Credits", "Merits", "Basic Training", "Tricorder", "Dilithium" };
+        var wheel = game.Shows("rewardList4/rewardName").Split('\n').Where(l => l.Contains("/rewardList") && l.Contains("/rewardName = "));
+        Assert.Equal(prizes.OrderBy(p => p), wheel.Select(l => l.Split('"')[1]).OrderBy(p => p));   // each prize on the wheel
         var screen = game.Do("click stopBtn", "bigRewardItem/rewardName");
         var prize = screen.Split('\n').First(l => l.Contains("bigRewardItem/rewardName")).Split('"')[1];
-        var prizes = new[] { "Credits", "Merits", "Basic Training", "Tricorder", "Dilithium" };
         Assert.Contains(prize, prizes);
         Assert.Equal(prize == "Dilithium" ? 160 : 110, Account.Instance.premiumPurchasable);
         Assert.Equal(prize == "Credits" ? 5250 : 5000, Account.Instance.money);
