@@ -92,8 +92,15 @@ namespace Host
             ["FleetCreatePanel.fleetNameTxt"] = new TextOf("fleetInputName"), ["FleetJoinPanel.searchResultTxt"] = new TextOf("searchInput"),
             // A part that the object it sits in holds (the equip panel goes back to the crew details' roster).
             ["EquipItemPanel.selectCrewPanel"] = new PartOf("CrewDetailsPanel", "selectCrewPanel"),
+            // A group that holds parts its name doesn't tell (the code shows and hides them through it); some start hidden.
+            ["ShipPreviewItem.schematicGroup"] = new Group("countTxt", "labelTxt", "slider", "sliderFill"),
+            ["FriendListItemPrefab.removeBtnCanvas"] = new Group("removeFriendBtn") { Hidden = true },
+            ["FleetViewPanel.memberViewGroup"] = new Group("leaveFleetBtn"), ["FleetViewPanel.leaderViewGroup"] = new Group("disbandFleetBtn"),
+            ["FleetListMembersPrefab.memberManagementView"] = new Group("memberPromoteButton", "memberDemoteButton", "memberRemoveButton"),
+            ["StoreContentPrefab.purchaseCanvas"] = new Group("storeButtons"),
         };
         sealed class TextOf { public readonly string Input; public TextOf(string input) => Input = input; }
+        sealed class Group { public readonly string[] Parts; public bool Hidden; public Group(params string[] parts) => Parts = parts; }
         sealed class PartOf { public readonly string Owner, Field; public PartOf(string owner, string field) => (Owner, Field) = (owner, field); }
 
         // Where the game's 3D objects are tapped: a RaycastClickable with a collider on an object of the class, or
@@ -332,11 +339,13 @@ namespace Host
                     .Where(f => !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)).ToList();
                 string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && (g.Name.EndsWith("Group") || g.Name.EndsWith("Canvas") || g.Name.EndsWith("Obj")) && g.Name.Length > 6
                     ? g.Name.Substring(0, g.Name.Length - (g.Name.EndsWith("Group") ? 5 : g.Name.EndsWith("Obj") ? 3 : 6)) : null;
-                // (An X+Obj group holds the field named ...X: amountObj holds txtAmount. Btn is read as Button too: dismissBtnGroup holds dismissButton.)
-                bool Under(string field, FieldInfo g) => Holds(g) is string h && (g.Name.EndsWith("Obj") ? field.EndsWith(char.ToUpperInvariant(h[0]) + h.Substring(1))
+                // (An X+Obj group holds the field named ...X: amountObj holds txtAmount. Btn is read as Button too: dismissBtnGroup holds dismissButton.
+                // A group of the table holds the parts it names.)
+                bool Under(string field, FieldInfo g) => values.TryGetValue(t.Name + "." + g.Name, out var listed) && listed is Group l && l.Parts.Contains(field)
+                    || Holds(g) is string h && (g.Name.EndsWith("Obj") ? field.EndsWith(char.ToUpperInvariant(h[0]) + h.Substring(1))
                     : field.StartsWith(h) || h.EndsWith("Btn") && field.StartsWith(h.Substring(0, h.Length - 3) + "Button"));
                 FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Under(f.Name, g)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
-                foreach (var f in fields.OrderBy(f => Holds(f) is string h && fields.Any(x => x != f && Under(x.Name, f)) ? h.Length : int.MaxValue))
+                foreach (var f in fields.OrderBy(f => fields.Any(x => x != f && Under(x.Name, f)) ? (Holds(f) ?? f.Name).Length : int.MaxValue))
                 {
                     var holder = (GroupOf(f)?.GetValue(target) as CanvasGroup)?.gameObject ?? owner;
                     // (So is one named after a part of the object's name that holds no other field: fleetViewState's viewStateCanvas.)
@@ -374,6 +383,7 @@ namespace Host
                         var made = !(target is Component) && f.FieldType == typeof(GameObject) && (f.Name == "obj" || f.Name == "go") ? owner
                             : Make(f.FieldType, f.Name, holder, value, Code.Of(f), path, cell);
                         if (made != null) f.SetValue(target, made);
+                        if (value is Group { Hidden: true } && made is CanvasGroup hidden) { hidden.alpha = 0f; hidden.interactable = hidden.blocksRaycasts = false; }
                     }
                     else if (!(v is Object) && v.GetType().Assembly == game && Serializable(v.GetType()) && !path.Contains(v))
                     {

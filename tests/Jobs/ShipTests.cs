@@ -10,12 +10,16 @@ public class ShipTests
     {
         using var game = Game.AtTheHud();
         game.Do("click btnMenu", "panel MenuPanel");
-        var screen = game.Do("click ShipSelectPanel/button", "shipPreview(Clone)#3/countTxt = \"5/4\"");
-        Assert.Contains("shipPreview(Clone)#4/countTxt = \"2/10\"", screen);
+        var screen = game.Do("click ShipSelectPanel/button", "shipPreview(Clone)#3/schematicGroup/countTxt = \"5/4\"");
+        Assert.Contains("shipPreview(Clone)#4/schematicGroup/countTxt = \"2/10\"", screen);
         Assert.Contains("shipPreview(Clone)#4/selectBtn (disabled)", screen);   // too few Aegis schematics
+        Assert.DoesNotContain("shipPreview(Clone)#1/schematicGroup", screen);   // a ship owned shows no schematics
+        game.Do("click shipPreview(Clone)#4/infoBtn", "detailsPreview/schematicGroup/countTxt = \"2/10\"");
+        game.Do("click detailsBack", "shipPreview(Clone)#3/selectBtn");
 
         game.Do("click shipPreview(Clone)#3/selectBtn", "detailsPreview/nameTxt = \"Corsair\"");
         game.Until(() => Account.Instance.character.ships.Any(s => s.name == "Corsair"));
+        Assert.DoesNotMatch("detailsPreview/.*countTxt", game.Shows("detailsPreview/nameTxt = \"Corsair\""));   // built: no other ship's count
         Assert.Equal(1, Account.Instance.character.items.Single(i => i.symbol == "schematic_corsair").Quantity);
 
         game.Do("click detailsBack", "shipPreview(Clone)#2/nameTxt = \"Halcyon\"");

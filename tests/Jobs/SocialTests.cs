@@ -37,7 +37,9 @@ public class SocialTests
     public void FriendsAreListedInvitedByAKnownNameAndRemoved()
     {
         using var game = AtTheMenu("FriendPanel", "friendItemPrefab(Clone)#2/playerName = \"Captain Osei\"");
-        Assert.Contains("friendItemPrefab(Clone)#2/lastSeenText = \"Last seen 2 hours ago\"", game.Screen());
+        var screen = game.Screen();
+        Assert.Contains("friendItemPrefab(Clone)#2/lastSeenText = \"Last seen 2 hours ago\"", screen);
+        Assert.DoesNotContain("removeFriendBtn", screen);   // until the remove mode
         game.Do("click addButton", "addFriendInputField");
         game.Do("click addFriendSendBtn", "addFriendResponseText = \"Enter a name first.\"");
         game.Do("type addFriendInputField Captain Nobody", "addFriendInputField = \"Captain Nobody\"");
@@ -46,9 +48,8 @@ public class SocialTests
         game.Do("type addFriendInputField Captain Tamsin", "addFriendInputField = \"Captain Tamsin\"");
         game.Do("click addFriendSendBtn", "addFriendResponseText = \"Friend request sent\"");
 
-        game.Run("click removeButton");   // the rows' remove buttons start shown here (the host's rows have no hidden state)
-        game.Run("click removeButton");
-        var screen = game.Do("click friendItemPrefab(Clone)#2/removeFriendBtn", "onlineFriendCount = \"1/1\"");
+        game.Do("click removeButton", "friendItemPrefab(Clone)#2/removeBtnCanvas/removeFriendBtn");
+        screen = game.Do("click friendItemPrefab(Clone)#2/removeBtnCanvas/removeFriendBtn", "onlineFriendCount = \"1/1\"");
         Assert.DoesNotContain("Captain Osei", screen);
         Assert.Contains("POST friend/unfriend", game.ServerLog);
     }
@@ -109,6 +110,7 @@ public class SocialTests
         var screen = game.Do("click normalConfirm/confirmBtn", "fleetMemberPrefab(Clone)#3/memberNameText = \"Captain Vale\"");
         Assert.Contains("fleetPanelTitleTxt = \"Silver Wing\"", screen);
         Assert.Contains("fleetMemberPrefab(Clone)#1/memberRankText = \"Leader\"", screen);
+        Assert.DoesNotMatch("disbandFleetBtn|memberPromoteButton|memberRemoveButton", screen);   // the leader's, not a member's
 
         game.Do("click fleetMemberPrefab(Clone)#2/memberImage/button", "captainName = \"Captain Osei\"");
         game.Do("click closePanelButton", "panel FleetPanel");

@@ -5,7 +5,7 @@ using Xunit;
 // Jobs 27 to 31: the store fronts, the currency store through billing, special offers, the Dabo wheel and VIP.
 public class StoreTests
 {
-    const string Buy = "storeButtons/storeButtons0/buyBtn/button";
+    const string Buy = "purchaseCanvas/storeButtons/storeButtons0/buyBtn/button";
 
     [Fact]
     public void APackIsBoughtWithCreditsFromTheStoreFrontsLayout()
@@ -40,7 +40,7 @@ public class StoreTests
     public void TheHudPollsTheSpecialOfferWhosePanelSellsTheWeeklyOne()
     {
         using var game = Game.AtTheHud();
-        game.Shows("specialOfferPopup/titleTxt = \"Starter Offer\"");
+        Assert.DoesNotMatch("specialOfferPopup/.*buyBtn", game.Shows("specialOfferPopup/titleTxt = \"Starter Offer\""));   // a link, not sold here
         Assert.Contains("GET commerce/store_layout/mini_offers", game.ServerLog);
         game.Do("click specialOfferPopup/mainBtn", "titleTxt = \"Weekly Offer\"");
         game.Do("click prefab(Clone)#2/" + Buy, "rewardList0/amountObj/txtAmount = \"5\"");
