@@ -806,7 +806,8 @@ namespace Host
         }
 
         // The objects showing in a view, with their paths: active, not under a disabled canvas or a faded-out
-        // CanvasGroup. Siblings that share a name are told apart by their place among the showing ones (row#2).
+        // CanvasGroup. Siblings that share a name (a list's rows) are told apart by their place among the showing ones
+        // (row#2), top to bottom then left to right as they show, listed together where the first of them is.
         static IEnumerable<(string path, GameObject go)> Showing(Component view) =>
             Hidden(view.transform) ? Enumerable.Empty<(string, GameObject)>() : Tree(view.transform, view.name);
 
@@ -817,6 +818,7 @@ namespace Host
         {
             yield return (path, t.gameObject);
             var shown = t.Cast<Transform>().Where(c => !Hidden(c)).ToList();
+            shown = shown.OrderBy(c => shown.FindIndex(k => k.name == c.name)).ThenByDescending(c => c.localPosition.y).ThenBy(c => c.localPosition.x).ToList();
             foreach (var c in shown)
             {
                 var same = shown.Where(k => k.name == c.name).ToList();

@@ -119,7 +119,7 @@ public class InventoryTests
         game.Do("choose filterDropDown 1", "filterDropDown = 1 \"Equipment\"");
         game.Until(() => !game.Screen().Contains("Basic Training"));
         var rows = game.Screen().Split('\n').Where(l => l.Contains("itemList/") && l.Contains("/rewardName = ")).Select(l => l.Split('"')[1]);
-        Assert.Equal(new[] { "Medkit", "Tricorder" }, rows.OrderBy(n => n));
+        Assert.Equal(new[] { "Tricorder", "Medkit" }, rows);   // top to bottom, as the list holds them
         game.Do("click " + game.Row("rewardName = \"Medkit\"") + "/btn", "selectedItem/rewardName = \"Medkit\"");
         game.Do("click selectedItem/btn", "rarityTxt = \"Uncommon Equipment\"");
     }
