@@ -86,7 +86,10 @@ namespace Host
             ["DragSource.dragLayer"] = null,                                           // a layer outside the dragged card (none: it moves where it is)
             ["ShipBattlePanel.ParticleCamera"] = "made",                               // the battle's damage numbers show in it (made as any part)
             ["BattleShotManager.buckets"] = Buckets(),                                  // the battle's camera shots, one blank clip each
+            // A Text that is an input field's text (its textComponent): of the object's field, or of one made under that name.
+            ["FleetCreatePanel.fleetNameTxt"] = new TextOf("fleetInputName"), ["FleetJoinPanel.searchResultTxt"] = new TextOf("searchInput"),
         };
+        sealed class TextOf { public readonly string Input; public TextOf(string input) => Input = input; }
 
         // Where the game's 3D objects are tapped: a RaycastClickable with a collider on an object of the class, or
         // on a field's part, with the filter name that the click handler (SectorMapPanel.OnRaycastClick) tells them by.
@@ -267,8 +270,8 @@ namespace Host
             (go.GetComponent<RaycastClickable>() ?? go.AddComponent<RaycastClickable>()).filterName = filter;
         }
 
-        // What Unity's own parts come with: a button its Image (as its target graphic) and a label; a scroll view its
-        // content; an animation its clip; a renderer its material. And what makes a 3D object tappable (clickables).
+        // What Unity's own parts come with: a button its Image (as its target graphic) and a label; an input field its
+        // Text (as its textComponent); a scroll view its content; an animation its clip; a renderer its material.
         static void Dress(Component c)
         {
             if (c is Button b && b.targetGraphic == null)
@@ -276,6 +279,7 @@ namespace Host
                 b.targetGraphic = c.GetComponent<Graphic>() ?? c.gameObject.AddComponent<Image>();
                 if (c.GetComponentInChildren<TMP_Text>(true) == null) Child(c.gameObject, "label", g => g.AddComponent<TextMeshProUGUI>());
             }
+            if (c is InputField input && input.textComponent == null) Child(c.gameObject, "Text", g => input.textComponent = g.AddComponent<Text>());
             if (c is ScrollRect scroll)
             {
                 // A list's view fills the screen; its content hangs from the view's top left, as wide as it.
@@ -335,6 +339,18 @@ namespace Host
                         || Holds(f) is string own && !fields.Any(x => x != f && Under(x.Name, f)) && owner.name.IndexOf(own, StringComparison.OrdinalIgnoreCase) >= 0) && f.GetValue(target) == null)
                         f.SetValue(target, owner.GetComponent<CanvasGroup>() ?? owner.AddComponent<CanvasGroup>());
                     bool given = values.TryGetValue(target.GetType().Name + "." + f.Name, out var value) || values.TryGetValue(t.Name + "." + f.Name, out value);
+                    if (value is TextOf of && f.GetValue(target) == null)
+                    {
+                        var input = t.GetField(of.Input);
+                        var field = input?.GetValue(target) as InputField;
+                        if (field == null)
+                        {
+                            field = (InputField)Add(Child(holder, of.Input), typeof(InputField), path);
+                            input?.SetValue(target, field);
+                        }
+                        f.SetValue(target, field.textComponent);
+                        continue;
+                    }
                     if (given && (value == null || f.FieldType.IsInstanceOfType(value)))
                     {
                         if (value != null) f.SetValue(target, value);
@@ -790,7 +806,7 @@ namespace Host
 
         static string TextOf(GameObject go) => go == null ? null : go.GetComponent<TMP_Text>()?.text ?? go.GetComponent<Text>()?.text;
 
-        // Each view, and what shows in it: texts (not empty; a button's label on its line), buttons, toggles,
+        // Each view, and what shows in it: texts (not empty; a button's label and an input field's text on their lines), buttons, toggles,
         // sliders, input fields, dropdowns with their options, and places of the 3D world that can be tapped.
         static void Screen()
         {
@@ -802,7 +818,8 @@ namespace Host
                         switch (c)
                         {
                             case Graphic _ when TextOf(go) is string text:
-                                if (text != "" && !(go.name == "label" && go.transform.parent.GetComponent<Button>() != null)) lines.Add("text     " + path + " = \"" + text + "\"");
+                                if (text != "" && !(go.name == "label" && go.transform.parent.GetComponent<Button>() != null)
+                                    && go.transform.parent?.GetComponent<InputField>()?.textComponent?.gameObject != go) lines.Add("text     " + path + " = \"" + text + "\"");
                                 break;
                             case Button b:
                                 var label = TextOf(b.transform.Find("label")?.gameObject);

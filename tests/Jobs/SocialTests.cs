@@ -103,6 +103,8 @@ public class SocialTests
     public void AFleetIsFoundAndJoinedItsMembersShownAndInspectedThenLeft()
     {
         using var game = AtTheMenu("FleetPanel", "fleetListPrefab(Clone)#1/fleetNameTxt = \"SILVER WING\"");
+        game.Do("type searchInput Silver", "searchInput = \"Silver\"");
+        game.Do("click searchButton", "fleetListPrefab(Clone)#1/fleetNameTxt = \"SILVER WING\"");
         game.Do("click fleetListPrefab(Clone)#1/fleetJoinButton", "Do you wish to join the fleet");
         var screen = game.Do("click normalConfirm/confirmBtn", "fleetMemberPrefab(Clone)#3/memberNameText = \"Captain Vale\"");
         Assert.Contains("fleetPanelTitleTxt = \"Silver Wing\"", screen);
