@@ -54,29 +54,31 @@ namespace GameServer
 			Route(r => Mail(r.Int("id"), true), "mailbox/accept");
 			Route(r => Mail(r.Int("id"), false), "mailbox/deny");
 
-			// FleetMessages.
-			Route(r => Reply(Ephemeral(new JsonObject { ["fleets"] = Copy(Social["fleets"]) })), "fleet/search_fleet");
-			Route(r => FindBy((JsonArray)Social["fleets"], "slabel", r["name"]) != null ? Error("name_taken") : Reply(), "fleet/check_name");
-			Route(r => JoinFleet(Find((JsonArray)Social["fleets"], r.Int("id")), "MEMBER"), "fleet/join_fleet");
+			// FleetMessages: the fleets of social.json and those the players create; a member row names its fleet (fleet_id).
+			Route(r => Reply(Ephemeral(new JsonObject { ["fleets"] = new JsonArray(Fleets.Where(f => ((string)f["slabel"]).Contains(r["term"] ?? "", StringComparison.OrdinalIgnoreCase)).Select(Copy).ToArray()) })),
+				"fleet/search_fleet");
+			Route(r => FleetNamed(r["name"]) != null ? Error("name_taken") : Reply(), "fleet/check_name");
+			Route(r => JoinFleet(Find(Fleets, r.Int("id")), "MEMBER"), "fleet/join_fleet");
 			Route(r => {
+				if (FleetNamed(r["name"]) != null) return Error("name_taken");
 				var fleet = new JsonObject { ["id"] = ++_nextId, ["slabel"] = r["name"], ["sinsignia"] = new JsonObject { ["file"] = "fleets/" + r["insignia"] },
-					["description"] = r["description"] ?? "", ["motd"] = "", ["rlevel"] = 1, ["cursize"] = 1, ["maxsize"] = 30, ["enrollment"] = r["enrollment"] ?? "open" };
-				((JsonArray)Social["fleets"]).Add(fleet);
+					["description"] = r["description"] ?? "", ["motd"] = "", ["rlevel"] = 1, ["cursize"] = 0, ["maxsize"] = 30, ["enrollment"] = r["enrollment"] ?? "open" };
+				Fleets.Add(fleet);
 				return JoinFleet(fleet, "LEADER");
 			}, "fleet/create_fleet");
 			Route(r => Reply(PlayerFields("fleet"), Ephemeral(FleetDetails())), "fleet/refresh_fleet");
-			Route(r => Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } })), "fleet/get_fleet_members_with_rank");
+			Route(r => Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers(r.Int("id")) } })), "fleet/get_fleet_members_with_rank");
 			Route(r => {
 				if (r.Int("dbid") == Num(Player, "dbid")) return LeaveFleet();
 				RemoveMember(r.Int("dbid"));
-				return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } }));
+				return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers(Num(Player["fleet"], "id")) } }));
 			}, "fleet/kick_or_leave");
 			Route(r => SetRank(r.Int("dbid"), "OFFICER"), "fleet/promote_officer");
 			Route(r => SetRank(r.Int("dbid"), "MEMBER"), "fleet/demote_officer");
 			Route(r => LeaveFleet(), "fleet/disband_fleet");
 			Route(r => Reply(Ephemeral(new JsonObject { ["sent"] = true })), "fleet/invite_by_dbid", "fleet/invite_by_email");
 			Route(r => {
-				var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
+				var fleet = Find(Fleets, Num(Player["fleet"], "id"));
 				if (fleet != null) fleet["motd"] = r["motd"];
 				return Reply(Ephemeral(FleetDetails()));
 			}, "fleet/set_motd");
@@ -273,8 +275,8 @@ namespace GameServer
 			var name = Copy(friend?["display_name"] ?? captain?["display_name"]) ?? "Captain " + playerId;
 			var avatar = friend?["crew_avatar"] ?? captain?["crew_avatar"];
 			var level = captain != null ? Num(captain, "level") : 4;
-			// A captain is in the player's fleet when among its members; the stand-in knows no other fleet's members.
-			var fleet = Num(Player["fleet"], "id") != 0 && ((JsonArray)Social["fleet_members"]).Any(m => Num(m, "dbid") == dbid)
+			// A captain is in the player's fleet when among its members.
+			var fleet = Num(Player["fleet"], "id") != 0 && FleetMembers(Num(Player["fleet"], "id")).Any(m => Num(m, "dbid") == dbid)
 				? new JsonObject { ["id"] = Copy(Player["fleet"]["id"]), ["slabel"] = Copy(Player["fleet"]["slabel"]), ["sinsignia"] = Copy(Player["fleet"]["sinsignia"]) } : new JsonObject { ["id"] = 0 };
 			return new JsonObject {
 				["id"] = playerId, ["dbid"] = dbid, ["lang"] = "en",
@@ -351,7 +353,7 @@ namespace GameServer
 
 		JsonArray LeaveFleet()
 		{
-			var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
+			var fleet = Find(Fleets, Num(Player["fleet"], "id"));
 			if (fleet != null) fleet["cursize"] = Math.Max(0, Num(fleet, "cursize") - 1);
 			Player["fleet"] = new JsonObject { ["id"] = 0, ["slabel"] = "", ["rank"] = "" };
 			return Reply(PlayerFields("fleet"));
@@ -359,30 +361,35 @@ namespace GameServer
 
 		JsonObject FleetDetails()
 		{
-			var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
+			var fleet = Find(Fleets, Num(Player["fleet"], "id"));
 			var o = (JsonObject)Copy(fleet) ?? new JsonObject { ["id"] = 0 };
 			o["rank"] = Copy(Player["fleet"]["rank"]);
 			return o;
 		}
 
-		JsonArray FleetMembers()
+		JsonArray Fleets => (JsonArray)Social["fleets"];
+
+		JsonObject FleetNamed(string name) => Fleets.OfType<JsonObject>().FirstOrDefault(f => Same(f["slabel"], name?.Trim()));
+
+		/// <summary>The members of a fleet: its rows of social.json, and the player when in it.</summary>
+		JsonArray FleetMembers(int fleetId)
 		{
-			var members = (JsonArray)Copy(Social["fleet_members"]);
-			if (Num(Player["fleet"], "id") != 0) members.Add(new JsonObject { ["dbid"] = Copy(Player["dbid"]), ["display_name"] = Copy(Char["display_name"]), ["pid"] = Id(Player), ["rank"] = Copy(Player["fleet"]["rank"]), ["crew_avatar"] = Copy(Char["crew_avatar"]) });
+			var members = new JsonArray(((JsonArray)Social["fleet_members"]).Where(m => Num(m, "fleet_id") == fleetId).Select(Copy).ToArray());
+			if (fleetId != 0 && Num(Player["fleet"], "id") == fleetId) members.Add(new JsonObject { ["dbid"] = Copy(Player["dbid"]), ["display_name"] = Copy(Char["display_name"]), ["pid"] = Id(Player), ["rank"] = Copy(Player["fleet"]["rank"]), ["crew_avatar"] = Copy(Char["crew_avatar"]) });
 			return members;
 		}
 
 		void RemoveMember(int dbid)
 		{
 			var members = (JsonArray)Social["fleet_members"];
-			members.Remove(members.FirstOrDefault(m => Num(m, "dbid") == dbid));
+			members.Remove(members.FirstOrDefault(m => Num(m, "dbid") == dbid && Num(m, "fleet_id") == Num(Player["fleet"], "id")));
 		}
 
 		JsonArray SetRank(int dbid, string rank)
 		{
-			var member = ((JsonArray)Social["fleet_members"]).FirstOrDefault(m => Num(m, "dbid") == dbid);
+			var member = ((JsonArray)Social["fleet_members"]).FirstOrDefault(m => Num(m, "dbid") == dbid && Num(m, "fleet_id") == Num(Player["fleet"], "id"));
 			if (member != null) member["rank"] = rank;
-			return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } }));
+			return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers(Num(Player["fleet"], "id")) } }));
 		}
 
 		// ---- travel ----

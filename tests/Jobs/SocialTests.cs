@@ -100,12 +100,12 @@ public class SocialTests
     }
 
     [Fact]
-    public void AFleetIsFoundAndJoinedItsMembersShownAndInspectedThenLeft()
+    public void AFleetIsFoundAndJoinedItsMembersShownAndInspectedThenLeftAndAnotherCreated()
     {
         using var game = AtTheMenu("FleetPanel", "fleetListPrefab(Clone)#1/fleetNameTxt = \"SILVER WING\"");
         game.Do("type searchInput Silver", "searchInput = \"Silver\"");
-        game.Do("click searchButton", "fleetListPrefab(Clone)#1/fleetNameTxt = \"SILVER WING\"");
-        game.Do("click fleetListPrefab(Clone)#1/fleetJoinButton", "Do you wish to join the fleet");
+        game.Do("click searchButton", "fleetListPrefab(Clone)/fleetNameTxt = \"SILVER WING\"");   // the one fleet found
+        game.Do("click fleetListPrefab(Clone)/fleetJoinButton", "Do you wish to join the fleet");
         var screen = game.Do("click normalConfirm/confirmBtn", "fleetMemberPrefab(Clone)#3/memberNameText = \"Captain Vale\"");
         Assert.Contains("fleetPanelTitleTxt = \"Silver Wing\"", screen);
         Assert.Contains("fleetMemberPrefab(Clone)#1/memberRankText = \"Leader\"", screen);
@@ -117,6 +117,15 @@ public class SocialTests
         screen = game.Do("click normalConfirm/confirmBtn", "fleetListPrefab(Clone)#1/fleetMembersCountTxt = \"12\"");
         Assert.DoesNotContain("fleetMemberPrefab", screen);
         Assert.Equal(0, Account.Instance.fleetInfo.fleetID);
+
+        game.Do("click fleetCreateTab", "fleetInputName");   // the stock player may create a fleet, under a name no fleet holds
+        game.Do("type fleetInputName iron comet", "fleetInputName = \"iron comet\"");
+        game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name not available\"");
+        game.Do("type fleetInputName Star Lance", "fleetInputName = \"Star Lance\"");
+        game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name available\"");
+        game.Do("click nextButton", "confirmBtnTxt = \"Create Fleet\"");
+        game.Do("click bigConfirm/confirmBtn", "fleetPanelTitleTxt = \"STAR LANCE\"");
+        game.Shows("fleetMemberPrefab(Clone)/memberRankText = \"Leader\"");   // its one member
     }
 
     [Fact]
