@@ -207,7 +207,9 @@ namespace GameServer
 				Char[BattleKey] = new JsonObject { ["type"] = "Pvp" };
 				return Reply(Ephemeral(new JsonObject { ["ship_battle"] = battle }));
 			}, "ship_battle/create_for_id");
-			Route(r => Reply(Ephemeral(new JsonObject { ["league"] = League(), ["rankings"] = Copy(League()["rankings"]) })), "pvp/league_rankings", "pvp/friend_rankings", "pvp/fleetmate_rankings");
+			Route(r => Reply(Ephemeral(new JsonObject { ["league"] = League(), ["rankings"] = Copy(League()["rankings"]) })), "pvp/league_rankings");
+			Route(r => Reply(Ephemeral(new JsonObject { ["rankings"] = Interleague(((JsonArray)Player["friends"]["players"]).Select(f => Num(f, "player_id"))) })), "pvp/friend_rankings");
+			Route(r => Reply(Ephemeral(new JsonObject { ["rankings"] = Interleague(FleetMembers(Num(Player["fleet"], "id")).Select(m => Num(m, "pid"))) })), "pvp/fleetmate_rankings");
 			Route(r => Reply(CharFields("pvp_rank", League()["player"])), "pvp/player_rank");
 			Route(r => Scan(false), "scan/do_scan");
 			Route(r => Scan(true), "scan/do_premium_scan");
@@ -861,6 +863,21 @@ namespace GameServer
 				["id"] = 1, ["name"] = "Ensign League", ["size"] = rankings.Count, ["state"] = "Active", ["relegates_in"] = 86400, ["rewards"] = new JsonArray(),
 				["player"] = player, ["rankings"] = new JsonArray(rankings.ToArray()),
 			};
+		}
+
+		/// <summary>Captains of every league (friends, fleetmates) with the player, best score first: each in its own league, the
+		/// player's (its leaderboard) or the captain's "league" of social.json.</summary>
+		JsonArray Interleague(IEnumerable<int> playerIds)
+		{
+			var league = League();
+			return new JsonArray(playerIds.Append(Id(Player)).Distinct().Select(id => {
+				var row = (JsonObject)Copy(((JsonArray)league["rankings"]).FirstOrDefault(e => Num(e, "id") == id));
+				if (row != null) return row;
+				var captain = Captains().FirstOrDefault(c => Id(c) == id);
+				var own = captain?["league"] ?? new JsonObject { ["id"] = Copy(league["id"]), ["name"] = Copy(league["name"]) };
+				return new JsonObject { ["id"] = id, ["level"] = Num(captain, "level"), ["name"] = Copy(captain?["display_name"]), ["wins"] = Num(own, "score") / 10,
+					["score"] = Num(own, "score"), ["league_id"] = Num(own, "id"), ["league_name"] = Copy(own["name"]) };
+			}).OrderByDescending(e => Num(e, "score")).Select((e, i) => { e["rank"] = i + 1; return (JsonNode)e; }).ToArray());
 		}
 
 		JsonObject Shuttle(int shuttleId) => List(Char, "shuttle_adventures").SelectMany(a => (JsonArray)a["shuttles"]).OfType<JsonObject>().FirstOrDefault(s => Id(s) == shuttleId)

@@ -128,15 +128,27 @@ public class SocialTests
         game.Shows("fleetMemberPrefab(Clone)/memberRankText = \"Leader\"");   // its one member
     }
 
+    // The league's captains by score; the friends and fleetmates tabs (in Iron Comet) show those captains, each in its own league.
     [Fact]
-    public void TheLeagueLeaderboardRanksItsCaptainsByScore()
+    public void TheLeagueLeaderboardRanksItsCaptainsByScoreAndItsTabsTheFriendsAndFleetmates()
     {
-        using var game = AtTheMenu("LeaderboardPanel", "prefab(Clone)#3/playerName = \"Captain Osei\"");
-        var screen = game.Screen();
+        using var game = AtTheMenu("FleetPanel", "fleetListPrefab(Clone)#2/fleetNameTxt = \"IRON COMET\"");
+        game.Do("click fleetListPrefab(Clone)#2/fleetJoinButton", "Do you wish to join the fleet");
+        game.Do("click normalConfirm/confirmBtn", "memberNameText = \"Captain Tamsin\"");
+        game.Do("click FleetPanel/content/closeButton", "entries/LeaderboardPanel/button");
+        var screen = game.Do("click entries/LeaderboardPanel/button", "prefab(Clone)#3/playerName = \"Captain Osei\"");
         Assert.Contains("prefab(Clone)#1/playerName = \"Captain Reyes\"", screen);
         Assert.Contains("prefab(Clone)#1/playerLevel = \"12\"", screen);
         Assert.Contains("myLeaderboard/rank = \"2\"", screen);
         Assert.Contains("myLeaderboard/score = \"120\"", screen);
         Assert.Contains("GET pvp/league_rankings", game.ServerLog);
+
+        screen = game.Do("click leaderboardTabs1", "rank = \"Ensign League\"");
+        Assert.Contains("playerName = \"Captain Reyes\"", screen);
+        Assert.DoesNotContain("Captain Novak", screen);   // in the league, not a friend
+        screen = game.Do("click leaderboardTabs2", "rank = \"Lieutenant League\"");   // Tamsin's own league and score
+        Assert.Contains("score = \"520\"", screen);
+        Assert.Contains("playerName = \"Captain Ibarra\"", screen);
+        Assert.DoesNotContain("Captain Reyes", screen);
     }
 }
