@@ -132,6 +132,7 @@ namespace GameServer
 				var equipment = List(crew, "equipment");
 				if (equipment.Any(e => e[0].GetValue<int>() == index)) return Error("slot_full");
 				equipment.Add(new JsonArray(index, Num(item, "archetype_id")));
+				Progress("crew_item_equip");
 				return Reply(Update("crew", crew), UseItem(Id(item), 1));
 			}, "item/equip");
 			Route(r => {
@@ -533,6 +534,7 @@ namespace GameServer
 			while (Num(who, "xp") >= Num(who, "xp_for_next_level") && Num(who, "xp_for_next_level") > 0 && (who["max_level"] == null || Num(who, "level") < Num(who, "max_level"))) {
 				int current = Num(who, "xp_for_current_level"), next = Num(who, "xp_for_next_level");
 				who["level"] = Num(who, "level") + 1;
+				if (who != Char) Progress("crew_level_up");
 				who["xp_for_current_level"] = next;
 				who["xp_for_next_level"] = next + Math.Max(1, (next - current) * growth / 100);
 			}
@@ -715,6 +717,7 @@ namespace GameServer
 			if (status != "Succeeded" && status != "Failed") return Error("conflict_not_over");
 			conflict["status"] = "Completed";
 			if (status == "Failed") return Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = new JsonArray() } }));
+			Progress("conflict");
 			var (mission, row, _) = QuestRow(Id(conflict));
 			var mastery = Num(conflict, "mastery");
 			var jackpots = ((JsonArray)Mastery(row, mastery)["jackpots"] ?? new JsonArray()).ToList();
@@ -753,6 +756,7 @@ namespace GameServer
 			var battle = (JsonObject)Char[BattleKey] ?? throw new Refused("no_battle");
 			Char.Remove(BattleKey);
 			var won = result == "player_won";
+			if (won) Progress((string)battle["type"] == "Pvp" ? "pvp_battle" : "ship_battle");
 			var stations = List(Char, "crew").Where(c => (string)c["passive_status"] == "InBattleStation").Select(Id).ToArray();
 			switch ((string)battle["type"]) {
 			case "Quest": {
@@ -847,6 +851,7 @@ namespace GameServer
 			Char["scan_ready_at"] = now + cooldown;
 			Char["seconds_to_scan_cooldown"] = cooldown;
 			changes.Add(Update("character", Pick(Char, "id", "seconds_to_scan_cooldown", "scan_speedups_today")));
+			Progress("scan");
 			var reply = Rewarded((JsonArray)Copy(scan["loot"]), changes.ToArray());
 			reply[reply.Count - 1]["scan"] = new JsonObject { ["name"] = Copy(scan["name"]), ["description"] = Copy(scan["description"]) };
 			return reply;
@@ -911,6 +916,7 @@ namespace GameServer
 				crew[i]["active_index"] = i;
 			}
 			shuttle["state"] = "InProcess";
+			Progress("shuttle_adventure");
 			_user.ShuttleEnds[shuttleId] = DateTime.UtcNow.AddSeconds(Num(adventure, "completes_in_seconds"));
 			shuttle["expires_in"] = Num(adventure, "completes_in_seconds");
 			return Reply(new[] { Update("shuttle", shuttle), used }.Concat(crew.Select(c => Update("crew", c))).ToArray());

@@ -130,6 +130,7 @@ namespace GameServer
 			}, "crew/rank_up");
 			Route(r => {
 				var crew = CrewById(r.Int("crew_id"));
+				Progress("crew_training");
 				GainXp(crew, 100);   // each level passed raises the crew's level, as a mission's crew xp does
 				return Reply(Update("crew", crew), UseItem(r.Int("training_id"), 1));
 			}, "crew/use_experience_training");
@@ -419,6 +420,7 @@ namespace GameServer
 			if (limit > 0 && Bought((string)content["symbol"]) >= limit) return Error("purchase_limit");
 			if (!Pay(cost)) return Error("insufficient_funds");
 			_user.Bought[(string)content["symbol"]] = Bought((string)content["symbol"]) + 1;
+			if ((string)content["type"] == "item_bundle") Progress("purchase_packs");
 			var loot = (JsonArray)Copy(content["loot"]);
 			if (loot != null && loot.Any(l => l["weight"] != null)) loot = new JsonArray(Copy(Weighted(loot)));
 			if (loot == null) {

@@ -120,7 +120,10 @@ namespace GameServer
 			Log.WriteLine($"{req.Method} {req.Route}");
 			_user = UserOf(req);
 			Tick();
-			return _routes[key](req);
+			_progressed.Clear();
+			var reply = _routes[key](req);
+			if (_progressed.Count > 0 && reply is JsonArray changes) changes.Add(CharFields("daily_activities", new JsonArray(_progressed.Select(Copy).ToArray())));
+			return reply;
 		}
 
 		// ---- the accounts: a platform user and the player behind each token ----
@@ -249,6 +252,20 @@ namespace GameServer
 				Char["pvp_battles_today"] = 0;
 			}
 			Char["next_daily_activity_reset"] = SecondsUntil(_dayEnd, now);
+		}
+
+		// The daily activities that the request's route moved on, sent back with its reply.
+		readonly List<JsonObject> _progressed = new List<JsonObject>();
+
+		/// <summary>A route did what the daily activities of a category count (a scan, a shuttle sent...): each of the day's
+		/// activities of it moves on, up to its goal, where it is completed (claimable).</summary>
+		void Progress(string category)
+		{
+			foreach (var activity in List(Char, "daily_activities").OfType<JsonObject>().Where(a => (string)a["category"] == category && Num(a, "progress") < Num(a, "goal"))) {
+				activity["progress"] = Num(activity, "progress") + 1;
+				if (Num(activity, "progress") == Num(activity, "goal")) activity["status"] = "completed";
+				if (!_progressed.Contains(activity)) _progressed.Add(activity);
+			}
 		}
 
 		// ---- the player's data and the reply shapes NetMsg reads ----

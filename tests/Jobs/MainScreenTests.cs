@@ -41,7 +41,7 @@ public class MainScreenTests
     {
         using var game = Game.AtTheHud();
         var list = game.Do("click HUD/content/btnActivities", "description = \"Send a shuttle adventure.\"");
-        Assert.Contains(game.Row("description = \"Scan two places.\"") + "/progressBar = 0.5", list);
+        Assert.Contains(game.Row("description = \"Scan two places.\"") + "/progressBar = 0\n", list);
         game.Do("click " + game.Row("description = \"Send a shuttle adventure.\"") + "/actionBtn", "meritsTxt = \"310\"");
         game.Until(() => !game.Screen().Contains("Send a shuttle adventure."));
         Assert.DoesNotContain(Account.Instance.character.dailyActivities, a => a.description == "Send a shuttle adventure.");

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 // Jobs 17, 18 and 21 to 23: travel on the sector map, a quest from a mission's timeline, the gather quest, the rewards
@@ -74,6 +75,8 @@ public class MissionTests
             game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
             game.Do("click scanBuyBtn/button", $"exchangeLimitTxt = \"Speed-ups today: {i} of 3\"");
             game.Shows("initialTxt = \"Speed up the scan for 10 Dilithium?\"");
+        var activity = Account.Instance.character.dailyActivities.Single(a => a.category == DailyActivity.Category.scan);
+        Assert.Equal(1, activity.progress);   // "Scan two places.": claimable after the next scan
             game.Do("click PurchasePopupPanel/content/confirmBtn/button", "titleTxt = \"Orbital debris\"");
             Assert.Equal(110 - 10 * i, Account.Instance.premiumPurchasable);
         }
@@ -82,3 +85,4 @@ public class MissionTests
         Assert.Equal(90, Account.Instance.premiumPurchasable);
     }
 }
+        Assert.True(activity.Claimable());
