@@ -185,7 +185,15 @@ namespace GameServer
 				dispute["started"] = true;
 				return Reply(Update("dispute", dispute));
 			}, "dispute/accept");
-			Route(r => Reply(StartMission(r.Int("mission_id")) ?? throw new Refused("no_mission")), "dispute/start_resolution");   // a resolution mission the player holds
+			Route(r => {
+				// A faction's resolution mission of the dispute (data/missions.json) joins the player's missions, started on its first quest.
+				var resolution = Find((JsonArray)Doc("missions")["resolution_missions"], r.Int("mission_id"));
+				if (resolution == null || Num(resolution, "dispute_id") != r.Int("id")) return Error("no_mission");
+				var missions = List(Char, "accepted_missions");
+				if (Find(missions, Id(resolution)) == null) missions.Add(Copy(resolution));
+				StartMission(Id(resolution));
+				return Reply(CharFields("accepted_missions", new JsonArray(Copy(Find(missions, Id(resolution))))));
+			}, "dispute/start_resolution");
 			Route(r => EventChange(r, e => e["status"] = "StageReady"), "event/open");
 			Route(r => EventChange(r, e => e["ticket_id"] = r.Int("ticket_id")), "event/redeem_ticket");
 			Route(r => {

@@ -60,5 +60,15 @@ public class FactionTests
         game.Shows("MissionResponsePanel/content/confirmBtnTxt = \"Red alert\"", 30f);   // travelled on to the stage's mission, its intro
         Assert.Equal("kepler_b", Account.Instance.character.location.place);
         Assert.Contains("POST mission/navigate_to_place", game.ServerLog);
+
+        // The other dispute resolved for the Free Traders: their resolution mission starts, on its first quest at Luna.
+        game.Do("click MissionResponsePanel/content/confirmBtn", "ShipBattleStartPanel/content/closeBtn");
+        game.Do("click ShipBattleStartPanel/content/closeBtn", "panel HUD");
+        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#2/button");
+        game.Do("click disputeInfoPrefab(Clone)#2/button", "disputeTxt = \"Salvage Rights\"");
+        game.Do("click resolveBtns1/btn", "Are you sure you want to resolve this dispute?");
+        game.Do("click normalConfirm/confirmBtn", "panel");
+        game.Shows("MissionResponsePanel/content/confirmBtnTxt = \"Ferry them over\"", 30f);
+        Assert.Equal("luna", Account.Instance.character.location.place);
     }
 }
