@@ -34,9 +34,10 @@ public class FactionTests
         using var game = Game.AtTheHud();
         int tokens = Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity;
         game.Do("click locationInfoPanel/factionShopBtn", "headerText = \"Vanguard League Faction Store\"");
-        game.Until(() => game.ServerLog.Contains("GET commerce/store_layout/faction_store_vanguard"));   // the faction's shop_layout, not the front's default
-        game.Do("click " + game.Row("titleTxt = \"Vanguard Token\"") + "/storeButtons/storeButtons0/buyBtn/button", "rewardList0/rewardName = \"Vanguard Token\"");
-        game.Shows("PurchaseResultsPanel/content/topHudBar/meritsTxt = \"260\"");
+        game.Until(() => game.ServerLog.Contains("GET commerce/store_layout/faction_layout_vanguard"));   // the faction's shop_layout, not the front's default
+        // A faction layout shows its own reward popup, not the purchase results.
+        game.Do("click " + game.Row("titleTxt = \"Vanguard Token\"") + "/storeButtons/storeButtons0/buyBtn/button", "SpecialRewardPopup/content/bigText = \"Vanguard Token\"");
+        game.Shows("HUD/content/topHudBar/meritsTxt = \"260\"");
         Assert.Equal(tokens + 1, Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity);
     }
 
