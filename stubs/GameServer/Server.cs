@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -26,10 +27,13 @@ namespace GameServer
 			.Select(v => int.TryParse(v, out var i) ? i : 0).ToArray();
 	}
 
-	/// <summary>The HTTP side: reads each request, finds its route in the table, writes the reply.</summary>
+	/// <summary>The HTTP side: reads each request, finds its route in the table, writes the reply. It is plain HTTP/1.1 on a
+	/// TcpListener (one request a connection): .NET's managed HttpListener on Linux throws from Start when a request arrives
+	/// while it starts (HttpEndPointListener.ProcessAccept), and then holds the port.</summary>
 	public sealed partial class Server
 	{
-		readonly HttpListener _listener = new HttpListener();
+		readonly TcpListener _listener;
+		readonly HashSet<TcpClient> _open = new HashSet<TcpClient>();
 		readonly Dictionary<string, JsonNode> _data = new Dictionary<string, JsonNode>();
 		readonly object _lock = new object();
 		public int Port { get; }
@@ -46,7 +50,7 @@ namespace GameServer
 			Doc("config")["asset_server"] = $"http://127.0.0.1:{port}/";
 			LoadUsers();
 			BuildRoutes();
-			_listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+			_listener = new TcpListener(IPAddress.Loopback, port);
 		}
 
 		public void Start()
@@ -55,43 +59,68 @@ namespace GameServer
 			new Thread(Loop) { IsBackground = true, Name = "GameServer" }.Start();
 		}
 
-		public void Stop() => _listener.Close();
+		/// <summary>Stops listening and drops the connections still open (a subscribe waiting for messages).</summary>
+		public void Stop()
+		{
+			_listener.Stop();
+			lock (_open) foreach (var client in _open) client.Close();
+		}
 
 		void Loop()
 		{
-			while (_listener.IsListening) {
-				HttpListenerContext ctx;
-				try { ctx = _listener.GetContext(); } catch (Exception) { return; }
-				ThreadPool.QueueUserWorkItem(_ => Answer(ctx));
+			while (true) {
+				TcpClient client;
+				try { client = _listener.AcceptTcpClient(); } catch (Exception) { return; }
+				lock (_open) _open.Add(client);
+				ThreadPool.QueueUserWorkItem(_ => {
+					try { Answer(new BufferedStream(client.GetStream())); } catch (Exception) { }   // closed before its reply
+					lock (_open) _open.Remove(client);
+					client.Close();
+				});
 			}
 		}
 
-		void Answer(HttpListenerContext ctx)
+		void Answer(Stream stream)
 		{
-			var auth = ctx.Request.Headers["Authorization"];
-			var req = new Req { Method = ctx.Request.HttpMethod, Route = ctx.Request.Url.AbsolutePath.TrimStart('/'),
-				Bearer = auth != null && auth.StartsWith("Bearer ") ? auth.Substring(7) : null };
-			AddFields(req, ctx.Request.Url.Query.TrimStart('?'));
-			if (ctx.Request.HasEntityBody) {
-				using var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8);
-				AddFields(req, reader.ReadToEnd());
+			var line = ReadLine(stream).Split(' ');   // method, target, version
+			var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+			for (var header = ReadLine(stream); header != ""; header = ReadLine(stream)) {
+				var colon = header.IndexOf(':');
+				if (colon > 0) headers[header.Substring(0, colon).Trim()] = header.Substring(colon + 1).Trim();
 			}
+			var body = new byte[headers.TryGetValue("Content-Length", out var length) ? int.Parse(length) : 0];
+			stream.ReadExactly(body);
+			var url = new Uri("http://127.0.0.1" + line[1]);
+			var auth = headers.GetValueOrDefault("Authorization");
+			var req = new Req { Method = line[0], Route = url.AbsolutePath.TrimStart('/'),
+				Bearer = auth != null && auth.StartsWith("Bearer ") ? auth.Substring(7) : null };
+			AddFields(req, url.Query.TrimStart('?'));
+			AddFields(req, Encoding.UTF8.GetString(body));
 			object reply;
+			var status = "200 OK";
 			try {
 				lock (_lock) { reply = Dispatch(req); }
 			} catch (Exception e) {
 				Log.WriteLine($"error {req.Route}: {e.Message}");
 				reply = new JsonObject { ["error"] = Copy((e as Refused)?.Errors) ?? e.Message, ["message"] = e.Message.Replace('_', ' '), ["ecode"] = (e as Refused)?.Ecode ?? 500 };
-				ctx.Response.StatusCode = e is Refused ? 400 : 500;
+				status = e is Refused ? "400 Bad Request" : "500 Internal Server Error";
 			}
 			var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(((JsonNode)reply).ToJsonString(Plain));
-			try {
-				// A subscribe's reply may come after the listener has stopped (and dropped its responses).
-				ctx.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
-				ctx.Response.ContentLength64 = bytes.Length;
-				ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-				ctx.Response.Close();
-			} catch (Exception) { }
+			var type = reply is byte[] ? "application/octet-stream" : "application/json";
+			stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 {status}\r\nContent-Type: {type}\r\nContent-Length: {bytes.Length}\r\nConnection: close\r\n\r\n"));
+			stream.Write(bytes);
+			stream.Flush();
+		}
+
+		/// <summary>A line of the request's head, without its CRLF.</summary>
+		static string ReadLine(Stream stream)
+		{
+			var line = new StringBuilder();
+			for (int b = stream.ReadByte(); b != '\n'; b = stream.ReadByte()) {
+				if (b < 0) throw new EndOfStreamException();
+				if (b != '\r') line.Append((char)b);
+			}
+			return line.ToString();
 		}
 
 		// Text as written (no \u escapes for quotes and the like).
