@@ -23,7 +23,11 @@ public class MissionTests
         using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "First Light");
         game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Distress Call\"");
-        game.Do("click itemPrefab(Clone)#1/btn", "questName = \"Distress Call\"");
+        // Won at its standard level: a VIP 1 player may warp it once, for its energy, and not ten times.
+        var popup = game.Do("click itemPrefab(Clone)#1/btn", "questName = \"Distress Call\"");
+        Assert.Contains("warpBtn/costTxt = \"0\"", popup);
+        Assert.DoesNotContain("warpBtn/button (disabled)", popup);
+        Assert.Contains("warpMultiBtn/button (disabled)", popup);
         var screen = game.Do("click QuestPopup/content/actionBtn", "confirmBtnTxt = \"Board her\"");   // Boarding's intro, at Luna
         Assert.DoesNotContain("panel DisputePanel", screen);
         Assert.Equal("luna", Account.Instance.character.location.place);
@@ -71,18 +75,18 @@ public class MissionTests
         game.Do("click openScanBtn", "scanBuyBtn/actionTxt = \"Scan\"");
         game.Do("click scanBuyBtn/button", "titleTxt = \"Orbital debris\"");
         Assert.Equal(5060, Account.Instance.money);
+        var activity = Account.Instance.character.dailyActivities.Single(a => a.category == DailyActivity.Category.scan);
+        Assert.Equal(1, activity.progress);   // "Scan two places.": claimable after the next scan
         for (int i = 0; i < 3; i++) {
             game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
             game.Do("click scanBuyBtn/button", $"exchangeLimitTxt = \"Speed-ups today: {i} of 3\"");
             game.Shows("initialTxt = \"Speed up the scan for 10 Dilithium?\"");
-        var activity = Account.Instance.character.dailyActivities.Single(a => a.category == DailyActivity.Category.scan);
-        Assert.Equal(1, activity.progress);   // "Scan two places.": claimable after the next scan
             game.Do("click PurchasePopupPanel/content/confirmBtn/button", "titleTxt = \"Orbital debris\"");
             Assert.Equal(110 - 10 * i, Account.Instance.premiumPurchasable);
         }
         game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
         game.Do("click scanBuyBtn/button", "You can speed up scans 3 times a day.");
         Assert.Equal(90, Account.Instance.premiumPurchasable);
+        Assert.True(activity.Claimable());
     }
 }
-        Assert.True(activity.Claimable());
