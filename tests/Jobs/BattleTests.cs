@@ -50,7 +50,12 @@ public class BattleTests
     {
         using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
-        game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Outer Drift\"");
+        var start = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Outer Drift\"");
+        // Stats at the config's condensed scale: the opponent's attack, accuracy and evasion, and the player's attack.
+        Assert.Contains("opponentItem/attackStat/label = \"4\"", start);
+        Assert.Contains("opponentItem/accuracyStat/label = \"3\"", start);
+        Assert.Contains("opponentItem/evasionStat/label = \"4\"", start);
+        Assert.Contains("ShipBattleStartPanel/content/attackStat/label = \"4\"", start);
         game.Do("click opponentItem/btn", "confirmBtnTxt = \"Start Battle\"");
         game.Do("click normalConfirm/confirmBtn", "enemyDisplay/characterName = \"Captain Idris\"");
         game.Shows("actionButtons0/button\n");   // ready after its initial cooldown
