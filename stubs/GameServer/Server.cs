@@ -34,6 +34,7 @@ namespace GameServer
 	{
 		readonly TcpListener _listener;
 		readonly HashSet<TcpClient> _open = new HashSet<TcpClient>();
+		volatile bool _stopped;
 		readonly Dictionary<string, JsonNode> _data = new Dictionary<string, JsonNode>();
 		readonly object _lock = new object();
 		public int Port { get; }
@@ -62,15 +63,16 @@ namespace GameServer
 		/// <summary>Stops listening and drops the connections still open (a subscribe waiting for messages).</summary>
 		public void Stop()
 		{
+			_stopped = true;
 			_listener.Stop();
 			lock (_open) foreach (var client in _open) client.Close();
 		}
 
 		void Loop()
 		{
-			while (true) {
+			while (!_stopped) {
 				TcpClient client;
-				try { client = _listener.AcceptTcpClient(); } catch (Exception) { return; }
+				try { client = _listener.AcceptTcpClient(); } catch (Exception) { continue; }   // stopped, or a connection dropped before it was accepted
 				lock (_open) _open.Add(client);
 				ThreadPool.QueueUserWorkItem(_ => {
 					try { Answer(new BufferedStream(client.GetStream())); } catch (Exception) { }   // closed before its reply
