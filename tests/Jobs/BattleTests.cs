@@ -58,7 +58,8 @@ public class BattleTests
         Assert.Contains("ShipBattleStartPanel/content/attackStat/label = \"4\"", start);
         game.Do("click opponentItem/btn", "confirmBtnTxt = \"Start Battle\"");
         game.Do("click normalConfirm/confirmBtn", "enemyDisplay/characterName = \"Captain Idris\"");
-        game.Shows("actionButtons0/button\n");   // ready after its initial cooldown
+        game.Shows("actionButtons0/button (disabled)");   // cooling down once its button's Update has run,
+        game.Shows("actionButtons0/button\n");   // then ready after its initial cooldown
 
         var shots = BattleShotManager.instance.controller;
         Assert.NotNull(FeatureSetup.currentSetup);
