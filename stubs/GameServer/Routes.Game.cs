@@ -54,29 +54,31 @@ namespace GameServer
 			Route(r => Mail(r.Int("id"), true), "mailbox/accept");
 			Route(r => Mail(r.Int("id"), false), "mailbox/deny");
 
-			// FleetMessages.
-			Route(r => Reply(Ephemeral(new JsonObject { ["fleets"] = Copy(Social["fleets"]) })), "fleet/search_fleet");
-			Route(r => FindBy((JsonArray)Social["fleets"], "slabel", r["name"]) != null ? Error("name_taken") : Reply(), "fleet/check_name");
-			Route(r => JoinFleet(Find((JsonArray)Social["fleets"], r.Int("id")), "MEMBER"), "fleet/join_fleet");
+			// FleetMessages: the fleets of social.json and those the players create; a member row names its fleet (fleet_id).
+			Route(r => Reply(Ephemeral(new JsonObject { ["fleets"] = new JsonArray(Fleets.Where(f => ((string)f["slabel"]).Contains(r["term"] ?? "", StringComparison.OrdinalIgnoreCase)).Select(Copy).ToArray()) })),
+				"fleet/search_fleet");
+			Route(r => FleetNamed(r["name"]) != null ? Error("name_taken") : Reply(), "fleet/check_name");
+			Route(r => JoinFleet(Find(Fleets, r.Int("id")), "MEMBER"), "fleet/join_fleet");
 			Route(r => {
+				if (FleetNamed(r["name"]) != null) return Error("name_taken");
 				var fleet = new JsonObject { ["id"] = ++_nextId, ["slabel"] = r["name"], ["sinsignia"] = new JsonObject { ["file"] = "fleets/" + r["insignia"] },
-					["description"] = r["description"] ?? "", ["motd"] = "", ["rlevel"] = 1, ["cursize"] = 1, ["maxsize"] = 30, ["enrollment"] = r["enrollment"] ?? "open" };
-				((JsonArray)Social["fleets"]).Add(fleet);
+					["description"] = r["description"] ?? "", ["motd"] = "", ["rlevel"] = 1, ["cursize"] = 0, ["maxsize"] = 30, ["enrollment"] = r["enrollment"] ?? "open" };
+				Fleets.Add(fleet);
 				return JoinFleet(fleet, "LEADER");
 			}, "fleet/create_fleet");
 			Route(r => Reply(PlayerFields("fleet"), Ephemeral(FleetDetails())), "fleet/refresh_fleet");
-			Route(r => Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } })), "fleet/get_fleet_members_with_rank");
+			Route(r => Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers(r.Int("id")) } })), "fleet/get_fleet_members_with_rank");
 			Route(r => {
 				if (r.Int("dbid") == Num(Player, "dbid")) return LeaveFleet();
 				RemoveMember(r.Int("dbid"));
-				return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } }));
+				return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers(Num(Player["fleet"], "id")) } }));
 			}, "fleet/kick_or_leave");
 			Route(r => SetRank(r.Int("dbid"), "OFFICER"), "fleet/promote_officer");
 			Route(r => SetRank(r.Int("dbid"), "MEMBER"), "fleet/demote_officer");
 			Route(r => LeaveFleet(), "fleet/disband_fleet");
 			Route(r => Reply(Ephemeral(new JsonObject { ["sent"] = true })), "fleet/invite_by_dbid", "fleet/invite_by_email");
 			Route(r => {
-				var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
+				var fleet = Find(Fleets, Num(Player["fleet"], "id"));
 				if (fleet != null) fleet["motd"] = r["motd"];
 				return Reply(Ephemeral(FleetDetails()));
 			}, "fleet/set_motd");
@@ -130,6 +132,7 @@ namespace GameServer
 				var equipment = List(crew, "equipment");
 				if (equipment.Any(e => e[0].GetValue<int>() == index)) return Error("slot_full");
 				equipment.Add(new JsonArray(index, Num(item, "archetype_id")));
+				Progress("crew_item_equip");
 				return Reply(Update("crew", crew), UseItem(Id(item), 1));
 			}, "item/equip");
 			Route(r => {
@@ -205,7 +208,9 @@ namespace GameServer
 				Char[BattleKey] = new JsonObject { ["type"] = "Pvp" };
 				return Reply(Ephemeral(new JsonObject { ["ship_battle"] = battle }));
 			}, "ship_battle/create_for_id");
-			Route(r => Reply(Ephemeral(new JsonObject { ["league"] = League(), ["rankings"] = Copy(League()["rankings"]) })), "pvp/league_rankings", "pvp/friend_rankings", "pvp/fleetmate_rankings");
+			Route(r => Reply(Ephemeral(new JsonObject { ["league"] = League(), ["rankings"] = Copy(League()["rankings"]) })), "pvp/league_rankings");
+			Route(r => Reply(Ephemeral(new JsonObject { ["rankings"] = Interleague(((JsonArray)Player["friends"]["players"]).Select(f => Num(f, "player_id"))) })), "pvp/friend_rankings");
+			Route(r => Reply(Ephemeral(new JsonObject { ["rankings"] = Interleague(FleetMembers(Num(Player["fleet"], "id")).Select(m => Num(m, "pid"))) })), "pvp/fleetmate_rankings");
 			Route(r => Reply(CharFields("pvp_rank", League()["player"])), "pvp/player_rank");
 			Route(r => Scan(false), "scan/do_scan");
 			Route(r => Scan(true), "scan/do_premium_scan");
@@ -273,8 +278,8 @@ namespace GameServer
 			var name = Copy(friend?["display_name"] ?? captain?["display_name"]) ?? "Captain " + playerId;
 			var avatar = friend?["crew_avatar"] ?? captain?["crew_avatar"];
 			var level = captain != null ? Num(captain, "level") : 4;
-			// A captain is in the player's fleet when among its members; the stand-in knows no other fleet's members.
-			var fleet = Num(Player["fleet"], "id") != 0 && ((JsonArray)Social["fleet_members"]).Any(m => Num(m, "dbid") == dbid)
+			// A captain is in the player's fleet when among its members.
+			var fleet = Num(Player["fleet"], "id") != 0 && FleetMembers(Num(Player["fleet"], "id")).Any(m => Num(m, "dbid") == dbid)
 				? new JsonObject { ["id"] = Copy(Player["fleet"]["id"]), ["slabel"] = Copy(Player["fleet"]["slabel"]), ["sinsignia"] = Copy(Player["fleet"]["sinsignia"]) } : new JsonObject { ["id"] = 0 };
 			return new JsonObject {
 				["id"] = playerId, ["dbid"] = dbid, ["lang"] = "en",
@@ -351,7 +356,7 @@ namespace GameServer
 
 		JsonArray LeaveFleet()
 		{
-			var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
+			var fleet = Find(Fleets, Num(Player["fleet"], "id"));
 			if (fleet != null) fleet["cursize"] = Math.Max(0, Num(fleet, "cursize") - 1);
 			Player["fleet"] = new JsonObject { ["id"] = 0, ["slabel"] = "", ["rank"] = "" };
 			return Reply(PlayerFields("fleet"));
@@ -359,30 +364,35 @@ namespace GameServer
 
 		JsonObject FleetDetails()
 		{
-			var fleet = Find((JsonArray)Social["fleets"], Num(Player["fleet"], "id"));
+			var fleet = Find(Fleets, Num(Player["fleet"], "id"));
 			var o = (JsonObject)Copy(fleet) ?? new JsonObject { ["id"] = 0 };
 			o["rank"] = Copy(Player["fleet"]["rank"]);
 			return o;
 		}
 
-		JsonArray FleetMembers()
+		JsonArray Fleets => (JsonArray)Social["fleets"];
+
+		JsonObject FleetNamed(string name) => Fleets.OfType<JsonObject>().FirstOrDefault(f => Same(f["slabel"], name?.Trim()));
+
+		/// <summary>The members of a fleet: its rows of social.json, and the player when in it.</summary>
+		JsonArray FleetMembers(int fleetId)
 		{
-			var members = (JsonArray)Copy(Social["fleet_members"]);
-			if (Num(Player["fleet"], "id") != 0) members.Add(new JsonObject { ["dbid"] = Copy(Player["dbid"]), ["display_name"] = Copy(Char["display_name"]), ["pid"] = Id(Player), ["rank"] = Copy(Player["fleet"]["rank"]), ["crew_avatar"] = Copy(Char["crew_avatar"]) });
+			var members = new JsonArray(((JsonArray)Social["fleet_members"]).Where(m => Num(m, "fleet_id") == fleetId).Select(Copy).ToArray());
+			if (fleetId != 0 && Num(Player["fleet"], "id") == fleetId) members.Add(new JsonObject { ["dbid"] = Copy(Player["dbid"]), ["display_name"] = Copy(Char["display_name"]), ["pid"] = Id(Player), ["rank"] = Copy(Player["fleet"]["rank"]), ["crew_avatar"] = Copy(Char["crew_avatar"]) });
 			return members;
 		}
 
 		void RemoveMember(int dbid)
 		{
 			var members = (JsonArray)Social["fleet_members"];
-			members.Remove(members.FirstOrDefault(m => Num(m, "dbid") == dbid));
+			members.Remove(members.FirstOrDefault(m => Num(m, "dbid") == dbid && Num(m, "fleet_id") == Num(Player["fleet"], "id")));
 		}
 
 		JsonArray SetRank(int dbid, string rank)
 		{
-			var member = ((JsonArray)Social["fleet_members"]).FirstOrDefault(m => Num(m, "dbid") == dbid);
+			var member = ((JsonArray)Social["fleet_members"]).FirstOrDefault(m => Num(m, "dbid") == dbid && Num(m, "fleet_id") == Num(Player["fleet"], "id"));
 			if (member != null) member["rank"] = rank;
-			return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers() } }));
+			return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers(Num(Player["fleet"], "id")) } }));
 		}
 
 		// ---- travel ----
@@ -524,6 +534,7 @@ namespace GameServer
 			while (Num(who, "xp") >= Num(who, "xp_for_next_level") && Num(who, "xp_for_next_level") > 0 && (who["max_level"] == null || Num(who, "level") < Num(who, "max_level"))) {
 				int current = Num(who, "xp_for_current_level"), next = Num(who, "xp_for_next_level");
 				who["level"] = Num(who, "level") + 1;
+				if (who != Char) Progress("crew_level_up");
 				who["xp_for_current_level"] = next;
 				who["xp_for_next_level"] = next + Math.Max(1, (next - current) * growth / 100);
 			}
@@ -706,6 +717,7 @@ namespace GameServer
 			if (status != "Succeeded" && status != "Failed") return Error("conflict_not_over");
 			conflict["status"] = "Completed";
 			if (status == "Failed") return Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = new JsonArray() } }));
+			Progress("conflict");
 			var (mission, row, _) = QuestRow(Id(conflict));
 			var mastery = Num(conflict, "mastery");
 			var jackpots = ((JsonArray)Mastery(row, mastery)["jackpots"] ?? new JsonArray()).ToList();
@@ -744,6 +756,7 @@ namespace GameServer
 			var battle = (JsonObject)Char[BattleKey] ?? throw new Refused("no_battle");
 			Char.Remove(BattleKey);
 			var won = result == "player_won";
+			if (won) Progress((string)battle["type"] == "Pvp" ? "pvp_battle" : "ship_battle");
 			var stations = List(Char, "crew").Where(c => (string)c["passive_status"] == "InBattleStation").Select(Id).ToArray();
 			switch ((string)battle["type"]) {
 			case "Quest": {
@@ -838,6 +851,7 @@ namespace GameServer
 			Char["scan_ready_at"] = now + cooldown;
 			Char["seconds_to_scan_cooldown"] = cooldown;
 			changes.Add(Update("character", Pick(Char, "id", "seconds_to_scan_cooldown", "scan_speedups_today")));
+			Progress("scan");
 			var reply = Rewarded((JsonArray)Copy(scan["loot"]), changes.ToArray());
 			reply[reply.Count - 1]["scan"] = new JsonObject { ["name"] = Copy(scan["name"]), ["description"] = Copy(scan["description"]) };
 			return reply;
@@ -854,6 +868,21 @@ namespace GameServer
 				["id"] = 1, ["name"] = "Ensign League", ["size"] = rankings.Count, ["state"] = "Active", ["relegates_in"] = 86400, ["rewards"] = new JsonArray(),
 				["player"] = player, ["rankings"] = new JsonArray(rankings.ToArray()),
 			};
+		}
+
+		/// <summary>Captains of every league (friends, fleetmates) with the player, best score first: each in its own league, the
+		/// player's (its leaderboard) or the captain's "league" of social.json.</summary>
+		JsonArray Interleague(IEnumerable<int> playerIds)
+		{
+			var league = League();
+			return new JsonArray(playerIds.Append(Id(Player)).Distinct().Select(id => {
+				var row = (JsonObject)Copy(((JsonArray)league["rankings"]).FirstOrDefault(e => Num(e, "id") == id));
+				if (row != null) return row;
+				var captain = Captains().FirstOrDefault(c => Id(c) == id);
+				var own = captain?["league"] ?? new JsonObject { ["id"] = Copy(league["id"]), ["name"] = Copy(league["name"]) };
+				return new JsonObject { ["id"] = id, ["level"] = Num(captain, "level"), ["name"] = Copy(captain?["display_name"]), ["wins"] = Num(own, "score") / 10,
+					["score"] = Num(own, "score"), ["league_id"] = Num(own, "id"), ["league_name"] = Copy(own["name"]) };
+			}).OrderByDescending(e => Num(e, "score")).Select((e, i) => { e["rank"] = i + 1; return (JsonNode)e; }).ToArray());
 		}
 
 		JsonObject Shuttle(int shuttleId) => List(Char, "shuttle_adventures").SelectMany(a => (JsonArray)a["shuttles"]).OfType<JsonObject>().FirstOrDefault(s => Id(s) == shuttleId)
@@ -887,6 +916,7 @@ namespace GameServer
 				crew[i]["active_index"] = i;
 			}
 			shuttle["state"] = "InProcess";
+			Progress("shuttle_adventure");
 			_user.ShuttleEnds[shuttleId] = DateTime.UtcNow.AddSeconds(Num(adventure, "completes_in_seconds"));
 			shuttle["expires_in"] = Num(adventure, "completes_in_seconds");
 			return Reply(new[] { Update("shuttle", shuttle), used }.Concat(crew.Select(c => Update("crew", c))).ToArray());

@@ -130,6 +130,7 @@ namespace GameServer
 			}, "crew/rank_up");
 			Route(r => {
 				var crew = CrewById(r.Int("crew_id"));
+				Progress("crew_training");
 				GainXp(crew, 100);   // each level passed raises the crew's level, as a mission's crew xp does
 				return Reply(Update("crew", crew), UseItem(r.Int("training_id"), 1));
 			}, "crew/use_experience_training");
@@ -184,7 +185,15 @@ namespace GameServer
 				dispute["started"] = true;
 				return Reply(Update("dispute", dispute));
 			}, "dispute/accept");
-			Route(r => Reply(StartMission(r.Int("mission_id")) ?? throw new Refused("no_mission")), "dispute/start_resolution");   // a resolution mission the player holds
+			Route(r => {
+				// A faction's resolution mission of the dispute (data/missions.json) joins the player's missions, started on its first quest.
+				var resolution = Find((JsonArray)Doc("missions")["resolution_missions"], r.Int("mission_id"));
+				if (resolution == null || Num(resolution, "dispute_id") != r.Int("id")) return Error("no_mission");
+				var missions = List(Char, "accepted_missions");
+				if (Find(missions, Id(resolution)) == null) missions.Add(Copy(resolution));
+				StartMission(Id(resolution));
+				return Reply(CharFields("accepted_missions", new JsonArray(Copy(Find(missions, Id(resolution))))));
+			}, "dispute/start_resolution");
 			Route(r => EventChange(r, e => e["status"] = "StageReady"), "event/open");
 			Route(r => EventChange(r, e => e["ticket_id"] = r.Int("ticket_id")), "event/redeem_ticket");
 			Route(r => {
@@ -419,6 +428,7 @@ namespace GameServer
 			if (limit > 0 && Bought((string)content["symbol"]) >= limit) return Error("purchase_limit");
 			if (!Pay(cost)) return Error("insufficient_funds");
 			_user.Bought[(string)content["symbol"]] = Bought((string)content["symbol"]) + 1;
+			if ((string)content["type"] == "item_bundle") Progress("purchase_packs");
 			var loot = (JsonArray)Copy(content["loot"]);
 			if (loot != null && loot.Any(l => l["weight"] != null)) loot = new JsonArray(Copy(Weighted(loot)));
 			if (loot == null) {

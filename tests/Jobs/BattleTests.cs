@@ -59,9 +59,15 @@ public class BattleTests
         game.Do("click " + game.Row("crewLongName = \"Lan Torres\"") + "/button", "battleStationsCount = \"2/2\"");
         game.Do("click ShipBattleStartPanel/content/closeBtn", "panel MenuPanel");
         game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
-        game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Outer Drift\"");
+        var start = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Outer Drift\"");
+        // Stats at the config's condensed scale: the opponent's attack, accuracy and evasion, and the player's attack.
+        Assert.Contains("opponentItem/attackStat/label = \"4\"", start);
+        Assert.Contains("opponentItem/accuracyStat/label = \"3\"", start);
+        Assert.Contains("opponentItem/evasionStat/label = \"4\"", start);
+        Assert.Contains("ShipBattleStartPanel/content/attackStat/label = \"4\"", start);
         game.Do("click opponentItem/btn", "enemyDisplay/characterName = \"Captain Idris\"");   // no open station to ask about
-        game.Shows("actionButtons2/button\n");   // ready after their initial cooldowns
+        game.Shows("actionButtons2/button (disabled)");   // cooling down once its button's Update has run,
+        game.Shows("actionButtons2/button\n");   // then ready after their initial cooldowns
 
         var shots = BattleShotManager.instance.controller;
         Assert.NotNull(FeatureSetup.currentSetup);

@@ -34,9 +34,10 @@ public class FactionTests
         using var game = Game.AtTheHud();
         int tokens = Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity;
         game.Do("click locationInfoPanel/factionShopBtn", "headerText = \"Vanguard League Faction Store\"");
-        game.Until(() => game.ServerLog.Contains("GET commerce/store_layout/faction_store_vanguard"));   // the faction's shop_layout, not the front's default
-        game.Do("click " + game.Row("titleTxt = \"Vanguard Token\"") + "/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", "rewardList0/rewardName = \"Vanguard Token\"");
-        game.Shows("PurchaseResultsPanel/content/topHudBar/meritsTxt = \"260\"");
+        game.Until(() => game.ServerLog.Contains("GET commerce/store_layout/faction_layout_vanguard"));   // the faction's shop_layout, not the front's default
+        // A faction layout shows its own reward popup, not the purchase results.
+        game.Do("click " + game.Row("titleTxt = \"Vanguard Token\"") + "/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", "SpecialRewardPopup/content/bigText = \"Vanguard Token\"");
+        game.Shows("HUD/content/topHudBar/meritsTxt = \"260\"");
         Assert.Equal(tokens + 1, Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity);
     }
 
@@ -60,5 +61,15 @@ public class FactionTests
         game.Shows("MissionResponsePanel/content/confirmBtnTxt = \"Red alert\"", 30f);   // travelled on to the stage's mission, its intro
         Assert.Equal("kepler_b", Account.Instance.character.location.place);
         Assert.Contains("POST mission/navigate_to_place", game.ServerLog);
+
+        // The other dispute resolved for the Free Traders: their resolution mission starts, on its first quest at Luna.
+        game.Do("click MissionResponsePanel/content/confirmBtn", "ShipBattleStartPanel/content/closeBtn");
+        game.Do("click ShipBattleStartPanel/content/closeBtn", "panel HUD");
+        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#2/button");
+        game.Do("click disputeInfoPrefab(Clone)#2/button", "disputeTxt = \"Salvage Rights\"");
+        game.Do("click resolveBtns1/btn", "Are you sure you want to resolve this dispute?");
+        game.Do("click normalConfirm/confirmBtn", "panel");
+        game.Shows("MissionResponsePanel/content/confirmBtnTxt = \"Ferry them over\"", 30f);
+        Assert.Equal("luna", Account.Instance.character.location.place);
     }
 }

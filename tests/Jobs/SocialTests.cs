@@ -101,12 +101,12 @@ public class SocialTests
     }
 
     [Fact]
-    public void AFleetIsFoundAndJoinedItsMembersShownAndInspectedThenLeft()
+    public void AFleetIsFoundAndJoinedItsMembersShownAndInspectedThenLeftAndAnotherCreated()
     {
         using var game = AtTheMenu("FleetPanel", "fleetListPrefab(Clone)#1/fleetNameTxt = \"SILVER WING\"");
         game.Do("type searchInput Silver", "searchInput = \"Silver\"");
-        game.Do("click searchButton", "fleetListPrefab(Clone)#1/fleetNameTxt = \"SILVER WING\"");
-        game.Do("click fleetListPrefab(Clone)#1/fleetJoinButton", "Do you wish to join the fleet");
+        game.Do("click searchButton", "fleetListPrefab(Clone)/fleetNameTxt = \"SILVER WING\"");   // the one fleet found
+        game.Do("click fleetListPrefab(Clone)/fleetJoinButton", "Do you wish to join the fleet");
         var screen = game.Do("click normalConfirm/confirmBtn", "fleetMemberPrefab(Clone)#3/memberNameText = \"Captain Vale\"");
         Assert.Contains("fleetPanelTitleTxt = \"Silver Wing\"", screen);
         Assert.Contains("fleetMemberPrefab(Clone)#1/memberRankText = \"Leader\"", screen);
@@ -119,17 +119,38 @@ public class SocialTests
         screen = game.Do("click normalConfirm/confirmBtn", "fleetListPrefab(Clone)#1/fleetMembersCountTxt = \"12\"");
         Assert.DoesNotContain("fleetMemberPrefab", screen);
         Assert.Equal(0, Account.Instance.fleetInfo.fleetID);
+
+        game.Do("click fleetCreateTab", "fleetInputName");   // the stock player may create a fleet, under a name no fleet holds
+        game.Do("type fleetInputName iron comet", "fleetInputName = \"iron comet\"");
+        game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name not available\"");
+        game.Do("type fleetInputName Star Lance", "fleetInputName = \"Star Lance\"");
+        game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name available\"");
+        game.Do("click nextButton", "confirmBtnTxt = \"Create Fleet\"");
+        game.Do("click bigConfirm/confirmBtn", "fleetPanelTitleTxt = \"STAR LANCE\"");
+        game.Shows("fleetMemberPrefab(Clone)/memberRankText = \"Leader\"");   // its one member
     }
 
+    // The league's captains by score; the friends and fleetmates tabs (in Iron Comet) show those captains, each in its own league.
     [Fact]
-    public void TheLeagueLeaderboardRanksItsCaptainsByScore()
+    public void TheLeagueLeaderboardRanksItsCaptainsByScoreAndItsTabsTheFriendsAndFleetmates()
     {
-        using var game = AtTheMenu("LeaderboardPanel", "prefab(Clone)#3/playerName = \"Captain Osei\"");
-        var screen = game.Screen();
+        using var game = AtTheMenu("FleetPanel", "fleetListPrefab(Clone)#2/fleetNameTxt = \"IRON COMET\"");
+        game.Do("click fleetListPrefab(Clone)#2/fleetJoinButton", "Do you wish to join the fleet");
+        game.Do("click normalConfirm/confirmBtn", "memberNameText = \"Captain Tamsin\"");
+        game.Do("click FleetPanel/content/closeButton", "entries/LeaderboardPanel/button");
+        var screen = game.Do("click entries/LeaderboardPanel/button", "prefab(Clone)#3/playerName = \"Captain Osei\"");
         Assert.Contains("prefab(Clone)#1/playerName = \"Captain Reyes\"", screen);
         Assert.Contains("prefab(Clone)#1/playerLevel = \"12\"", screen);
         Assert.Contains("myLeaderboard/rank = \"2\"", screen);
         Assert.Contains("myLeaderboard/score = \"120\"", screen);
         Assert.Contains("GET pvp/league_rankings", game.ServerLog);
+
+        screen = game.Do("click leaderboardTabs1", "rank = \"Ensign League\"");
+        Assert.Contains("playerName = \"Captain Reyes\"", screen);
+        Assert.DoesNotContain("Captain Novak", screen);   // in the league, not a friend
+        screen = game.Do("click leaderboardTabs2", "rank = \"Lieutenant League\"");   // Tamsin's own league and score
+        Assert.Contains("score = \"520\"", screen);
+        Assert.Contains("playerName = \"Captain Ibarra\"", screen);
+        Assert.DoesNotContain("Captain Reyes", screen);
     }
 }
