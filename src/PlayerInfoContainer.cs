@@ -2,21 +2,37 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// The captain's name and level in the top bar, read each time it is shown.
+/// The captain's name and level in the top bar, read each time it is shown; the level follows a level-up.
 /// </summary>
 public class PlayerInfoContainer : MonoBehaviour
 {
     public TextMeshProUGUI nameTxt;
     public TextMeshProUGUI levelTxt;
 
+    Character _character;
+
     private void OnEnable()
     {
-        var character = Account.Instance.character;
-        if (character == null)
+        _character = Account.Instance.character;
+        if (_character == null)
         {
             return;
         }
-        nameTxt.text = character.display_name;
-        levelTxt.text = character.level.ToString();
+        nameTxt.text = _character.display_name;
+        OnLevelChanged();
+        _character.LevelChanged += OnLevelChanged;
+    }
+
+    private void OnDisable()
+    {
+        if (_character != null)
+        {
+            _character.LevelChanged -= OnLevelChanged;
+        }
+    }
+
+    private void OnLevelChanged()
+    {
+        levelTxt.text = _character.level.ToString();
     }
 }

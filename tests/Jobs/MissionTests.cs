@@ -60,6 +60,7 @@ public class MissionTests
         game.Shows("rewardItemPrefab(Clone)#1/amountObj/txtAmount = \"800\"");   // 1200 + 800 xp passes 2000
         game.Shows("rewardItemPrefab(Clone)#2/rewardName = \"Credits\"");
         game.Do("click RewardsPanel/content/actionBtn", "levelUpNumber = \"6\"");
+        game.Shows("HUD/content/topHudBar/playerContainer/levelTxt = \"6\"");
         Assert.Equal(6, Account.Instance.character.level);
     }
 
