@@ -7,7 +7,8 @@
  * Loading merges or replaces lists as ListMode says: in kMerge, a list whose elements carry an
  * "id" field keeps its elements and updates the ones the reply names by id, adding the others; any
  * other list, and every list in kReplace, becomes what the reply holds (elements with a known id
- * are still updated in place, so the objects other code holds stay the same).
+ * are still updated in place, so the objects other code holds stay the same). An object that holds
+ * an id other than the one the reply gives is another object: it is read afresh, not merged.
  */
 using System;
 using System.Collections;
@@ -171,6 +172,9 @@ public static class JsonSerializable {
 			if (factory != null || typeof(ISerializable).IsAssignableFrom(type)) {
 				if (dict == null) {
 					return existing;
+				}
+				if (existing != null && !SameId(existing, dict) && Convert.ToInt64(IdField(existing.GetType()).GetValue(existing), CultureInfo.InvariantCulture) != 0) {
+					existing = null;   // another object than the one held (an event's next stage's quest): read afresh
 				}
 				if (factory != null && (existing == null || !SameId(existing, dict))) {
 					existing = factory(dict);

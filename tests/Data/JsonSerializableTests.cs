@@ -28,4 +28,21 @@ public class JsonSerializableTests
         Deserialize(info, Parse("{\"granted\": [{\"symbol\": \"badge\"}]}"), ListMode.kMerge);
         Assert.Equal(new HashSet<string> { "badge", "starter" }, info.GetOwned());
     }
+
+    [Fact]
+    public void AnObjectGivenAnotherIdIsReadAfreshAndTheSameIdMerges()
+    {
+        var stage = new GameEvent.ShipBattleStage();
+        Deserialize(stage, Parse("{\"index\": 0, \"quest\": {\"id\": 711, \"name\": \"The Outer Drift\"," +
+            " \"mastery_levels\": [{\"id\": 7110, \"opponent\": {\"name\": \"Captain Idris\"}}]}}"), ListMode.kMerge);
+        Deserialize(stage, Parse("{\"index\": 1, \"quest\": {\"id\": 712, \"mastery_levels\": [{\"id\": 7120, \"opponent\": {\"name\": \"Captain Sura\"}}]}}"), ListMode.kMerge);
+        var quest = stage.quest;
+        Assert.Null(quest.name);   // nothing of the first stage's quest
+        Assert.Equal("Captain Sura", Assert.Single(quest.masteryLevels).opponent.name);
+
+        Deserialize(stage, Parse("{\"quest\": {\"id\": 712, \"locked\": true}}"), ListMode.kMerge);
+        Assert.Same(quest, stage.quest);
+        Assert.True(quest.locked);
+        Assert.Single(quest.masteryLevels);
+    }
 }

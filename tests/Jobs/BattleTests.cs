@@ -44,7 +44,8 @@ public class BattleTests
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
     }
-    // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs.
+    // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
+    // then the next stage with its own opponent.
     [Fact]
     public void AShipBattleIsFoughtWithItsActionToItsRewards()
     {
@@ -69,5 +70,10 @@ public class BattleTests
         Assert.Contains("creditsTxt = \"5100\"", screen);
         Assert.Contains("POST ship_battle/complete", game.ServerLog);
         Assert.Empty(EngineLoop.Exceptions);   // the place's ships back with their name labels
+
+        game.Do("click RewardsPanel/content/actionBtn", "panel HUD");
+        game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
+        screen = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Ion Veil\"");   // the event's next stage
+        Assert.Contains("opponentItem/playerName = \"Captain Sura\"", screen);
     }
 }
