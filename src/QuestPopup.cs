@@ -75,6 +75,7 @@ public class QuestPopup : UIPanel
                         _fullQuest = quest;
 
                         place = quest.placeSymbol;
+                        ShowAction();
 
                     }, ErrorPanel.DoStandardErrorUnlockUI);
                     break;
@@ -87,13 +88,15 @@ public class QuestPopup : UIPanel
                         response.DeserializeInto(quest);
                         _fullQuest = quest;
                         place = quest.placeSymbol;
+                        ShowAction();
                     }, ErrorPanel.DoStandardErrorUnlockUI);
                     break;
             }
         }
         actionBtn.interactable = _state != TimelineQuestItem.QuestState.locked;
         warpUnlockTxt.text = _state == TimelineQuestItem.QuestState.locked ? LanguageManager.Get("QuestLockedMission") : LanguageManager.Get("UnlockWarp");
-        actionTxt.text = place == Account.Instance.character.location.place ? LanguageManager.Get("Engage") : LanguageManager.Get("Travel");
+        ShowAction();
+        void ShowAction() => actionTxt.text = place == Account.Instance.character.location.place ? LanguageManager.Get("Engage") : LanguageManager.Get("Travel");
 
         Open();
     }

@@ -15,6 +15,7 @@ public class BattleTests
         game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Boarding\"");
         game.Do("click itemPrefab(Clone)#2/btn", "questName = \"Boarding\"");
         game.Until(() => !UIMgr.Instance.IsUILocked);   // the popup has the quest's conflict info
+        game.Shows("QuestPopup/content/actionTxt = \"Travel\"");   // at Earth
         game.Do("click QuestPopup/content/actionBtn", "confirmBtnTxt = \"Board her\"");   // travels to Luna first
         var screen = game.Do("click MissionResponsePanel/content/confirmBtn", "panel ConflictCrewSelectPanel");
         Assert.Contains("startButton/button (disabled)", screen);   // no crew chosen yet

@@ -14,6 +14,11 @@ public class MissionTests
         game.Shows("txtOrbitalName = \"Kepler b\"", 30f);   // warped, then arrived
         Assert.Equal("kepler_b", Account.Instance.character.location.place);
         Assert.Contains("POST mission/arrive", game.ServerLog);
+
+        game.Do("click btnSectorMap", "mainStoryMissionPrefab(Clone)#2/button");   // the Convoy, a battle here
+        game.Do("click mainStoryMissionPrefab(Clone)#2/button", "nameTxt = \"Convoy\"");
+        game.Do("click itemPrefab(Clone)/btn", "questName = \"Convoy\"");
+        game.Shows("QuestPopup/content/actionTxt = \"Engage\"");
     }
 
     [Fact]
