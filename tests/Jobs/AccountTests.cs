@@ -60,10 +60,11 @@ public class AccountTests
         game.Until(() => game.ServerLog.Contains("POST preference/change_language"));
 
         game.Restart();
-        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click MOTDPanel/content/btnClose", "scanBuyBtn/actionTxt = \"Scannen\"");   // the HUD in German
         game.Do("click btnMenu", "SettingsPanel/button");
         var screen = game.Do("click SettingsPanel/button", "germanToggle = on");
-        Assert.Contains("txtVolumeAmount = \"35%\"", screen);
+        Assert.Contains("switchAcctText = \"Angemeldet als vale@example.com\"", screen);
+        Assert.Contains("txtVolumeAmount = \"35 %\"", screen);
         Assert.Contains("englishToggle = off", screen);
         Assert.Equal(0.35f, AudioListener.volume, 3);
     }
