@@ -42,6 +42,7 @@ public class BattleTests
         Assert.Equal(new[] { 1, 2, 4 }, results.Select(r => r.id));
         bool won = results.All(r => r.success);
         Assert.Contains(won ? "storyTxt = \"The freighter's crew is safe aboard.\"" : "storyTxt = \"The team pulled back to the shuttle.\"", screen);
+        if (won) Assert.Contains("jackpotCompletionTxt = \"Away mission complete. Well done, Captain.\"", screen);   // its first completion
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
     }
