@@ -19,10 +19,11 @@ public class LanguageManagerTests
         Assert.True(LanguageManager.instance.TryGetValue("loadParked", out var loading));
         Assert.False(string.IsNullOrEmpty(loading));
 
-        // A language without its own strings falls back to English; unknown codes change nothing.
+        // A language's own strings, English for the keys it lacks; unknown codes change nothing.
         LanguageManager.SetLanguage("pt_BR");
         Assert.Equal(LanguageManager.ISOLanguage.PT, LanguageManager.CurrentLanguage);
-        Assert.Equal("Cancel", LanguageManager.Get("Cancel"));
+        Assert.Equal("Cancelar", LanguageManager.Get("Cancel"));
+        Assert.Equal("Episode 3", LanguageManager.Get("EpisodeN", 3));
         LanguageManager.SetLanguage("xx");
         Assert.Equal(LanguageManager.ISOLanguage.PT, LanguageManager.CurrentLanguage);
         LanguageManager.SetLanguage("EN");
