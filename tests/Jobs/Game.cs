@@ -26,6 +26,7 @@ public sealed class Game : IDisposable
         NetMsg.Reset();
         Account.FullReset();
         ConfigFromServer.Reset();
+        RenderingStack.Reset();   // a new process shows the world, whatever the last game left on top (the sector map)
         LanguageManager.SetLanguage("en");   // a new process speaks the default language until the player's is read
         NoToken();
         var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -59,6 +60,7 @@ public sealed class Game : IDisposable
         NetMsg.Reset();
         Account.FullReset();
         ConfigFromServer.Reset();
+        RenderingStack.Reset();
         NoToken();
         Config.Init();
         Host.Scene.Load();
