@@ -15,6 +15,7 @@ public class BattleTests
         game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Boarding\"");
         game.Do("click itemPrefab(Clone)#2/btn", "questName = \"Boarding\"");
         game.Until(() => !UIMgr.Instance.IsUILocked);   // the popup has the quest's conflict info
+        game.Shows("QuestPopup/content/actionTxt = \"Travel\"");   // at Earth
         game.Do("click QuestPopup/content/actionBtn", "confirmBtnTxt = \"Board her\"");   // travels to Luna first
         var screen = game.Do("click MissionResponsePanel/content/confirmBtn", "panel ConflictCrewSelectPanel");
         Assert.Contains("startButton/button (disabled)", screen);   // no crew chosen yet
@@ -41,11 +42,13 @@ public class BattleTests
         Assert.Equal(new[] { 1, 2, 4 }, results.Select(r => r.id));
         bool won = results.All(r => r.success);
         Assert.Contains(won ? "storyTxt = \"The freighter's crew is safe aboard.\"" : "storyTxt = \"The team pulled back to the shuttle.\"", screen);
+        if (won) Assert.Contains("jackpotCompletionTxt = \"Away mission complete. Well done, Captain.\"", screen);   // its first completion
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
     }
     // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
-    // Mira and Lan at the battle stations bring their actions besides the ship's own.
+    // Mira and Lan at the battle stations bring their actions besides the ship's own;
+    // then the next stage with its own opponent.
     [Fact]
     public void AShipBattleIsFoughtWithItsActionsToItsRewards()
     {
@@ -85,5 +88,10 @@ public class BattleTests
         Assert.Contains("creditsTxt = \"5100\"", screen);
         Assert.Contains("POST ship_battle/complete", game.ServerLog);
         Assert.Empty(EngineLoop.Exceptions);   // the place's ships back with their name labels
+
+        game.Do("click RewardsPanel/content/actionBtn", "panel HUD");
+        game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
+        screen = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Ion Veil\"");   // the event's next stage
+        Assert.Contains("opponentItem/playerName = \"Captain Sura\"", screen);
     }
 }

@@ -15,6 +15,11 @@ public class MissionTests
         game.Shows("txtOrbitalName = \"Kepler b\"", 30f);   // warped, then arrived
         Assert.Equal("kepler_b", Account.Instance.character.location.place);
         Assert.Contains("POST mission/arrive", game.ServerLog);
+
+        game.Do("click btnSectorMap", "mainStoryMissionPrefab(Clone)#2/button");   // the Convoy, a battle here
+        game.Do("click mainStoryMissionPrefab(Clone)#2/button", "nameTxt = \"Convoy\"");
+        game.Do("click itemPrefab(Clone)/btn", "questName = \"Convoy\"");
+        game.Shows("QuestPopup/content/actionTxt = \"Engage\"");
     }
 
     [Fact]
@@ -65,6 +70,7 @@ public class MissionTests
         game.Shows("rewardItemPrefab(Clone)#1/amountObj/txtAmount = \"800\"");   // 1200 + 800 xp passes 2000
         game.Shows("rewardItemPrefab(Clone)#2/rewardName = \"Credits\"");
         game.Do("click RewardsPanel/content/actionBtn", "levelUpNumber = \"6\"");
+        game.Shows("HUD/content/topHudBar/playerContainer/levelTxt = \"6\"");
         Assert.Equal(6, Account.Instance.character.level);
     }
 
