@@ -19,7 +19,7 @@ public class AccountTests
         game.Do("click backBtn", "SwitchAccountPanel/content/emailField");
         game.Run("type emailField vale@example.com");
         game.Run("type passwordField engage");
-        game.Do("click submitBtn", "We've detected an existing Star Trek Timelines game in this account.");
+        game.Do("click submitBtn", "game in this account. Would you like to continue");   // the account's game found
         game.Do("click confirmBtn", "Title = \"Account Switched\"");
         Assert.Contains("GET login/check_player_exists", game.ServerLog);
 
