@@ -1,6 +1,5 @@
 // Stands in for the game's server, which can't be had (see README): `dotnet run --project stubs/GameServer -- 8301`.
 using System;
-using System.Threading;
 
 namespace GameServer
 {
@@ -12,7 +11,7 @@ namespace GameServer
 			var server = new Server(port);
 			server.Start();
 			Console.WriteLine($"game server stand-in on http://127.0.0.1:{port}/");
-			Thread.Sleep(Timeout.Infinite);
+			server.WaitForShutdown();   // until the process is told to stop (SIGTERM, Ctrl+C)
 		}
 	}
 }

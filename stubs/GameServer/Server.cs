@@ -4,13 +4,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 
 namespace GameServer
 {
@@ -27,14 +33,11 @@ namespace GameServer
 			.Select(v => int.TryParse(v, out var i) ? i : 0).ToArray();
 	}
 
-	/// <summary>The HTTP side: reads each request, finds its route in the table, writes the reply. It is plain HTTP/1.1 on a
-	/// TcpListener (one request a connection): .NET's managed HttpListener on Linux throws from Start when a request arrives
-	/// while it starts (HttpEndPointListener.ProcessAccept), and then holds the port.</summary>
+	/// <summary>The HTTP side, on the framework's own web server (Kestrel): reads each request, finds its route in the table,
+	/// writes the reply.</summary>
 	public sealed partial class Server
 	{
-		readonly TcpListener _listener;
-		readonly HashSet<TcpClient> _open = new HashSet<TcpClient>();
-		volatile bool _stopped;
+		readonly WebApplication _app;
 		readonly Dictionary<string, JsonNode> _data = new Dictionary<string, JsonNode>();
 		readonly object _lock = new object();
 		public int Port { get; }
@@ -51,78 +54,39 @@ namespace GameServer
 			Doc("config")["asset_server"] = $"http://127.0.0.1:{port}/";
 			LoadUsers();
 			BuildRoutes();
-			_listener = new TcpListener(IPAddress.Loopback, port);
+			var web = WebApplication.CreateSlimBuilder();
+			web.Logging.ClearProviders();
+			web.WebHost.UseKestrel(k => k.Listen(IPAddress.Loopback, port));
+			web.Services.Configure<HostOptions>(h => h.ShutdownTimeout = TimeSpan.Zero);   // a subscribe waiting for messages is dropped
+			_app = web.Build();
+			_app.Run(Answer);
 		}
 
-		public void Start()
-		{
-			_listener.Start();
-			new Thread(Loop) { IsBackground = true, Name = "GameServer" }.Start();
-		}
+		public void Start() => _app.StartAsync().GetAwaiter().GetResult();
 
-		/// <summary>Stops listening and drops the connections still open (a subscribe waiting for messages).</summary>
-		public void Stop()
-		{
-			_stopped = true;
-			_listener.Stop();
-			lock (_open) foreach (var client in _open) client.Close();
-		}
+		public void Stop() => _app.StopAsync().GetAwaiter().GetResult();
 
-		void Loop()
-		{
-			while (!_stopped) {
-				TcpClient client;
-				try { client = _listener.AcceptTcpClient(); } catch (Exception) { continue; }   // stopped, or a connection dropped before it was accepted
-				lock (_open) _open.Add(client);
-				ThreadPool.QueueUserWorkItem(_ => {
-					try { Answer(new BufferedStream(client.GetStream())); } catch (Exception) { }   // closed before its reply
-					lock (_open) _open.Remove(client);
-					client.Close();
-				});
-			}
-		}
+		public void WaitForShutdown() => _app.WaitForShutdown();
 
-		void Answer(Stream stream)
+		async Task Answer(HttpContext ctx)
 		{
-			var line = ReadLine(stream).Split(' ');   // method, target, version
-			var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-			for (var header = ReadLine(stream); header != ""; header = ReadLine(stream)) {
-				var colon = header.IndexOf(':');
-				if (colon > 0) headers[header.Substring(0, colon).Trim()] = header.Substring(colon + 1).Trim();
-			}
-			var body = new byte[headers.TryGetValue("Content-Length", out var length) ? int.Parse(length) : 0];
-			stream.ReadExactly(body);
-			var url = new Uri("http://127.0.0.1" + line[1]);
-			var auth = headers.GetValueOrDefault("Authorization");
-			var req = new Req { Method = line[0], Route = url.AbsolutePath.TrimStart('/'),
+			string auth = ctx.Request.Headers.Authorization;
+			var req = new Req { Method = ctx.Request.Method, Route = ctx.Request.Path.Value.TrimStart('/'),
 				Bearer = auth != null && auth.StartsWith("Bearer ") ? auth.Substring(7) : null };
-			AddFields(req, url.Query.TrimStart('?'));
-			AddFields(req, Encoding.UTF8.GetString(body));
+			AddFields(req, ctx.Request.QueryString.Value.TrimStart('?'));
+			using (var reader = new StreamReader(ctx.Request.Body, Encoding.UTF8)) AddFields(req, await reader.ReadToEndAsync());
 			object reply;
-			var status = "200 OK";
 			try {
 				lock (_lock) { reply = Dispatch(req); }
 			} catch (Exception e) {
 				Log.WriteLine($"error {req.Route}: {e.Message}");
 				reply = new JsonObject { ["error"] = Copy((e as Refused)?.Errors) ?? e.Message, ["message"] = e.Message.Replace('_', ' '), ["ecode"] = (e as Refused)?.Ecode ?? 500 };
-				status = e is Refused ? "400 Bad Request" : "500 Internal Server Error";
+				ctx.Response.StatusCode = e is Refused ? 400 : 500;
 			}
 			var bytes = reply as byte[] ?? Encoding.UTF8.GetBytes(((JsonNode)reply).ToJsonString(Plain));
-			var type = reply is byte[] ? "application/octet-stream" : "application/json";
-			stream.Write(Encoding.ASCII.GetBytes($"HTTP/1.1 {status}\r\nContent-Type: {type}\r\nContent-Length: {bytes.Length}\r\nConnection: close\r\n\r\n"));
-			stream.Write(bytes);
-			stream.Flush();
-		}
-
-		/// <summary>A line of the request's head, without its CRLF.</summary>
-		static string ReadLine(Stream stream)
-		{
-			var line = new StringBuilder();
-			for (int b = stream.ReadByte(); b != '\n'; b = stream.ReadByte()) {
-				if (b < 0) throw new EndOfStreamException();
-				if (b != '\r') line.Append((char)b);
-			}
-			return line.ToString();
+			ctx.Response.ContentType = reply is byte[] ? "application/octet-stream" : "application/json";
+			ctx.Response.ContentLength = bytes.Length;
+			await ctx.Response.Body.WriteAsync(bytes);
 		}
 
 		// Text as written (no \u escapes for quotes and the like).
