@@ -28,16 +28,28 @@ public class MissionTests
         using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "First Light");
         game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Distress Call\"");
-        // Won at its standard level: a VIP 1 player may warp it once, for its energy, and not ten times.
-        var popup = game.Do("click itemPrefab(Clone)#1/btn", "questName = \"Distress Call\"");
-        Assert.Contains("warpBtn/costTxt = \"0\"", popup);
-        Assert.DoesNotContain("warpBtn/button (disabled)", popup);
-        Assert.Contains("warpMultiBtn/button (disabled)", popup);
+        game.Do("click itemPrefab(Clone)#1/btn", "questName = \"Distress Call\"");
         var screen = game.Do("click QuestPopup/content/actionBtn", "confirmBtnTxt = \"Board her\"");   // Boarding's intro, at Luna
         Assert.DoesNotContain("panel DisputePanel", screen);
         Assert.Equal("luna", Account.Instance.character.location.place);
         Assert.Contains("POST mission/navigate_to_place", game.ServerLog);
         Assert.Contains("POST mission/start_quest", game.ServerLog);
+    }
+
+    // Won at its standard level, a quest is warped once by a VIP 1 player for its energy (none), not ten times (VIP 10):
+    // its rewards are paid at once.
+    [Fact]
+    public void AWonQuestIsWarpedOnceForItsRewards()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click btnSectorMap", "First Light");
+        game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Distress Call\"");
+        var popup = game.Do("click itemPrefab(Clone)#1/btn", "warpMultiBtn/costTxt = \"Requires VIP 10\"");
+        Assert.Contains("warpMultiBtn/button (disabled)", popup);
+        game.Do("click warpBtn/button", "initialTxt = \"Buy Warp for 0 Energy?\"");
+        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "successTxt = \"Success\"");
+        game.Shows("topHudBar/creditsTxt = \"5050\"");
+        Assert.Contains("POST mission/warp", game.ServerLog);
     }
 
     // The gather quest "Medical Supplies" from its mission's timeline, delivered at Luna after travelling there.
