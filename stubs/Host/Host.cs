@@ -478,6 +478,9 @@ namespace Host
                 var e = Make(et, names?[i] ?? kind?.ToString() ?? name + i, owner, null, uses, path);
                 if (e == null) continue;
                 if (names != null) et.GetFields().First(f => f.FieldType == typeof(string)).SetValue(e, names[i]);
+                // A named element's button reads its name's string (a menu entry its panel's), as the scene's LocalizedText gives it.
+                if (names != null && et.GetFields().FirstOrDefault(f => f.FieldType == typeof(Button))?.GetValue(e) is Button named)
+                    named.transform.Find("label").gameObject.AddComponent<LocalizedText>().SetKey(names[i]);
                 if (kind != null) kinds.SetValue(e, kind);
                 items.SetValue(e, i);
                 // An array's parts sit side by side, apart from each other (a star's places, a list's slots).

@@ -62,7 +62,7 @@ public class AccountTests
 
         game.Restart();
         game.Do("click MOTDPanel/content/btnClose", "scanBuyBtn/actionTxt = \"Scannen\"");   // the HUD in German
-        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click btnMenu", "SettingsPanel/button \"Einstellungen\"");   // the menu in German
         var screen = game.Do("click SettingsPanel/button", "germanToggle = on");
         Assert.Contains("switchAcctText = \"Angemeldet als vale@example.com\"", screen);
         Assert.Contains("txtVolumeAmount = \"35 %\"", screen);
