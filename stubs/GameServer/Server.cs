@@ -74,7 +74,8 @@ namespace GameServer
 			var req = new Req { Method = ctx.Request.Method, Route = ctx.Request.Path.Value.TrimStart('/'),
 				Bearer = auth != null && auth.StartsWith("Bearer ") ? auth.Substring(7) : null };
 			AddFields(req, ctx.Request.QueryString.Value.TrimStart('?'));
-			using (var reader = new StreamReader(ctx.Request.Body, Encoding.UTF8)) AddFields(req, await reader.ReadToEndAsync());
+			using var reader = new StreamReader(ctx.Request.Body, Encoding.UTF8);
+			AddFields(req, await reader.ReadToEndAsync());
 			object reply;
 			try {
 				lock (_lock) { reply = Dispatch(req); }
