@@ -383,7 +383,7 @@ namespace Host
                         var made = !(target is Component) && f.FieldType == typeof(GameObject) && (f.Name == "obj" || f.Name == "go") ? owner
                             : Make(f.FieldType, f.Name, holder, value, Code.Of(f), path, cell);
                         if (made != null) f.SetValue(target, made);
-                        if (value is Group { Hidden: true } && made is CanvasGroup hidden) { hidden.alpha = 0f; hidden.interactable = hidden.blocksRaycasts = false; }
+                        if (value is Group { Hidden: true } && made is CanvasGroup hidden) hidden.SetVisible(false);
                     }
                     else if (!(v is Object) && v.GetType().Assembly == game && Serializable(v.GetType()) && !path.Contains(v))
                     {

@@ -22,13 +22,8 @@ public sealed class Game : IDisposable
     public Game(bool returning = true, string data = null)
     {
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid()));
-        EngineLoop.Reset();
-        NetMsg.Reset();
-        Account.FullReset();
-        ConfigFromServer.Reset();
-        RenderingStack.Reset();   // a new process shows the world, whatever the last game left on top (the sector map)
+        NewProcess();
         LanguageManager.SetLanguage("en");   // a new process speaks the default language until the player's is read
-        NoToken();
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -38,8 +33,7 @@ public sealed class Game : IDisposable
         Config.Init();
         foreach (var key in new[] { "server", "platform", "asset_server" }) Config.SetString(key, $"http://127.0.0.1:{port}/");
         if (returning) AccessToken.SaveInstance(new AccessToken("from-an-earlier-start", "refresh", 3600000));
-        Host.Scene.Load();
-        Until(() => Object.FindObjectOfType<HUD>()?.Entered == true, 40f);
+        Load();
     }
 
     public void Dispose() => Server.Stop();
@@ -56,19 +50,29 @@ public sealed class Game : IDisposable
     public void Restart()
     {
         Application.Quit();
+        NewProcess();
+        Config.Init();
+        Load();
+    }
+
+    // What a new process holds of the game's statics: none of the last game's; it shows the world, whatever the last game
+    // left on top (the sector map); and no token until the game loads the saved one (the game never sets it back to none).
+    static void NewProcess()
+    {
         EngineLoop.Reset();
         NetMsg.Reset();
         Account.FullReset();
         ConfigFromServer.Reset();
         RenderingStack.Reset();
-        NoToken();
-        Config.Init();
+        typeof(AccessToken).GetField("_tokenInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+
+    // The first scene, run until the HUD is entered.
+    void Load()
+    {
         Host.Scene.Load();
         Until(() => Object.FindObjectOfType<HUD>()?.Entered == true, 40f);
     }
-
-    // A new process holds no token until the game loads the saved one (the game never sets its token back to none).
-    static void NoToken() => typeof(AccessToken).GetField("_tokenInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 
     // The server's log: each route it answered.
     public string ServerLog => log.ToString();
