@@ -44,10 +44,10 @@ namespace GameServer
 			Route(r => MoveFriend(r.Int("dbid"), "players", "blocked"), "friend/block_player");
 			Route(r => MoveFriend(r.Int("dbid"), "blocked", null), "friend/un_block_player");
 
-			// MailboxMessages.
+			// MailboxMessages: a store asked for lists its own mail and its kinds' (SOCIAL.GUILD holds SOCIAL.GUILD.INVITE).
 			Route(r => {
 				var stores = (r["reasons"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
-				var msgs = ((JsonArray)Social["mail"]).Where(m => stores.Length == 0 || stores.Contains((string)m["store"])).Select(Copy).ToArray();
+				var msgs = ((JsonArray)Social["mail"]).Where(m => stores.Length == 0 || stores.Any(s => InStore((string)m["store"], s))).Select(Copy).ToArray();
 				return Reply(Ephemeral(new JsonObject { ["msgs"] = new JsonArray(msgs) }));
 			}, "mailbox/list_with_body");
 			Route(r => Reply(PlayerFields("mailbox")), "mailbox/refresh_counts");
@@ -321,20 +321,26 @@ namespace GameServer
 			return Reply(new JsonObject { ["action"] = "replace", ["player"] = new JsonObject { ["id"] = Id(Player), ["friends"] = Copy(friends) } });
 		}
 
-		/// <summary>Accepting mail claims its rewards (or adds the inviting friend); both take it out of the mailbox.</summary>
+		static bool InStore(string store, string asked) => store == asked || store?.StartsWith(asked + ".") == true;
+
+		/// <summary>Accepting mail claims its rewards (or adds the inviting friend, or joins the inviting leader's fleet); both
+		/// take it out of the mailbox.</summary>
 		JsonArray Mail(int id, bool accept)
 		{
 			var mail = (JsonArray)Social["mail"];
 			var msg = Find2(mail, "giftid", id);
 			if (msg == null) return Error("no_mail");
+			var store = (string)msg["store"];
+			var joined = accept && store == "SOCIAL.GUILD.INVITE" ? JoinFleet(Find(Fleets, Num(msg, "fleet_id")), "MEMBER") : null;
 			mail.Remove(msg);
 			var counts = Player["mailbox"];
-			var store = (string)msg["store"];
 			if (store != "SOCIAL.FRIEND.INVITE") {
 				counts["received"] = Math.Max(0, Num(counts, "received") - 1);
-				if (counts["stores"]?[store] != null) counts["stores"][store] = Math.Max(0, Num(counts["stores"], store) - 1);
+				var key = ((JsonObject)counts["stores"])?.Select(p => p.Key).FirstOrDefault(k => InStore(store, k));
+				if (key != null) counts["stores"][key] = Math.Max(0, Num(counts["stores"], key) - 1);
 			}
 			var changes = new[] { PlayerFields("mailbox") };
+			if (joined != null) return Reply(changes.Concat(joined).Select(Copy).ToArray());
 			if (accept && store == "SOCIAL.FRIEND.INVITE") {
 				var p = msg["player"];
 				((JsonArray)Player["friends"]["players"]).Add(new JsonObject { ["player_id"] = Id(p), ["id"] = Copy(p["dbid"]), ["display_name"] = Copy(p["display_name"]), ["crew_avatar"] = Copy(p["crew_avatar"]),

@@ -85,7 +85,7 @@ public class SocialTests
     }
 
     [Fact]
-    public void MailIsListedReadItsRewardAcceptedAndASystemMailDeleted()
+    public void MailIsListedReadItsRewardAndAFleetInvitationAcceptedAndASystemMailDeleted()
     {
         using var game = AtTheMenu("MailPanel", "mailItemPrefab(Clone)#1/itemSubject = \"Welcome, Captain\"");
         var screen = game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"A small gift for a new captain.\"");
@@ -95,9 +95,13 @@ public class SocialTests
         game.Until(() => Account.Instance.money == 5500);
 
         game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"Docks close briefly tomorrow.\"");
-        screen = game.Do("click confirmButton", "mailItemPrefab(Clone)/itemSubject = \"Spare parts\"");   // the one mail left
+        screen = game.Do("click confirmButton", "mailItemPrefab(Clone)#2/itemSubject = \"Join Iron Comet\"");   // a SOCIAL.GUILD.INVITE, listed under SOCIAL.GUILD
         Assert.DoesNotContain("itemSubject = \"Scheduled maintenance\"", screen);
         Assert.Contains("POST mailbox/deny", game.ServerLog);
+
+        game.Do("click mailItemPrefab(Clone)#2/openMailButton", "messageSender = \"From Captain Tamsin\"");
+        game.Do("click confirmButton", "mailItemPrefab(Clone)/itemSubject = \"Spare parts\"");   // the one mail left
+        Assert.Equal(52, Account.Instance.fleetInfo.fleetID);   // Iron Comet, Tamsin's fleet
     }
 
     [Fact]
