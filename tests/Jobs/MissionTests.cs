@@ -93,6 +93,7 @@ public class MissionTests
         game.Do("click openScanBtn", "scanBuyBtn/actionTxt = \"Scan\"");
         game.Do("click scanBuyBtn/button", "titleTxt = \"Orbital debris\"");
         Assert.Equal(5060, Account.Instance.money);
+        game.Until(() => game.ServerLog.Contains("event STT.SCAN_COOLDOWN c=note:schedule sc=local v=13"));   // its reminder, for when it has cooled down
         var activity = Account.Instance.character.dailyActivities.Single(a => a.category == DailyActivity.Category.scan);
         Assert.Equal(1, activity.progress);   // "Scan two places.": claimable after the next scan
         for (int i = 0; i < 3; i++) {
