@@ -78,7 +78,7 @@ namespace GameServer
 			// Notification and chat (TalreRia.Notification) read these replies as plain dictionaries.
 			Route(r => new JsonObject { ["subscribeKey"] = "sub-local", ["playerChannel"] = PlayerChannel(Player), ["gameNotificationChannel"] = "game-notifications", ["authenticationKey"] = "auth-local" },
 				"notification/subscriber_details");
-			Route(r => new JsonObject { ["renewals"] = new JsonArray(), ["dailies"] = new JsonArray() }, "notification/monthly_card_info");
+			Route(r => MonthlyCardWindows(), "notification/monthly_card_info");
 			Route(r => new JsonObject { ["onlineFriendsList"] = new JsonArray(((JsonArray)Player["friends"]["players"]).Where(Online).Select(f => (JsonNode)Num(f, "id")).ToArray()) },
 				"friend/online_friends");
 			Route(r => Reply(PlayerFields("chats")), "notification/refresh_chat");
@@ -88,7 +88,7 @@ namespace GameServer
 				AddItem(RewardOf(archetype), Math.Max(1, r.Int("quantity")));
 				return Reply(CharFields("items", Char["items"]));
 			}, "admin/give_item");
-			Route(r => Reply(), "device_manager/add_device", "notification/", "admin/", "crew/remove_all_npe", "commerce/claim_monthly_card");
+			Route(r => Reply(), "device_manager/add_device", "notification/", "admin/", "crew/remove_all_npe");
 
 			// Character and crew.
 			Route(r => {
@@ -148,7 +148,15 @@ namespace GameServer
 				return Reply(Update("crew", crew));
 			}, "battle_stations/remove_crew");
 
-			// Daily activities and rewards.
+			// Daily activities and rewards; the monthly card's day (its entitlement, DailyActivityPrefab) is claimed once, for
+			// the dilithium its history names.
+			Route(r => {
+				var card = Entitlement("monthly_card_daily_collect");
+				if ((string)card?["state"] != "granted") return Error("already_claimed");
+				MoveEntitlement(card, "claimed");
+				var dilithium = new JsonObject { ["type"] = "currency", ["id"] = 3, ["symbol"] = "premium_purchasable", ["name"] = "Dilithium", ["quantity"] = Num(card["history"][0], "obtain") };
+				return Rewarded(new JsonArray(dilithium), PlayerFields("entitlements"));
+			}, "commerce/claim_monthly_card");
 			Route(r => {
 				// A claimed activity pays once and leaves the day's list (DailyActivity.Claimable reads only progress and goal);
 				// it comes back at the next reset.
@@ -350,9 +358,38 @@ namespace GameServer
 				var key = (string)amount["currency"] == "vip" ? "vip_points" : CurrencyKey((string)amount["currency"]);
 				Player[key] = Num(Player, key) + Num(amount, "amount");
 			}
+			if (bundle["grants"] != null) MoveEntitlement(Entitlement((string)bundle["grants"]) ?? new JsonObject { ["symbol"] = Copy(bundle["grants"]) }, "granted");
 			var levels = (JsonArray)Doc("config")["vip"]["points_for_level"];
 			Player["vip_level"] = Math.Max(0, levels.Count(l => l.GetValue<int>() <= Num(Player, "vip_points")) - 1);
-			return Reply(Currencies(), PlayerFields("vip_points", "vip_level"));
+			return Reply(Currencies(), PlayerFields("vip_points", "vip_level", "entitlements"));
+		}
+
+		/// <summary>The player's entitlement of that symbol (and specialization), granted or claimed.</summary>
+		JsonObject Entitlement(string symbol, string specialized = null) => ((JsonArray)Player["entitlements"]["granted"]).Concat((JsonArray)Player["entitlements"]["claimed"])
+			.OfType<JsonObject>().FirstOrDefault(e => (string)e["symbol"] == symbol && (specialized == null || (string)e["specialized"] == specialized));
+
+		/// <summary>An entitlement goes to the list of its new state ("granted", "claimed").</summary>
+		void MoveEntitlement(JsonObject entitlement, string state)
+		{
+			foreach (var list in new[] { "granted", "claimed" }) ((JsonArray)Player["entitlements"][list]).Remove(entitlement);
+			entitlement["state"] = state;
+			((JsonArray)Player["entitlements"][state]).Add(entitlement);
+		}
+
+		/// <summary>notification/monthly_card_info: the monthly card's windows in epoch milliseconds, as Notification reads them:
+		/// the day to claim (today's until claimed, else the next while the card lasts) and the card's last day to renew it
+		/// (until a renewal is granted).</summary>
+		JsonObject MonthlyCardWindows()
+		{
+			JsonNode Window(DateTime close) => new JsonObject { ["open"] = 1000 * Epoch(close.AddDays(-1)), ["close"] = 1000 * Epoch(close) };
+			var card = Entitlement("monthly_card_daily_collect");
+			var day = card?["history"]?[0];
+			var o = new JsonObject { ["renewals"] = new JsonArray(), ["dailies"] = new JsonArray() };
+			if (card == null) return o;
+			var claimed = (string)card["state"] == "claimed";
+			if (!claimed || Num(day, "ecount") < Num(day, "days")) ((JsonArray)o["dailies"]).Add(Window(_dayEnd.AddDays(claimed ? 1 : 0)));
+			if ((string)Entitlement("monthly_card_daily_renewal")?["state"] != "granted") ((JsonArray)o["renewals"]).Add(Window(_dayEnd.AddDays(Num(day, "days") - Num(day, "ecount"))));
+			return o;
 		}
 
 		/// <summary>A store layout as CysaDex's StoreLayout reads it: grids of one primary content each, with its click

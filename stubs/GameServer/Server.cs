@@ -218,8 +218,9 @@ namespace GameServer
 		static int SecondsUntil(DateTime t, DateTime now) => (int)Math.Max(0, Math.Ceiling((t - now).TotalSeconds));
 
 		/// <summary>Brings the request's player up to now: friends' heartbeats (the epoch second they were last seen, from
-		/// their last_seen_seconds), running shuttles' expires_in, the daily rewards' wait, the scan's cooldown, and a new day
-		/// once the reset has passed (claimed daily activities come back, progress starts over, the day's counts are 0).</summary>
+		/// their last_seen_seconds), running shuttles' expires_in, the daily rewards' wait, the scan's cooldown, the monthly
+		/// card's window, and a new day once the reset has passed (claimed daily activities come back, progress starts over,
+		/// the day's counts are 0, a claimed monthly card opens its next day).</summary>
 		void Tick()
 		{
 			var now = DateTime.UtcNow;
@@ -234,7 +235,14 @@ namespace GameServer
 			}
 			Char["daily_rewards_state"]["seconds_until_next_reward"] = SecondsUntil(_user.NextReward, now);
 			if (Char["scan_ready_at"] != null) Char["seconds_to_scan_cooldown"] = Math.Max(0, Char["scan_ready_at"].GetValue<long>() - Epoch(now));
+			var card = Entitlement("monthly_card_daily_collect");   // its day's window closes at the daily reset
+			if (card != null) card["cwinSecsTillClose"] = SecondsUntil(_dayEnd, now);
 			if (_user.Day < _dayEnd) {
+				var day = card?["history"]?[0];
+				if ((string)card?["state"] == "claimed" && Num(day, "ecount") < Num(day, "days")) {
+					day["ecount"] = Num(day, "ecount") + 1;
+					MoveEntitlement(card, "granted");
+				}
 				var activities = List(Char, "daily_activities");
 				foreach (var claimed in _user.Claimed) activities.Add(claimed);
 				_user.Claimed.Clear();

@@ -26,13 +26,13 @@ public class MainScreenTests
         game.Shows("subjectTxt = \"Welcome aboard\"");
         var hud = game.Do("click MOTDPanel/content/btnClose", "panel HUD");
         Assert.Contains("menuNotification/countTxt = \"" + Account.Instance.mailboxCounts.received + "\"", hud);
-        Assert.Contains("activitiesNotification/countTxt = \"2\"", hud);
+        Assert.Contains("activitiesNotification/countTxt = \"3\"", hud);   // a finished activity, today's reward, the monthly card's day
         game.Do("click HUD/content/btnActivities", "description = \"Claim today's reward.\"");
         game.Do("click " + game.Row("description = \"Claim today's reward.\"") + "/actionBtn", "panel DailyRewardsPanel");
         game.Do("click DailyRewardsPanel/content/claimBtn", "itemView/amountObj/txtAmount = \"500\"");
         var after = game.Shows("creditsTxt = \"5500\"");
         Assert.Contains("claimBtn (disabled)", after);
-        Assert.Contains("activitiesNotification/countTxt = \"1\"", after);
+        Assert.Contains("activitiesNotification/countTxt = \"2\"", after);
     }
 
     // Job 10: the activities with their progress; a finished one is claimed, pays its reward and leaves the list.
@@ -46,5 +46,17 @@ public class MainScreenTests
         game.Until(() => !game.Screen().Contains("Send a shuttle adventure."));
         Assert.DoesNotContain(Account.Instance.character.dailyActivities, a => a.description == "Send a shuttle adventure.");
         Assert.Contains("POST daily_activity/complete", game.ServerLog);
+    }
+
+    // Job 10: the monthly card's day is claimed once, for its dilithium; the card then offers its renewal.
+    [Fact]
+    public void TheMonthlyCardsDayIsClaimedOnce()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click HUD/content/btnActivities", "activityItemPrefab(Clone)#1/description = \"Monthly Card: day 3\"");
+        game.Shows("activityItemPrefab(Clone)#1/buttonText = \"Claim\"");
+        game.Do("click activityItemPrefab(Clone)#1/actionBtn", "dilithiumTxt = \"170\"");
+        game.Shows("activityItemPrefab(Clone)#1/buttonText = \"Renew\"");
+        Assert.Contains("activityItemPrefab(Clone)#1/timerText = \"Next claim in", game.Screen());
     }
 }
