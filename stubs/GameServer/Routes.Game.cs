@@ -105,7 +105,20 @@ namespace GameServer
 				}).ToArray();
 				return Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = new JsonArray(loot) } }));
 			}, "loot/get_dabo_preview_loot");
-			Route(r => Reply(CharFields("open_packs", new JsonArray())), "pack/choose");
+			Route(r => {
+				// The chosen crew member of an open pack joins the roster (at the choice's level, under a new id); the pack closes.
+				var pack = Find(List(Char, "open_packs"), r.Int("id")) ?? throw new Refused("no_pack");
+				var choice = ((JsonArray)pack["choices"]).ElementAtOrDefault(r.Int("index")) ?? throw new Refused("no_choice");
+				var crew = (JsonObject)Copy(choice);
+				crew.Remove("type");
+				crew.Remove("quantity");
+				crew["archetype_id"] = Id(choice);
+				crew["id"] = ++_nextId;
+				if (crew["action"] != null) crew["action"]["crew"] = Id(crew);
+				List(Char, "crew").Add(crew);
+				List(Char, "open_packs").Remove(pack);
+				return Reply(CharFields("crew", new JsonArray(Copy(crew))), DeleteFromChar("open_packs", Id(pack)));
+			}, "pack/choose");
 
 			// ItemMessages.
 			Route(r => {

@@ -291,10 +291,13 @@ namespace GameServer
 			return DeleteFromChar("items", id);
 		}
 
-		/// <summary>Adds a reward list (Reward rows) to the player; answers the changes, the currencies and items, and {"rewards": {"loot": ...}}.</summary>
+		/// <summary>Adds a reward list (Reward rows) to the player; answers the changes, the currencies and items, and {"rewards": {"loot": ...}}.
+		/// A pack opens on the character (open_packs: its choices, one to be chosen, PurchaseResultsPanel's pick-three),
+		/// which the reward names as its instance.</summary>
 		JsonArray Rewarded(JsonArray loot, params JsonObject[] changes)
 		{
 			loot ??= new JsonArray();
+			var packs = new JsonArray();
 			foreach (var reward in loot) {
 				var type = (string)reward["type"];
 				var amount = Num(reward, "quantity");
@@ -303,8 +306,15 @@ namespace GameServer
 					Player[key] = Num(Player, key) + amount;
 				} else if (type == "item") {
 					AddItem(reward, amount);
+				} else if (type == "pack") {
+					var pack = new JsonObject { ["id"] = ++_nextId, ["choices"] = Copy(reward["choices"]) };
+					List(Char, "open_packs").Add(pack);
+					packs.Add(Copy(pack));
+					((JsonObject)reward).Remove("choices");
+					reward["instance"] = new JsonObject { ["bucket"] = "open_packs", ["id"] = Id(pack) };
 				}
 			}
+			if (packs.Count > 0) changes = changes.Append(CharFields("open_packs", packs)).ToArray();
 			return Reply(changes.Append(Currencies()).Append(CharFields("items", Char["items"]))
 				.Append(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = loot, ["character_xp"] = 0 } })).ToArray());
 		}

@@ -19,6 +19,20 @@ public class StoreTests
         Assert.Equal(trainings + 3, Account.Instance.character.items.Single(i => i.symbol == "training_basic").Quantity);
     }
 
+    // A crew pack opens three choices; the one picked joins the roster and the pack closes.
+    [Fact]
+    public void ACrewPacksPickOfThreeJoinsTheRoster()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click btnShop", "prefab(Clone)#4/titleTxt = \"Crew Pack\"");
+        game.Do("click prefab(Clone)#4/" + Buy, "crewChoices1/crewCanvas/crewName = \"Imre Castell\"");
+        game.Do("click crewChoices1/selectionBtn", "rewardList0/rewardName = \"Imre Castell\"");
+        game.Until(() => Account.Instance.character.openPacks.Count == 0);
+        game.Do("click continueBtn", "panel StoreFront");
+        game.Do("click storeCloseButton", "panel HUD");
+        game.Do("click btnCrew", "crewLongName = \"Imre Castell\"");
+    }
+
     [Fact]
     public void ACurrencyBundleUnpaidCreditsNothingAndOncePaidIsProvisioned()
     {
