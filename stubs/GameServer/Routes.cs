@@ -231,7 +231,13 @@ namespace GameServer
 			Route(r => Reply(PlayerFields("featured_offers")), "commerce/refresh_featured_offers");
 			Route(r => Exchange(r.Int("source"), r.Int("target"), Math.Max(1, r.Int("count"))), "player/exchange_currency");
 			Route(r => Buy(r["id"] ?? r["hash_key"], r["layout"]), "commerce/buy_item_bundle", "commerce/buy_game_item", "commerce/buy_direct_offer", "commerce/redeem_layaway");
-			Route(r => Provision(r["id"]), "commerce/e_buy_cur_bundle");
+			Route(r => {
+				// A gift (a granted gift_direct_game_item entitlement for the bundle, which StoreContentPrefab shows free) is used up.
+				var gift = Entitlement("gift_direct_game_item", r["id"]);
+				if ((string)gift?["state"] != "granted") return Error("no_gift");
+				MoveEntitlement(gift, "claimed");
+				return Provision(r["id"]);
+			}, "commerce/e_buy_cur_bundle");
 
 
 			BuildGameRoutes();

@@ -50,6 +50,17 @@ public class StoreTests
         Assert.Equal(250, Account.Instance.vipPoints);
     }
 
+    // The stock player's gift makes its bundle's tile free: redeemed once, without billing, and then the tile is sold again.
+    [Fact]
+    public void AGiftIsRedeemedFreeOnce()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click topHudBar/dilithiumBtn", "prefab(Clone)#2/purchaseCanvas/storeButtons/storeButtons0/buyBtn/actionTxt = \"Free\"");
+        game.Do("click prefab(Clone)#2/" + Buy, "HUD/content/topHudBar/dilithiumTxt = \"720\"");
+        game.Do("click topHudBar/dilithiumBtn", "prefab(Clone)#2/purchaseCanvas/storeButtons/storeButtons0/buyBtn/actionTxt = \"$0.99\"");
+        Assert.Contains("POST commerce/e_buy_cur_bundle", game.ServerLog);
+    }
+
     [Fact]
     public void TheHudPollsTheSpecialOfferWhosePanelSellsTheWeeklyOne()
     {
