@@ -225,7 +225,18 @@ namespace GameServer
 			}), "event/restore");
 
 			// Store (CommerceMessages).
-			Route(r => Reply(Ephemeral(Layout(r.Rest))), "commerce/store_layout/", "commerce/refresh_store_layout/");
+			Route(r => Reply(Ephemeral(Layout(r.Rest))), "commerce/store_layout/");
+			Route(r => {
+				// A refreshable layout (a faction store) restocks what was bought: for its refresh cost, or free once a day has
+				// begun since its last restock.
+				var layout = StoreLayout(r.Rest) ?? throw new Refused("no_layout");
+				if (layout["refreshable"]?.GetValue<bool>() == true) {
+					if (!RestockFree(r.Rest) && !Pay(layout["refresh_cost"])) return Error("insufficient_funds");
+					foreach (var content in Contents(layout)) _user.Bought.Remove((string)content["symbol"]);
+					_user.Stocked[LayoutKey(r.Rest)] = DateTime.UtcNow;
+				}
+				return Reply(Ephemeral(Layout(r.Rest)), Currencies());
+			}, "commerce/refresh_store_layout/");
 			Route(r => Reply(Currencies(), PlayerFields("vip_points", "vip_level")), "player/resync_currency");   // VIP points are a bundle's currency too
 			Route(r => Reply(CharFields("items", Char["items"])), "player/resync_inventory");
 			Route(r => Reply(PlayerFields("featured_offers")), "commerce/refresh_featured_offers");
@@ -411,25 +422,47 @@ namespace GameServer
 		/// <summary>A store layout as CysaDex's StoreLayout reads it: grids of one primary content each, with its click
 		/// action and cost. "faction" is the shop of the faction whose home is the player's system, "standalone_X" the
 		/// currency store's tile of bundle X; an offer shows what this player may still buy of it. The contents' "loot"
-		/// (what a bundle gives) stays on the server.</summary>
+		/// (what a bundle gives) stays on the server. A refreshable layout sells each content once until it is restocked
+		/// (a bought one is locked, sold out) and names its refresh's cost and the time until a free one (refresh_guards).</summary>
 		JsonObject Layout(string symbol)
 		{
 			var layout = (JsonObject)Copy(StoreLayout(symbol)) ?? throw new Refused("no_layout");
+			var refreshable = layout["refreshable"]?.GetValue<bool>() == true;
 			foreach (var content in Contents(layout)) {
 				content.Remove("loot");
 				var offer = content["offer"];
 				if (offer != null && Num(offer, "purchase_limit") > 0) offer["purchase_avail"] = Math.Max(0, Num(offer, "purchase_limit") - Bought((string)content["symbol"]));
+				if (refreshable && Bought((string)content["symbol"]) > 0) {
+					content["locked"] = true;
+					content["lock_prereq"] = new JsonObject { ["fail_msg"] = "Sold out" };
+				}
+			}
+			if (refreshable) {
+				_user.Stocked.TryAdd(LayoutKey(symbol), DateTime.UtcNow);
+				layout["refresh_guards"] = new JsonArray(new JsonObject { ["offer"] = new JsonObject {
+					["cost"] = Copy(layout["refresh_cost"]), ["seconds_remain"] = RestockFree(symbol) ? 0 : SecondsUntil(_dayEnd, DateTime.UtcNow) } });
 			}
 			layout["symbol"] = symbol;
 			return layout;
+		}
+
+		/// <summary>A refreshable layout restocks for free once a day has begun since it was last restocked.</summary>
+		bool RestockFree(string symbol) => _user.Stocked.TryGetValue(LayoutKey(symbol), out var stocked) && stocked <= _dayEnd.AddDays(-1);
+
+		/// <summary>The layout of store.json that a symbol names ("faction": the shop of the faction whose home is the player's system).</summary>
+		string LayoutKey(string symbol)
+		{
+			if (symbol != "faction") return symbol;
+			var faction = List(Char, "factions").FirstOrDefault(f => (string)f["home_system"] == (string)Char["location"]?["system"]);
+			return (string)faction?["shop_layout"];
 		}
 
 		JsonNode StoreLayout(string symbol)
 		{
 			var layouts = (JsonObject)Doc("store")["layouts"];
 			if (symbol == "faction") {
-				var faction = List(Char, "factions").FirstOrDefault(f => (string)f["home_system"] == (string)Char["location"]?["system"]);
-				return faction == null ? null : layouts[(string)faction["shop_layout"]];
+				var key = LayoutKey(symbol);
+				return key == null ? null : layouts[key];
 			}
 			if (symbol != null && symbol.StartsWith("standalone_")) {
 				var grid = ((JsonArray)layouts["store_layout_currency"]["grids"]).FirstOrDefault(g => (string)g["primary_content"][0]["symbol"] == symbol.Substring("standalone_".Length));
@@ -479,6 +512,7 @@ namespace GameServer
 			if (cost == null) return Error("billing_only");
 			var limit = Num(content["offer"], "purchase_limit");
 			if (limit > 0 && Bought((string)content["symbol"]) >= limit) return Error("purchase_limit");
+			if (source?["refreshable"]?.GetValue<bool>() == true && Bought((string)content["symbol"]) > 0) return Error("sold_out");
 			if (!Pay(cost)) return Error("insufficient_funds");
 			_user.Bought[(string)content["symbol"]] = Bought((string)content["symbol"]) + 1;
 			if ((string)content["type"] == "item_bundle") Progress("purchase_packs");

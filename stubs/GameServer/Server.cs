@@ -132,6 +132,7 @@ namespace GameServer
 			public readonly List<JsonObject> Claimed = new List<JsonObject>();
 			public readonly Dictionary<int, DateTime> ShuttleEnds = new Dictionary<int, DateTime>();
 			public readonly Dictionary<string, int> Bought = new Dictionary<string, int>();
+			public readonly Dictionary<string, DateTime> Stocked = new Dictionary<string, DateTime>();   // when each refreshable layout was restocked
 		}
 
 		readonly List<User> _users = new List<User>();

@@ -39,6 +39,14 @@ public class FactionTests
         game.Do("click " + game.Row("titleTxt = \"Vanguard Token\"") + "/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", "SpecialRewardPopup/content/bigText = \"Vanguard Token\"");
         game.Shows("HUD/content/topHudBar/meritsTxt = \"260\"");
         Assert.Equal(tokens + 1, Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity);
+
+        // Sold out until the store is refreshed, for its price in merits (refused when short).
+        var token = game.Row("titleTxt = \"Vanguard Token\"", "subTitleTxt = \"Sold out\"");
+        game.Do("click refreshButton", "initialTxt = \"Refresh the store? for 150 Merits?\"");
+        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "HUD/content/topHudBar/meritsTxt = \"110\"");
+        game.Do("click " + token + "/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", "HUD/content/topHudBar/meritsTxt = \"70\"");
+        game.Do("click refreshButton", "initialTxt = \"Refresh the store? for 150 Merits?\"");
+        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "You don't have enough Merits.");
     }
 
     [Fact]
