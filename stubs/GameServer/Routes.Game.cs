@@ -265,9 +265,14 @@ namespace GameServer
 				return ShuttleState(Id(shuttle), null, true);
 			}, "shuttle/speedup");
 			Route(r => {
+				// Bays stop at the config's max_shuttle_bays; each costs shuttle_bay_cost_growth_percent of the last.
+				var settings = Doc("config")["shuttle_adventures"];
+				if (Num(Char, "shuttle_bays") >= Num(settings, "max_shuttle_bays")) return Error("shuttle_bay_limit");
 				if (!Pay(Char["next_shuttle_bay_cost"])) return Error("insufficient_funds");
 				Char["shuttle_bays"] = Num(Char, "shuttle_bays") + 1;
-				return Reply(Currencies(), CharFields("shuttle_bays", Num(Char, "shuttle_bays")));
+				Char["next_shuttle_bay_cost"]["amount"] = Num(Char["next_shuttle_bay_cost"], "amount") * Math.Max(100, Num(settings, "shuttle_bay_cost_growth_percent")) / 100;
+				Char["can_purchase_shuttle_bay"] = Num(Char, "shuttle_bays") < Num(settings, "max_shuttle_bays");
+				return Reply(Currencies(), Update("character", Pick(Char, "id", "shuttle_bays", "next_shuttle_bay_cost", "can_purchase_shuttle_bay")));
 			}, "shuttle/purchase_shuttle_bay");
 			Route(r => {
 				// The token's faction mission (the adventure of the token's archetype).
