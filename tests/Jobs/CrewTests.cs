@@ -104,6 +104,32 @@ public class CraftingTests
         game.Do("click craftingPanel/content/craftBtn/button", "panel ConfirmationPopupPanel");
         Assert.Equal(2, Account.Instance.character.GetItemCount(502));
     }
+
+    // Job 13 from crafting: a component's sources, a token's row redeeming the token for its shuttle mission and a
+    // replay row opening its quest (Convoy, a ship battle, from its mission's timeline).
+    [Fact]
+    public void AComponentsSourcesRedeemATokenAndReplayAQuest()
+    {
+        using var game = Roster.Open("crewLongName = \"Mira Okafor\"");
+        void Sources()
+        {
+            game.Do("click detailCrewCard/eqpSlots2/buttonGroup/button", "equipItemPanel/content/actionTxt = \"Build\"");
+            game.Do("click equipItemPanel/content/actionBtn", "componentsRoot/itemComponentPrefab(Clone)/btn");
+            game.Do("click itemComponentPrefab(Clone)/btn", "getListPrefab(Clone)#4/questNameTxt = \"Traders Token\"");
+        }
+        Sources();
+        Assert.Contains("getListPrefab(Clone)#1/questNameTxt = \"Boarding\"", game.Screen());
+        game.Do("click getListPrefab(Clone)#3/actionBtn", "ShuttlePanel/content/descriptionTxt = \"Map an uncharted nebula.\"");   // the Vanguard Token's
+        Assert.Equal(1, Account.Instance.character.GetItemCount(504));
+
+        game.Do("click ShuttlePanel/content/closeBtn", "panel HUD");
+        game.Do("click HUD/content/btnCrew", "crewInventoryTxt");
+        game.Do("click " + game.Row("crewLongName = \"Mira Okafor\"") + "/button", "detailCrewCard/crewLongName = \"Mira Okafor\"");
+        Sources();
+        game.Do("click getListPrefab(Clone)#2/actionBtn", "DisputePanel/content/tl/scroll/Content/itemPrefab(Clone)/nameTxt = \"Convoy\"");
+        game.Do("click itemPrefab(Clone)/btn", "questName = \"Convoy\"");
+        game.Until(() => game.ServerLog.Contains("GET ship_battle/replay_description"));
+    }
 }
 
 // Job 15: the inventory from the main menu, its type filter, and an item's info.
