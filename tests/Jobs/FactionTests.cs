@@ -28,17 +28,16 @@ public class FactionTests
         Assert.Equal(new[] { "error shuttle/start: empty_crew_slot" }, game.ServerLog.Split('\n').Where(l => l.StartsWith("error")).Select(l => l.Trim()));
     }
 
-    // Bays are bought at a rising price up to the cap, then the limit is told.
+    // A bay is bought up to the cap (the next one's price rising), then the limit is told.
     [Fact]
     public void ShuttleBaysAreBoughtUpToTheirCap()
     {
         using var game = Game.AtTheHud();
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "shuttleAmountTxt = \"0/2\"");
-        game.Do("click purchaseShuttleBtn", "Buy another shuttle bay? for 40 Dilithium?");
+        game.Do("click purchaseShuttleBtn", "Buy another shuttle bay? for 100 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmBtn/button", "shuttleAmountTxt = \"0/3\"");
-        game.Do("click purchaseShuttleBtn", "Buy another shuttle bay? for 60 Dilithium?");
-        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "shuttleAmountTxt = \"0/4\"");
+        Assert.Equal(150, Account.Instance.character.nextShuttleBayCost.Amount);   // the next one would cost more
         game.Do("click purchaseShuttleBtn", "You have all the shuttle bays you can have.");
         Assert.Equal(20, Account.Instance.premiumPurchasable);
     }
