@@ -90,12 +90,16 @@ namespace Host
             ["BattleShotManager.buckets"] = Buckets(),                                  // the battle's camera shots, one blank clip each
             // A Text that is an input field's text (its textComponent): of the object's field, or of one made under that name.
             ["FleetCreatePanel.fleetNameTxt"] = new TextOf("fleetInputName"), ["FleetJoinPanel.searchResultTxt"] = new TextOf("searchInput"),
+            ["FleetViewPanel.addMemberInfoText"] = new TextOf("addMemberInput"), ["FleetViewPanel.messageTxt"] = new TextOf("motdField"),
             // A part that the object it sits in holds (the equip panel goes back to the crew details' roster).
             ["EquipItemPanel.selectCrewPanel"] = new PartOf("CrewDetailsPanel", "selectCrewPanel"),
-            // A group that holds parts its name doesn't tell (the code shows and hides them through it); some start hidden.
-            ["ShipPreviewItem.schematicGroup"] = new Group("countTxt", "labelTxt", "slider", "sliderFill"),
+            // A group that holds the parts listed, not those its name tells (the code shows and hides them through it); some start hidden.
+            ["ShipPreviewItem.schematicGroup"] = new Group("schematic", "countTxt", "labelTxt", "slider", "sliderFill"),
             ["FriendListItemPrefab.removeBtnCanvas"] = new Group("removeFriendBtn") { Hidden = true },
             ["FleetViewPanel.memberViewGroup"] = new Group("leaveFleetBtn"), ["FleetViewPanel.leaderViewGroup"] = new Group("disbandFleetBtn"),
+            ["FleetViewPanel.addMemberPopup"] = new Group("addMemberInfoText", "addMemberConfirmBtn", "closeMemberPopupBtn", "addMemberConfirmGroup"),
+            ["FleetViewPanel.addMemberConfirmGroup"] = new Group("addMemberConfirmText"),
+            ["FleetViewPanel.editMessageGroup"] = new Group("motdField", "messageTxt", "submitMessageBtn", "closeMessageBtn") { Hidden = true },
             ["FleetListMembersPrefab.memberManagementView"] = new Group("memberPromoteButton", "memberDemoteButton", "memberRemoveButton"),
             ["StoreContentPrefab.purchaseCanvas"] = new Group("storeButtons"),
         };
@@ -340,9 +344,9 @@ namespace Host
                 string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && (g.Name.EndsWith("Group") || g.Name.EndsWith("Canvas") || g.Name.EndsWith("Obj")) && g.Name.Length > 6
                     ? g.Name.Substring(0, g.Name.Length - (g.Name.EndsWith("Group") ? 5 : g.Name.EndsWith("Obj") ? 3 : 6)) : null;
                 // (An X+Obj group holds the field named ...X: amountObj holds txtAmount. Btn is read as Button too: dismissBtnGroup holds dismissButton.
-                // A group of the table holds the parts it names.)
-                bool Under(string field, FieldInfo g) => values.TryGetValue(t.Name + "." + g.Name, out var listed) && listed is Group l && l.Parts.Contains(field)
-                    || Holds(g) is string h && (g.Name.EndsWith("Obj") ? field.EndsWith(char.ToUpperInvariant(h[0]) + h.Substring(1))
+                // A group of the table holds the parts it names, and no other.)
+                bool Under(string field, FieldInfo g) => values.TryGetValue(t.Name + "." + g.Name, out var listed) && listed is Group l ? l.Parts.Contains(field)
+                    : Holds(g) is string h && (g.Name.EndsWith("Obj") ? field.EndsWith(char.ToUpperInvariant(h[0]) + h.Substring(1))
                     : field.StartsWith(h) || h.EndsWith("Btn") && field.StartsWith(h.Substring(0, h.Length - 3) + "Button"));
                 FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Under(f.Name, g)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
                 foreach (var f in fields.OrderBy(f => fields.Any(x => x != f && Under(x.Name, f)) ? (Holds(f) ?? f.Name).Length : int.MaxValue))

@@ -127,7 +127,20 @@ public class SocialTests
         game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name available\"");
         game.Do("click nextButton", "confirmBtnTxt = \"Create Fleet\"");
         game.Do("click bigConfirm/confirmBtn", "fleetPanelTitleTxt = \"STAR LANCE\"");
-        game.Shows("fleetMemberPrefab(Clone)/memberRankText = \"Leader\"");   // its one member
+        screen = game.Shows("fleetMemberPrefab(Clone)/memberRankText = \"Leader\"");   // its one member
+        Assert.DoesNotMatch("addMemberInput|motdField", screen);   // until the leader opens them
+
+        // Its leader invites a captain by DBID and by e-mail, each reply read in the popup, and sets the fleet's message.
+        game.Do("click inviteMembersBtn", "addMemberPopup/addMemberInput = \"\"");
+        game.Do("type addMemberInput 1005", "addMemberInput = \"1005\"");
+        game.Do("click addMemberConfirmBtn", "addMemberPopup/addMemberConfirmGroup/addMemberConfirmText = \"Player Added\"");
+        game.Do("type addMemberInput novak@example.com", "addMemberInput = \"novak@example.com\"");
+        game.Do("click addMemberConfirmBtn", "addMemberConfirmText = \"Player Invited\"");
+        game.Do("click closeMemberPopupBtn", "panel FleetPanel");
+        game.Do("click editMessageBtn", "editMessageGroup/motdField = \"\"");
+        game.Do("type motdField Fly in formation", "motdField = \"Fly in formation\"");
+        screen = game.Do("click submitMessageBtn", "motdText = \"Fly in formation\"");
+        Assert.DoesNotMatch("addMemberInput|motdField", screen);
     }
 
     // The league's captains by score; the friends and fleetmates tabs (in Iron Comet) show those captains, each in its own league.
