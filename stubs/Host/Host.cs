@@ -93,7 +93,8 @@ namespace Host
             ["FleetViewPanel.addMemberInfoText"] = new TextOf("addMemberInput"), ["FleetViewPanel.messageTxt"] = new TextOf("motdField"),
             // A part that the object it sits in holds (the equip panel goes back to the crew details' roster).
             ["EquipItemPanel.selectCrewPanel"] = new PartOf("CrewDetailsPanel", "selectCrewPanel"),
-            // A group that holds the parts listed, not those its name tells (the code shows and hides them through it); some start hidden.
+            // A group (or an object that the code shows and hides) that holds the parts listed, not those its name tells; some start
+            // hidden. One in a serializable field's object is named by its path (displayObjects.failureInfo).
             ["ShipPreviewItem.schematicGroup"] = new Group("schematic", "countTxt", "labelTxt", "slider", "sliderFill"),
             ["FriendListItemPrefab.removeBtnCanvas"] = new Group("removeFriendBtn") { Hidden = true },
             ["FleetViewPanel.memberViewGroup"] = new Group("leaveFleetBtn"), ["FleetViewPanel.leaderViewGroup"] = new Group("disbandFleetBtn"),
@@ -102,6 +103,15 @@ namespace Host
             ["FleetViewPanel.editMessageGroup"] = new Group("motdField", "messageTxt", "submitMessageBtn", "closeMessageBtn") { Hidden = true },
             ["FleetListMembersPrefab.memberManagementView"] = new Group("memberPromoteButton", "memberDemoteButton", "memberRemoveButton"),
             ["StoreContentPrefab.purchaseCanvas"] = new Group("storeButtons"),
+            ["MailPanel.messageContentsGroup"] = new Group("messageSubject", "messageSender", "messageBody", "messageBodyBox", "confirmBtnGroup", "dismissBtnGroup", "rewardsGroup"),
+            ["MailPanel.rewardsGroup"] = new Group("scrollView"),
+            ["RewardsPanel.displayObjects.failureInfo"] = new Group("failBtnTitle", "failCrewBtn", "failCrewShopBtn", "failShipShopBtn"),
+            ["FriendPanel.addFriendPopupGroup"] = new Group("addFriendInputField", "addFriendSendBtn", "addFriendCloseBtn", "addFriendResponseGroup") { Hidden = true },
+            ["CharacterPanel.nameCanvas"] = new Group("captainName", "editNameBtn"),
+            ["CharacterPanel.editNameCanvas"] = new Group("characterNameInput", "nameSubmitBtn", "nameFeedback") { Hidden = true },
+            ["PurchaseResultsPanel.pickThreeCanvas"] = new Group("crewChoices"),
+            ["ShipBattleStartPanel.difficultyDisplay"] = new Group("difficultyTitle", "nextLevelBtn", "backLevelBtn"),
+            ["PurchasePopupPanel.contentObj"] = new Group("obtainCountTxt", "targetCurrencyImg"), ["PurchasePopupPanel.confirmObj"] = new Group("confirmBtn"),
         };
         sealed class TextOf { public readonly string Input; public TextOf(string input) => Input = input; }
         sealed class Group { public readonly string[] Parts; public bool Hidden; public Group(params string[] parts) => Parts = parts; }
@@ -349,9 +359,15 @@ namespace Host
                     : Holds(g) is string h && (g.Name.EndsWith("Obj") ? field.EndsWith(char.ToUpperInvariant(h[0]) + h.Substring(1))
                     : field.StartsWith(h) || h.EndsWith("Btn") && field.StartsWith(h.Substring(0, h.Length - 3) + "Button"));
                 FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Under(f.Name, g)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
-                foreach (var f in fields.OrderBy(f => fields.Any(x => x != f && Under(x.Name, f)) ? (Holds(f) ?? f.Name).Length : int.MaxValue))
+                int Depth(FieldInfo g, int n = 0) => n < fields.Count && GroupOf(g) is FieldInfo up ? Depth(up, n + 1) : n;
+                // (A group of a field's object, by its path: the part at that path, once that field is made.)
+                string[] Nested(string field) => values.Where(v => v.Value is Group l && l.Parts.Contains(field) && v.Key.Split('.') is var k && k.Length == 3 && k[0] == t.Name)
+                    .Select(v => v.Key.Split('.')).FirstOrDefault();
+                // Groups first, each after the group it sits in, then the other parts, those in a field's object last.
+                foreach (var f in fields.OrderBy(f => fields.Any(x => x != f && Under(x.Name, f)) ? Depth(f) : int.MaxValue).ThenBy(f => Nested(f.Name) != null))
                 {
-                    var holder = (GroupOf(f)?.GetValue(target) as CanvasGroup)?.gameObject ?? owner;
+                    var group = GroupOf(f)?.GetValue(target) ?? (Nested(f.Name) is string[] p && t.GetField(p[1])?.GetValue(target) is object obj ? obj.GetType().GetField(p[2])?.GetValue(obj) : null);
+                    var holder = group is CanvasGroup cg ? cg.gameObject : group as GameObject ?? owner;
                     // (So is one named after a part of the object's name that holds no other field: fleetViewState's viewStateCanvas.)
                     if (f.FieldType == typeof(CanvasGroup) && (new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name)
                         || Holds(f) is string own && !fields.Any(x => x != f && Under(x.Name, f)) && owner.name.IndexOf(own, StringComparison.OrdinalIgnoreCase) >= 0) && f.GetValue(target) == null)

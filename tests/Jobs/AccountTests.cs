@@ -47,6 +47,25 @@ public class AccountTests
         game.Do("click SettingsPanel/button", "switchAcctText = \"Logged in as new@example.com\"");
     }
 
+    // Job 4: a guest, told to choose a name of his own before he adds a friend, renames his captain twice.
+    [Fact]
+    public void GuestRenamesHisCaptainTwice()
+    {
+        using var game = new Game(returning: false);
+        game.Do("click MOTDPanel/content/btnClose", "btnMenu");
+        game.Do("click btnMenu", "FriendPanel/button");
+        game.Do("click FriendPanel/button", "addButton");
+        game.Do("click addButton", "Your captain's name must be changed.");
+        Assert.DoesNotContain("characterNameInput", game.Do("click bigConfirm/confirmBtn", "editNameBtn"));
+        foreach (var name in new[] { "Captain Nova", "Captain Orion" })
+        {
+            Assert.DoesNotContain("editNameBtn", game.Do("click editNameBtn", "characterNameInput"));
+            game.Do("type characterNameInput " + name, "characterNameInput = \"" + name + "\"");
+            game.Do("click nameSubmitBtn", "captainName = \"" + name + "\"");
+        }
+        Assert.Equal("Captain Orion", Account.Instance.character.display_name);
+    }
+
     // Job 5: the volume and the language, kept across starts (the volume on the device, the language by the server).
     [Fact]
     public void VolumeAndLanguageAreKeptAcrossStarts()

@@ -55,7 +55,7 @@ public class BattleTests
         using var game = Game.AtTheHud();
         game.Do("click btnMenu", "entries/LeaderboardPanel/button");
         game.Do("click entries/LeaderboardPanel/button", "panel LeaderboardPanel");
-        game.Do("click LeaderboardPanel/content/actionBtn", "battleStationsCount = \"0/2\"");
+        Assert.DoesNotContain("LevelBtn", game.Do("click LeaderboardPanel/content/actionBtn", "battleStationsCount = \"0/2\""));   // PvP: no difficulty
         game.Do("click actionSlots0/button", "crewLongName = \"Mira Okafor\"");
         game.Do("click " + game.Row("crewLongName = \"Mira Okafor\"") + "/button", "battleStationsCount = \"1/2\"");
         game.Do("click actionSlots1/button", "crewLongName = \"Lan Torres\"");

@@ -22,7 +22,7 @@ public class FactionTests
         game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
         game.Do("click " + game.Row("missionTitle = \"In Progress\"") + "/actionButton", "timeRemaining = \"59m");   // the timer runs
         game.Do("click speedUpBtn/button", "Speedup now for 60 Dilithium?");
-        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "characterRewards/rewardRoot/rewardItemPrefab(Clone)/rewardName = \"Credits\"");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "characterRewards/rewardRoot/rewardItemPrefab(Clone)/rewardName = \"Credits\"");
         Assert.Equal(60, Account.Instance.premiumPurchasable);
         Assert.Equal(5200, Account.Instance.money);
         Assert.Equal(new[] { "error shuttle/start: empty_crew_slot" }, game.ServerLog.Split('\n').Where(l => l.StartsWith("error")).Select(l => l.Trim()));

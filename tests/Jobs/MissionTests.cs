@@ -47,7 +47,7 @@ public class MissionTests
         var popup = game.Do("click itemPrefab(Clone)#1/btn", "warpMultiBtn/costTxt = \"Requires VIP 10\"");
         Assert.Contains("warpMultiBtn/button (disabled)", popup);
         game.Do("click warpBtn/button", "initialTxt = \"Buy Warp for 0 Energy?\"");
-        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "successTxt = \"Success\"");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "successTxt = \"Success\"");
         game.Shows("topHudBar/creditsTxt = \"5050\"");
         Assert.Contains("POST mission/warp", game.ServerLog);
     }
@@ -79,7 +79,8 @@ public class MissionTests
     {
         using var game = Game.AtTheHud();
         DeliverMedicalSupplies(game);
-        game.Shows("rewardItemPrefab(Clone)#1/amountObj/txtAmount = \"800\"");   // 1200 + 800 xp passes 2000
+        var screen = game.Shows("rewardItemPrefab(Clone)#1/amountObj/txtAmount = \"800\"");   // 1200 + 800 xp passes 2000
+        Assert.DoesNotMatch("failCrewBtn|failCrewShopBtn|failShipShopBtn", screen);   // won: no failure's buttons
         game.Shows("rewardItemPrefab(Clone)#2/rewardName = \"Credits\"");
         game.Do("click RewardsPanel/content/actionBtn", "levelUpNumber = \"6\"");
         game.Shows("HUD/content/topHudBar/playerContainer/levelTxt = \"6\"");
@@ -99,7 +100,7 @@ public class MissionTests
             game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
             game.Do("click scanBuyBtn/button", $"exchangeLimitTxt = \"Speed-ups today: {i} of 3\"");
             game.Shows("initialTxt = \"Speed up the scan for 10 Dilithium?\"");
-            game.Do("click PurchasePopupPanel/content/confirmBtn/button", "titleTxt = \"Orbital debris\"");
+            game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "titleTxt = \"Orbital debris\"");
             Assert.Equal(110 - 10 * i, Account.Instance.premiumPurchasable);
         }
         game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");

@@ -40,6 +40,7 @@ public class SocialTests
         var screen = game.Screen();
         Assert.Contains("friendItemPrefab(Clone)#2/lastSeenText = \"Last seen 2 hours ago\"", screen);
         Assert.DoesNotContain("removeFriendBtn", screen);   // until the remove mode
+        Assert.DoesNotContain("addFriendInputField", screen);   // until "+"
         game.Do("click addButton", "addFriendInputField");
         game.Do("click addFriendSendBtn", "addFriendResponseText = \"Enter a name first.\"");
         game.Do("type addFriendInputField Captain Nobody", "addFriendInputField = \"Captain Nobody\"");
@@ -91,10 +92,12 @@ public class SocialTests
         var screen = game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"A small gift for a new captain.\"");
         Assert.Contains("rewardName = \"Credits\"", screen);
         Assert.Contains("confirmButtonText = \"Claim\"", screen);
-        game.Do("click confirmButton", "mailItemPrefab(Clone)#1/itemSubject = \"Scheduled maintenance\"");
+        screen = game.Do("click confirmButton", "mailItemPrefab(Clone)#1/itemSubject = \"Scheduled maintenance\"");
+        Assert.DoesNotMatch("messageBody|confirmButton", screen);   // the claimed mail's text and buttons are gone
         game.Until(() => Account.Instance.money == 5500);
 
-        game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"Docks close briefly tomorrow.\"");
+        screen = game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"Docks close briefly tomorrow.\"");
+        Assert.DoesNotContain("rewardName", screen);   // no rewards: none of the last mail's
         screen = game.Do("click confirmButton", "mailItemPrefab(Clone)/itemSubject = \"Spare parts\"");   // the one mail left
         Assert.DoesNotContain("itemSubject = \"Scheduled maintenance\"", screen);
         Assert.Contains("POST mailbox/deny", game.ServerLog);

@@ -15,8 +15,23 @@ public class StoreTests
         game.Do("click btnShop", "costTxt = \"500 Credits\"");
         Assert.Contains("GET commerce/store_layout/store_layout_crew", game.ServerLog);   // the "crew" store front's symbol
         game.Do("click prefab(Clone)#1/" + Buy, "rewardList0/rewardName = \"Basic Training\"");
-        game.Shows("PurchaseResultsPanel/content/topHudBar/creditsTxt = \"4500\"");
+        Assert.DoesNotContain("crewChoices", game.Shows("PurchaseResultsPanel/content/topHudBar/creditsTxt = \"4500\""));   // no crew pack's pick-three
         Assert.Equal(trainings + 3, Account.Instance.character.items.Single(i => i.symbol == "training_basic").Quantity);
+    }
+
+    // The currency exchange (credits for dilithium) until the dilithium runs short: the refusal shows no offer.
+    [Fact]
+    public void TheCurrencyExchangeIsRefusedWhenTheDilithiumRunsShort()
+    {
+        using var game = Game.AtTheHud();
+        var screen = "";
+        for (int i = 0; i < 20 && !screen.Contains("Not Enough Dilithium"); i++)
+        {
+            game.Do("click topHudBar/creditsBtn", "obtainCountTxt = \"x10\"");
+            screen = game.Do("click confirmBtn/button", "topHudBar/dilithiumTxt");
+        }
+        Assert.Contains("titleTxt = \"Not Enough Dilithium\"", screen);
+        Assert.DoesNotMatch("obtainCountTxt|confirmBtn", screen);
     }
 
     [Fact]
