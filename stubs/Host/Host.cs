@@ -86,6 +86,7 @@ namespace Host
             ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
             ["ConflictOverlay.ExclusiveToLayer"] = false,                             // an overlay on the conflict, which keeps taking input
             ["DragSource.dragLayer"] = null,                                           // a layer outside the dragged card (none: it moves where it is)
+            ["SpaceShipModel.clickHandler"] = null,                                    // its own code puts it on the hull (CreateNameLabel)
             ["ShipBattlePanel.ParticleCamera"] = "made",                               // the battle's damage numbers show in it (made as any part)
             ["BattleShotManager.buckets"] = Buckets(),                                  // the battle's camera shots, one blank clip each
             // A Text that is an input field's text (its textComponent): of the object's field, or of one made under that name.
@@ -122,6 +123,9 @@ namespace Host
         static readonly Dictionary<string, string> clickables = new Dictionary<string, string> {
             ["SectorMapStar"] = "map_system", ["MapPlaces.ring"] = "map_place",
         };
+
+        // Where a scene puts an object that the code doesn't place: the space camera stands back from the place it frames.
+        static readonly Dictionary<string, Vector3> positions = new Dictionary<string, Vector3> { ["SpaceCamera"] = new Vector3(0f, 0f, -10f) };
 
         // Prefabs that hold no game component, by name: the children that the code reads from them.
         static readonly Dictionary<string, Action<GameObject>> prefabs = new Dictionary<string, Action<GameObject>> {
@@ -287,6 +291,7 @@ namespace Host
             }
             foreach (var u in asked ?? Enumerable.Empty<Code.Use>()) Ask(go, u, path);
             if (clickables.TryGetValue(type.Name, out var filter)) Tappable(go, filter);
+            if (positions.TryGetValue(type.Name, out var at)) go.transform.localPosition = at;
             return c;
         }
 
@@ -815,7 +820,7 @@ namespace Host
         }
 
         // What a person sees: each entered panel that shows (no panel above hides its canvas), then each canvas
-        // outside the panels (the sector map's, with its markers and places).
+        // outside the panels (the sector map's, with its markers and places), then the space world while its camera shows it.
         static IEnumerable<Component> Views()
         {
             var panel = Scene.UIPanel;
@@ -826,6 +831,8 @@ namespace Host
                 if (c.enabled && c.transform.parent?.GetComponentInParent<Canvas>() == null && c.gameObject.GetComponentInChildren(panel, true) == null
                     && !c.transform.SelfAndAncestors().Any(t => t.GetComponent(panel) != null))
                     yield return c;
+            if (TelveVia.SpaceWorld.exists && TelveVia.SpaceWorld.instance.rendering && SpaceCamera.exists && SpaceCamera.instance.cam.enabled)
+                yield return TelveVia.SpaceWorld.instance;
         }
 
         // The objects showing in a view, with their paths: active, not under a disabled canvas or a faded-out
@@ -882,7 +889,7 @@ namespace Host
                                 break;
                         }
                 bool panel = Scene.UIPanel.IsInstanceOfType(view);
-                if (panel || lines.Count > 0) Out((panel ? "panel " : "canvas ") + view.name);
+                if (panel || lines.Count > 0) Out((panel ? "panel " : view is Canvas ? "canvas " : "world ") + view.name);
                 foreach (var l in lines) Out("  " + l);
             }
         }

@@ -48,7 +48,7 @@ public class BattleTests
     }
     // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
     // Mira and Lan at the battle stations bring their actions besides the ship's own;
-    // then the next stage with its own opponent.
+    // back at the place, another captain's ship is tapped for his inspector (job 34); then the next stage with its own opponent.
     [Fact]
     public void AShipBattleIsFoughtWithItsActionsToItsRewards()
     {
@@ -90,6 +90,8 @@ public class BattleTests
         Assert.Empty(EngineLoop.Exceptions);   // the place's ships back with their name labels
 
         game.Do("click RewardsPanel/content/actionBtn", "panel HUD");
+        game.Do("click ship_scout(Clone)/hullCollider0", "PlayerInspectorPanel/content/captainName = \"Captain Reyes\"");   // his ship, tapped
+        game.Do("click PlayerInspectorPanel/content/closePanelButton", "panel HUD");
         game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
         screen = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Ion Veil\"");   // the event's next stage
         Assert.Contains("opponentItem/playerName = \"Captain Sura\"", screen);
