@@ -89,6 +89,8 @@ namespace Host
             ["SpaceShipModel.clickHandler"] = null,                                    // its own code puts it on the hull (CreateNameLabel)
             ["ShipBattlePanel.ParticleCamera"] = "made",                               // the battle's damage numbers show in it (made as any part)
             ["BattleShotManager.buckets"] = Buckets(),                                  // the battle's camera shots, one blank clip each
+            // A place's feature prefab gives the key of the server's animation quest (Beacon Run) its cutscene's time (its clip is missing art).
+            ["FeaturePrefab.animTimeOverride"] = new[] { new TelveVia.AnimationQuestMgr.TimeOverride { name = "derelict_beacon", length = 4f } },
             // A Text that is an input field's text (its textComponent): of the object's field, or of one made under that name.
             ["FleetCreatePanel.fleetNameTxt"] = new TextOf("fleetInputName"), ["FleetJoinPanel.searchResultTxt"] = new TextOf("searchInput"),
             ["FleetViewPanel.addMemberInfoText"] = new TextOf("addMemberInput"), ["FleetViewPanel.messageTxt"] = new TextOf("motdField"),

@@ -52,6 +52,25 @@ public class MissionTests
         Assert.Contains("POST mission/warp", game.ServerLog);
     }
 
+    // Salvage Rights resolved for the Vanguard League: its mission's animation quest at Luna plays its cutscene (the
+    // letterbox, its subtitle and fast-forward button) for its few seconds, is paid, and the mission goes on.
+    [Fact]
+    public void AnAnimationQuestPlaysItsCutsceneThenItsMissionGoesOn()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#2/button");
+        game.Do("click disputeInfoPrefab(Clone)#2/button", "disputeTxt = \"Salvage Rights\"");
+        game.Do("click resolveBtns0/btn", "Are you sure you want to resolve this dispute?");
+        game.Do("click normalConfirm/confirmBtn", "panel");
+        game.Shows("CinematicBarsPanel/content/fastForward/button", 30f);
+        game.Run("wait 2");
+        game.Shows("narrativeText = \"A Vanguard tug runs out to the derelict.\"", 0f);   // still playing
+        var screen = game.Shows("confirmBtnTxt = \"Set the beacon\"");   // the mission's next quest
+        Assert.DoesNotContain("CinematicBarsPanel", screen);
+        Assert.Contains("POST mission/complete_animation", game.ServerLog);
+        Assert.Equal(5050, Account.Instance.money);
+    }
+
     // The gather quest "Medical Supplies" from its mission's timeline, delivered at Luna after travelling there.
     static string DeliverMedicalSupplies(Game game)
     {
