@@ -86,18 +86,35 @@ namespace Host
             ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
             ["ConflictOverlay.ExclusiveToLayer"] = false,                             // an overlay on the conflict, which keeps taking input
             ["DragSource.dragLayer"] = null,                                           // a layer outside the dragged card (none: it moves where it is)
+            ["SpaceShipModel.clickHandler"] = null,                                    // its own code puts it on the hull (CreateNameLabel)
             ["ShipBattlePanel.ParticleCamera"] = "made",                               // the battle's damage numbers show in it (made as any part)
             ["BattleShotManager.buckets"] = Buckets(),                                  // the battle's camera shots, one blank clip each
+            // A place's feature prefab gives the key of the server's animation quest (Beacon Run) its cutscene's time (its clip is missing art).
+            ["FeaturePrefab.animTimeOverride"] = new[] { new TelveVia.AnimationQuestMgr.TimeOverride { name = "derelict_beacon", length = 4f } },
             // A Text that is an input field's text (its textComponent): of the object's field, or of one made under that name.
             ["FleetCreatePanel.fleetNameTxt"] = new TextOf("fleetInputName"), ["FleetJoinPanel.searchResultTxt"] = new TextOf("searchInput"),
+            ["FleetViewPanel.addMemberInfoText"] = new TextOf("addMemberInput"), ["FleetViewPanel.messageTxt"] = new TextOf("motdField"),
             // A part that the object it sits in holds (the equip panel goes back to the crew details' roster).
             ["EquipItemPanel.selectCrewPanel"] = new PartOf("CrewDetailsPanel", "selectCrewPanel"),
-            // A group that holds parts its name doesn't tell (the code shows and hides them through it); some start hidden.
-            ["ShipPreviewItem.schematicGroup"] = new Group("countTxt", "labelTxt", "slider", "sliderFill"),
+            // A group (or an object that the code shows and hides) that holds the parts listed, not those its name tells; some start
+            // hidden. One in a serializable field's object is named by its path (displayObjects.failureInfo).
+            ["ShipPreviewItem.schematicGroup"] = new Group("schematic", "countTxt", "labelTxt", "slider", "sliderFill"),
             ["FriendListItemPrefab.removeBtnCanvas"] = new Group("removeFriendBtn") { Hidden = true },
             ["FleetViewPanel.memberViewGroup"] = new Group("leaveFleetBtn"), ["FleetViewPanel.leaderViewGroup"] = new Group("disbandFleetBtn"),
+            ["FleetViewPanel.addMemberPopup"] = new Group("addMemberInfoText", "addMemberConfirmBtn", "closeMemberPopupBtn", "addMemberConfirmGroup"),
+            ["FleetViewPanel.addMemberConfirmGroup"] = new Group("addMemberConfirmText"),
+            ["FleetViewPanel.editMessageGroup"] = new Group("motdField", "messageTxt", "submitMessageBtn", "closeMessageBtn") { Hidden = true },
             ["FleetListMembersPrefab.memberManagementView"] = new Group("memberPromoteButton", "memberDemoteButton", "memberRemoveButton"),
             ["StoreContentPrefab.purchaseCanvas"] = new Group("storeButtons"),
+            ["MailPanel.messageContentsGroup"] = new Group("messageSubject", "messageSender", "messageBody", "messageBodyBox", "confirmBtnGroup", "dismissBtnGroup", "rewardsGroup"),
+            ["MailPanel.rewardsGroup"] = new Group("scrollView"),
+            ["RewardsPanel.displayObjects.failureInfo"] = new Group("failBtnTitle", "failCrewBtn", "failCrewShopBtn", "failShipShopBtn"),
+            ["FriendPanel.addFriendPopupGroup"] = new Group("addFriendInputField", "addFriendSendBtn", "addFriendCloseBtn", "addFriendResponseGroup") { Hidden = true },
+            ["CharacterPanel.nameCanvas"] = new Group("captainName", "editNameBtn"),
+            ["CharacterPanel.editNameCanvas"] = new Group("characterNameInput", "nameSubmitBtn", "nameFeedback") { Hidden = true },
+            ["PurchaseResultsPanel.pickThreeCanvas"] = new Group("crewChoices"),
+            ["ShipBattleStartPanel.difficultyDisplay"] = new Group("difficultyTitle", "nextLevelBtn", "backLevelBtn"),
+            ["PurchasePopupPanel.contentObj"] = new Group("obtainCountTxt", "targetCurrencyImg"), ["PurchasePopupPanel.confirmObj"] = new Group("confirmBtn"),
         };
         sealed class TextOf { public readonly string Input; public TextOf(string input) => Input = input; }
         sealed class Group { public readonly string[] Parts; public bool Hidden; public Group(params string[] parts) => Parts = parts; }
@@ -108,6 +125,9 @@ namespace Host
         static readonly Dictionary<string, string> clickables = new Dictionary<string, string> {
             ["SectorMapStar"] = "map_system", ["MapPlaces.ring"] = "map_place",
         };
+
+        // Where a scene puts an object that the code doesn't place: the space camera stands back from the place it frames.
+        static readonly Dictionary<string, Vector3> positions = new Dictionary<string, Vector3> { ["SpaceCamera"] = new Vector3(0f, 0f, -10f) };
 
         // Prefabs that hold no game component, by name: the children that the code reads from them.
         static readonly Dictionary<string, Action<GameObject>> prefabs = new Dictionary<string, Action<GameObject>> {
@@ -273,6 +293,7 @@ namespace Host
             }
             foreach (var u in asked ?? Enumerable.Empty<Code.Use>()) Ask(go, u, path);
             if (clickables.TryGetValue(type.Name, out var filter)) Tappable(go, filter);
+            if (positions.TryGetValue(type.Name, out var at)) go.transform.localPosition = at;
             return c;
         }
 
@@ -340,14 +361,20 @@ namespace Host
                 string Holds(FieldInfo g) => g.FieldType == typeof(CanvasGroup) && (g.Name.EndsWith("Group") || g.Name.EndsWith("Canvas") || g.Name.EndsWith("Obj")) && g.Name.Length > 6
                     ? g.Name.Substring(0, g.Name.Length - (g.Name.EndsWith("Group") ? 5 : g.Name.EndsWith("Obj") ? 3 : 6)) : null;
                 // (An X+Obj group holds the field named ...X: amountObj holds txtAmount. Btn is read as Button too: dismissBtnGroup holds dismissButton.
-                // A group of the table holds the parts it names.)
-                bool Under(string field, FieldInfo g) => values.TryGetValue(t.Name + "." + g.Name, out var listed) && listed is Group l && l.Parts.Contains(field)
-                    || Holds(g) is string h && (g.Name.EndsWith("Obj") ? field.EndsWith(char.ToUpperInvariant(h[0]) + h.Substring(1))
+                // A group of the table holds the parts it names, and no other.)
+                bool Under(string field, FieldInfo g) => values.TryGetValue(t.Name + "." + g.Name, out var listed) && listed is Group l ? l.Parts.Contains(field)
+                    : Holds(g) is string h && (g.Name.EndsWith("Obj") ? field.EndsWith(char.ToUpperInvariant(h[0]) + h.Substring(1))
                     : field.StartsWith(h) || h.EndsWith("Btn") && field.StartsWith(h.Substring(0, h.Length - 3) + "Button"));
                 FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Under(f.Name, g)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
-                foreach (var f in fields.OrderBy(f => fields.Any(x => x != f && Under(x.Name, f)) ? (Holds(f) ?? f.Name).Length : int.MaxValue))
+                int Depth(FieldInfo g, int n = 0) => n < fields.Count && GroupOf(g) is FieldInfo up ? Depth(up, n + 1) : n;
+                // (A group of a field's object, by its path: the part at that path, once that field is made.)
+                string[] Nested(string field) => values.Where(v => v.Value is Group l && l.Parts.Contains(field) && v.Key.Split('.') is var k && k.Length == 3 && k[0] == t.Name)
+                    .Select(v => v.Key.Split('.')).FirstOrDefault();
+                // Groups first, each after the group it sits in, then the other parts, those in a field's object last.
+                foreach (var f in fields.OrderBy(f => fields.Any(x => x != f && Under(x.Name, f)) ? Depth(f) : int.MaxValue).ThenBy(f => Nested(f.Name) != null))
                 {
-                    var holder = (GroupOf(f)?.GetValue(target) as CanvasGroup)?.gameObject ?? owner;
+                    var group = GroupOf(f)?.GetValue(target) ?? (Nested(f.Name) is string[] p && t.GetField(p[1])?.GetValue(target) is object obj ? obj.GetType().GetField(p[2])?.GetValue(obj) : null);
+                    var holder = group is CanvasGroup cg ? cg.gameObject : group as GameObject ?? owner;
                     // (So is one named after a part of the object's name that holds no other field: fleetViewState's viewStateCanvas.)
                     if (f.FieldType == typeof(CanvasGroup) && (new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name)
                         || Holds(f) is string own && !fields.Any(x => x != f && Under(x.Name, f)) && owner.name.IndexOf(own, StringComparison.OrdinalIgnoreCase) >= 0) && f.GetValue(target) == null)
@@ -795,7 +822,7 @@ namespace Host
         }
 
         // What a person sees: each entered panel that shows (no panel above hides its canvas), then each canvas
-        // outside the panels (the sector map's, with its markers and places).
+        // outside the panels (the sector map's, with its markers and places), then the space world while its camera shows it.
         static IEnumerable<Component> Views()
         {
             var panel = Scene.UIPanel;
@@ -806,6 +833,8 @@ namespace Host
                 if (c.enabled && c.transform.parent?.GetComponentInParent<Canvas>() == null && c.gameObject.GetComponentInChildren(panel, true) == null
                     && !c.transform.SelfAndAncestors().Any(t => t.GetComponent(panel) != null))
                     yield return c;
+            if (TelveVia.SpaceWorld.exists && TelveVia.SpaceWorld.instance.rendering && SpaceCamera.exists && SpaceCamera.instance.cam.enabled)
+                yield return TelveVia.SpaceWorld.instance;
         }
 
         // The objects showing in a view, with their paths: active, not under a disabled canvas or a faded-out
@@ -862,7 +891,7 @@ namespace Host
                                 break;
                         }
                 bool panel = Scene.UIPanel.IsInstanceOfType(view);
-                if (panel || lines.Count > 0) Out((panel ? "panel " : "canvas ") + view.name);
+                if (panel || lines.Count > 0) Out((panel ? "panel " : view is Canvas ? "canvas " : "world ") + view.name);
                 foreach (var l in lines) Out("  " + l);
             }
         }

@@ -48,14 +48,14 @@ public class BattleTests
     }
     // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
     // Mira and Lan at the battle stations bring their actions besides the ship's own;
-    // then the next stage with its own opponent.
+    // back at the place, another captain's ship is tapped for his inspector (job 34); then the next stage with its own opponent.
     [Fact]
     public void AShipBattleIsFoughtWithItsActionsToItsRewards()
     {
         using var game = Game.AtTheHud();
         game.Do("click btnMenu", "entries/LeaderboardPanel/button");
         game.Do("click entries/LeaderboardPanel/button", "panel LeaderboardPanel");
-        game.Do("click LeaderboardPanel/content/actionBtn", "battleStationsCount = \"0/2\"");
+        Assert.DoesNotContain("LevelBtn", game.Do("click LeaderboardPanel/content/actionBtn", "battleStationsCount = \"0/2\""));   // PvP: no difficulty
         game.Do("click actionSlots0/button", "crewLongName = \"Mira Okafor\"");
         game.Do("click " + game.Row("crewLongName = \"Mira Okafor\"") + "/button", "battleStationsCount = \"1/2\"");
         game.Do("click actionSlots1/button", "crewLongName = \"Lan Torres\"");
@@ -90,6 +90,8 @@ public class BattleTests
         Assert.Empty(EngineLoop.Exceptions);   // the place's ships back with their name labels
 
         game.Do("click RewardsPanel/content/actionBtn", "panel HUD");
+        game.Do("click ship_scout(Clone)/hullCollider0", "PlayerInspectorPanel/content/captainName = \"Captain Reyes\"");   // his ship, tapped
+        game.Do("click PlayerInspectorPanel/content/closePanelButton", "panel HUD");
         game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
         screen = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Ion Veil\"");   // the event's next stage
         Assert.Contains("opponentItem/playerName = \"Captain Sura\"", screen);
