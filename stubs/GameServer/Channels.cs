@@ -57,7 +57,7 @@ namespace GameServer
 				var to = r.Int("destinationDbid");
 				var msg = ChatMessage("DBENGINE.PRIVATE", r["message"], r.Int("severity"), to);
 				int me = Num(Player, "dbid");
-				foreach (var ch in new[] { "player-" + to, "player-" + me, $"playerHist.{Math.Max(me, to)}.{Math.Min(me, to)}" }.Distinct()) Publish(ch, Copy(msg));
+				foreach (var ch in new[] { "player-" + to, "player-" + me, $"playerHist.{Math.Max(me, to)}.{Math.Min(me, to)}" }.Distinct()) Publish(ch, Escaped(msg));
 				return Reply();
 			}, "notification/publish_private_chat");
 

@@ -47,7 +47,7 @@ namespace GameServer
 			// MailboxMessages.
 			Route(r => {
 				var stores = (r["reasons"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
-				var msgs = ((JsonArray)Social["mail"]).Where(m => stores.Length == 0 || stores.Contains((string)m["store"])).Select(Copy).ToArray();
+				var msgs = ((JsonArray)Social["mail"]).Where(m => ForPlayer(m) && (stores.Length == 0 || stores.Contains((string)m["store"]))).Select(Copy).ToArray();
 				return Reply(Ephemeral(new JsonObject { ["msgs"] = new JsonArray(msgs) }));
 			}, "mailbox/list_with_body");
 			Route(r => Reply(PlayerFields("mailbox")), "mailbox/refresh_counts");
@@ -57,9 +57,10 @@ namespace GameServer
 			// FleetMessages: the fleets of social.json and those the players create; a member row names its fleet (fleet_id).
 			Route(r => Reply(Ephemeral(new JsonObject { ["fleets"] = new JsonArray(Fleets.Where(f => ((string)f["slabel"]).Contains(r["term"] ?? "", StringComparison.OrdinalIgnoreCase)).Select(Copy).ToArray()) })),
 				"fleet/search_fleet");
-			Route(r => FleetNamed(r["name"]) != null ? Error("name_taken") : Reply(), "fleet/check_name");
+			Route(r => string.IsNullOrWhiteSpace(r["name"]) ? Error("blank_name") : FleetNamed(r["name"]) != null ? Error("name_taken") : Reply(), "fleet/check_name");
 			Route(r => JoinFleet(Find(Fleets, r.Int("id")), "MEMBER"), "fleet/join_fleet");
 			Route(r => {
+				if (string.IsNullOrWhiteSpace(r["name"])) return Error("blank_name");
 				if (FleetNamed(r["name"]) != null) return Error("name_taken");
 				var fleet = new JsonObject { ["id"] = ++_nextId, ["slabel"] = r["name"], ["sinsignia"] = new JsonObject { ["file"] = "fleets/" + r["insignia"] },
 					["description"] = r["description"] ?? "", ["motd"] = "", ["rlevel"] = 1, ["cursize"] = 0, ["maxsize"] = 30, ["enrollment"] = r["enrollment"] ?? "open" };
@@ -75,8 +76,39 @@ namespace GameServer
 			}, "fleet/kick_or_leave");
 			Route(r => SetRank(r.Int("dbid"), "OFFICER"), "fleet/promote_officer");
 			Route(r => SetRank(r.Int("dbid"), "MEMBER"), "fleet/demote_officer");
-			Route(r => LeaveFleet(), "fleet/disband_fleet");
-			Route(r => Reply(Ephemeral(new JsonObject { ["sent"] = true })), "fleet/invite_by_dbid", "fleet/invite_by_email");
+			Route(r => {
+				// The fleet goes, and each of its members is out of it.
+				var id = Num(Player["fleet"], "id");
+				Fleets.Remove(Find(Fleets, id) ?? throw new Refused("no_fleet"));
+				foreach (var m in ((JsonArray)Social["fleet_members"]).Where(m => Num(m, "fleet_id") == id).ToList()) ((JsonArray)Social["fleet_members"]).Remove(m);
+				foreach (var u in _users.Where(u => Num(u.Player["fleet"], "id") == id)) u.Player["fleet"] = NoFleet();
+				return Reply(PlayerFields("fleet"));
+			}, "fleet/disband_fleet");
+			// An invite goes to a captain the server knows (by dbid; by e-mail, an account's) who is in no fleet: by dbid he
+			// joins the leader's fleet, by e-mail he gets the fleet's invitation in his mail.
+			Route(r => {
+				var captain = Captains().FirstOrDefault(c => Num(c, "dbid") == r.Int("dbid")) ?? throw new Refused("no_such_player");
+				var fleet = Find(Fleets, Num(Player["fleet"], "id")) ?? throw new Refused("no_fleet");
+				var user = InNoFleet(Num(captain, "dbid"));
+				if (user != null) user.Player["fleet"] = FleetOf(fleet, "MEMBER");
+				else ((JsonArray)Social["fleet_members"]).Add(new JsonObject { ["fleet_id"] = Id(fleet), ["dbid"] = Copy(captain["dbid"]), ["display_name"] = Copy(captain["display_name"]),
+					["pid"] = Id(captain), ["uid"] = Copy(captain["dbid"]), ["rank"] = "MEMBER" });
+				fleet["cursize"] = Num(fleet, "cursize") + 1;
+				return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers(Id(fleet)) } }));
+			}, "fleet/invite_by_dbid");
+			Route(r => {
+				var user = _users.FirstOrDefault(u => Same(u.Platform["email"], r["email"]?.Trim())) ?? throw new Refused("no_such_player");
+				var fleet = Find(Fleets, Num(Player["fleet"], "id")) ?? throw new Refused("no_fleet");
+				InNoFleet(Num(user.Player, "dbid"));
+				((JsonArray)Social["mail"]).Add(new JsonObject { ["giftid"] = ++_nextId, ["name"] = "Fleet invitation", ["fromGt"] = Copy(Player["dbid"]), ["fromScreenName"] = Copy(Char["display_name"]),
+					["subject"] = "Join " + fleet["slabel"], ["store"] = "SOCIAL.GUILD.INVITE", ["created"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+					["note"] = $"{Char["display_name"]} invites you to the fleet {fleet["slabel"]}.", ["fleet_id"] = Id(fleet), ["to"] = Copy(user.Player["dbid"]),
+					["player"] = new JsonObject { ["id"] = Id(Player), ["dbid"] = Copy(Player["dbid"]), ["display_name"] = Copy(Char["display_name"]), ["crew_avatar"] = Copy(Char["crew_avatar"]) } });
+				var counts = user.Player["mailbox"];
+				counts["received"] = Num(counts, "received") + 1;
+				counts["stores"]["SOCIAL.GUILD"] = Num(counts["stores"], "SOCIAL.GUILD") + 1;
+				return Reply(Ephemeral(new JsonObject { ["sent"] = true }));
+			}, "fleet/invite_by_email");
 			Route(r => {
 				var fleet = Find(Fleets, Num(Player["fleet"], "id"));
 				if (fleet != null) fleet["motd"] = r["motd"];
@@ -194,7 +226,8 @@ namespace GameServer
 			// ShipBattleMessages, PvpMessages, ScanMessages.
 			Route(r => Reply(CharFields("pvp_opponents", new JsonArray(((JsonArray)Social["pvp_opponents"]).Select((o, i) => {
 				var c = (JsonObject)Copy(o);
-				c["id"] = i + 2; c["league"] = 1; c["rank"] = i + 1;
+				var rank = RankOf(Id(Captains().FirstOrDefault(p => Same(p["display_name"], (string)o["name"]))));
+				c["id"] = i + 2; c["league"] = Copy(rank["league_name"]); c["rank"] = Copy(rank["rank"]);
 				return (JsonNode)c;
 			}).ToArray()))), "ship_battle/opponents");
 			Route(r => StartQuestBattle(r.Int("id"), r.Int("mastery")), "ship_battle/start_for_quest");
@@ -270,7 +303,7 @@ namespace GameServer
 			var unlock = Num(Doc("config")["features_unlock_config"]["feature_unlocks"]["gf_fleets"], "character_unlock_level");
 			if (playerId == 0 || playerId == Id(Player)) {
 				return new JsonObject { ["id"] = Id(Player), ["dbid"] = Copy(Player["dbid"]), ["character"] = new JsonObject { ["id"] = Id(Char), ["display_name"] = Copy(Char["display_name"]), ["level"] = Copy(Char["level"]) },
-					["fleet"] = Copy(Player["fleet"]), ["fleet_eligible"] = Num(Player["fleet"], "id") == 0 && Num(Char, "level") >= unlock };
+					["fleet"] = Copy(Player["fleet"]), ["fleet_eligible"] = Num(Player["fleet"], "id") == 0 && Num(Char, "level") >= unlock, ["pvp_rank"] = RankOf(Id(Player)) };
 			}
 			var friend = ((JsonArray)Player["friends"]["players"]).Concat((JsonArray)Player["friends"]["blocked"]).FirstOrDefault(f => Num(f, "player_id") == playerId || Num(f, "id") == playerId);
 			var captain = Captains().FirstOrDefault(c => Id(c) == playerId);
@@ -286,7 +319,7 @@ namespace GameServer
 				["character"] = new JsonObject { ["id"] = playerId, ["display_name"] = Copy(name), ["level"] = level, ["crew_avatar"] = Copy(avatar) },
 				["display_name"] = Copy(name), ["crew_avatar"] = Copy(avatar),
 				["fleet"] = fleet, ["fleet_eligible"] = Num(fleet, "id") == 0 && level >= unlock,
-				["friend_status"] = FriendStatus(dbid), ["online_status"] = new JsonObject { ["online"] = friend != null && Online(friend), ["lastSeen"] = friend?["last_seen_seconds"] != null ? Num(friend, "last_seen_seconds") : -1 },
+				["pvp_rank"] = RankOf(playerId), ["friend_status"] = FriendStatus(dbid), ["online_status"] = new JsonObject { ["online"] = friend != null && Online(friend), ["lastSeen"] = friend?["last_seen_seconds"] != null ? Num(friend, "last_seen_seconds") : -1 },
 			};
 		}
 
@@ -317,7 +350,9 @@ namespace GameServer
 			var friends = Player["friends"];
 			var row = ((JsonArray)friends[from]).FirstOrDefault(f => Num(f, "id") == dbid);
 			if (row != null) ((JsonArray)friends[from]).Remove(row);
-			if (to != null) ((JsonArray)friends[to]).Add(row ?? new JsonObject { ["id"] = dbid, ["player_id"] = dbid - 1000, ["display_name"] = "Captain " + dbid });
+			var captain = Captains().FirstOrDefault(c => Num(c, "dbid") == dbid);
+			if (to != null) ((JsonArray)friends[to]).Add(row ?? new JsonObject { ["id"] = dbid, ["player_id"] = captain != null ? Id(captain) : dbid - 1000,
+				["display_name"] = Copy(captain?["display_name"]) ?? "Captain " + dbid, ["crew_avatar"] = Copy(captain?["crew_avatar"]) });
 			return Reply(new JsonObject { ["action"] = "replace", ["player"] = new JsonObject { ["id"] = Id(Player), ["friends"] = Copy(friends) } });
 		}
 
@@ -326,7 +361,7 @@ namespace GameServer
 		{
 			var mail = (JsonArray)Social["mail"];
 			var msg = Find2(mail, "giftid", id);
-			if (msg == null) return Error("no_mail");
+			if (msg == null || !ForPlayer(msg)) return Error("no_mail");
 			mail.Remove(msg);
 			var counts = Player["mailbox"];
 			var store = (string)msg["store"];
@@ -344,12 +379,15 @@ namespace GameServer
 			return accept ? Rewarded((JsonArray)Copy(msg["rewardDetails"]?["rewards"]), changes) : Reply(changes);
 		}
 
+		/// <summary>The player's mail: the mailbox's, but for mail to another captain ("to": his dbid).</summary>
+		bool ForPlayer(JsonNode msg) => msg["to"] == null || Num(msg, "to") == Num(Player, "dbid");
+
 		static JsonObject Find2(JsonArray list, string key, int id) => list.OfType<JsonObject>().FirstOrDefault(o => Num(o, key) == id);
 
 		JsonArray JoinFleet(JsonObject fleet, string rank)
 		{
 			if (fleet == null || Num(Player["fleet"], "id") != 0) return Error(fleet == null ? "no_fleet" : "in_fleet");
-			Player["fleet"] = new JsonObject { ["id"] = Id(fleet), ["slabel"] = Copy(fleet["slabel"]), ["sinsignia"] = Copy(fleet["sinsignia"]), ["rank"] = rank };
+			Player["fleet"] = FleetOf(fleet, rank);
 			fleet["cursize"] = Num(fleet, "cursize") + 1;
 			return Reply(PlayerFields("fleet"), Ephemeral(FleetDetails()));
 		}
@@ -358,7 +396,7 @@ namespace GameServer
 		{
 			var fleet = Find(Fleets, Num(Player["fleet"], "id"));
 			if (fleet != null) fleet["cursize"] = Math.Max(0, Num(fleet, "cursize") - 1);
-			Player["fleet"] = new JsonObject { ["id"] = 0, ["slabel"] = "", ["rank"] = "" };
+			Player["fleet"] = NoFleet();
 			return Reply(PlayerFields("fleet"));
 		}
 
@@ -374,23 +412,48 @@ namespace GameServer
 
 		JsonObject FleetNamed(string name) => Fleets.OfType<JsonObject>().FirstOrDefault(f => Same(f["slabel"], name?.Trim()));
 
-		/// <summary>The members of a fleet: its rows of social.json, and the player when in it.</summary>
+		/// <summary>The members of a fleet: its rows of social.json, and the accounts' players in it.</summary>
 		JsonArray FleetMembers(int fleetId)
 		{
 			var members = new JsonArray(((JsonArray)Social["fleet_members"]).Where(m => Num(m, "fleet_id") == fleetId).Select(Copy).ToArray());
-			if (fleetId != 0 && Num(Player["fleet"], "id") == fleetId) members.Add(new JsonObject { ["dbid"] = Copy(Player["dbid"]), ["display_name"] = Copy(Char["display_name"]), ["pid"] = Id(Player), ["rank"] = Copy(Player["fleet"]["rank"]), ["crew_avatar"] = Copy(Char["crew_avatar"]) });
+			foreach (var p in _users.Select(u => u.Player).Where(p => fleetId != 0 && Num(p["fleet"], "id") == fleetId)) {
+				members.Add(new JsonObject { ["dbid"] = Copy(p["dbid"]), ["display_name"] = Copy(p["character"]["display_name"]), ["pid"] = Id(p), ["rank"] = Copy(p["fleet"]["rank"]), ["crew_avatar"] = Copy(p["character"]["crew_avatar"]) });
+			}
 			return members;
 		}
 
+		/// <summary>The row of the player's fleet for that member: his row of social.json, or his player's fleet.</summary>
+		JsonObject MemberRow(int dbid)
+		{
+			var id = Num(Player["fleet"], "id");
+			return id == 0 ? null : ((JsonArray)Social["fleet_members"]).OfType<JsonObject>().FirstOrDefault(m => Num(m, "dbid") == dbid && Num(m, "fleet_id") == id)
+				?? (JsonObject)_users.Select(u => u.Player).FirstOrDefault(p => Num(p, "dbid") == dbid && Num(p["fleet"], "id") == id)?["fleet"];
+		}
+
+		/// <summary>Refuses a captain who is in a fleet (in_fleet); answers his account, when he has one.</summary>
+		User InNoFleet(int dbid)
+		{
+			var user = _users.FirstOrDefault(u => Num(u.Player, "dbid") == dbid);
+			if (((JsonArray)Social["fleet_members"]).Any(m => Num(m, "dbid") == dbid) || Num(user?.Player["fleet"], "id") != 0) throw new Refused("in_fleet");
+			return user;
+		}
+
+		static JsonObject FleetOf(JsonNode fleet, string rank) => new JsonObject { ["id"] = Id(fleet), ["slabel"] = Copy(fleet["slabel"]), ["sinsignia"] = Copy(fleet["sinsignia"]), ["rank"] = rank };
+
+		static JsonObject NoFleet() => new JsonObject { ["id"] = 0, ["slabel"] = "", ["rank"] = "" };
+
 		void RemoveMember(int dbid)
 		{
-			var members = (JsonArray)Social["fleet_members"];
-			members.Remove(members.FirstOrDefault(m => Num(m, "dbid") == dbid && Num(m, "fleet_id") == Num(Player["fleet"], "id")));
+			var row = MemberRow(dbid);
+			if (row == null) return;
+			var fleet = Find(Fleets, Num(Player["fleet"], "id"));
+			fleet["cursize"] = Math.Max(0, Num(fleet, "cursize") - 1);
+			if (!((JsonArray)Social["fleet_members"]).Remove(row)) _users.First(u => Num(u.Player, "dbid") == dbid).Player["fleet"] = NoFleet();
 		}
 
 		JsonArray SetRank(int dbid, string rank)
 		{
-			var member = ((JsonArray)Social["fleet_members"]).FirstOrDefault(m => Num(m, "dbid") == dbid && Num(m, "fleet_id") == Num(Player["fleet"], "id"));
+			var member = MemberRow(dbid);
 			if (member != null) member["rank"] = rank;
 			return Reply(Ephemeral(new JsonObject { ["fleet"] = new JsonObject { ["members"] = FleetMembers(Num(Player["fleet"], "id")) } }));
 		}
@@ -782,8 +845,15 @@ namespace GameServer
 			}
 			default: {
 				Char["pvp_battles_today"] = Num(Char, "pvp_battles_today") + 1;
+				if (won) {
+					// The win's score goes to the player's entry of the league (a new one for a player not on it), which is ranked again.
+					var board = (JsonArray)Social["leaderboard"];
+					var entry = board.FirstOrDefault(e => Num(e, "pid") == Id(Player));
+					if (entry == null) board.Add(entry = new JsonObject { ["gamer_tag"] = Copy(Player["dbid"]), ["display_name"] = Copy(Char["display_name"]), ["pid"] = Id(Player), ["uid"] = Copy(Player["dbid"]) });
+					entry["score"] = Num(entry, "score") + 10;
+				}
 				var reply = Rewarded(new JsonArray(new JsonObject { ["type"] = "currency", ["id"] = 1, ["symbol"] = "nonpremium", ["name"] = "Credits", ["quantity"] = won ? 100 : 20 }),
-					CharFields("pvp_battles_today", Num(Char, "pvp_battles_today")));
+					CharFields("pvp_battles_today", Num(Char, "pvp_battles_today")), CharFields("pvp_rank", RankOf(Id(Player))));
 				reply[reply.Count - 1]["pvp"] = new JsonObject { ["won"] = won, ["base_score"] = won ? 10 : 0, ["bonus_score"] = 0 };
 				return reply;
 			}
@@ -868,6 +938,16 @@ namespace GameServer
 				["id"] = 1, ["name"] = "Ensign League", ["size"] = rankings.Count, ["state"] = "Active", ["relegates_in"] = 86400, ["rewards"] = new JsonArray(),
 				["player"] = player, ["rankings"] = new JsonArray(rankings.ToArray()),
 			};
+		}
+
+		/// <summary>A captain's place in the leagues as PlayerRank reads it: his rank in the league's rankings, else (rank 0,
+		/// unranked) his own league of social.json or the player's.</summary>
+		JsonObject RankOf(int playerId)
+		{
+			var league = League();
+			var row = ((JsonArray)league["rankings"]).FirstOrDefault(e => Num(e, "id") == playerId);
+			var own = (row == null ? Captains().FirstOrDefault(c => Id(c) == playerId)?["league"] : null) ?? league;
+			return new JsonObject { ["rank"] = Num(row, "rank"), ["league_id"] = Num(own, "id"), ["league_name"] = Copy(own["name"]) };
 		}
 
 		/// <summary>Captains of every league (friends, fleetmates) with the player, best score first: each in its own league, the

@@ -92,6 +92,9 @@ namespace GameServer
 
 			// Character and crew.
 			Route(r => {
+				// A name that is blank or another captain's is refused (CharacterPanel shows its nameFeedback).
+				if (string.IsNullOrWhiteSpace(r["n"])) return Error("blank_name");
+				if (Captains().Any(c => Num(c, "dbid") != Num(Player, "dbid") && Same(c["display_name"], r["n"].Trim()))) return Error("name_taken");
 				Char["display_name"] = r["n"];
 				Char["using_default_name"] = false;
 				return Reply(Update("character", new JsonObject { ["id"] = Id(Char), ["display_name"] = r["n"], ["using_default_name"] = false }));
@@ -392,16 +395,20 @@ namespace GameServer
 
 		static readonly string[] CurrencyNames = { "Invalid", "Nonpremium", "PremiumEarnable", "PremiumPurchasable", "Energy" };
 
-		/// <summary>player/exchange_currency: pays the exchange's input for count exchanges and adds its output.</summary>
+		/// <summary>player/exchange_currency: count exchanges, as CurrencyExchange reads them: each gives amount plus bonus
+		/// and costs schedule[exchanges made today] (its last price thereafter), at most limit a day (-1: no limit).</summary>
 		JsonArray Exchange(int source, int target, int count)
 		{
 			var name = target >= 0 && target < CurrencyNames.Length ? CurrencyNames[target] : "Energy";
 			var exchange = List(Player, "currency_exchanges").OfType<JsonObject>().FirstOrDefault(e => (string)e["output"] == name);
 			if (exchange == null) return Error("no_exchange");
-			var cost = new JsonObject { ["currency"] = Copy(exchange["input"]), ["amount"] = Num(exchange, "amount") * count };
-			if (!Pay(cost)) return Error("insufficient_funds");
-			exchange["exchanges_today"] = Num(exchange, "exchanges_today") + count;
-			var gained = Num(exchange, "limit") * count;
+			int today = Num(exchange, "exchanges_today"), limit = exchange["limit"] != null ? Num(exchange, "limit") : -1;
+			if (limit >= 0 && today + count > limit) return Error("exchange_limit");
+			var schedule = (JsonArray)exchange["schedule"];
+			var price = Enumerable.Range(today, count).Sum(i => schedule[Math.Min(i, schedule.Count - 1)].GetValue<int>());
+			if (!Pay(new JsonObject { ["currency"] = Copy(exchange["input"]), ["amount"] = price })) return Error("insufficient_funds");
+			exchange["exchanges_today"] = today + count;
+			var gained = (Num(exchange, "amount") + Num(exchange, "bonus")) * count;
 			if (name == "Energy") {
 				Char["replay_energy_overflow"] = Num(Char, "replay_energy_overflow") + gained;
 				return Reply(Currencies(), PlayerFields("currency_exchanges"), Update("character", new JsonObject { ["id"] = Id(Char), ["replay_energy_overflow"] = Num(Char, "replay_energy_overflow") }));

@@ -219,7 +219,7 @@ namespace GameServer
 
 		/// <summary>Brings the request's player up to now: friends' heartbeats (the epoch second they were last seen, from
 		/// their last_seen_seconds), running shuttles' expires_in, the daily rewards' wait, the scan's cooldown, and a new day
-		/// once the reset has passed (claimed daily activities come back, progress starts over, the day's counts are 0).</summary>
+		/// once the reset has passed (claimed daily activities come back, progress starts over, the day's counts and exchanges are 0).</summary>
 		void Tick()
 		{
 			var now = DateTime.UtcNow;
@@ -245,6 +245,7 @@ namespace GameServer
 				_user.Day = _dayEnd;
 				Char["scan_speedups_today"] = 0;
 				Char["pvp_battles_today"] = 0;
+				foreach (var exchange in List(Player, "currency_exchanges")) exchange["exchanges_today"] = 0;
 			}
 			Char["next_daily_activity_reset"] = SecondsUntil(_dayEnd, now);
 		}

@@ -47,6 +47,30 @@ public class AccountTests
         game.Do("click SettingsPanel/button", "switchAcctText = \"Logged in as new@example.com\"");
     }
 
+    // Job 4: a new captain names himself when he first speaks in the chat; a blank name and another captain's are refused.
+    [Fact]
+    public void ANewCaptainNamesHimselfButNotBlankOrAsAnotherCaptain()
+    {
+        using var game = new Game(returning: false);
+        game.Do("click characterContinueBtn", "Open the chat with the chat button.");
+        game.Run("click characterContinueBtn");
+        game.Run("click MOTDPanel/content/btnClose");
+        game.Do("click btnChat", "Say hello when you're ready.");
+        game.Do("type chatMessageInput Hello", "Your captain's name must be changed.");
+        game.Do("click bigConfirm/confirmBtn", "captainName = \"Captain " + Account.Instance.dbid + "\"");
+        var panel = UnityEngine.Object.FindObjectOfType<CharacterPanel>();
+        foreach (var name in new[] { "Captain Reyes", " " })
+        {
+            game.Do("type characterNameInput " + name, "nameSubmitBtn\n");
+            game.Run("click nameSubmitBtn");
+            game.Until(() => panel.nameFeedback.enabled);
+            panel.nameFeedback.enabled = false;
+        }
+        game.Do("type characterNameInput Captain Blue", "nameSubmitBtn\n");
+        game.Do("click nameSubmitBtn", "captainName = \"Captain Blue\"");
+        Assert.False(panel.nameFeedback.enabled);
+    }
+
     // Job 5: the volume and the language, kept across starts (the volume on the device, the language by the server).
     [Fact]
     public void VolumeAndLanguageAreKeptAcrossStarts()

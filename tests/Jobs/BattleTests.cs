@@ -94,4 +94,22 @@ public class BattleTests
         screen = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Ion Veil\"");   // the event's next stage
         Assert.Contains("opponentItem/playerName = \"Captain Sura\"", screen);
     }
+
+    // Job 20 against another captain: the league's opponent with his rank in it; a won battle adds its score to the
+    // player's entry of the league, which the rewards and the leaderboard show.
+    [Fact]
+    public void ALeagueBattleIsWonForItsScore()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click btnMenu", "entries/LeaderboardPanel/button");
+        game.Do("click entries/LeaderboardPanel/button", "myLeaderboard/score = \"120\"");
+        game.Do("click LeaderboardPanel/content/actionBtn", "opponentItem/playerRank = \"Rank 1, Ensign League\"");   // Captain Reyes
+        game.Do("click opponentItem/btn", "Start Battle");   // no crew at the battle stations
+        game.Do("click normalConfirm/confirmBtn", "panel ShipBattlePanel");
+        game.Shows("creditsTxt = \"5100\"", 90);   // its credits; the rewards wait under the menu
+        var screen = game.Do("click btnMenu", "pvpBaseTxt = \"+ 10\"");
+        Assert.Contains("successTxt = \"Victory\"", screen);
+        Assert.Contains("pvpRankTxt = \"2\"", screen);
+        game.Do("click RewardsPanel/content/actionBtn", "myLeaderboard/score = \"130\"");
+    }
 }

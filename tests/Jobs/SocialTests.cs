@@ -54,14 +54,33 @@ public class SocialTests
         Assert.Contains("POST friend/unfriend", game.ServerLog);
     }
 
+    // The inspector from a friend's row, with his league; a private line to him from there arrives in his chat.
     [Fact]
-    public void TheInspectorShowsAFriendFromItsRow()
+    public void TheInspectorShowsAFriendFromItsRowAndAPrivateChatWithHim()
     {
         using var game = AtTheMenu("FriendPanel", "friendItemPrefab(Clone)#1/playerName = \"Captain Reyes\"");
         var screen = game.Do("click friendItemPrefab(Clone)#1/inspectionBtn", "captainName = \"Captain Reyes\"");
         Assert.Contains("captainLevel = \"Lvl 12\"", screen);
         Assert.Contains("lastSeenLabel = \"Online\"", screen);
         Assert.Contains("friendBtn \"Unfriend\"", screen);
+        Assert.Contains("leagueInfo = \"Rank 1, Ensign League\"", screen);   // first on the league's leaderboard
+
+        game.Do("click messageBtn", "chatCategoryTitle = \"Captain Reyes\"");
+        game.Do("click " + game.Row("chatCategoryTitle = \"Captain Reyes\"") + "/categoryButton", "chatMessageInput");
+        game.Do("type chatMessageInput Hello Reyes", "playerResponseItem(Clone)/playerResponse = \"Hello Reyes\"");   // as it came back on its channel
+        Assert.Contains("POST notification/publish_private_chat", game.ServerLog);
+    }
+
+    // A captain who is no friend, blocked from the inspector, is still inspected under his own name.
+    [Fact]
+    public void ACaptainBlockedFromTheInspectorKeepsHisName()
+    {
+        using var game = AtTheMenu("FriendPanel", "friendRequestPrefab(Clone)#1/friendName = \"Captain Ibarra\"");
+        game.Do("click friendRequestPrefab(Clone)#1/friendAvatar/button", "captainName = \"Captain Ibarra\"");
+        game.Do("click blockBtn", "Block Player");
+        var screen = game.Do("click normalConfirm/confirmBtn", "blockBtn \"Unblock\"");
+        Assert.Contains("captainName = \"Captain Ibarra\"", screen);
+        Assert.Contains("POST friend/block_player", game.ServerLog);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +35,26 @@ public class StoreTests
         game.Do("click prefab(Clone)#1/" + Buy, "Purchase Successful");
         Assert.Equal(220, Account.Instance.premiumPurchasable);
         Assert.Equal(250, Account.Instance.vipPoints);
+    }
+
+    // Job 27: the currency exchange (credits for dilithium): each exchange gives what its popup offered at the day's price,
+    // up to the day's limit.
+    [Fact]
+    public void CreditsAreExchangedForDilithiumAsOfferedUpToTheDaysLimit()
+    {
+        using var game = Game.AtTheHud();
+        int credits = 5000, dilithium = 120;
+        for (int i = 0; i < 10; i++)
+        {
+            var offer = game.Do("click topHudBar/creditsBtn", $"exchangeLimitTxt = \"Exchanges today: {i} of 10\"");
+            int gives = int.Parse(Regex.Match(offer, "obtainCountTxt = \"x(\\d+)\"").Groups[1].Value);
+            int costs = int.Parse(Regex.Match(offer, "costTxt = \"(\\d+) Dilithium\"").Groups[1].Value);
+            game.Run("click PurchasePopupPanel/content/confirmBtn/button");
+            game.Until(() => Account.Instance.money == credits + gives && Account.Instance.premiumPurchasable == dilithium - costs);
+            (credits, dilithium) = (credits + gives, dilithium - costs);
+        }
+        Assert.Equal((15000, 20), (credits, dilithium));
+        game.Do("click topHudBar/creditsBtn", "titleTxt = \"Credits Exchange Limit\"");
     }
 
     [Fact]
