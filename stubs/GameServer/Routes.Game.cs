@@ -44,10 +44,10 @@ namespace GameServer
 			Route(r => MoveFriend(r.Int("dbid"), "players", "blocked"), "friend/block_player");
 			Route(r => MoveFriend(r.Int("dbid"), "blocked", null), "friend/un_block_player");
 
-			// MailboxMessages.
+			// MailboxMessages: a store asked for lists its own mail and its kinds' (SOCIAL.GUILD holds SOCIAL.GUILD.INVITE).
 			Route(r => {
 				var stores = (r["reasons"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
-				var msgs = ((JsonArray)Social["mail"]).Where(m => ForPlayer(m) && (stores.Length == 0 || stores.Contains((string)m["store"]))).Select(Copy).ToArray();
+				var msgs = ((JsonArray)Social["mail"]).Where(m => ForPlayer(m) && (stores.Length == 0 || stores.Any(s => InStore((string)m["store"], s)))).Select(Copy).ToArray();
 				return Reply(Ephemeral(new JsonObject { ["msgs"] = new JsonArray(msgs) }));
 			}, "mailbox/list_with_body");
 			Route(r => Reply(PlayerFields("mailbox")), "mailbox/refresh_counts");
@@ -137,7 +137,20 @@ namespace GameServer
 				}).ToArray();
 				return Reply(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = new JsonArray(loot) } }));
 			}, "loot/get_dabo_preview_loot");
-			Route(r => Reply(CharFields("open_packs", new JsonArray())), "pack/choose");
+			Route(r => {
+				// The chosen crew member of an open pack joins the roster (at the choice's level, under a new id); the pack closes.
+				var pack = Find(List(Char, "open_packs"), r.Int("id")) ?? throw new Refused("no_pack");
+				var choice = ((JsonArray)pack["choices"]).ElementAtOrDefault(r.Int("index")) ?? throw new Refused("no_choice");
+				var crew = (JsonObject)Copy(choice);
+				crew.Remove("type");
+				crew.Remove("quantity");
+				crew["archetype_id"] = Id(choice);
+				crew["id"] = ++_nextId;
+				if (crew["action"] != null) crew["action"]["crew"] = Id(crew);
+				List(Char, "crew").Add(crew);
+				List(Char, "open_packs").Remove(pack);
+				return Reply(CharFields("crew", new JsonArray(Copy(crew))), DeleteFromChar("open_packs", Id(pack)));
+			}, "pack/choose");
 
 			// ItemMessages.
 			Route(r => {
@@ -356,20 +369,26 @@ namespace GameServer
 			return Reply(new JsonObject { ["action"] = "replace", ["player"] = new JsonObject { ["id"] = Id(Player), ["friends"] = Copy(friends) } });
 		}
 
-		/// <summary>Accepting mail claims its rewards (or adds the inviting friend); both take it out of the mailbox.</summary>
+		static bool InStore(string store, string asked) => store == asked || store?.StartsWith(asked + ".") == true;
+
+		/// <summary>Accepting mail claims its rewards (or adds the inviting friend, or joins the inviting leader's fleet); both
+		/// take it out of the mailbox.</summary>
 		JsonArray Mail(int id, bool accept)
 		{
 			var mail = (JsonArray)Social["mail"];
 			var msg = Find2(mail, "giftid", id);
 			if (msg == null || !ForPlayer(msg)) return Error("no_mail");
+			var store = (string)msg["store"];
+			var joined = accept && store == "SOCIAL.GUILD.INVITE" ? JoinFleet(Find(Fleets, Num(msg, "fleet_id")), "MEMBER") : null;
 			mail.Remove(msg);
 			var counts = Player["mailbox"];
-			var store = (string)msg["store"];
 			if (store != "SOCIAL.FRIEND.INVITE") {
 				counts["received"] = Math.Max(0, Num(counts, "received") - 1);
-				if (counts["stores"]?[store] != null) counts["stores"][store] = Math.Max(0, Num(counts["stores"], store) - 1);
+				var key = ((JsonObject)counts["stores"])?.Select(p => p.Key).FirstOrDefault(k => InStore(store, k));
+				if (key != null) counts["stores"][key] = Math.Max(0, Num(counts["stores"], key) - 1);
 			}
 			var changes = new[] { PlayerFields("mailbox") };
+			if (joined != null) return Reply(changes.Concat(joined).Select(Copy).ToArray());
 			if (accept && store == "SOCIAL.FRIEND.INVITE") {
 				var p = msg["player"];
 				((JsonArray)Player["friends"]["players"]).Add(new JsonObject { ["player_id"] = Id(p), ["id"] = Copy(p["dbid"]), ["display_name"] = Copy(p["display_name"]), ["crew_avatar"] = Copy(p["crew_avatar"]),

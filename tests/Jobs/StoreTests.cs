@@ -20,6 +20,20 @@ public class StoreTests
         Assert.Equal(trainings + 3, Account.Instance.character.items.Single(i => i.symbol == "training_basic").Quantity);
     }
 
+    // A crew pack opens three choices; the one picked joins the roster and the pack closes.
+    [Fact]
+    public void ACrewPacksPickOfThreeJoinsTheRoster()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click btnShop", "prefab(Clone)#4/titleTxt = \"Crew Pack\"");
+        game.Do("click prefab(Clone)#4/" + Buy, "crewChoices1/crewCanvas/crewName = \"Imre Castell\"");
+        game.Do("click crewChoices1/selectionBtn", "rewardList0/rewardName = \"Imre Castell\"");
+        game.Until(() => Account.Instance.character.openPacks.Count == 0);
+        game.Do("click continueBtn", "panel StoreFront");
+        game.Do("click storeCloseButton", "panel HUD");
+        game.Do("click btnCrew", "crewLongName = \"Imre Castell\"");
+    }
+
     [Fact]
     public void ACurrencyBundleUnpaidCreditsNothingAndOncePaidIsProvisioned()
     {
@@ -55,6 +69,17 @@ public class StoreTests
         }
         Assert.Equal((15000, 20), (credits, dilithium));
         game.Do("click topHudBar/creditsBtn", "titleTxt = \"Credits Exchange Limit\"");
+    }
+
+    // The stock player's gift makes its bundle's tile free: redeemed once, without billing, and then the tile is sold again.
+    [Fact]
+    public void AGiftIsRedeemedFreeOnce()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click topHudBar/dilithiumBtn", "prefab(Clone)#2/purchaseCanvas/storeButtons/storeButtons0/buyBtn/actionTxt = \"Free\"");
+        game.Do("click prefab(Clone)#2/" + Buy, "HUD/content/topHudBar/dilithiumTxt = \"720\"");
+        game.Do("click topHudBar/dilithiumBtn", "prefab(Clone)#2/purchaseCanvas/storeButtons/storeButtons0/buyBtn/actionTxt = \"$0.99\"");
+        Assert.Contains("POST commerce/e_buy_cur_bundle", game.ServerLog);
     }
 
     [Fact]
