@@ -144,6 +144,9 @@ public class SocialTests
         Assert.Equal(0, Account.Instance.fleetInfo.fleetID);
 
         game.Do("click fleetCreateTab", "fleetInputName");   // the stock player may create a fleet, under a name no fleet holds
+        game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name not available\"");   // a blank one
+        game.Do("type fleetInputName Star Lance", "fleetInputName = \"Star Lance\"");
+        game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name available\"");
         game.Do("type fleetInputName iron comet", "fleetInputName = \"iron comet\"");
         game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name not available\"");
         game.Do("type fleetInputName Star Lance", "fleetInputName = \"Star Lance\"");
@@ -153,17 +156,34 @@ public class SocialTests
         screen = game.Shows("fleetMemberPrefab(Clone)/memberRankText = \"Leader\"");   // its one member
         Assert.DoesNotMatch("addMemberInput|motdField", screen);   // until the leader opens them
 
-        // Its leader invites a captain by DBID and by e-mail, each reply read in the popup, and sets the fleet's message.
+        // Its leader invites captains by DBID (one unknown, Reyes of Silver Wing, Novak of no fleet) and by e-mail (the
+        // admin's account), each reply read in the popup, and sets the fleet's message.
         game.Do("click inviteMembersBtn", "addMemberPopup/addMemberInput = \"\"");
+        game.Do("type addMemberInput 1099", "addMemberInput = \"1099\"");
+        game.Do("click addMemberConfirmBtn", "addMemberPopup/addMemberConfirmGroup/addMemberConfirmText = \"Player Not Found\"");
+        game.Do("type addMemberInput 1002", "addMemberInput = \"1002\"");
+        game.Do("click addMemberConfirmBtn", "addMemberConfirmText = \"Player In Fleet\"");
         game.Do("type addMemberInput 1005", "addMemberInput = \"1005\"");
-        game.Do("click addMemberConfirmBtn", "addMemberPopup/addMemberConfirmGroup/addMemberConfirmText = \"Player Added\"");
-        game.Do("type addMemberInput novak@example.com", "addMemberInput = \"novak@example.com\"");
+        game.Do("click addMemberConfirmBtn", "addMemberConfirmText = \"Player Added\"");
+        game.Do("type addMemberInput hale@example.com", "addMemberInput = \"hale@example.com\"");
         game.Do("click addMemberConfirmBtn", "addMemberConfirmText = \"Player Invited\"");
         game.Do("click closeMemberPopupBtn", "panel FleetPanel");
         game.Do("click editMessageBtn", "editMessageGroup/motdField = \"\"");
         game.Do("type motdField Fly in formation", "motdField = \"Fly in formation\"");
         screen = game.Do("click submitMessageBtn", "motdText = \"Fly in formation\"");
         Assert.DoesNotMatch("addMemberInput|motdField", screen);
+
+        // The captain added is a member, whom the leader promotes and removes; then the leader disbands the fleet, which goes.
+        game.Do("click FleetPanel/content/closeButton", "entries/FleetPanel/button");
+        game.Do("click entries/FleetPanel/button", "fleetMemberPrefab(Clone)#1/memberNameText = \"Captain Novak\"");
+        game.Do("click fleetMemberPrefab(Clone)#1/memberManagementView/memberPromoteButton", "fleetMemberPrefab(Clone)#1/memberRankText = \"Officer\"");
+        game.Do("click fleetMemberPrefab(Clone)#1/memberManagementView/memberRemoveButton", "normalConfirm/confirmBtn");
+        screen = game.Do("click normalConfirm/confirmBtn", "fleetMembersCount = \"1/50\"");
+        Assert.DoesNotContain("Captain Novak", screen);
+        game.Do("click disbandFleetBtn", "Disband the Fleet?");
+        screen = game.Do("click normalConfirm/confirmBtn", "fleetListPrefab(Clone)#2/fleetNameTxt = \"IRON COMET\"");
+        Assert.DoesNotContain("STAR LANCE", screen);
+        Assert.Equal(0, Account.Instance.fleetInfo.fleetID);
     }
 
     // The league's captains by score; the friends and fleetmates tabs (in Iron Comet) show those captains, each in its own league.
