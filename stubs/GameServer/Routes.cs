@@ -78,7 +78,7 @@ namespace GameServer
 			// Notification and chat (TalreRia.Notification) read these replies as plain dictionaries.
 			Route(r => new JsonObject { ["subscribeKey"] = "sub-local", ["playerChannel"] = PlayerChannel(Player), ["gameNotificationChannel"] = "game-notifications", ["authenticationKey"] = "auth-local" },
 				"notification/subscriber_details");
-			Route(r => new JsonObject { ["renewals"] = new JsonArray(), ["dailies"] = new JsonArray() }, "notification/monthly_card_info");
+			Route(r => MonthlyCardWindows(), "notification/monthly_card_info");
 			Route(r => new JsonObject { ["onlineFriendsList"] = new JsonArray(((JsonArray)Player["friends"]["players"]).Where(Online).Select(f => (JsonNode)Num(f, "id")).ToArray()) },
 				"friend/online_friends");
 			Route(r => Reply(PlayerFields("chats")), "notification/refresh_chat");
@@ -88,10 +88,13 @@ namespace GameServer
 				AddItem(RewardOf(archetype), Math.Max(1, r.Int("quantity")));
 				return Reply(CharFields("items", Char["items"]));
 			}, "admin/give_item");
-			Route(r => Reply(), "device_manager/add_device", "notification/", "admin/", "crew/remove_all_npe", "commerce/claim_monthly_card");
+			Route(r => Reply(), "device_manager/add_device", "notification/", "admin/", "crew/remove_all_npe");
 
 			// Character and crew.
 			Route(r => {
+				// A name that is blank or another captain's is refused (CharacterPanel shows its nameFeedback).
+				if (string.IsNullOrWhiteSpace(r["n"])) return Error("blank_name");
+				if (Captains().Any(c => Num(c, "dbid") != Num(Player, "dbid") && Same(c["display_name"], r["n"].Trim()))) return Error("name_taken");
 				Char["display_name"] = r["n"];
 				Char["using_default_name"] = false;
 				return Reply(Update("character", new JsonObject { ["id"] = Id(Char), ["display_name"] = r["n"], ["using_default_name"] = false }));
@@ -148,7 +151,15 @@ namespace GameServer
 				return Reply(Update("crew", crew));
 			}, "battle_stations/remove_crew");
 
-			// Daily activities and rewards.
+			// Daily activities and rewards; the monthly card's day (its entitlement, DailyActivityPrefab) is claimed once, for
+			// the dilithium its history names.
+			Route(r => {
+				var card = Entitlement("monthly_card_daily_collect");
+				if ((string)card?["state"] != "granted") return Error("already_claimed");
+				MoveEntitlement(card, "claimed");
+				var dilithium = new JsonObject { ["type"] = "currency", ["id"] = 3, ["symbol"] = "premium_purchasable", ["name"] = "Dilithium", ["quantity"] = Num(card["history"][0], "obtain") };
+				return Rewarded(new JsonArray(dilithium), PlayerFields("entitlements"));
+			}, "commerce/claim_monthly_card");
 			Route(r => {
 				// A claimed activity pays once and leaves the day's list (DailyActivity.Claimable reads only progress and goal);
 				// it comes back at the next reset.
@@ -223,7 +234,13 @@ namespace GameServer
 			Route(r => Reply(PlayerFields("featured_offers")), "commerce/refresh_featured_offers");
 			Route(r => Exchange(r.Int("source"), r.Int("target"), Math.Max(1, r.Int("count"))), "player/exchange_currency");
 			Route(r => Buy(r["id"] ?? r["hash_key"], r["layout"]), "commerce/buy_item_bundle", "commerce/buy_game_item", "commerce/buy_direct_offer", "commerce/redeem_layaway");
-			Route(r => Provision(r["id"]), "commerce/e_buy_cur_bundle");
+			Route(r => {
+				// A gift (a granted gift_direct_game_item entitlement for the bundle, which StoreContentPrefab shows free) is used up.
+				var gift = Entitlement("gift_direct_game_item", r["id"]);
+				if ((string)gift?["state"] != "granted") return Error("no_gift");
+				MoveEntitlement(gift, "claimed");
+				return Provision(r["id"]);
+			}, "commerce/e_buy_cur_bundle");
 
 
 			BuildGameRoutes();
@@ -283,10 +300,13 @@ namespace GameServer
 			return DeleteFromChar("items", id);
 		}
 
-		/// <summary>Adds a reward list (Reward rows) to the player; answers the changes, the currencies and items, and {"rewards": {"loot": ...}}.</summary>
+		/// <summary>Adds a reward list (Reward rows) to the player; answers the changes, the currencies and items, and {"rewards": {"loot": ...}}.
+		/// A pack opens on the character (open_packs: its choices, one to be chosen, PurchaseResultsPanel's pick-three),
+		/// which the reward names as its instance.</summary>
 		JsonArray Rewarded(JsonArray loot, params JsonObject[] changes)
 		{
 			loot ??= new JsonArray();
+			var packs = new JsonArray();
 			foreach (var reward in loot) {
 				var type = (string)reward["type"];
 				var amount = Num(reward, "quantity");
@@ -295,8 +315,15 @@ namespace GameServer
 					Player[key] = Num(Player, key) + amount;
 				} else if (type == "item") {
 					AddItem(reward, amount);
+				} else if (type == "pack") {
+					var pack = new JsonObject { ["id"] = ++_nextId, ["choices"] = Copy(reward["choices"]) };
+					List(Char, "open_packs").Add(pack);
+					packs.Add(Copy(pack));
+					((JsonObject)reward).Remove("choices");
+					reward["instance"] = new JsonObject { ["bucket"] = "open_packs", ["id"] = Id(pack) };
 				}
 			}
+			if (packs.Count > 0) changes = changes.Append(CharFields("open_packs", packs)).ToArray();
 			return Reply(changes.Append(Currencies()).Append(CharFields("items", Char["items"]))
 				.Append(Ephemeral(new JsonObject { ["rewards"] = new JsonObject { ["loot"] = loot, ["character_xp"] = 0 } })).ToArray());
 		}
@@ -350,9 +377,38 @@ namespace GameServer
 				var key = (string)amount["currency"] == "vip" ? "vip_points" : CurrencyKey((string)amount["currency"]);
 				Player[key] = Num(Player, key) + Num(amount, "amount");
 			}
+			if (bundle["grants"] != null) MoveEntitlement(Entitlement((string)bundle["grants"]) ?? new JsonObject { ["symbol"] = Copy(bundle["grants"]) }, "granted");
 			var levels = (JsonArray)Doc("config")["vip"]["points_for_level"];
 			Player["vip_level"] = Math.Max(0, levels.Count(l => l.GetValue<int>() <= Num(Player, "vip_points")) - 1);
-			return Reply(Currencies(), PlayerFields("vip_points", "vip_level"));
+			return Reply(Currencies(), PlayerFields("vip_points", "vip_level", "entitlements"));
+		}
+
+		/// <summary>The player's entitlement of that symbol (and specialization), granted or claimed.</summary>
+		JsonObject Entitlement(string symbol, string specialized = null) => ((JsonArray)Player["entitlements"]["granted"]).Concat((JsonArray)Player["entitlements"]["claimed"])
+			.OfType<JsonObject>().FirstOrDefault(e => (string)e["symbol"] == symbol && (specialized == null || (string)e["specialized"] == specialized));
+
+		/// <summary>An entitlement goes to the list of its new state ("granted", "claimed").</summary>
+		void MoveEntitlement(JsonObject entitlement, string state)
+		{
+			foreach (var list in new[] { "granted", "claimed" }) ((JsonArray)Player["entitlements"][list]).Remove(entitlement);
+			entitlement["state"] = state;
+			((JsonArray)Player["entitlements"][state]).Add(entitlement);
+		}
+
+		/// <summary>notification/monthly_card_info: the monthly card's windows in epoch milliseconds, as Notification reads them:
+		/// the day to claim (today's until claimed, else the next while the card lasts) and the card's last day to renew it
+		/// (until a renewal is granted).</summary>
+		JsonObject MonthlyCardWindows()
+		{
+			JsonNode Window(DateTime close) => new JsonObject { ["open"] = 1000 * Epoch(close.AddDays(-1)), ["close"] = 1000 * Epoch(close) };
+			var card = Entitlement("monthly_card_daily_collect");
+			var day = card?["history"]?[0];
+			var o = new JsonObject { ["renewals"] = new JsonArray(), ["dailies"] = new JsonArray() };
+			if (card == null) return o;
+			var claimed = (string)card["state"] == "claimed";
+			if (!claimed || Num(day, "ecount") < Num(day, "days")) ((JsonArray)o["dailies"]).Add(Window(_dayEnd.AddDays(claimed ? 1 : 0)));
+			if ((string)Entitlement("monthly_card_daily_renewal")?["state"] != "granted") ((JsonArray)o["renewals"]).Add(Window(_dayEnd.AddDays(Num(day, "days") - Num(day, "ecount"))));
+			return o;
 		}
 
 		/// <summary>A store layout as CysaDex's StoreLayout reads it: grids of one primary content each, with its click
@@ -392,16 +448,20 @@ namespace GameServer
 
 		static readonly string[] CurrencyNames = { "Invalid", "Nonpremium", "PremiumEarnable", "PremiumPurchasable", "Energy" };
 
-		/// <summary>player/exchange_currency: pays the exchange's input for count exchanges and adds its output.</summary>
+		/// <summary>player/exchange_currency: count exchanges, as CurrencyExchange reads them: each gives amount plus bonus
+		/// and costs schedule[exchanges made today] (its last price thereafter), at most limit a day (-1: no limit).</summary>
 		JsonArray Exchange(int source, int target, int count)
 		{
 			var name = target >= 0 && target < CurrencyNames.Length ? CurrencyNames[target] : "Energy";
 			var exchange = List(Player, "currency_exchanges").OfType<JsonObject>().FirstOrDefault(e => (string)e["output"] == name);
 			if (exchange == null) return Error("no_exchange");
-			var cost = new JsonObject { ["currency"] = Copy(exchange["input"]), ["amount"] = Num(exchange, "amount") * count };
-			if (!Pay(cost)) return Error("insufficient_funds");
-			exchange["exchanges_today"] = Num(exchange, "exchanges_today") + count;
-			var gained = Num(exchange, "limit") * count;
+			int today = Num(exchange, "exchanges_today"), limit = exchange["limit"] != null ? Num(exchange, "limit") : -1;
+			if (limit >= 0 && today + count > limit) return Error("exchange_limit");
+			var schedule = (JsonArray)exchange["schedule"];
+			var price = Enumerable.Range(today, count).Sum(i => schedule[Math.Min(i, schedule.Count - 1)].GetValue<int>());
+			if (!Pay(new JsonObject { ["currency"] = Copy(exchange["input"]), ["amount"] = price })) return Error("insufficient_funds");
+			exchange["exchanges_today"] = today + count;
+			var gained = (Num(exchange, "amount") + Num(exchange, "bonus")) * count;
 			if (name == "Energy") {
 				Char["replay_energy_overflow"] = Num(Char, "replay_energy_overflow") + gained;
 				return Reply(Currencies(), PlayerFields("currency_exchanges"), Update("character", new JsonObject { ["id"] = Id(Char), ["replay_energy_overflow"] = Num(Char, "replay_energy_overflow") }));

@@ -47,9 +47,10 @@ public class AccountTests
         game.Do("click SettingsPanel/button", "switchAcctText = \"Logged in as new@example.com\"");
     }
 
-    // Job 4: a guest, told to choose a name of his own before he adds a friend, renames his captain twice.
+    // Job 4: a guest, told to choose a name of his own before he adds a friend, renames his captain twice; a blank name
+    // and another captain's are refused.
     [Fact]
-    public void GuestRenamesHisCaptainTwice()
+    public void GuestRenamesHisCaptainTwiceButNotBlankOrAsAnotherCaptain()
     {
         using var game = new Game(returning: false);
         game.Do("click MOTDPanel/content/btnClose", "btnMenu");
@@ -57,12 +58,22 @@ public class AccountTests
         game.Do("click FriendPanel/button", "addButton");
         game.Do("click addButton", "Your captain's name must be changed.");
         Assert.DoesNotContain("characterNameInput", game.Do("click bigConfirm/confirmBtn", "editNameBtn"));
+        var panel = UnityEngine.Object.FindObjectOfType<CharacterPanel>();
+        game.Do("click editNameBtn", "characterNameInput");
+        foreach (var name in new[] { "Captain Reyes", " " })
+        {
+            game.Do("type characterNameInput " + name, "nameSubmitBtn\n");
+            game.Run("click nameSubmitBtn");
+            game.Until(() => panel.nameFeedback.enabled);
+            panel.nameFeedback.enabled = false;
+        }
         foreach (var name in new[] { "Captain Nova", "Captain Orion" })
         {
-            Assert.DoesNotContain("editNameBtn", game.Do("click editNameBtn", "characterNameInput"));
+            if (name != "Captain Nova") Assert.DoesNotContain("editNameBtn", game.Do("click editNameBtn", "characterNameInput"));
             game.Do("type characterNameInput " + name, "characterNameInput = \"" + name + "\"");
             game.Do("click nameSubmitBtn", "captainName = \"" + name + "\"");
         }
+        Assert.False(panel.nameFeedback.enabled);
         Assert.Equal("Captain Orion", Account.Instance.character.display_name);
     }
 

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -34,6 +35,20 @@ public class StoreTests
         Assert.DoesNotMatch("obtainCountTxt|confirmBtn", screen);
     }
 
+    // A crew pack opens three choices; the one picked joins the roster and the pack closes.
+    [Fact]
+    public void ACrewPacksPickOfThreeJoinsTheRoster()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click btnShop", "prefab(Clone)#4/titleTxt = \"Crew Pack\"");
+        game.Do("click prefab(Clone)#4/" + Buy, "crewChoices1/crewCanvas/crewName = \"Imre Castell\"");
+        game.Do("click crewChoices1/selectionBtn", "rewardList0/rewardName = \"Imre Castell\"");
+        game.Until(() => Account.Instance.character.openPacks.Count == 0);
+        game.Do("click continueBtn", "panel StoreFront");
+        game.Do("click storeCloseButton", "panel HUD");
+        game.Do("click btnCrew", "crewLongName = \"Imre Castell\"");
+    }
+
     [Fact]
     public void ACurrencyBundleUnpaidCreditsNothingAndOncePaidIsProvisioned()
     {
@@ -49,6 +64,37 @@ public class StoreTests
         game.Do("click prefab(Clone)#1/" + Buy, "Purchase Successful");
         Assert.Equal(220, Account.Instance.premiumPurchasable);
         Assert.Equal(250, Account.Instance.vipPoints);
+    }
+
+    // Job 27: the currency exchange (credits for dilithium): each exchange gives what its popup offered at the day's price,
+    // up to the day's limit.
+    [Fact]
+    public void CreditsAreExchangedForDilithiumAsOfferedUpToTheDaysLimit()
+    {
+        using var game = Game.AtTheHud();
+        int credits = 5000, dilithium = 120;
+        for (int i = 0; i < 10; i++)
+        {
+            var offer = game.Do("click topHudBar/creditsBtn", $"exchangeLimitTxt = \"Exchanges today: {i} of 10\"");
+            int gives = int.Parse(Regex.Match(offer, "obtainCountTxt = \"x(\\d+)\"").Groups[1].Value);
+            int costs = int.Parse(Regex.Match(offer, "costTxt = \"(\\d+) Dilithium\"").Groups[1].Value);
+            game.Run("click PurchasePopupPanel/content/confirmObj/confirmBtn/button");
+            game.Until(() => Account.Instance.money == credits + gives && Account.Instance.premiumPurchasable == dilithium - costs);
+            (credits, dilithium) = (credits + gives, dilithium - costs);
+        }
+        Assert.Equal((15000, 20), (credits, dilithium));
+        game.Do("click topHudBar/creditsBtn", "titleTxt = \"Credits Exchange Limit\"");
+    }
+
+    // The stock player's gift makes its bundle's tile free: redeemed once, without billing, and then the tile is sold again.
+    [Fact]
+    public void AGiftIsRedeemedFreeOnce()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click topHudBar/dilithiumBtn", "prefab(Clone)#2/purchaseCanvas/storeButtons/storeButtons0/buyBtn/actionTxt = \"Free\"");
+        game.Do("click prefab(Clone)#2/" + Buy, "HUD/content/topHudBar/dilithiumTxt = \"720\"");
+        game.Do("click topHudBar/dilithiumBtn", "prefab(Clone)#2/purchaseCanvas/storeButtons/storeButtons0/buyBtn/actionTxt = \"$0.99\"");
+        Assert.Contains("POST commerce/e_buy_cur_bundle", game.ServerLog);
     }
 
     [Fact]
