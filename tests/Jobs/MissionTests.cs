@@ -47,9 +47,28 @@ public class MissionTests
         var popup = game.Do("click itemPrefab(Clone)#1/btn", "warpMultiBtn/costTxt = \"Requires VIP 10\"");
         Assert.Contains("warpMultiBtn/button (disabled)", popup);
         game.Do("click warpBtn/button", "initialTxt = \"Buy Warp for 0 Energy?\"");
-        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "successTxt = \"Success\"");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "successTxt = \"Success\"");
         game.Shows("topHudBar/creditsTxt = \"5050\"");
         Assert.Contains("POST mission/warp", game.ServerLog);
+    }
+
+    // Salvage Rights resolved for the Vanguard League: its mission's animation quest at Luna plays its cutscene (the
+    // letterbox, its subtitle and fast-forward button) for its few seconds, is paid, and the mission goes on.
+    [Fact]
+    public void AnAnimationQuestPlaysItsCutsceneThenItsMissionGoesOn()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#2/button");
+        game.Do("click disputeInfoPrefab(Clone)#2/button", "disputeTxt = \"Salvage Rights\"");
+        game.Do("click resolveBtns0/btn", "Are you sure you want to resolve this dispute?");
+        game.Do("click normalConfirm/confirmBtn", "panel");
+        game.Shows("CinematicBarsPanel/content/fastForward/button", 30f);
+        game.Run("wait 2");
+        game.Shows("narrativeText = \"A Vanguard tug runs out to the derelict.\"", 0f);   // still playing
+        var screen = game.Shows("confirmBtnTxt = \"Set the beacon\"");   // the mission's next quest
+        Assert.DoesNotContain("CinematicBarsPanel", screen);
+        Assert.Contains("POST mission/complete_animation", game.ServerLog);
+        Assert.Equal(5050, Account.Instance.money);
     }
 
     // The gather quest "Medical Supplies" from its mission's timeline, delivered at Luna after travelling there.
@@ -79,7 +98,8 @@ public class MissionTests
     {
         using var game = Game.AtTheHud();
         DeliverMedicalSupplies(game);
-        game.Shows("rewardItemPrefab(Clone)#1/amountObj/txtAmount = \"800\"");   // 1200 + 800 xp passes 2000
+        var screen = game.Shows("rewardItemPrefab(Clone)#1/amountObj/txtAmount = \"800\"");   // 1200 + 800 xp passes 2000
+        Assert.DoesNotMatch("failCrewBtn|failCrewShopBtn|failShipShopBtn", screen);   // won: no failure's buttons
         game.Shows("rewardItemPrefab(Clone)#2/rewardName = \"Credits\"");
         game.Do("click RewardsPanel/content/actionBtn", "levelUpNumber = \"6\"");
         game.Shows("HUD/content/topHudBar/playerContainer/levelTxt = \"6\"");
@@ -100,7 +120,7 @@ public class MissionTests
             game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
             game.Do("click scanBuyBtn/button", $"exchangeLimitTxt = \"Speed-ups today: {i} of 3\"");
             game.Shows("initialTxt = \"Speed up the scan for 10 Dilithium?\"");
-            game.Do("click PurchasePopupPanel/content/confirmBtn/button", "titleTxt = \"Orbital debris\"");
+            game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "titleTxt = \"Orbital debris\"");
             Assert.Equal(110 - 10 * i, Account.Instance.premiumPurchasable);
         }
         game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");

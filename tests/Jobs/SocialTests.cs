@@ -40,6 +40,7 @@ public class SocialTests
         var screen = game.Screen();
         Assert.Contains("friendItemPrefab(Clone)#2/lastSeenText = \"Last seen 2 hours ago\"", screen);
         Assert.DoesNotContain("removeFriendBtn", screen);   // until the remove mode
+        Assert.DoesNotContain("addFriendInputField", screen);   // until "+"
         game.Do("click addButton", "addFriendInputField");
         game.Do("click addFriendSendBtn", "addFriendResponseText = \"Enter a name first.\"");
         game.Do("type addFriendInputField Captain Nobody", "addFriendInputField = \"Captain Nobody\"");
@@ -54,14 +55,33 @@ public class SocialTests
         Assert.Contains("POST friend/unfriend", game.ServerLog);
     }
 
+    // The inspector from a friend's row, with his league; a private line to him from there arrives in his chat.
     [Fact]
-    public void TheInspectorShowsAFriendFromItsRow()
+    public void TheInspectorShowsAFriendFromItsRowAndAPrivateChatWithHim()
     {
         using var game = AtTheMenu("FriendPanel", "friendItemPrefab(Clone)#1/playerName = \"Captain Reyes\"");
         var screen = game.Do("click friendItemPrefab(Clone)#1/inspectionBtn", "captainName = \"Captain Reyes\"");
         Assert.Contains("captainLevel = \"Lvl 12\"", screen);
         Assert.Contains("lastSeenLabel = \"Online\"", screen);
         Assert.Contains("friendBtn \"Unfriend\"", screen);
+        Assert.Contains("leagueInfo = \"Rank 1, Ensign League\"", screen);   // first on the league's leaderboard
+
+        game.Do("click messageBtn", "chatCategoryTitle = \"Captain Reyes\"");
+        game.Do("click " + game.Row("chatCategoryTitle = \"Captain Reyes\"") + "/categoryButton", "chatMessageInput");
+        game.Do("type chatMessageInput Hello Reyes", "playerResponseItem(Clone)/playerResponse = \"Hello Reyes\"");   // as it came back on its channel
+        Assert.Contains("POST notification/publish_private_chat", game.ServerLog);
+    }
+
+    // A captain who is no friend, blocked from the inspector, is still inspected under his own name.
+    [Fact]
+    public void ACaptainBlockedFromTheInspectorKeepsHisName()
+    {
+        using var game = AtTheMenu("FriendPanel", "friendRequestPrefab(Clone)#1/friendName = \"Captain Ibarra\"");
+        game.Do("click friendRequestPrefab(Clone)#1/friendAvatar/button", "captainName = \"Captain Ibarra\"");
+        game.Do("click blockBtn", "Block Player");
+        var screen = game.Do("click normalConfirm/confirmBtn", "blockBtn \"Unblock\"");
+        Assert.Contains("captainName = \"Captain Ibarra\"", screen);
+        Assert.Contains("POST friend/block_player", game.ServerLog);
     }
 
     [Fact]
@@ -91,10 +111,12 @@ public class SocialTests
         var screen = game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"A small gift for a new captain.\"");
         Assert.Contains("rewardName = \"Credits\"", screen);
         Assert.Contains("confirmButtonText = \"Claim\"", screen);
-        game.Do("click confirmButton", "mailItemPrefab(Clone)#1/itemSubject = \"Scheduled maintenance\"");
+        screen = game.Do("click confirmButton", "mailItemPrefab(Clone)#1/itemSubject = \"Scheduled maintenance\"");
+        Assert.DoesNotMatch("messageBody|confirmButton", screen);   // the claimed mail's text and buttons are gone
         game.Until(() => Account.Instance.money == 5500);
 
-        game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"Docks close briefly tomorrow.\"");
+        screen = game.Do("click mailItemPrefab(Clone)#1/openMailButton", "messageBody = \"Docks close briefly tomorrow.\"");
+        Assert.DoesNotContain("rewardName", screen);   // no rewards: none of the last mail's
         screen = game.Do("click confirmButton", "mailItemPrefab(Clone)#2/itemSubject = \"Join Iron Comet\"");   // a SOCIAL.GUILD.INVITE, listed under SOCIAL.GUILD
         Assert.DoesNotContain("itemSubject = \"Scheduled maintenance\"", screen);
         Assert.Contains("POST mailbox/deny", game.ServerLog);
@@ -125,13 +147,46 @@ public class SocialTests
         Assert.Equal(0, Account.Instance.fleetInfo.fleetID);
 
         game.Do("click fleetCreateTab", "fleetInputName");   // the stock player may create a fleet, under a name no fleet holds
+        game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name not available\"");   // a blank one
+        game.Do("type fleetInputName Star Lance", "fleetInputName = \"Star Lance\"");
+        game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name available\"");
         game.Do("type fleetInputName iron comet", "fleetInputName = \"iron comet\"");
         game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name not available\"");
         game.Do("type fleetInputName Star Lance", "fleetInputName = \"Star Lance\"");
         game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name available\"");
         game.Do("click nextButton", "confirmBtnTxt = \"Create Fleet\"");
         game.Do("click bigConfirm/confirmBtn", "fleetPanelTitleTxt = \"STAR LANCE\"");
-        game.Shows("fleetMemberPrefab(Clone)/memberRankText = \"Leader\"");   // its one member
+        screen = game.Shows("fleetMemberPrefab(Clone)/memberRankText = \"Leader\"");   // its one member
+        Assert.DoesNotMatch("addMemberInput|motdField", screen);   // until the leader opens them
+
+        // Its leader invites captains by DBID (one unknown, Reyes of Silver Wing, Novak of no fleet) and by e-mail (the
+        // admin's account), each reply read in the popup, and sets the fleet's message.
+        game.Do("click inviteMembersBtn", "addMemberPopup/addMemberInput = \"\"");
+        game.Do("type addMemberInput 1099", "addMemberInput = \"1099\"");
+        game.Do("click addMemberConfirmBtn", "addMemberPopup/addMemberConfirmGroup/addMemberConfirmText = \"Player Not Found\"");
+        game.Do("type addMemberInput 1002", "addMemberInput = \"1002\"");
+        game.Do("click addMemberConfirmBtn", "addMemberConfirmText = \"Player In Fleet\"");
+        game.Do("type addMemberInput 1005", "addMemberInput = \"1005\"");
+        game.Do("click addMemberConfirmBtn", "addMemberConfirmText = \"Player Added\"");
+        game.Do("type addMemberInput hale@example.com", "addMemberInput = \"hale@example.com\"");
+        game.Do("click addMemberConfirmBtn", "addMemberConfirmText = \"Player Invited\"");
+        game.Do("click closeMemberPopupBtn", "panel FleetPanel");
+        game.Do("click editMessageBtn", "editMessageGroup/motdField = \"\"");
+        game.Do("type motdField Fly in formation", "motdField = \"Fly in formation\"");
+        screen = game.Do("click submitMessageBtn", "motdText = \"Fly in formation\"");
+        Assert.DoesNotMatch("addMemberInput|motdField", screen);
+
+        // The captain added is a member, whom the leader promotes and removes; then the leader disbands the fleet, which goes.
+        game.Do("click FleetPanel/content/closeButton", "entries/FleetPanel/button");
+        game.Do("click entries/FleetPanel/button", "fleetMemberPrefab(Clone)#1/memberNameText = \"Captain Novak\"");
+        game.Do("click fleetMemberPrefab(Clone)#1/memberManagementView/memberPromoteButton", "fleetMemberPrefab(Clone)#1/memberRankText = \"Officer\"");
+        game.Do("click fleetMemberPrefab(Clone)#1/memberManagementView/memberRemoveButton", "normalConfirm/confirmBtn");
+        screen = game.Do("click normalConfirm/confirmBtn", "fleetMembersCount = \"1/50\"");
+        Assert.DoesNotContain("Captain Novak", screen);
+        game.Do("click disbandFleetBtn", "Disband the Fleet?");
+        screen = game.Do("click normalConfirm/confirmBtn", "fleetListPrefab(Clone)#2/fleetNameTxt = \"IRON COMET\"");
+        Assert.DoesNotContain("STAR LANCE", screen);
+        Assert.Equal(0, Account.Instance.fleetInfo.fleetID);
     }
 
     // The league's captains by score; the friends and fleetmates tabs (in Iron Comet) show those captains, each in its own league.

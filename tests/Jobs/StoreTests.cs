@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -15,8 +16,23 @@ public class StoreTests
         game.Do("click btnShop", "costTxt = \"500 Credits\"");
         Assert.Contains("GET commerce/store_layout/store_layout_crew", game.ServerLog);   // the "crew" store front's symbol
         game.Do("click prefab(Clone)#1/" + Buy, "rewardList0/rewardName = \"Basic Training\"");
-        game.Shows("PurchaseResultsPanel/content/topHudBar/creditsTxt = \"4500\"");
+        Assert.DoesNotContain("crewChoices", game.Shows("PurchaseResultsPanel/content/topHudBar/creditsTxt = \"4500\""));   // no crew pack's pick-three
         Assert.Equal(trainings + 3, Account.Instance.character.items.Single(i => i.symbol == "training_basic").Quantity);
+    }
+
+    // The currency exchange (credits for dilithium) until the dilithium runs short: the refusal shows no offer.
+    [Fact]
+    public void TheCurrencyExchangeIsRefusedWhenTheDilithiumRunsShort()
+    {
+        using var game = Game.AtTheHud();
+        var screen = "";
+        for (int i = 0; i < 20 && !screen.Contains("Not Enough Dilithium"); i++)
+        {
+            game.Do("click topHudBar/creditsBtn", "obtainCountTxt = \"x10\"");
+            screen = game.Do("click confirmBtn/button", "topHudBar/dilithiumTxt");
+        }
+        Assert.Contains("titleTxt = \"Not Enough Dilithium\"", screen);
+        Assert.DoesNotMatch("obtainCountTxt|confirmBtn", screen);
     }
 
     // A crew pack opens three choices; the one picked joins the roster and the pack closes.
@@ -48,6 +64,26 @@ public class StoreTests
         game.Do("click prefab(Clone)#1/" + Buy, "Purchase Successful");
         Assert.Equal(220, Account.Instance.premiumPurchasable);
         Assert.Equal(250, Account.Instance.vipPoints);
+    }
+
+    // Job 27: the currency exchange (credits for dilithium): each exchange gives what its popup offered at the day's price,
+    // up to the day's limit.
+    [Fact]
+    public void CreditsAreExchangedForDilithiumAsOfferedUpToTheDaysLimit()
+    {
+        using var game = Game.AtTheHud();
+        int credits = 5000, dilithium = 120;
+        for (int i = 0; i < 10; i++)
+        {
+            var offer = game.Do("click topHudBar/creditsBtn", $"exchangeLimitTxt = \"Exchanges today: {i} of 10\"");
+            int gives = int.Parse(Regex.Match(offer, "obtainCountTxt = \"x(\\d+)\"").Groups[1].Value);
+            int costs = int.Parse(Regex.Match(offer, "costTxt = \"(\\d+) Dilithium\"").Groups[1].Value);
+            game.Run("click PurchasePopupPanel/content/confirmObj/confirmBtn/button");
+            game.Until(() => Account.Instance.money == credits + gives && Account.Instance.premiumPurchasable == dilithium - costs);
+            (credits, dilithium) = (credits + gives, dilithium - costs);
+        }
+        Assert.Equal((15000, 20), (credits, dilithium));
+        game.Do("click topHudBar/creditsBtn", "titleTxt = \"Credits Exchange Limit\"");
     }
 
     // The stock player's gift makes its bundle's tile free: redeemed once, without billing, and then the tile is sold again.
