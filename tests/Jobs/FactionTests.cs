@@ -36,7 +36,7 @@ public class FactionTests
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "shuttleAmountTxt = \"0/2\"");
         game.Do("click purchaseShuttleBtn", "Buy another shuttle bay? for 100 Dilithium?");
-        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "shuttleAmountTxt = \"0/3\"");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "shuttleAmountTxt = \"0/3\"");
         Assert.Equal(150, Account.Instance.character.nextShuttleBayCost.Amount);   // the next one would cost more
         game.Do("click purchaseShuttleBtn", "You have all the shuttle bays you can have.");
         Assert.Equal(20, Account.Instance.premiumPurchasable);
@@ -57,10 +57,10 @@ public class FactionTests
         // Sold out until the store is refreshed, for its price in merits (refused when short).
         var token = game.Row("titleTxt = \"Vanguard Token\"", "subTitleTxt = \"Sold out\"");
         game.Do("click refreshButton", "initialTxt = \"Refresh the store? for 150 Merits?\"");
-        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "HUD/content/topHudBar/meritsTxt = \"110\"");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "HUD/content/topHudBar/meritsTxt = \"110\"");
         game.Do("click " + token + "/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", "HUD/content/topHudBar/meritsTxt = \"70\"");
         game.Do("click refreshButton", "initialTxt = \"Refresh the store? for 150 Merits?\"");
-        game.Do("click PurchasePopupPanel/content/confirmBtn/button", "You don't have enough Merits.");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "You don't have enough Merits.");
     }
 
     [Fact]
