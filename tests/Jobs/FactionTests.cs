@@ -28,6 +28,20 @@ public class FactionTests
         Assert.Equal(new[] { "error shuttle/start: empty_crew_slot" }, game.ServerLog.Split('\n').Where(l => l.StartsWith("error")).Select(l => l.Trim()));
     }
 
+    // A bay is bought up to the cap (the next one's price rising), then the limit is told.
+    [Fact]
+    public void ShuttleBaysAreBoughtUpToTheirCap()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
+        game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "shuttleAmountTxt = \"0/2\"");
+        game.Do("click purchaseShuttleBtn", "Buy another shuttle bay? for 100 Dilithium?");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "shuttleAmountTxt = \"0/3\"");
+        Assert.Equal(150, Account.Instance.character.nextShuttleBayCost.Amount);   // the next one would cost more
+        game.Do("click purchaseShuttleBtn", "You have all the shuttle bays you can have.");
+        Assert.Equal(20, Account.Instance.premiumPurchasable);
+    }
+
     [Fact]
     public void TheFactionStoreOfThePlacesFactionSellsForMerits()
     {
@@ -39,6 +53,14 @@ public class FactionTests
         game.Do("click " + game.Row("titleTxt = \"Vanguard Token\"") + "/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", "SpecialRewardPopup/content/bigText = \"Vanguard Token\"");
         game.Shows("HUD/content/topHudBar/meritsTxt = \"260\"");
         Assert.Equal(tokens + 1, Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity);
+
+        // Sold out until the store is refreshed, for its price in merits (refused when short).
+        var token = game.Row("titleTxt = \"Vanguard Token\"", "subTitleTxt = \"Sold out\"");
+        game.Do("click refreshButton", "initialTxt = \"Refresh the store? for 150 Merits?\"");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "HUD/content/topHudBar/meritsTxt = \"110\"");
+        game.Do("click " + token + "/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", "HUD/content/topHudBar/meritsTxt = \"70\"");
+        game.Do("click refreshButton", "initialTxt = \"Refresh the store? for 150 Merits?\"");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "You don't have enough Merits.");
     }
 
     [Fact]
