@@ -95,7 +95,8 @@ public class MissionResponsePanel : UIPanel
             text = screen.text,
             confirmText = response != null ? response.paraphrase : null,
             rewards = response != null && response.rewards != null ? response.rewards.ToArray() : null,
-            voiceOverBundle = screen.voice_over_bundle
+            voiceOverBundle = screen.voice_over_bundle,
+            onConfirm = quest.Continue
         });
     }
 }

@@ -25,7 +25,6 @@ public class Quest : NetMsg.RootObject, ISerializable
         GatherQuest = 2,
         ShipBattleQuest = 3,
         AnimationQuest = 4,
-        Imported = 5,
         Invalid = 999
     }
 

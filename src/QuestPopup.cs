@@ -246,6 +246,7 @@ public class QuestPopup : UIPanel
                 panel._masteryLevel = _mastery;
                 panel._callback = _callback;
                 panel._state = _state;
+                panel._fullQuest = null;
                 panel.Show();
             }
         }

@@ -35,7 +35,7 @@ public sealed class Timeline : ISerializable {
 		}
 
 		public bool isReplayableType() {
-			return questType == Quest.QuestType.Imported || questType == Quest.QuestType.ShipBattleQuest;
+			return questType == Quest.QuestType.ConflictQuest || questType == Quest.QuestType.ShipBattleQuest;
 		}
 
 		public void Serialize (IStreamSerializer s) {

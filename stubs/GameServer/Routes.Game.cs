@@ -161,6 +161,7 @@ namespace GameServer
 				var (mission, row, _) = QuestRow(r.Int("id"));
 				if (mission == null || Id(mission["current_quest"]) != Id(row)) return Error("not_current_quest");
 				mission["state"] = "Started";
+				if ((string)row["quest_type"] == "NarrativeQuest") return QuestCompleted(mission, row, 0, Array.Empty<int>());   // its screen is all it has
 				mission["current_quest"] = QuestBody(row, "Started");
 				return Reply(Update("mission", mission));
 			}, "mission/start_quest");

@@ -45,6 +45,11 @@ public class BattleTests
         if (won) Assert.Contains("jackpotCompletionTxt = \"Away mission complete. Well done, Captain.\"", screen);   // its first completion
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
+
+        game.Do("click RewardsPanel/content/actionBtn", "levelUpNumber");
+        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#2/button");
+        game.Do("click disputeInfoPrefab(Clone)#2/button", "disputeTxt = \"Salvage Rights\"");
+        game.Shows("resolveBtns1/percentTxt = \"100%\"");   // the won conflict counts in its dispute
     }
     // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
     // Mira and Lan at the battle stations bring their actions besides the ship's own;

@@ -71,5 +71,8 @@ public class FactionTests
         game.Do("click normalConfirm/confirmBtn", "panel");
         game.Shows("MissionResponsePanel/content/confirmBtnTxt = \"Ferry them over\"", 30f);
         Assert.Equal("luna", Account.Instance.character.location.place);
+        game.Do("click MissionResponsePanel/content/confirmBtn", "panel SectorMapUIPanel");   // answered: the mission goes on, completed
+        game.Shows("creditsTxt = \"5100\"");   // its quest's rewards
+        game.Do("click disputeInfoPrefab(Clone)#2/button", "completionTxt = \"Free Traders is victorious!\"");
     }
 }

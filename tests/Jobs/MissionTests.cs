@@ -26,6 +26,12 @@ public class MissionTests
     public void ANarrativeQuestsPopupTravelsToItsMissionsQuest()
     {
         using var game = Game.AtTheHud();
+        game.Do("click btnSectorMap", "mainStoryMissionPrefab(Clone)#2/button");   // first the Convoy's popup, closed
+        game.Do("click mainStoryMissionPrefab(Clone)#2/button", "nameTxt = \"Convoy\"");
+        game.Do("click itemPrefab(Clone)/btn", "questName = \"Convoy\"");
+        game.Until(() => !UIMgr.Instance.IsUILocked);   // the popup has the Convoy's battle
+        game.Do("click QuestPopup/content/closeBtn", "DisputePanel/content/btnClose\n");
+        game.Do("click DisputePanel/content/btnClose", "panel HUD");
         game.Do("click btnSectorMap", "First Light");
         game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Distress Call\"");
         game.Do("click itemPrefab(Clone)#1/btn", "questName = \"Distress Call\"");
