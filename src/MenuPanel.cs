@@ -26,6 +26,7 @@ public class MenuPanel : UIPanel
                 var panel = UIMgr.Instance.FindPanelByName(entry.panel);
                 if (panel != null)
                 {
+                    Close();
                     panel.Open();
                 }
             });

@@ -44,6 +44,7 @@ public class AccountTests
         game.Do("click submitBtn", "Your account has been created.");
         game.Do("click confirmBtn", "panel HUD");
 
+        game.Do("click btnMenu", "SettingsPanel/button");
         game.Do("click SettingsPanel/button", "switchAcctText = \"Logged in as new@example.com\"");
     }
 
@@ -106,6 +107,7 @@ public class AccountTests
         game.Do("click resetAccountBtn", "Are you sure you want to reset your account?");
         game.Do("click confirmBtn", "Title = \"Account Switched\"");
         game.Run("click CloseButton");
+        game.Do("click btnMenu", "SettingsPanel/button");
         game.Do("click SettingsPanel/button", "germanToggle");
         game.Do("toggle germanToggle", "Switch the game to German?");
         game.Run("click confirmBtn");

@@ -51,6 +51,22 @@ public class BattleTests
         game.Do("click disputeInfoPrefab(Clone)#2/button", "disputeTxt = \"Salvage Rights\"");
         game.Shows("resolveBtns1/percentTxt = \"100%\"");   // the won conflict counts in its dispute
     }
+
+    // A PvP battle opened through the menu's league, its stations left empty, plays to its rewards.
+    [Fact]
+    public void APvpBattleFromTheLeagueShowsItsRewards()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click btnMenu", "entries/LeaderboardPanel/button");
+        game.Do("click entries/LeaderboardPanel/button", "panel LeaderboardPanel");
+        game.Do("click LeaderboardPanel/content/actionBtn", "opponentItem/playerName = \"Captain Reyes\"");
+        game.Do("click opponentItem/btn", "Assign crew to every battle station before battle.");
+        game.Do("click normalConfirm/confirmBtn", "enemyDisplay/characterName = \"Captain Reyes\"");
+        var screen = game.Shows("panel RewardsPanel", 90);
+        Assert.Contains("pvpBaseTxt", screen);
+        Assert.Contains("POST ship_battle/create_for_id", game.ServerLog);
+    }
+
     // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
     // Mira and Lan at the battle stations bring their actions besides the ship's own;
     // then the next stage with its own opponent.
@@ -65,7 +81,7 @@ public class BattleTests
         game.Do("click " + game.Row("crewLongName = \"Mira Okafor\"") + "/button", "battleStationsCount = \"1/2\"");
         game.Do("click actionSlots1/button", "crewLongName = \"Lan Torres\"");
         game.Do("click " + game.Row("crewLongName = \"Lan Torres\"") + "/button", "battleStationsCount = \"2/2\"");
-        game.Do("click ShipBattleStartPanel/content/closeBtn", "panel MenuPanel");
+        game.Do("click ShipBattleStartPanel/content/closeBtn", "panel HUD");
         game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
         var start = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Outer Drift\"");
         // Stats at the config's condensed scale: the opponent's attack, accuracy and evasion, and the player's attack.

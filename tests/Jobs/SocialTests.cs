@@ -137,7 +137,8 @@ public class SocialTests
         using var game = AtTheMenu("FleetPanel", "fleetListPrefab(Clone)#2/fleetNameTxt = \"IRON COMET\"");
         game.Do("click fleetListPrefab(Clone)#2/fleetJoinButton", "Do you wish to join the fleet");
         game.Do("click normalConfirm/confirmBtn", "memberNameText = \"Captain Tamsin\"");
-        game.Do("click FleetPanel/content/closeButton", "entries/LeaderboardPanel/button");
+        game.Do("click FleetPanel/content/closeButton", "panel HUD");
+        game.Do("click btnMenu", "entries/LeaderboardPanel/button");
         var screen = game.Do("click entries/LeaderboardPanel/button", "prefab(Clone)#3/playerName = \"Captain Osei\"");
         Assert.Contains("prefab(Clone)#1/playerName = \"Captain Reyes\"", screen);
         Assert.Contains("prefab(Clone)#1/playerLevel = \"12\"", screen);

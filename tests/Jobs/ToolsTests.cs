@@ -25,6 +25,7 @@ public class ToolsTests
         Assert.DoesNotContain("panel ErrorPanel", screen);
 
         game.Run("click SwitchAccountPanel/content/closeBtn");
+        game.Do("click btnMenu", "SettingsPanel/button");
         game.Do("click SettingsPanel/button", "englishToggle = on");
         game.Do("toggle frenchToggle", "Switch the game to French?");
         screen = game.Do("click cancelBtn", "englishToggle = on");
