@@ -156,7 +156,13 @@ public class ShipSelectPanel : UIPanel {
 	}
 
 	void ShowDetails(ShipSchematicInfo info, int count) {
+		detailsPreview.selectBtn.onClick.RemoveAllListeners();
 		detailsPreview.Set(info, count, true);
+		if (count >= info.cost) {
+			detailsPreview.selectBtn.onClick.AddListener(delegate {
+				BuildShip(info);
+			});
+		}
 
 		detailsGroup.SetVisible(true);
 		listGroup.SetVisible(false);

@@ -168,6 +168,7 @@ namespace TelveVia
 
 			LoadingBarPanel.SetHeader(LanguageManager.Get("loadTurbolift"));
 			yield return StartCoroutine(SpaceWorld.LoadShipAsync(this));
+			Account.Instance.character.CurrentShipChanged += () => GameInit.instance.StartCoroutine(SpaceWorld.LoadShipAsync(GameInit.instance));
 			new CustomEvent(this, "load:ship_loaded")
 				.Category("enter_game").Subcategory("ship_loaded")
 				.Send();

@@ -17,7 +17,8 @@ public class ShipTests
         game.Do("click shipPreview(Clone)#4/infoBtn", "detailsPreview/schematicGroup/countTxt = \"2/10\"");
         game.Do("click detailsBack", "shipPreview(Clone)#3/selectBtn");
 
-        game.Do("click shipPreview(Clone)#3/selectBtn", "detailsPreview/nameTxt = \"Corsair\"");
+        game.Do("click shipPreview(Clone)#3/infoBtn", "detailsPreview/selectText = \"Build Ship\"");   // after Aegis's details
+        game.Do("click detailsPreview/selectBtn", "detailsPreview/nameTxt = \"Corsair\"");
         game.Until(() => Account.Instance.character.ships.Any(s => s.name == "Corsair"));
         Assert.DoesNotMatch("detailsPreview/.*countTxt", game.Shows("detailsPreview/nameTxt = \"Corsair\""));   // built: no other ship's count
         Assert.Equal(1, Account.Instance.character.items.Single(i => i.symbol == "schematic_corsair").Quantity);
@@ -26,5 +27,6 @@ public class ShipTests
         game.Do("click shipPreview(Clone)#2/selectBtn", "panel HUD");
         game.Until(() => Account.Instance.character.currentShipId == Account.Instance.character.ships.Single(s => s.name == "Halcyon").id);
         Assert.Contains("POST ship/switch", game.ServerLog);
+        game.Until(() => game.ServerLog.Contains("/ship_cruiser\n"));   // the space world loads Halcyon's model
     }
 }
