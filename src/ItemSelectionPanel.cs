@@ -44,5 +44,17 @@ public class ItemSelectionPanel : UIPanel
 
 	private void CreateOption(EquipmentArchetype item)
 	{
+		int count = Account.Instance.character.GetItemCount(item.id);
+		EquipListItemPrefab card = Instantiate(itemCardPrefab);
+		card.transform.SetParent(itemListRoot, false);
+		card.titleTxt.text = item.name;
+		card.descriptionTxt.text = item.BuildDescription();
+		card.itemDisplay.Set(item, count, UIConfig.UIColor.Blue);
+		card.equipBtn.interactable = count > 0;
+		card.equipBtn.onClick.AddListener(() => {
+			onSelected(item.id);
+			Close();
+		});
+		itemCards.Add(card);
 	}
 }

@@ -24,6 +24,9 @@ public class ItemSlotControl : MonoBehaviour {
 
 	public void onSelected(int archetypeId) {
 		selectedArchteypeId = archetypeId;
+		itemName.text = consumableOptions.Find(c => c.id == archetypeId).name;
+		activeGroup.SetVisible(true);
+		emptyGroup.SetVisible(false);
 	}
 
 	public void SetItemOptions(List<EquipmentArchetype> consumables, bool bRequired) {

@@ -19,7 +19,11 @@ public class FactionTests
         game.Do("click crewSlots0" + Crew + "1/button", "crewSlots0/crewCard/crewName = \"Lan\"");
         game.Do("click crewSlots1/btn", "crewSlots1" + Crew + "2/crewName = \"Mira\"");
         game.Do("click crewSlots1" + Crew + "2/button", "chanceText = \"60%\"");
+        game.Do("click itemSlotControl/addItemBtn", "itemCardPrefab(Clone)/itemDisplay/amountObj/txtAmount = \"2\"");   // the Sensor Buoys held
+        var screen = game.Do("click itemCardPrefab(Clone)/equipBtn", "itemSlotControl/itemName = \"Sensor Buoy\"");
+        Assert.DoesNotContain("panel ItemSelectionPanel", screen);
         game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
+        Assert.Equal(1, Account.Instance.character.GetItemCount(506));   // the chosen buoy went with the shuttle
         game.Do("click " + game.Row("missionTitle = \"In Progress\"") + "/actionButton", "timeRemaining = \"59m");   // the timer runs
         game.Do("click speedUpBtn/button", "Speedup now for 60 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmBtn/button", "characterRewards/rewardRoot/rewardItemPrefab(Clone)/rewardName = \"Credits\"");
