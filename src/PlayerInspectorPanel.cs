@@ -321,7 +321,7 @@ public class PlayerInspectorPanel : UIPanel
 
     private void BlockPlayer()
     {
-        ConfirmationPopupPanel.Build().TTitle("BlockPlayer").TMessage(string.Format("BlockPlayerMessage.", _player.character.display_name)).
+        ConfirmationPopupPanel.Build().TTitle("BlockPlayer").TMessage("BlockPlayerMessage", _player.character.display_name).
             ConfirmText(LanguageManager.Get("BlockPlayer")).OnConfirm(() =>
             {
                 UIMgr.Instance.IsUILocked = true;
@@ -341,7 +341,7 @@ public class PlayerInspectorPanel : UIPanel
 
     private void UnblockPlayer()
     {
-        ConfirmationPopupPanel.Build().TTitle("UnblockPlayer").TMessage(string.Format("UnblockPlayerMessage", _player.character.display_name))
+        ConfirmationPopupPanel.Build().TTitle("UnblockPlayer").TMessage("UnblockPlayerMessage", _player.character.display_name)
             .ConfirmText(LanguageManager.Get("UnblockPlayer")).OnConfirm(() =>
             {
                 UIMgr.Instance.IsUILocked = true;

@@ -135,7 +135,7 @@ public class BattleStationsTests
         game.Do("click HUD/content/btnMenu", "entries/LeaderboardPanel/button");
         game.Do("click entries/LeaderboardPanel/button", "panel LeaderboardPanel");
         game.Do("click LeaderboardPanel/content/actionBtn", "battleStations/battleStationsCount = \"0/2\"");
-        game.Do("click actionSlots2/button", "titleTxt = \"Captain Level Not Met\"");
+        game.Do("click actionSlots2/button", "messageTxt = \"This battle station unlocks at captain level 10.\"");
         game.Do("click bigConfirm/confirmBtn", "panel ShipBattleStartPanel");
         game.Do("click actionSlots0/button", "crewLongName = \"Mira Okafor\"");
         var mira = game.Row("crewLongName = \"Mira Okafor\"");

@@ -13,6 +13,9 @@ public class FactionTests
         using var game = Game.AtTheHud();
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "descriptionTxt = \"Map an uncharted nebula.\"");
+        game.Shows("ShuttlePanel/content/titleTxt = \"Shuttle Mission: Survey Run\"");
+        game.Do("click purchaseShuttleBtn", "initialTxt = \"Buy another shuttle bay for 100 Dilithium?\"");
+        game.Do("click PurchasePopupPanel/content/cancelBtn", "purchaseShuttleBtn\n");
         game.Do("click ShuttlePanel/content/btn/button", "empty crew slot");   // refused with its slots empty
         game.Do("click ErrorPanel/content/CloseButton", "panel ShuttlePanel");
         game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "1/crewName = \"Lan\"");

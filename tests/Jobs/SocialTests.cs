@@ -65,6 +65,18 @@ public class SocialTests
     }
 
     [Fact]
+    public void TheInspectorBlocksAndUnblocksACaptain()
+    {
+        using var game = AtTheMenu("FriendPanel", "friendItemPrefab(Clone)#1/playerName = \"Captain Reyes\"");
+        game.Do("click friendItemPrefab(Clone)#1/inspectionBtn", "blockBtn \"Block\"");
+        game.Do("click blockBtn", "messageTxt = \"Do you want to block Captain Reyes?\"");
+        game.Do("click normalConfirm/confirmBtn", "blockBtn \"Unblock\"");
+        game.Do("click blockBtn", "messageTxt = \"Do you want to unblock Captain Reyes?\"");
+        game.Do("click normalConfirm/confirmBtn", "blockBtn \"Block\"");
+        Assert.Contains("POST friend/un_block_player", game.ServerLog);
+    }
+
+    [Fact]
     public void AChatMessageIsSentOnItsChannelAndAnotherCaptainsArrivesWithTheirName()
     {
         using var game = AtTheMenu(null, null);
