@@ -27,6 +27,7 @@ public class FactionTests
         Assert.DoesNotContain("panel ItemSelectionPanel", screen);
         game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
         Assert.Equal(1, Account.Instance.character.GetItemCount(506));   // the chosen buoy went with the shuttle
+        game.Until(() => !UIMgr.Instance.FindPanel<DeployShuttlePanel>().Entered);   // its launch played
         game.Do("click " + game.Row("missionTitle = \"In Progress\"") + "/actionButton", "timeRemaining = \"59m");   // the timer runs
         game.Do("click speedUpBtn/button", "Speedup now for 60 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmBtn/button", "characterRewards/rewardRoot/rewardItemPrefab(Clone)/rewardName = \"Credits\"");
