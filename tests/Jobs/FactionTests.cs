@@ -13,13 +13,21 @@ public class FactionTests
         using var game = Game.AtTheHud();
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "descriptionTxt = \"Map an uncharted nebula.\"");
+        game.Shows("ShuttlePanel/content/titleTxt = \"Shuttle Mission: Survey Run\"");
+        game.Do("click purchaseShuttleBtn", "initialTxt = \"Buy another shuttle bay for 100 Dilithium?\"");
+        game.Do("click PurchasePopupPanel/content/cancelBtn", "purchaseShuttleBtn\n");
         game.Do("click ShuttlePanel/content/btn/button", "empty crew slot");   // refused with its slots empty
         game.Do("click ErrorPanel/content/CloseButton", "panel ShuttlePanel");
         game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "1/crewName = \"Lan\"");
         game.Do("click crewSlots0" + Crew + "1/button", "crewSlots0/crewCard/crewName = \"Lan\"");
         game.Do("click crewSlots1/btn", "crewSlots1" + Crew + "2/crewName = \"Mira\"");
         game.Do("click crewSlots1" + Crew + "2/button", "chanceText = \"60%\"");
+        game.Do("click itemSlotControl/addItemBtn", "itemCardPrefab(Clone)/itemDisplay/amountObj/txtAmount = \"2\"");   // the Sensor Buoys held
+        var screen = game.Do("click itemCardPrefab(Clone)/equipBtn", "itemSlotControl/itemName = \"Sensor Buoy\"");
+        Assert.DoesNotContain("panel ItemSelectionPanel", screen);
         game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
+        Assert.Equal(1, Account.Instance.character.GetItemCount(506));   // the chosen buoy went with the shuttle
+        game.Until(() => !UIMgr.Instance.FindPanel<DeployShuttlePanel>().Entered);   // its launch played
         game.Do("click " + game.Row("missionTitle = \"In Progress\"") + "/actionButton", "timeRemaining = \"59m");   // the timer runs
         game.Do("click speedUpBtn/button", "Speedup now for 60 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "characterRewards/rewardRoot/rewardItemPrefab(Clone)/rewardName = \"Credits\"");
@@ -93,5 +101,8 @@ public class FactionTests
         game.Do("click normalConfirm/confirmBtn", "panel");
         game.Shows("MissionResponsePanel/content/confirmBtnTxt = \"Ferry them over\"", 30f);
         Assert.Equal("luna", Account.Instance.character.location.place);
+        game.Do("click MissionResponsePanel/content/confirmBtn", "panel SectorMapUIPanel");   // answered: the mission goes on, completed
+        game.Shows("creditsTxt = \"5100\"");   // its quest's rewards
+        game.Do("click disputeInfoPrefab(Clone)#2/button", "completionTxt = \"Free Traders is victorious!\"");
     }
 }

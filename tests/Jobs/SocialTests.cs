@@ -85,6 +85,18 @@ public class SocialTests
     }
 
     [Fact]
+    public void TheInspectorBlocksAndUnblocksACaptain()
+    {
+        using var game = AtTheMenu("FriendPanel", "friendItemPrefab(Clone)#1/playerName = \"Captain Reyes\"");
+        game.Do("click friendItemPrefab(Clone)#1/inspectionBtn", "blockBtn \"Block\"");
+        game.Do("click blockBtn", "messageTxt = \"Do you want to block Captain Reyes?\"");
+        game.Do("click normalConfirm/confirmBtn", "blockBtn \"Unblock\"");
+        game.Do("click blockBtn", "messageTxt = \"Do you want to unblock Captain Reyes?\"");
+        game.Do("click normalConfirm/confirmBtn", "blockBtn \"Block\"");
+        Assert.Contains("POST friend/un_block_player", game.ServerLog);
+    }
+
+    [Fact]
     public void AChatMessageIsSentOnItsChannelAndAnotherCaptainsArrivesWithTheirName()
     {
         using var game = AtTheMenu(null, null);
@@ -196,7 +208,8 @@ public class SocialTests
         using var game = AtTheMenu("FleetPanel", "fleetListPrefab(Clone)#2/fleetNameTxt = \"IRON COMET\"");
         game.Do("click fleetListPrefab(Clone)#2/fleetJoinButton", "Do you wish to join the fleet");
         game.Do("click normalConfirm/confirmBtn", "memberNameText = \"Captain Tamsin\"");
-        game.Do("click FleetPanel/content/closeButton", "entries/LeaderboardPanel/button");
+        game.Do("click FleetPanel/content/closeButton", "panel HUD");
+        game.Do("click btnMenu", "entries/LeaderboardPanel/button");
         var screen = game.Do("click entries/LeaderboardPanel/button", "prefab(Clone)#3/playerName = \"Captain Osei\"");
         Assert.Contains("prefab(Clone)#1/playerName = \"Captain Reyes\"", screen);
         Assert.Contains("prefab(Clone)#1/playerLevel = \"12\"", screen);
