@@ -233,7 +233,8 @@ public class DailyActivityPrefab : MonoBehaviour {
                         CommerceMessages.RenewMonthlyCard(this, r => {
                             StoreContentPrefab.PurchaseCurrencySuccess();
                         }, r => {
-                            StoreContentPrefab.PurchaseFailure(r);
+                            UIMgr.Instance.IsUILocked = false;
+                            StoreContentPrefab.PurchaseCurrencyFailure("monthly_card_renewal_bundle");
                         });
 	                }).Show();
 	        } else if(activityData.category == DailyActivity.Category.daily_rewards) {

@@ -60,7 +60,7 @@ public class TimelineQuestItem : MonoBehaviour
             .OnSelected(fullQuest =>
             {
                 UIMgr.Instance.ClosePanel<DisputePanel>();
-                (fullQuest ?? quest.GetMission().current_quest).TravelAndResumeNoConfirm();
+                (fullQuest ?? quest.GetMission().current_quest)?.TravelAndResumeNoConfirm();   // none once its mission is complete
             })
             .Show();
     }

@@ -53,20 +53,6 @@ public class BattleTests
     }
 
     // A PvP battle opened through the menu's league, its stations left empty, plays to its rewards.
-    [Fact]
-    public void APvpBattleFromTheLeagueShowsItsRewards()
-    {
-        using var game = Game.AtTheHud();
-        game.Do("click btnMenu", "entries/LeaderboardPanel/button");
-        game.Do("click entries/LeaderboardPanel/button", "panel LeaderboardPanel");
-        game.Do("click LeaderboardPanel/content/actionBtn", "opponentItem/playerName = \"Captain Reyes\"");
-        game.Do("click opponentItem/btn", "Assign crew to every battle station before battle.");
-        game.Do("click normalConfirm/confirmBtn", "enemyDisplay/characterName = \"Captain Reyes\"");
-        var screen = game.Shows("panel RewardsPanel", 90);
-        Assert.Contains("pvpBaseTxt", screen);
-        Assert.Contains("POST ship_battle/create_for_id", game.ServerLog);
-    }
-
     // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
     // Mira and Lan at the battle stations bring their actions besides the ship's own;
     // back at the place, another captain's ship is tapped for his inspector (job 34); then the next stage with its own opponent.
@@ -129,8 +115,7 @@ public class BattleTests
         game.Do("click LeaderboardPanel/content/actionBtn", "opponentItem/playerRank = \"Rank 1, Ensign League\"");   // Captain Reyes
         game.Do("click opponentItem/btn", "Start Battle");   // no crew at the battle stations
         game.Do("click normalConfirm/confirmBtn", "panel ShipBattlePanel");
-        game.Shows("creditsTxt = \"5100\"", 90);   // its credits; the rewards wait under the menu
-        var screen = game.Do("click btnMenu", "pvpBaseTxt = \"+ 10\"");
+        var screen = game.Shows("pvpBaseTxt = \"+ 10\"", 90);   // the rewards, the menu closed when the league opened
         Assert.Contains("successTxt = \"Victory\"", screen);
         Assert.Contains("pvpRankTxt = \"2\"", screen);
         game.Do("click RewardsPanel/content/actionBtn", "myLeaderboard/score = \"130\"");

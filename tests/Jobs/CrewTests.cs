@@ -118,7 +118,9 @@ public class CraftingTests
             game.Do("click itemComponentPrefab(Clone)/btn", "getListPrefab(Clone)#4/questNameTxt = \"Traders Token\"");
         }
         Sources();
-        Assert.Contains("getListPrefab(Clone)#1/questNameTxt = \"Boarding\"", game.Screen());
+        var screen = game.Screen();
+        Assert.Contains("getListPrefab(Clone)#1/questNameTxt = \"Boarding\"", screen);
+        Assert.Contains("getListPrefab(Clone)#2/questInfoTxt = \"Ship Battle\"", screen);   // Convoy's kind
         game.Do("click getListPrefab(Clone)#3/actionBtn", "ShuttlePanel/content/descriptionTxt = \"Map an uncharted nebula.\"");   // the Vanguard Token's
         Assert.Equal(1, Account.Instance.character.GetItemCount(504));
 

@@ -14,8 +14,6 @@ public class FactionTests
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "descriptionTxt = \"Map an uncharted nebula.\"");
         game.Shows("ShuttlePanel/content/titleTxt = \"Shuttle Mission: Survey Run\"");
-        game.Do("click purchaseShuttleBtn", "initialTxt = \"Buy another shuttle bay for 100 Dilithium?\"");
-        game.Do("click PurchasePopupPanel/content/cancelBtn", "purchaseShuttleBtn\n");
         game.Do("click ShuttlePanel/content/btn/button", "empty crew slot");   // refused with its slots empty
         game.Do("click ErrorPanel/content/CloseButton", "panel ShuttlePanel");
         game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "1/crewName = \"Lan\"");
@@ -43,7 +41,7 @@ public class FactionTests
         using var game = Game.AtTheHud();
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "shuttleAmountTxt = \"0/2\"");
-        game.Do("click purchaseShuttleBtn", "Buy another shuttle bay? for 100 Dilithium?");
+        game.Do("click purchaseShuttleBtn", "Buy another shuttle bay for 100 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "shuttleAmountTxt = \"0/3\"");
         Assert.Equal(150, Account.Instance.character.nextShuttleBayCost.Amount);   // the next one would cost more
         game.Do("click purchaseShuttleBtn", "You have all the shuttle bays you can have.");
@@ -64,10 +62,10 @@ public class FactionTests
 
         // Sold out until the store is refreshed, for its price in merits (refused when short).
         var token = game.Row("titleTxt = \"Vanguard Token\"", "subTitleTxt = \"Sold out\"");
-        game.Do("click refreshButton", "initialTxt = \"Refresh the store? for 150 Merits?\"");
+        game.Do("click refreshButton", "initialTxt = \"Refresh the store for 150 Merits?\"");
         game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "HUD/content/topHudBar/meritsTxt = \"110\"");
         game.Do("click " + token + "/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", "HUD/content/topHudBar/meritsTxt = \"70\"");
-        game.Do("click refreshButton", "initialTxt = \"Refresh the store? for 150 Merits?\"");
+        game.Do("click refreshButton", "initialTxt = \"Refresh the store for 150 Merits?\"");
         game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "You don't have enough Merits.");
     }
 

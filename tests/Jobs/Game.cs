@@ -28,7 +28,7 @@ public sealed class Game : IDisposable
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        Server = new GameServer.Server(port, data) { Log = log };
+        Server = new GameServer.Server(port, data) { Log = TextWriter.Synchronized(log) };   // written from the server's threads
         Server.Start();
         Config.Init();
         foreach (var key in new[] { "server", "platform", "asset_server" }) Config.SetString(key, $"http://127.0.0.1:{port}/");
@@ -75,7 +75,7 @@ public sealed class Game : IDisposable
     }
 
     // The server's log: each route it answered.
-    public string ServerLog => log.ToString();
+    public string ServerLog { get { lock (Server.Log) return log.ToString(); } }   // the synchronized writer locks itself
 
     // Runs a console command and answers what it printed; a wait runs the game that long.
     public string Run(string command)

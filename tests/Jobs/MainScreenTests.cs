@@ -58,5 +58,9 @@ public class MainScreenTests
         game.Do("click activityItemPrefab(Clone)#1/actionBtn", "dilithiumTxt = \"170\"");
         game.Shows("activityItemPrefab(Clone)#1/buttonText = \"Renew\"");
         Assert.Contains("activityItemPrefab(Clone)#1/timerText = \"Next claim in", game.Screen());
+        game.Do("click activityItemPrefab(Clone)#1/actionBtn", "Renew your monthly card?");
+        game.Do("click bigConfirm/confirmBtn", "Purchase Failed");   // billing answers unpaid
+        game.Do("click bigConfirm/confirmBtn", "panel DailyActivityPanel");
+        Assert.Equal(170, Account.Instance.premiumPurchasable);
     }
 }

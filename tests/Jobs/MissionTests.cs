@@ -74,7 +74,7 @@ public class MissionTests
         var screen = game.Shows("confirmBtnTxt = \"Set the beacon\"");   // the mission's next quest
         Assert.DoesNotContain("CinematicBarsPanel", screen);
         Assert.Contains("POST mission/complete_animation", game.ServerLog);
-        Assert.Equal(5050, Account.Instance.money);
+        game.Until(() => Account.Instance.money == 5150);   // its 50, and the narrative quest's 100 once it is started
     }
 
     // The gather quest "Medical Supplies" from its mission's timeline, delivered at Luna after travelling there.

@@ -189,7 +189,8 @@ public class SocialTests
         Assert.DoesNotMatch("addMemberInput|motdField", screen);
 
         // The captain added is a member, whom the leader promotes and removes; then the leader disbands the fleet, which goes.
-        game.Do("click FleetPanel/content/closeButton", "entries/FleetPanel/button");
+        game.Do("click FleetPanel/content/closeButton", "panel HUD");
+        game.Do("click btnMenu", "entries/FleetPanel/button");
         game.Do("click entries/FleetPanel/button", "fleetMemberPrefab(Clone)#1/memberNameText = \"Captain Novak\"");
         game.Do("click fleetMemberPrefab(Clone)#1/memberManagementView/memberPromoteButton", "fleetMemberPrefab(Clone)#1/memberRankText = \"Officer\"");
         game.Do("click fleetMemberPrefab(Clone)#1/memberManagementView/memberRemoveButton", "normalConfirm/confirmBtn");

@@ -20,16 +20,22 @@ public class StoreTests
         Assert.Equal(trainings + 3, Account.Instance.character.items.Single(i => i.symbol == "training_basic").Quantity);
     }
 
-    // The currency exchange (credits for dilithium) until the dilithium runs short: the refusal shows no offer.
+    // The currency exchange (credits for dilithium) once a shuttle bay has taken most of the dilithium: when the rest runs
+    // short, the refusal shows no offer.
     [Fact]
     public void TheCurrencyExchangeIsRefusedWhenTheDilithiumRunsShort()
     {
         using var game = Game.AtTheHud();
+        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
+        game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "purchaseShuttleBtn");
+        game.Do("click purchaseShuttleBtn", "for 100 Dilithium?");
+        game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "shuttleAmountTxt = \"0/3\"");
+        game.Do("click ShuttlePanel/content/closeBtn", "topHudBar/dilithiumTxt = \"20\"");
         var screen = "";
-        for (int i = 0; i < 20 && !screen.Contains("Not Enough Dilithium"); i++)
+        for (int i = 0; i < 5 && !screen.Contains("Not Enough Dilithium"); i++)   // 5, 5 and 5, then 10 of the 5 left
         {
-            game.Do("click topHudBar/creditsBtn", "obtainCountTxt = \"x10\"");
-            screen = game.Do("click confirmBtn/button", "topHudBar/dilithiumTxt");
+            game.Do("click topHudBar/creditsBtn", "obtainCountTxt = \"x1000\"");
+            screen = game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "topHudBar/dilithiumTxt");
         }
         Assert.Contains("titleTxt = \"Not Enough Dilithium\"", screen);
         Assert.DoesNotMatch("obtainCountTxt|confirmBtn", screen);
@@ -83,7 +89,7 @@ public class StoreTests
             (credits, dilithium) = (credits + gives, dilithium - costs);
         }
         Assert.Equal((15000, 20), (credits, dilithium));
-        game.Do("click topHudBar/creditsBtn", "titleTxt = \"Credits Exchange Limit\"");
+        Assert.Contains("You have made today's 10 exchanges for Credits.", game.Do("click topHudBar/creditsBtn", "titleTxt = \"Credits Exchange Limit\""));
     }
 
     // The stock player's gift makes its bundle's tile free: redeemed once, without billing, and then the tile is sold again.
