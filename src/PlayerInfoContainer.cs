@@ -2,7 +2,7 @@ using TMPro;
 using UnityEngine;
 
 /// <summary>
-/// The captain's name and level in the top bar, read each time it is shown; the level follows a level-up.
+/// The captain's name and level in the top bar, read each time it is shown; the name follows a rename, the level a level-up.
 /// </summary>
 public class PlayerInfoContainer : MonoBehaviour
 {
@@ -18,8 +18,9 @@ public class PlayerInfoContainer : MonoBehaviour
         {
             return;
         }
-        nameTxt.text = _character.display_name;
+        OnDisplayNameChanged();
         OnLevelChanged();
+        _character.DisplayNameChanged += OnDisplayNameChanged;
         _character.LevelChanged += OnLevelChanged;
     }
 
@@ -27,8 +28,14 @@ public class PlayerInfoContainer : MonoBehaviour
     {
         if (_character != null)
         {
+            _character.DisplayNameChanged -= OnDisplayNameChanged;
             _character.LevelChanged -= OnLevelChanged;
         }
+    }
+
+    private void OnDisplayNameChanged()
+    {
+        nameTxt.text = _character.display_name;
     }
 
     private void OnLevelChanged()

@@ -76,6 +76,7 @@ public class AccountTests
         }
         Assert.False(panel.nameFeedback.enabled);
         Assert.Equal("Captain Orion", Account.Instance.character.display_name);
+        Assert.Contains("nameTxt = \"Captain Orion\"", game.Screen());   // the top bar's too
     }
 
     // Job 5: the volume and the language, kept across starts (the volume on the device, the language by the server).

@@ -118,16 +118,15 @@ public class MissionTests
         using var game = Game.AtTheHud();
         game.Do("click openScanBtn", "scanBuyBtn/actionTxt = \"Scan\"");
         game.Do("click scanBuyBtn/button", "titleTxt = \"Orbital debris\"");
-        Assert.Equal(5060, Account.Instance.money);
-        game.Until(() => game.ServerLog.Contains("event STT.SCAN_COOLDOWN c=note:schedule sc=local v=13"));   // its reminder, for when it has cooled down
+        game.Until(() => Account.Instance.money == 5060 && game.ServerLog.Contains("event STT.SCAN_COOLDOWN c=note:schedule sc=local v=13"));   // its reminder, for when it has cooled down
         var activity = Account.Instance.character.dailyActivities.Single(a => a.category == DailyActivity.Category.scan);
-        Assert.Equal(1, activity.progress);   // "Scan two places.": claimable after the next scan
+        game.Until(() => activity.progress == 1);   // "Scan two places.": claimable after the next scan
         for (int i = 0; i < 3; i++) {
             game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
             game.Do("click scanBuyBtn/button", $"exchangeLimitTxt = \"Speed-ups today: {i} of 3\"");
             game.Shows("initialTxt = \"Speed up the scan for 10 Dilithium?\"");
             game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "titleTxt = \"Orbital debris\"");
-            Assert.Equal(110 - 10 * i, Account.Instance.premiumPurchasable);
+            game.Until(() => Account.Instance.premiumPurchasable == 110 - 10 * i);
         }
         game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
         game.Do("click scanBuyBtn/button", "You can speed up scans 3 times a day.");

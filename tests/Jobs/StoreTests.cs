@@ -31,13 +31,13 @@ public class StoreTests
         game.Do("click purchaseShuttleBtn", "for 100 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "shuttleAmountTxt = \"0/3\"");
         game.Do("click ShuttlePanel/content/closeBtn", "topHudBar/dilithiumTxt = \"20\"");
-        var screen = "";
-        for (int i = 0; i < 5 && !screen.Contains("Not Enough Dilithium"); i++)   // 5, 5 and 5, then 10 of the 5 left
+        foreach (var left in new[] { "15", "10", "5" })   // 5, 5 and 5, then 10 of the 5 left
         {
             game.Do("click topHudBar/creditsBtn", "obtainCountTxt = \"x1000\"");
-            screen = game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "topHudBar/dilithiumTxt");
+            game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "topHudBar/dilithiumTxt = \"" + left + "\"");
         }
-        Assert.Contains("titleTxt = \"Not Enough Dilithium\"", screen);
+        game.Do("click topHudBar/creditsBtn", "obtainCountTxt = \"x1000\"");
+        var screen = game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "titleTxt = \"Not Enough Dilithium\"");
         Assert.DoesNotMatch("obtainCountTxt|confirmBtn", screen);
     }
 
