@@ -24,12 +24,14 @@ namespace UnityEngine
             fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
     }
 
-    // A request starts when made; a coroutine that yields it resumes once the reply is in.
+    // A request starts when made; a coroutine that yields it resumes once the reply is in, in a later frame than the
+    // one it was made in (as the engine hands replies over between frames), even when the reply came at once.
     public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient client = new HttpClient();
 
         readonly Task work;
+        readonly int madeFrame = Time.frameCount;
         byte[] body = Array.Empty<byte>();
         string failure;
         readonly Dictionary<string, string> replyHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -46,7 +48,7 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone => work.IsCompleted;
         public float progress => isDone ? 1f : 0f;
-        public override bool keepWaiting => !isDone;
+        public override bool keepWaiting => !isDone || Time.frameCount == madeFrame;
         public string error => isDone ? failure : null;
         public byte[] bytes => isDone ? body : Array.Empty<byte>();
         public string text => Encoding.UTF8.GetString(bytes);
