@@ -31,6 +31,7 @@ public class ItemSlotControl : MonoBehaviour {
 
 	public void SetItemOptions(List<EquipmentArchetype> consumables, bool bRequired) {
 		consumableOptions = consumables;
+		selectedArchteypeId = 0;
 		itemName.text = consumables [0].name;
 
 		activeGroup.SetVisible(false);

@@ -82,6 +82,7 @@ public class ShipPreviewItem : MonoBehaviour
             Color color = cost > count ? UIConfig.UIColor.Gray : UIConfig.UIColor.Orange;
             if (selectBtn != null)
             {
+                selectBtn.interactable = true;
                 if (count < cost)
                 {
                     if (showDetails)

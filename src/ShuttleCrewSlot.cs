@@ -23,7 +23,8 @@ public class ShuttleCrewSlot : MonoBehaviour
     public void Set(Shuttle.Slot slot)
     {
         _slot = slot;
-        SetCrew(null);
+        crewCard.crew = null;
+        selectCrewPanel.Entered = false;
     }
 
     public void SetCrew(Crew crew)

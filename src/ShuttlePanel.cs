@@ -409,7 +409,7 @@ public class ShuttlePanel : UIPanel
             }
 
             int itemId = 0;
-            if(itemSlotControl != null ) {
+            if(itemSlotControl != null && itemSlotControl.enabled) {
                 itemId = itemSlotControl.GetSelectedItemId();
             }
 

@@ -53,7 +53,7 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager, CreateOnR
 			return;
 		}
 		this.paused = paused;
-		if (!this.paused && runningCommand == null)
+		if (!this.paused && runningCommand == null && started)
 		{
 			ExecuteNextCommand();
 		}

@@ -147,4 +147,14 @@ public class AccountTests
         Assert.Contains("Captain " + Account.Instance.dbid + ".", screen);
         Assert.DoesNotContain("SettingsPanel", screen);
     }
+
+    // Job 7: the sign-in screen's reset, while the game loads, leaves the tutorial to begin at its first line.
+    [Fact]
+    public void AfterTheSignInScreensResetTheTutorialBeginsAtItsFirstLine()
+    {
+        using var game = new Game(returning: false);
+        game.Restart("click resetBtn", "click ExitButton");
+        game.Until(() => UnityEngine.Object.FindObjectOfType<AutoSignInPanel>() == null);   // loaded: the tutorial started
+        game.Shows("characterTxt = \"Welcome aboard, Captain " + Account.Instance.dbid + ".");
+    }
 }

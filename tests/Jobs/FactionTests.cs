@@ -11,22 +11,30 @@ public class FactionTests
     public void AShuttleGoesWithACrewInEachSlotAndASpeedUpPaysItsRewards()
     {
         using var game = Game.AtTheHud();
+        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Cargo Run\"");
+        game.Do("click " + game.Row("missionTitle = \"Cargo Run\"") + "/actionButton", "descriptionTxt = \"Carry medicine to Kepler.\"");
+        game.Do("click ShuttlePanel/content/closeBtn", "panel HUD");
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
-        game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "descriptionTxt = \"Map an uncharted nebula.\"");
+        game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "descriptionTxt = \"Map an uncharted nebula.\"");   // after another's
         game.Shows("ShuttlePanel/content/titleTxt = \"Shuttle Mission: Survey Run\"");
         game.Do("click ShuttlePanel/content/btn/button", "empty crew slot");   // refused with its slots empty
         game.Do("click ErrorPanel/content/CloseButton", "panel ShuttlePanel");
         game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "1/crewName = \"Lan\"");
         game.Do("click crewSlots0" + Crew + "1/button", "crewSlots0/crewCard/crewName = \"Lan\"");
-        game.Do("click crewSlots1/btn", "crewSlots1" + Crew + "2/crewName = \"Mira\"");
-        game.Do("click crewSlots1" + Crew + "2/button", "chanceText = \"60%\"");
+        game.Do("click crewSlots1/btn", "crewSlots1" + Crew + "3/crewName = \"Koa\"");
+        game.Do("click crewSlots1" + Crew + "3/button", "chanceText = \"30%\"");
         game.Do("click itemSlotControl/addItemBtn", "itemCardPrefab(Clone)/itemDisplay/amountObj/txtAmount = \"2\"");   // the Sensor Buoys held
         var screen = game.Do("click itemCardPrefab(Clone)/equipBtn", "itemSlotControl/itemName = \"Sensor Buoy\"");
         Assert.DoesNotContain("panel ItemSelectionPanel", screen);
         game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
         Assert.Equal(1, Account.Instance.character.GetItemCount(506));   // the chosen buoy went with the shuttle
         game.Until(() => !UIMgr.Instance.FindPanel<DeployShuttlePanel>().Entered);   // its launch played
-        game.Do("click " + game.Row("missionTitle = \"In Progress\"") + "/actionButton", "timeRemaining = \"59m");   // the timer runs
+        game.Do("click " + game.Row("missionTitle = \"Cargo Run\"") + "/actionButton", "descriptionTxt = \"Carry medicine to Kepler.\"");
+        game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "2/crewName = \"Mira\"");
+        game.Do("click crewSlots0" + Crew + "2/button", "crewSlots0/crewCard/crewName = \"Mira\"");
+        game.Do("click ShuttlePanel/content/btn/button", "expirationTimerText = \"29m");   // in progress: sent with no consumable, as it takes none
+        game.Until(() => !UIMgr.Instance.FindPanel<DeployShuttlePanel>().Entered);
+        game.Do("click " + game.Row("missionTitle = \"In Progress\"", "59m") + "/actionButton", "timeRemaining = \"59m");   // the timer runs
         game.Do("click speedUpBtn/button", "Speedup now for 60 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "characterRewards/rewardRoot/rewardItemPrefab(Clone)/rewardName = \"Credits\"");
         Assert.Equal(60, Account.Instance.premiumPurchasable);

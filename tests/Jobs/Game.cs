@@ -46,13 +46,14 @@ public sealed class Game : IDisposable
         return game;
     }
 
-    // The player quits and starts the game again: the same persistent data (PlayerPrefs, the token), the same server.
-    public void Restart()
+    // The player quits and starts the game again: the same persistent data (PlayerPrefs, the token), the same server; the
+    // commands given are run on the sign-in screen while the game loads.
+    public void Restart(params string[] whileLoading)
     {
         Application.Quit();
         NewProcess();
         Config.Init();
-        Load();
+        Load(whileLoading);
     }
 
     // What a new process holds of the game's statics: none of the last game's; it shows the world, whatever the last game
@@ -68,9 +69,10 @@ public sealed class Game : IDisposable
     }
 
     // The first scene, run until the HUD is entered.
-    void Load()
+    void Load(params string[] whileLoading)
     {
         Host.Scene.Load();
+        foreach (var command in whileLoading) Do(command, "");
         Until(() => Object.FindObjectOfType<HUD>()?.Entered == true, 40f);
     }
 

@@ -14,7 +14,10 @@ public class ShipTests
         Assert.Contains("shipPreview(Clone)#4/schematicGroup/countTxt = \"2/10\"", screen);
         Assert.Contains("shipPreview(Clone)#4/selectBtn (disabled)", screen);   // too few Aegis schematics
         Assert.DoesNotContain("shipPreview(Clone)#1/schematicGroup", screen);   // a ship owned shows no schematics
-        game.Do("click shipPreview(Clone)#4/infoBtn", "detailsPreview/schematicGroup/countTxt = \"2/10\"");
+        game.Do("click shipPreview(Clone)#1/infoBtn", "detailsPreview/selectBtn (disabled)");   // the current ship's details
+        game.Do("click detailsBack", "shipPreview(Clone)#4/infoBtn");
+        screen = game.Do("click shipPreview(Clone)#4/infoBtn", "detailsPreview/schematicGroup/countTxt = \"2/10\"");
+        Assert.Contains("detailsPreview/selectBtn\n", screen);   // Get Schematics works
         game.Do("click detailsBack", "shipPreview(Clone)#3/selectBtn");
 
         game.Do("click shipPreview(Clone)#3/infoBtn", "detailsPreview/selectText = \"Build Ship\"");   // after Aegis's details
