@@ -205,10 +205,10 @@ namespace GameServer
 			Route(r => {
 				var (mission, row, _) = QuestRow(r.Int("id"));
 				if (mission == null || Id(mission["current_quest"]) != Id(row)) return Error("not_current_quest");
-				mission["state"] = "Started";
-				if ((string)row["quest_type"] == "NarrativeQuest") return QuestCompleted(mission, row, 0, Array.Empty<int>());   // its screen is all it has
+				var played = Played(mission);
+				if ((string)row["quest_type"] == "NarrativeQuest") return Reply(played.Concat(QuestCompleted(mission, row, 0, Array.Empty<int>()).Select(Copy)).ToArray());   // its screen is all it has
 				mission["current_quest"] = QuestBody(row, "Started");
-				return Reply(Update("mission", mission));
+				return Reply(played.Append(Update("mission", mission)).ToArray());
 			}, "mission/start_quest");
 			Route(r => StartConflict(r.Int("id"), r.Int("mastery"), r.Ints("crew_ids")), "mission/start_conflict");
 			Route(r => ChooseChallenge(r.Int("challenge_id"), r.Int("crew_id")), "mission/choose_challenge");
@@ -330,9 +330,9 @@ namespace GameServer
 			var name = Copy(friend?["display_name"] ?? captain?["display_name"]) ?? "Captain " + playerId;
 			var avatar = friend?["crew_avatar"] ?? captain?["crew_avatar"];
 			var level = captain != null ? Num(captain, "level") : 4;
-			// A captain is in the player's fleet when among its members.
-			var fleet = Num(Player["fleet"], "id") != 0 && FleetMembers(Num(Player["fleet"], "id")).Any(m => Num(m, "dbid") == dbid)
-				? new JsonObject { ["id"] = Copy(Player["fleet"]["id"]), ["slabel"] = Copy(Player["fleet"]["slabel"]), ["sinsignia"] = Copy(Player["fleet"]["sinsignia"]) } : new JsonObject { ["id"] = 0 };
+			// The captain's own fleet: the one whose members he is among.
+			var own = Fleets.OfType<JsonObject>().FirstOrDefault(f => FleetMembers(Id(f)).Any(m => Num(m, "dbid") == dbid));
+			var fleet = own != null ? Pick(own, "id", "slabel", "sinsignia") : new JsonObject { ["id"] = 0 };
 			return new JsonObject {
 				["id"] = playerId, ["dbid"] = dbid, ["lang"] = "en",
 				["character"] = new JsonObject { ["id"] = playerId, ["display_name"] = Copy(name), ["level"] = level, ["crew_avatar"] = Copy(avatar) },
@@ -516,6 +516,20 @@ namespace GameServer
 
 		// ---- quests ----
 
+		/// <summary>A quest of the mission is played: the mission starts, if unstarted, and so does its dispute (the one it is the
+		/// first mission or a resolution mission of), as dispute/accept does; answers their changes.</summary>
+		JsonObject[] Played(JsonObject mission) =>
+			new[] { StartMission(Id(mission)), StartDisputes(d => Num(d, "first_mission") == Id(mission) || Id(d) == Num(mission, "dispute_id")) };
+
+		/// <summary>The character's disputes that match and are not started start; answers them as the character's changed rows
+		/// (a dispute's own update would not reach the character's: Dispute keeps no instance for NetMsg).</summary>
+		JsonObject StartDisputes(Func<JsonObject, bool> match)
+		{
+			var disputes = List(Char, "disputes").OfType<JsonObject>().Where(d => d["started"]?.GetValue<bool>() != true && match(d)).ToList();
+			foreach (var dispute in disputes) dispute["started"] = true;
+			return disputes.Count == 0 ? null : CharFields("disputes", new JsonArray(disputes.Select(Copy).ToArray()));
+		}
+
 		/// <summary>A quest's row (its whole definition, typed by quest_type) in a mission of the character, or as an event's stage.</summary>
 		(JsonObject Mission, JsonObject Row, JsonObject Event) QuestRow(int questId)
 		{
@@ -629,10 +643,11 @@ namespace GameServer
 		}
 
 		/// <summary>Replay energy (Character.ReplayEnergy): the overflow above the max, else one unit per rate seconds since
-		/// the basis, up to the max. Spending moves the overflow or the basis; false when the balance is short.</summary>
+		/// the basis, up to the max. Spending moves the overflow or the basis (a negative cost, a reward's energy, adds to
+		/// the balance); false when the balance is short.</summary>
 		bool SpendEnergy(int cost, List<JsonObject> changes)
 		{
-			if (cost <= 0) return true;
+			if (cost == 0) return true;
 			var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			Char["replay_energy_basis_at"] ??= now - Num(Char, "seconds_from_replay_energy_basis");
 			long basis = Char["replay_energy_basis_at"].GetValue<long>();
@@ -645,6 +660,21 @@ namespace GameServer
 			Char["seconds_from_replay_energy_basis"] = now - Char["replay_energy_basis_at"].GetValue<long>();
 			changes.Add(Update("character", Pick(Char, "id", "replay_energy_overflow", "seconds_from_replay_energy_basis")));
 			return true;
+		}
+
+		/// <summary>daily_activity/complete on the free-energy row (category energy_boost_window): inside one of the character's
+		/// boost_windows ([start, end] in seconds from UTC midnight, as Character.ReplayEnergy reads them; the last, from 86400,
+		/// is the next day's first, so that one is always ahead) and not yet claimed in it, pays the window's reward; the row
+		/// stays, and seconds_from_last_boost_claim 0 tells the client.</summary>
+		JsonArray ClaimBoost()
+		{
+			var now = DateTime.UtcNow;
+			var second = (int)now.TimeOfDay.TotalSeconds;
+			var window = List(Char, "boost_windows").FirstOrDefault(w => w["window"][0].GetValue<int>() < second && second <= w["window"][1].GetValue<int>()) ?? throw new Refused("no_boost_window");
+			if (_user.BoostClaimed > now.Date.AddSeconds(window["window"][0].GetValue<int>())) return Error("already_claimed");
+			_user.BoostClaimed = now;
+			Char["seconds_from_last_boost_claim"] = 0;
+			return Rewarded(new JsonArray(Copy(window["reward"])), CharFields("seconds_from_last_boost_claim", 0));
 		}
 
 		/// <summary>mission/warp: a quest whose mastery level is done, won again factor times at once for its energy.</summary>
@@ -708,6 +738,7 @@ namespace GameServer
 			if (!crew.Any(Meets)) return Error("crew_requirements");
 			var changes = new List<JsonObject>();
 			if (!SpendEnergy(Num(level, "energy_cost"), changes)) return Error("insufficient_funds");
+			changes.AddRange(Played(mission));
 			var old = Char["active_conflict"];
 			if (old != null) changes.Insert(0, new JsonObject { ["action"] = "delete", ["character"] = new JsonObject { ["id"] = Id(Char), ["active_conflict"] = new JsonObject { ["id"] = Id(old) } } });
 			var percent = level["difficulty_percent"] != null ? Num(level, "difficulty_percent") : 100;
@@ -832,6 +863,7 @@ namespace GameServer
 			var changes = new List<JsonObject>();
 			if (!SpendEnergy(Num(level, "energy_cost"), changes)) return Error("insufficient_funds");
 			Char[BattleKey] = new JsonObject { ["type"] = "Quest", ["quest_id"] = questId, ["mastery"] = mastery };
+			changes.AddRange(Played(mission));
 			changes.Add(Ephemeral(new JsonObject { ["ship_battle"] = Battle("Quest", questId, 0, level["opponent"]) }));
 			return Reply(changes.ToArray());
 		}
@@ -955,9 +987,11 @@ namespace GameServer
 		/// <summary>The league: its captains ranked by score, each at its captain's level; "player" is the player's own entry.</summary>
 		JsonObject League()
 		{
-			var rankings = ((JsonArray)Social["leaderboard"]).OrderByDescending(e => Num(e, "score")).Select((e, i) => new JsonObject {
-				["id"] = Copy(e["pid"]), ["rank"] = i + 1, ["level"] = Num(Captains().FirstOrDefault(c => Num(c, "dbid") == Num(e, "gamer_tag")), "level"),
-				["name"] = Copy(e["display_name"]), ["wins"] = Num(e, "score") / 10, ["score"] = Copy(e["score"]), ["league_id"] = 1, ["league_name"] = "Ensign League" }).ToList();
+			var rankings = ((JsonArray)Social["leaderboard"]).OrderByDescending(e => Num(e, "score")).Select((e, i) => {
+				var captain = Captains().FirstOrDefault(c => Num(c, "dbid") == Num(e, "gamer_tag"));   // as he is named now
+				return new JsonObject { ["id"] = Copy(e["pid"]), ["rank"] = i + 1, ["level"] = Num(captain, "level"), ["name"] = Copy(captain?["display_name"] ?? e["display_name"]),
+					["wins"] = Num(e, "score") / 10, ["score"] = Copy(e["score"]), ["league_id"] = 1, ["league_name"] = "Ensign League" };
+			}).ToList();
 			var player = (JsonObject)Copy(rankings.FirstOrDefault(e => Num(e, "id") == Id(Player))) ?? new JsonObject { ["id"] = Id(Player), ["rank"] = 0, ["league_id"] = 1, ["league_name"] = "Ensign League" };
 			return new JsonObject {
 				["id"] = 1, ["name"] = "Ensign League", ["size"] = rankings.Count, ["state"] = "Active", ["relegates_in"] = 86400, ["rewards"] = new JsonArray(),

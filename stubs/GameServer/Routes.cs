@@ -162,8 +162,9 @@ namespace GameServer
 			}, "commerce/claim_monthly_card");
 			Route(r => {
 				// A claimed activity pays once and leaves the day's list (DailyActivity.Claimable reads only progress and goal);
-				// it comes back at the next reset.
+				// it comes back at the next reset. The free-energy row stays (ClaimBoost).
 				var activity = Find(List(Char, "daily_activities"), r.Int("id")) ?? throw new Refused("already_claimed");
+				if ((string)activity["category"] == "energy_boost_window") return ClaimBoost();
 				if ((string)activity["category"] == "daily_rewards" || Num(activity, "progress") < Num(activity, "goal") || Num(activity, "min_level") > Num(Char, "level")) {
 					return Error("not_complete");
 				}
@@ -191,11 +192,7 @@ namespace GameServer
 
 			// Disputes and events.
 			Route(r => Reply(Ephemeral(new JsonObject { ["leaderboard"] = Copy(Doc("social")["leaderboard"]) })), "dispute/leaderboard");
-			Route(r => {
-				var dispute = Find((JsonArray)Char["disputes"], r.Int("id"));
-				dispute["started"] = true;
-				return Reply(Update("dispute", dispute));
-			}, "dispute/accept");
+			Route(r => Reply(StartDisputes(d => Id(d) == r.Int("id"))), "dispute/accept");
 			Route(r => {
 				// A faction's resolution mission of the dispute (data/missions.json) joins the player's missions, started on its first quest.
 				var resolution = Find((JsonArray)Doc("missions")["resolution_missions"], r.Int("mission_id"));
@@ -313,7 +310,7 @@ namespace GameServer
 
 		/// <summary>Adds a reward list (Reward rows) to the player; answers the changes, the currencies and items, and {"rewards": {"loot": ...}}.
 		/// A pack opens on the character (open_packs: its choices, one to be chosen, PurchaseResultsPanel's pick-three),
-		/// which the reward names as its instance.</summary>
+		/// which the reward names as its instance; conflict_energy is replay energy.</summary>
 		JsonArray Rewarded(JsonArray loot, params JsonObject[] changes)
 		{
 			loot ??= new JsonArray();
@@ -326,6 +323,10 @@ namespace GameServer
 					Player[key] = Num(Player, key) + amount;
 				} else if (type == "item") {
 					AddItem(reward, amount);
+				} else if (type == "conflict_energy") {
+					var gained = new List<JsonObject>();
+					SpendEnergy(-amount, gained);
+					changes = changes.Concat(gained).ToArray();
 				} else if (type == "pack") {
 					var pack = new JsonObject { ["id"] = ++_nextId, ["choices"] = Copy(reward["choices"]) };
 					List(Char, "open_packs").Add(pack);

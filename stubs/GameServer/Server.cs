@@ -128,7 +128,7 @@ namespace GameServer
 		sealed class User
 		{
 			public JsonObject Platform, Player;
-			public DateTime Day, NextReward;
+			public DateTime Day, NextReward, BoostClaimed;
 			public readonly List<JsonObject> Claimed = new List<JsonObject>();
 			public readonly Dictionary<int, DateTime> ShuttleEnds = new Dictionary<int, DateTime>();
 			public readonly Dictionary<string, int> Bought = new Dictionary<string, int>();
@@ -219,9 +219,10 @@ namespace GameServer
 		static int SecondsUntil(DateTime t, DateTime now) => (int)Math.Max(0, Math.Ceiling((t - now).TotalSeconds));
 
 		/// <summary>Brings the request's player up to now: friends' heartbeats (the epoch second they were last seen, from
-		/// their last_seen_seconds), running shuttles' expires_in, the daily rewards' wait, the scan's cooldown, the monthly
-		/// card's window, and a new day once the reset has passed (claimed daily activities come back, progress starts over,
-		/// the day's counts and exchanges are 0, a claimed monthly card opens its next day).</summary>
+		/// their last_seen_seconds), running shuttles' expires_in, the daily rewards' wait, the time since the last energy boost
+		/// claimed, the scan's cooldown, the monthly card's window, and a new day once the reset has passed (claimed daily
+		/// activities come back, progress starts over, the day's counts and exchanges are 0, a claimed monthly card opens its
+		/// next day).</summary>
 		void Tick()
 		{
 			var now = DateTime.UtcNow;
@@ -235,6 +236,7 @@ namespace GameServer
 				if ((string)shuttle["state"] == "InProcess" && _user.ShuttleEnds.TryGetValue(Id(shuttle), out var end)) shuttle["expires_in"] = SecondsUntil(end, now);
 			}
 			Char["daily_rewards_state"]["seconds_until_next_reward"] = SecondsUntil(_user.NextReward, now);
+			if (_user.BoostClaimed != default) Char["seconds_from_last_boost_claim"] = (int)(now - _user.BoostClaimed).TotalSeconds;
 			if (Char["scan_ready_at"] != null) Char["seconds_to_scan_cooldown"] = Math.Max(0, Char["scan_ready_at"].GetValue<long>() - Epoch(now));
 			var card = Entitlement("monthly_card_daily_collect");   // its day's window closes at the daily reset
 			if (card != null) card["cwinSecsTillClose"] = SecondsUntil(_dayEnd, now);

@@ -90,17 +90,24 @@ public class FactionTests
         Assert.Equal("kepler_b", Account.Instance.character.location.place);
         Assert.Contains("POST mission/navigate_to_place", game.ServerLog);
 
-        // The other dispute resolved for the Free Traders: their resolution mission starts, on its first quest at Luna.
+        // Its battle won, the dispute has started with its first mission: the marker shows where it stands and opens its panel.
         game.Do("click MissionResponsePanel/content/confirmBtn", "ShipBattleStartPanel/content/closeBtn");
-        game.Do("click ShipBattleStartPanel/content/closeBtn", "panel HUD");
-        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#2/button");
+        game.Do("click opponentItem/btn", "Start Battle");   // no crew at the battle stations
+        game.Do("click normalConfirm/confirmBtn", "panel ShipBattlePanel");
+        game.Shows("successTxt = \"Success\"", 90);
+        game.Do("click RewardsPanel/content/actionBtn", "panel HUD");
+        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#1/tagGroup/tagTxt = \"Victory available!\"");
+        game.Do("click disputeInfoPrefab(Clone)#1/button", "disputeTxt = \"Border Dispute\"");   // no intro
+        game.Do("click DisputePanel/content/btnClose", "panel SectorMapUIPanel");
+
+        // The other dispute resolved for the Free Traders: their resolution mission starts, on its first quest at Luna.
         game.Do("click disputeInfoPrefab(Clone)#2/button", "disputeTxt = \"Salvage Rights\"");
         game.Do("click resolveBtns1/btn", "Are you sure you want to resolve this dispute?");
         game.Do("click normalConfirm/confirmBtn", "panel");
         game.Shows("MissionResponsePanel/content/confirmBtnTxt = \"Ferry them over\"", 30f);
         Assert.Equal("luna", Account.Instance.character.location.place);
         game.Do("click MissionResponsePanel/content/confirmBtn", "panel SectorMapUIPanel");   // answered: the mission goes on, completed
-        game.Shows("creditsTxt = \"5100\"");   // its quest's rewards
+        game.Shows("creditsTxt = \"5250\"");   // its quest's rewards, after the Convoy's 150
         game.Do("click disputeInfoPrefab(Clone)#2/button", "completionTxt = \"Free Traders is victorious!\"");
     }
 }

@@ -26,13 +26,13 @@ public class MainScreenTests
         game.Shows("subjectTxt = \"Welcome aboard\"");
         var hud = game.Do("click MOTDPanel/content/btnClose", "panel HUD");
         Assert.Contains("menuNotification/countTxt = \"" + Account.Instance.mailboxCounts.received + "\"", hud);
-        Assert.Contains("activitiesNotification/countTxt = \"3\"", hud);   // a finished activity, today's reward, the monthly card's day
+        Assert.Contains("activitiesNotification/countTxt = \"4\"", hud);   // a finished activity, today's reward, the monthly card's day, free energy
         game.Do("click HUD/content/btnActivities", "description = \"Claim today's reward.\"");
         game.Do("click " + game.Row("description = \"Claim today's reward.\"") + "/actionBtn", "panel DailyRewardsPanel");
         game.Do("click DailyRewardsPanel/content/claimBtn", "itemView/amountObj/txtAmount = \"500\"");
         var after = game.Shows("creditsTxt = \"5500\"");
         Assert.Contains("claimBtn (disabled)", after);
-        Assert.Contains("activitiesNotification/countTxt = \"2\"", after);
+        Assert.Contains("activitiesNotification/countTxt = \"3\"", after);
     }
 
     // Job 10: the activities with their progress; a finished one is claimed, pays its reward and leaves the list.
@@ -46,6 +46,20 @@ public class MainScreenTests
         game.Until(() => !game.Screen().Contains("Send a shuttle adventure."));
         Assert.DoesNotContain(Account.Instance.character.dailyActivities, a => a.description == "Send a shuttle adventure.");
         Assert.Contains("POST daily_activity/complete", game.ServerLog);
+    }
+
+    // Job 10: the free-energy row, in one of the boost windows through the day, pays its energy once in the window (the
+    // stock player's 140 to 170), then tells the time to the next window (at the day's end, the next day's first).
+    [Fact]
+    public void TheFreeEnergyIsClaimedOnceInAWindow()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click HUD/content/btnActivities", "description = \"Claim free energy.\"");
+        var row = game.Row("description = \"Claim free energy.\"");
+        Assert.Contains(row + "/timerText = \"Energy boost from", game.Screen());
+        var screen = game.Do("click " + row + "/actionBtn", row + "/timerText = \"Next boost in");
+        Assert.DoesNotContain(row + "/actionBtn", screen);
+        Assert.Equal(170, Account.Instance.character.energy.Balance);
     }
 
     // Job 10: the monthly card's day is claimed once, for its dilithium; the card then offers its renewal.

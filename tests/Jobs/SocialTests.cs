@@ -22,15 +22,14 @@ public class SocialTests
         return game;
     }
 
-    // Another captain (a new guest of the same server) says something on a chat channel, as its game would.
-    static void AnotherCaptainSays(Game game, string channel, string text)
+    // Another captain (a new guest of the same server) does what its game would: each route with its fields.
+    static void AnotherCaptain(Game game, params (string Route, Dictionary<string, string> Fields)[] posts)
     {
         using var http = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{game.Server.Port}/") };
         var session = http.PostAsync("api/user", new FormUrlEncodedContent(new Dictionary<string, string>())).Result.Content.ReadAsStringAsync().Result;
         var token = (string)JsonNode.Parse(session)["access_token"];
-        var said = http.PostAsync("notification/publish_game_chat?access_token=" + token,
-            new FormUrlEncodedContent(new Dictionary<string, string> { ["channel"] = channel, ["message"] = text })).Result;
-        Assert.True(said.IsSuccessStatusCode);
+        foreach (var (route, fields) in posts)
+            Assert.True(http.PostAsync(route + "?access_token=" + token, new FormUrlEncodedContent(fields)).Result.IsSuccessStatusCode);
     }
 
     [Fact]
@@ -65,6 +64,7 @@ public class SocialTests
         Assert.Contains("lastSeenLabel = \"Online\"", screen);
         Assert.Contains("friendBtn \"Unfriend\"", screen);
         Assert.Contains("leagueInfo = \"Rank 1, Ensign League\"", screen);   // first on the league's leaderboard
+        Assert.Contains("captainFleet = \"Silver Wing\"", screen);   // his own fleet (to view: no invite)
 
         game.Do("click messageBtn", "chatCategoryTitle = \"Captain Reyes\"");
         game.Do("click " + game.Row("chatCategoryTitle = \"Captain Reyes\"") + "/categoryButton", "chatMessageInput");
@@ -110,7 +110,7 @@ public class SocialTests
         Assert.Equal(2, Regex.Matches(game.ServerLog, "POST notification/publish_game_chat").Count);
         Assert.Equal(2, Regex.Matches(game.Screen(), "playerResponse = \"Hello sector\"").Count);
 
-        AnotherCaptainSays(game, "global-en", "Hail, Captain Vale");
+        AnotherCaptain(game, ("notification/publish_game_chat", new() { ["channel"] = "global-en", ["message"] = "Hail, Captain Vale" }));
         game.Shows("incomingTextItem(Clone)/chatContentText = \"Hail, Captain Vale\"");
         game.Shows("incomingTextItem(Clone)/chatPlayerName = \"Captain 1101\"");
         game.Do("click incomingTextItem(Clone)/button", "PlayerInspectorPanel/content/captainName = \"Captain 1101\"");   // job 34, from a chat row
@@ -225,5 +225,17 @@ public class SocialTests
         Assert.Contains("score = \"520\"", screen);
         Assert.Contains("playerName = \"Captain Ibarra\"", screen);
         Assert.DoesNotContain("Captain Reyes", screen);
+    }
+
+    // A captain who won a league battle as Captain 1101 and then renamed himself is listed under his name of now.
+    [Fact]
+    public void ALeagueRowNamesItsCaptainAsHeIsNamedNow()
+    {
+        using var game = AtTheMenu(null, null);
+        AnotherCaptain(game, ("ship_battle/create_for_id", new() { ["id"] = "2" }), ("ship_battle/complete", new() { ["result"] = "player_won" }),
+            ("character/update_name", new() { ["n"] = "Captain Nova" }));
+        game.Do("click btnMenu", "entries/LeaderboardPanel/button");
+        var screen = game.Do("click entries/LeaderboardPanel/button", "prefab(Clone)#6/playerName = \"Captain Nova\"");
+        Assert.DoesNotContain("Captain 1101", screen);
     }
 }
