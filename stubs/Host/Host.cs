@@ -74,7 +74,7 @@ namespace Host
             ["UIPanel.EscapeButton"] = null, ["UIPanel.ParticleCamera"] = null,        // most panels have neither
             ["HUD.CoversScreen"] = false, ["HUDHideable.CoversScreen"] = false,        // the HUD frames the world
             // The main menu: the panels that the game reaches through it and from nowhere else.
-            ["MenuPanel.entries"] = new[] { "FriendPanel", "MailPanel", "FleetPanel", "ItemsInventoryPanel", "ShipSelectPanel",
+            ["MenuPanel.entries"] = new[] { "CharacterPanel", "FriendPanel", "MailPanel", "FleetPanel", "ItemsInventoryPanel", "ShipSelectPanel",
                 "LeaderboardPanel", "SettingsPanel", "ContactSupportPanel" },
             ["CrewCard.eqpSlots"] = 4, ["CrewCardXL.eqpSlots"] = 4,                    // a crew member's equipment slots
             ["PurchaseResultsPanel.rewardList"] = 10,                                  // a purchase's rewards, shown up to ten
@@ -112,12 +112,22 @@ namespace Host
             ["FriendPanel.addFriendPopupGroup"] = new Group("addFriendInputField", "addFriendSendBtn", "addFriendCloseBtn", "addFriendResponseGroup") { Hidden = true },
             ["CharacterPanel.nameCanvas"] = new Group("captainName", "editNameBtn"),
             ["CharacterPanel.editNameCanvas"] = new Group("characterNameInput", "nameSubmitBtn", "nameFeedback") { Hidden = true },
+            ["GatherQuestPanel.getItemRect"] = new Group("getItemBackBtn", "itemNameTxt", "itemAvailableTxt", "itemSourceRoot"),
+            ["RewardsPanel.displayObjects.failureHeader"] = new Group("failureTxt"), ["RewardsPanel.displayObjects.successHeader"] = new Group("successTxt"),
+            ["RewardsPanel.displayObjects.storyContent"] = new Group("storyTxt"), ["RewardsPanel.displayObjects.levelUpInfo"] = new Group("levelUpNumber"),
+            ["RewardsPanel.displayObjects.pvpResults"] = new Group("pvpBaseTxt", "pvpBonusTxt", "pvpBonusLabel", "pvpBigLabel", "pvpSmallLabel", "pvpRankTxt"),
+            ["RewardsPanel.displayObjects.difficultyInfo"] = new Group("difficultyUnlockedTxt", "difficultyTxt", "difficultyImg", "difficultyStars", "difficultyJackpotTxt",
+                "difficultyJackpotMaxTxt", "jackpotGroup", "difficultyPlayBtn", "difficultyPlayTxt", "difficultyChallengeGroup"),
+            ["TrainingPopUpPanel.factionMissionObject"] = new Group("factionMissionBtn"),
+            // A text that the scene gives a string of the language tables (a refused name's message).
+            ["CharacterPanel.nameFeedback"] = new Localized("FleetNameNotAvailable"),
             ["PurchaseResultsPanel.pickThreeCanvas"] = new Group("crewChoices"),
             ["ShipBattleStartPanel.difficultyDisplay"] = new Group("difficultyTitle", "nextLevelBtn", "backLevelBtn"),
             ["PurchasePopupPanel.contentObj"] = new Group("obtainCountTxt", "targetCurrencyImg"), ["PurchasePopupPanel.confirmObj"] = new Group("confirmBtn"),
         };
         sealed class TextOf { public readonly string Input; public TextOf(string input) => Input = input; }
         sealed class Group { public readonly string[] Parts; public bool Hidden; public Group(params string[] parts) => Parts = parts; }
+        sealed class Localized { public readonly string Key; public Localized(string key) => Key = key; }
         sealed class PartOf { public readonly string Owner, Field; public PartOf(string owner, string field) => (Owner, Field) = (owner, field); }
 
         // Where the game's 3D objects are tapped: a RaycastClickable with a collider on an object of the class, or
@@ -128,6 +138,9 @@ namespace Host
 
         // Where a scene puts an object that the code doesn't place: the space camera stands back from the place it frames.
         static readonly Dictionary<string, Vector3> positions = new Dictionary<string, Vector3> { ["SpaceCamera"] = new Vector3(0f, 0f, -10f) };
+
+        // The tag that a scene gives an object: the space camera is the main camera (Camera.main).
+        static readonly Dictionary<string, string> tags = new Dictionary<string, string> { ["SpaceCamera"] = "MainCamera" };
 
         // Prefabs that hold no game component, by name: the children that the code reads from them.
         static readonly Dictionary<string, Action<GameObject>> prefabs = new Dictionary<string, Action<GameObject>> {
@@ -181,6 +194,7 @@ namespace Host
                     }
                 }
             Put("UISectorMap", "SectorMapCamera");
+            Put(ui, "CompletionPoller");   // the first UI scene's, loaded once the player is in (its Start reads the character)
             // Every other panel is in the first UI scene; a singleton that the game doesn't make itself is in the
             // first scene, or in the space scene when it goes with its scene (not kept across loads). A type that
             // the game loads as a prefab (UpdateAccountPanel, BattleShotManager) is not.
@@ -294,6 +308,7 @@ namespace Host
             foreach (var u in asked ?? Enumerable.Empty<Code.Use>()) Ask(go, u, path);
             if (clickables.TryGetValue(type.Name, out var filter)) Tappable(go, filter);
             if (positions.TryGetValue(type.Name, out var at)) go.transform.localPosition = at;
+            if (tags.TryGetValue(type.Name, out var tag)) go.tag = tag;
             return c;
         }
 
@@ -367,14 +382,15 @@ namespace Host
                     : field.StartsWith(h) || h.EndsWith("Btn") && field.StartsWith(h.Substring(0, h.Length - 3) + "Button"));
                 FieldInfo GroupOf(FieldInfo f) => fields.Where(g => g != f && Under(f.Name, g)).OrderByDescending(g => g.Name.Length).FirstOrDefault();
                 int Depth(FieldInfo g, int n = 0) => n < fields.Count && GroupOf(g) is FieldInfo up ? Depth(up, n + 1) : n;
+                FieldInfo Top(FieldInfo g, int n = 0) => n < fields.Count && GroupOf(g) is FieldInfo up ? Top(up, n + 1) : g;
                 // (A group of a field's object, by its path: the part at that path, once that field is made.)
                 string[] Nested(string field) => values.Where(v => v.Value is Group l && l.Parts.Contains(field) && v.Key.Split('.') is var k && k.Length == 3 && k[0] == t.Name)
                     .Select(v => v.Key.Split('.')).FirstOrDefault();
-                // Groups first, each after the group it sits in, then the other parts, those in a field's object last.
-                foreach (var f in fields.OrderBy(f => fields.Any(x => x != f && Under(x.Name, f)) ? Depth(f) : int.MaxValue).ThenBy(f => Nested(f.Name) != null))
+                // Groups first, each after the group it sits in, then the other parts; those in a field's object (and in their groups) last.
+                foreach (var f in fields.OrderBy(f => Nested(Top(f).Name) != null).ThenBy(f => fields.Any(x => x != f && Under(x.Name, f)) ? Depth(f) : int.MaxValue))
                 {
                     var group = GroupOf(f)?.GetValue(target) ?? (Nested(f.Name) is string[] p && t.GetField(p[1])?.GetValue(target) is object obj ? obj.GetType().GetField(p[2])?.GetValue(obj) : null);
-                    var holder = group is CanvasGroup cg ? cg.gameObject : group as GameObject ?? owner;
+                    var holder = group is Component gc ? gc.gameObject : group as GameObject ?? owner;
                     // (So is one named after a part of the object's name that holds no other field: fleetViewState's viewStateCanvas.)
                     if (f.FieldType == typeof(CanvasGroup) && (new[] { "group", "canvas", "canvasGroup", "panelGroup" }.Contains(f.Name)
                         || Holds(f) is string own && !fields.Any(x => x != f && Under(x.Name, f)) && owner.name.IndexOf(own, StringComparison.OrdinalIgnoreCase) >= 0) && f.GetValue(target) == null)
@@ -411,6 +427,7 @@ namespace Host
                             : Make(f.FieldType, f.Name, holder, value, Code.Of(f), path, cell);
                         if (made != null) f.SetValue(target, made);
                         if (value is Group { Hidden: true } && made is CanvasGroup hidden) hidden.SetVisible(false);
+                        if (value is Localized text && made is Component shown) shown.gameObject.AddComponent<LocalizedText>().SetKey(text.Key);
                     }
                     else if (!(v is Object) && v.GetType().Assembly == game && Serializable(v.GetType()) && !path.Contains(v))
                     {
@@ -871,7 +888,7 @@ namespace Host
                     foreach (var c in go.GetComponents<Component>())
                         switch (c)
                         {
-                            case Graphic _ when TextOf(go) is string text:
+                            case Graphic g when g.enabled && TextOf(go) is string text:
                                 if (text != "" && !(go.name == "label" && go.transform.parent.GetComponent<Button>() != null)
                                     && go.transform.parent?.GetComponent<InputField>()?.textComponent?.gameObject != go) lines.Add("text     " + path + " = \"" + text + "\"");
                                 break;

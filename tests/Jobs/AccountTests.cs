@@ -79,6 +79,24 @@ public class AccountTests
         Assert.Contains("nameTxt = \"Captain Orion\"", game.Screen());   // the top bar's too
     }
 
+    // Job 4 for the stock player, whose name was never the default: his captain's panel from the menu, another captain's
+    // name refused with its reason on the screen, then a rename and another avatar.
+    [Fact]
+    public void StockPlayerRenamesHisCaptainFromTheMenuAfterARefusalAndChangesHisAvatar()
+    {
+        using var game = Game.AtTheHud();
+        game.Do("click btnMenu", "entries/CharacterPanel/button \"Captain\"");
+        game.Do("click entries/CharacterPanel/button", "captainName = \"Captain Vale\"");
+        Assert.DoesNotContain("nameFeedback", game.Do("click editNameBtn", "characterNameInput"));   // nothing refused yet
+        game.Do("type characterNameInput Captain Reyes", "nameSubmitBtn\n");
+        game.Do("click nameSubmitBtn", "nameFeedback = \"Name not available\"");
+        game.Run("type characterNameInput Captain Drake");
+        Assert.DoesNotContain("nameFeedback", game.Do("click nameSubmitBtn", "captainName = \"Captain Drake\""));
+        game.Do("click avatarList/scrollRect/Content/prefab(Clone)#2/button", "avatarSubmitBtn\n");   // Mira
+        game.Do("click avatarSubmitBtn", "currentAvatarDisplay/crewName = \"Mira\"");
+        Assert.Equal("Captain Drake", Account.Instance.character.display_name);
+    }
+
     // Job 5: the volume and the language, kept across starts (the volume on the device, the language by the server).
     [Fact]
     public void VolumeAndLanguageAreKeptAcrossStarts()

@@ -117,7 +117,10 @@ public class BattleTests
         game.Do("click normalConfirm/confirmBtn", "panel ShipBattlePanel");
         var screen = game.Shows("pvpBaseTxt = \"+ 10\"", 90);   // the rewards, the menu closed when the league opened
         Assert.Contains("successTxt = \"Victory\"", screen);
+        Assert.DoesNotMatch("failureTxt|difficultyPlayBtn", screen);   // won, and no difficulty in a league
         Assert.Contains("pvpRankTxt = \"2\"", screen);
         game.Do("click RewardsPanel/content/actionBtn", "myLeaderboard/score = \"130\"");
+        game.Do("click LeaderboardPanel/content/closeBtn", "panel HUD");
+        game.Do("click ship_scout(Clone)/hullCollider0", "PlayerInspectorPanel/content/captainName = \"Captain Reyes\"");   // his ship, tapped
     }
 }

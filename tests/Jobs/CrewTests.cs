@@ -41,7 +41,8 @@ public class CrewDetailsTests
     public void TrainingSpendsAnItemForExperience()
     {
         using var game = Roster.Open("crewLongName = \"Lan Torres\"");
-        game.Do("click CrewDetailsPanel/content/xpBtn", "applyExpTrainingsPanel/content/itemsRoot/displayPrefab(Clone)/amountObj/txtAmount = \"5\"");
+        var held = game.Do("click CrewDetailsPanel/content/xpBtn", "applyExpTrainingsPanel/content/itemsRoot/displayPrefab(Clone)/amountObj/txtAmount = \"5\"");
+        Assert.DoesNotContain("factionMissionBtn", held);   // trainings held: no faction mission offered
         game.Do("click displayPrefab(Clone)/btn", "detailCrewCard/xpSlider/xpTxt = \"200/300\"");
         Assert.Equal(600, Find(101).xp);
         Assert.Equal(4, Account.Instance.character.GetItemCount(503));

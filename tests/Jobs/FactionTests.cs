@@ -34,6 +34,21 @@ public class FactionTests
         Assert.Equal(new[] { "error shuttle/start: empty_crew_slot" }, game.ServerLog.Split('\n').Where(l => l.StartsWith("error")).Select(l => l.Trim()));
     }
 
+    // A shuttle left to fly its time (the Cargo Run's, 3 seconds here) is done: the game asks the server of it once the time is up.
+    [Fact]
+    public void AShuttleLeftToItsTimeIsDone()
+    {
+        using var game = new Game(data: Game.Data("player", player => player["character"]["shuttle_adventures"][1]["completes_in_seconds"] = 3));
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Cargo Run\"");
+        game.Do("click " + game.Row("missionTitle = \"Cargo Run\"") + "/actionButton", "descriptionTxt = \"Carry medicine to Kepler.\"");
+        game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "2/crewName = \"Mira\"");
+        game.Do("click crewSlots0" + Crew + "2/button", "crewSlots0/crewCard/crewName = \"Mira\"");
+        game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
+        game.Shows("missionTitle = \"Done\"");
+        Assert.Contains("GET shuttle/update", game.ServerLog);
+    }
+
     // A bay is bought up to the cap (the next one's price rising), then the limit is told.
     [Fact]
     public void ShuttleBaysAreBoughtUpToTheirCap()

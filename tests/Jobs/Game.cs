@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using TalreRia;
 using UnityEngine;
@@ -37,6 +38,19 @@ public sealed class Game : IDisposable
     }
 
     public void Dispose() => Server.Stop();
+
+    // A copy of the server's data folder with one of its files changed, for a game on other data (new Game(data: ...)).
+    public static string Data(string file, Action<JsonNode> change)
+    {
+        var data = Path.Combine(Path.GetTempPath(), "jobs-data-" + Guid.NewGuid());
+        Directory.CreateDirectory(data);
+        foreach (var f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"))) File.Copy(f, Path.Combine(data, Path.GetFileName(f)));
+        var path = Path.Combine(data, file + ".json");
+        var json = JsonNode.Parse(File.ReadAllText(path));
+        change(json);
+        File.WriteAllText(path, json.ToJsonString());
+        return data;
+    }
 
     // A returning player's game at the HUD, the message of the day closed.
     public static Game AtTheHud()

@@ -83,7 +83,7 @@ public class MissionTests
         game.Do("click btnSectorMap", "First Light");
         game.Do("click mainStoryMissionPrefab(Clone)#3/button", "nameTxt = \"Medical Supplies\"");
         game.Do("click itemPrefab(Clone)/btn", "questName = \"Medical Supplies\"");
-        game.Do("click QuestPopup/content/actionBtn", "progressTxt = \"Collected 5/2\"");
+        Assert.DoesNotMatch("getItemBackBtn|itemAvailableTxt", game.Do("click QuestPopup/content/actionBtn", "progressTxt = \"Collected 5/2\""));   // no item's Get
         game.Do("click locBtnPrefab(Clone)#1", "txtInfo = \"Travel to Luna?\"");
         game.Do("click btnEngage", "txtOrbitalName = \"Luna\"");
         return game.Do("click locBtnPrefab(Clone)#1", "rewardName = \"Captain XP\"");

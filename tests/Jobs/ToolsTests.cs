@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using TalreRia;
 using UnityEngine;
 using Xunit;
@@ -107,14 +106,7 @@ public class ToolsTests
     [Fact]
     public void DailyRefreshCountsDownAndRefreshesAtTheReset()
     {
-        var data = Path.Combine(Path.GetTempPath(), "jobs-data-" + Guid.NewGuid());
-        Directory.CreateDirectory(data);
-        foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"))) File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-        var platform = JsonNode.Parse(File.ReadAllText(Path.Combine(data, "platform.json")));
-        platform["timers"]["global_daily_reset"]["secsTillFire"] = 25;
-        File.WriteAllText(Path.Combine(data, "platform.json"), platform.ToJsonString());
-
-        using var game = new Game(data: data);
+        using var game = new Game(data: Game.Data("platform", platform => platform["timers"]["global_daily_reset"]["secsTillFire"] = 25));
         game.Do("click MOTDPanel/content/btnClose", "panel HUD");
         game.Do("click btnActivities", "activityItemPrefab(Clone)#3/status = \"completed\"");
         string Timer() => game.Screen().Split('\n').Single(l => l.Contains("refreshMissionsTimerLabel"));
