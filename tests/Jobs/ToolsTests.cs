@@ -108,7 +108,7 @@ public class ToolsTests
     {
         using var game = new Game(data: Game.Data("platform", platform => platform["timers"]["global_daily_reset"]["secsTillFire"] = 25));
         game.Do("click MOTDPanel/content/btnClose", "panel HUD");
-        game.Do("click btnActivities", "activityItemPrefab(Clone)#3/status = \"completed\"");
+        game.Do("click btnActivities", "/status = \"completed\"");
         string Timer() => game.Screen().Split('\n').Single(l => l.Contains("refreshMissionsTimerLabel"));
         var before = Timer();
         game.Run("wait 2");
