@@ -1061,7 +1061,8 @@ namespace GameServer
 			return Reply(new[] { Update("shuttle", shuttle), used }.Concat(crew.Select(c => Update("crew", c))).ToArray());
 		}
 
-		/// <summary>A shuttle as of now: a flight whose time is up is Completed. Collecting (collect true) a completed one pays
+		/// <summary>A shuttle as of now: a flight whose time is up is Completed, its timer gone (-1: CompletionPoller asks again
+		/// of a shuttle whose timer has run out). Collecting (collect true) a completed one pays
 		/// its rewards with a plain success, frees its crew and reveals the mission again.</summary>
 		JsonArray ShuttleState(int shuttleId, string state, bool? collect)
 		{
@@ -1069,7 +1070,7 @@ namespace GameServer
 			if (state != null) shuttle["state"] = state;
 			if ((string)shuttle["state"] == "InProcess" && _user.ShuttleEnds.TryGetValue(shuttleId, out var end) && end <= DateTime.UtcNow) {
 				shuttle["state"] = "Completed";
-				shuttle["expires_in"] = 0;
+				shuttle["expires_in"] = -1;
 				_user.ShuttleEnds.Remove(shuttleId);
 			}
 			if (collect == null) return Reply(Update("shuttle", shuttle));

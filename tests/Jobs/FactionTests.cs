@@ -54,7 +54,8 @@ public class FactionTests
         game.Do("click crewSlots0" + Crew + "2/button", "crewSlots0/crewCard/crewName = \"Mira\"");
         game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
         game.Shows("missionTitle = \"Done\"");
-        Assert.Contains("GET shuttle/update", game.ServerLog);
+        game.Run("wait 3");
+        Assert.Single(game.ServerLog.Split('\n'), l => l == "GET shuttle/update");   // asked once: done, it has no timer left
     }
 
     // A bay is bought up to the cap (the next one's price rising), then the limit is told.
