@@ -86,7 +86,8 @@ public sealed class Game : IDisposable
     void Load(params string[] whileLoading)
     {
         Host.Scene.Load();
-        foreach (var command in whileLoading) Do(command, "");
+        // Each once what it acts on shows and takes it (the UI is locked while signing in: a click is then disabled).
+        foreach (var command in whileLoading) Assert.DoesNotContain("> ", Again(() => Run(command), s => !s.Contains("> ")));
         Until(() => Object.FindObjectOfType<HUD>()?.Entered == true, 40f);
     }
 
