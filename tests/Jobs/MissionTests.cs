@@ -39,7 +39,7 @@ public class MissionTests
         Assert.DoesNotContain("panel DisputePanel", screen);
         Assert.Equal("luna", Account.Instance.character.location.place);
         Assert.Contains("POST mission/navigate_to_place", game.ServerLog);
-        Assert.Contains("POST mission/start_quest", game.ServerLog);
+        game.Until(() => game.ServerLog.Contains("POST mission/start_quest"));   // sent as its screen shows
     }
 
     // Won at its standard level, a quest is warped once by a VIP 1 player for its energy (none), not ten times (VIP 10):
