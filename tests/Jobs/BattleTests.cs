@@ -43,6 +43,7 @@ public class BattleTests
         bool won = results.All(r => r.success);
         Assert.Contains(won ? "storyTxt = \"The freighter's crew is safe aboard.\"" : "storyTxt = \"The team pulled back to the shuttle.\"", screen);
         if (won) Assert.Contains("jackpotCompletionTxt = \"Away mission complete. Well done, Captain.\"", screen);   // its first completion
+        if (won) game.Shows("difficultyPlayTxt = \"Play Elite\"", 15f);   // the next difficulty, unlocked, after its seconds
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
 
