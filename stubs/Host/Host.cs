@@ -85,6 +85,7 @@ namespace Host
             // The challenge grid: 8 columns of 3 rows; a node's lines reach the rows 2 above to 2 below its own.
             ["ChallengeNodeField3d.nodes"] = 24, ["ChallengeNode3d.lines"] = 5, ["ChallengeNode3d.rowColors"] = 3,
             ["ConflictOverlay.ExclusiveToLayer"] = false,                             // an overlay on the conflict, which keeps taking input
+            ["UI.matchingTraitColor"] = Color.green,                                   // (ConflictCrewSelectPanel's ui) the colour of a trait a chosen crew member has
             ["DragSource.dragLayer"] = null,                                           // a layer outside the dragged card (none: it moves where it is)
             ["SpaceShipModel.clickHandler"] = null,                                    // its own code puts it on the hull (CreateNameLabel)
             ["ShipBattlePanel.ParticleCamera"] = "made",                               // the battle's damage numbers show in it (made as any part)
@@ -119,8 +120,11 @@ namespace Host
             ["RewardsPanel.displayObjects.difficultyInfo"] = new Group("difficultyUnlockedTxt", "difficultyTxt", "difficultyImg", "difficultyStars", "difficultyJackpotTxt",
                 "difficultyJackpotMaxTxt", "jackpotGroup", "difficultyPlayBtn", "difficultyPlayTxt", "difficultyChallengeGroup"),
             ["TrainingPopUpPanel.factionMissionObject"] = new Group("factionMissionBtn"),
-            // A text that the scene gives a string of the language tables (a refused name's message).
-            ["CharacterPanel.nameFeedback"] = new Localized("FleetNameNotAvailable"),
+            ["ShuttlePanel.progressGroup"] = new Group("speedUpBtn"),   // a sent shuttle's speed-up
+            // A button that the code hides holds its own label.
+            ["DailyActivityPrefab.actionBtn"] = new Group("buttonText"), ["EquipItemPanel.equipBtn"] = new Group("equipTxt"), ["EquipItemPanel.actionBtn"] = new Group("actionTxt"),
+            // A text that the scene gives a string of the language tables (a refused name's message, a lost mission's heading).
+            ["CharacterPanel.nameFeedback"] = new Localized("FleetNameNotAvailable"), ["RewardsPanel.failureTxt"] = new Localized("Defeat"),
             ["PurchaseResultsPanel.pickThreeCanvas"] = new Group("crewChoices"),
             ["ShipBattleStartPanel.difficultyDisplay"] = new Group("difficultyTitle", "nextLevelBtn", "backLevelBtn"),
             ["PurchasePopupPanel.contentObj"] = new Group("obtainCountTxt", "targetCurrencyImg"), ["PurchasePopupPanel.confirmObj"] = new Group("confirmBtn"),
