@@ -7,8 +7,10 @@ using Xunit;
 // Jobs 19 (away mission: a conflict), 20 (ship battle) and 40 (the space world during a battle).
 public class BattleTests
 {
-    [Fact]
-    public void TheBoardingConflictIsPlayedByTwoCrewToItsResult()
+    [Theory]
+    [InlineData("crewCards0/button")]   // Lan talks the airlock open: won
+    [InlineData("crewCards1/button")]   // Mira can't: lost
+    public void TheBoardingConflictIsPlayedByTwoCrewToItsResult(string airlock)
     {
         using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "mainStoryMissionPrefab(Clone)#1/button");
@@ -21,7 +23,8 @@ public class BattleTests
         Assert.Contains("startButton/button (disabled)", screen);   // no crew chosen yet
 
         game.Do("click crewSlots0/btn", "Lan Torres");
-        game.Do("click " + game.Row("Lan Torres") + "/button", "crewSlots0/crewCard/crewName = \"Lan\"");
+        screen = game.Do("click " + game.Row("Lan Torres") + "/button", "crewSlots0/crewCard/crewName = \"Lan\"");
+        Assert.Matches("suggestedTraitsText = \"<#[0-9A-F]{6}FF>Explorer</color>, Doctor", screen);   // his trait, in a visible colour
         game.Do("click crewSlots1/btn", "Mira Okafor");
         game.Do("click " + game.Row("Mira Okafor") + "/button", "crewSlots1/crewCard/crewName = \"Mira\"");
         game.Do("click startButton/button", "conflictButtons0/title = \"Talk the airlock open\"");
@@ -33,19 +36,22 @@ public class BattleTests
             game.Do("click " + challenge, "challengeResult/resultsText");
             for (int i = 0; i < 20 && !game.Screen().Contains(next); i++) { game.Run("click challengeResult/btn"); game.Run("wait 1"); }
         }
-        Take("crewCards0/button", "conflictButtons0/button", "stageTitle = \"The decks\"");
+        Take(airlock, "conflictButtons0/button", "stageTitle = \"The decks\"");
         Take("crewCards1/button", "conflictButtons1/button", "stageTitle = \"The bridge\"");   // Treat the wounded
         Take("crewCards0/button", "conflictButtons0/button", "panel RewardsPanel");           // Read the logs
         screen = game.Shows("storyTxt");
 
         var results = Account.Instance.character.activeConflict.results;
         Assert.Equal(new[] { 1, 2, 4 }, results.Select(r => r.id));
-        bool won = results.All(r => r.success);
+        bool won = airlock == "crewCards0/button";
+        Assert.Equal(won, results.All(r => r.success));
         Assert.Contains(won ? "storyTxt = \"The freighter's crew is safe aboard.\"" : "storyTxt = \"The team pulled back to the shuttle.\"", screen);
+        if (!won) Assert.Contains("failureTxt = \"Defeat\"", screen);   // its heading
         if (won) Assert.Contains("jackpotCompletionTxt = \"Away mission complete. Well done, Captain.\"", screen);   // its first completion
         if (won) game.Shows("difficultyPlayTxt = \"Play Elite\"", 15f);   // the next difficulty, unlocked, after its seconds
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
+        if (!won) return;
 
         game.Do("click RewardsPanel/content/actionBtn", "levelUpNumber");
         game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#2/button");

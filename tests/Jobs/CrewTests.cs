@@ -68,9 +68,9 @@ public class CrewDetailsTests
         using var game = Roster.Open("crewLongName = \"Koa Lindqvist\"", "level = \"6\"");
         game.Do("click CrewDetailsPanel/content/equipBoostBtn", "panel ConfirmationPopupPanel");
         game.Do("click bigConfirm/confirmBtn", "panel CrewDetailsPanel");
-        game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/equipTxt = \"Equip\"");
+        game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/equipBtn/equipTxt = \"Equip\"");
         game.Do("click equipItemPanel/content/btnBack", "selectCrewPanel/content/crewList/");   // back to the roster's rows
-        game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/equipTxt = \"Equip\"");
+        game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/equipBtn/equipTxt = \"Equip\"");
         game.Do("click equipItemPanel/content/equipBtn", "selectCrewPanel/content/infoButton");
         game.Until(() => Find(103).equipment[3] == 502);
         Assert.Equal(0, Account.Instance.character.GetItemCount(502));
@@ -97,7 +97,11 @@ public class CraftingTests
     public void ItemIsBuiltFromItsComponents()
     {
         using var game = Roster.Open("crewLongName = \"Mira Okafor\"");
-        game.Do("click detailCrewCard/eqpSlots2/buttonGroup/button", "equipItemPanel/content/actionTxt = \"Build\"");
+        game.Do("click detailCrewCard/eqpSlots2/buttonGroup/button", "equipItemPanel/content/actionBtn/actionTxt = \"Build\"");
+        game.Do("click equipItemPanel/content/btnBack", "selectCrewPanel/content/crewList/");
+        Assert.DoesNotContain("actionTxt", game.Do("click detailCrewCard/eqpSlots1/buttonGroup/button", "equipTxt = \"Equip\""));   // a Tricorder held: no Build button nor label
+        game.Do("click equipItemPanel/content/btnBack", "selectCrewPanel/content/crewList/");
+        Assert.DoesNotContain("equipTxt", game.Do("click detailCrewCard/eqpSlots2/buttonGroup/button", "actionTxt = \"Build\""));   // refused for its level: no Equip
         game.Do("click equipItemPanel/content/actionBtn", "componentsRoot/itemComponentPrefab(Clone)/amountObj/txtAmount = \"2 / 2\"");
         game.Do("click craftingPanel/content/craftBtn/button", "equipItemPanel/content/itemDisplay/amountObj/txtAmount = \"2\"");
         Assert.Equal((2, 0, 4800), (Account.Instance.character.GetItemCount(502), Account.Instance.character.GetItemCount(501), Account.Instance.money));
@@ -114,7 +118,7 @@ public class CraftingTests
         using var game = Roster.Open("crewLongName = \"Mira Okafor\"");
         void Sources()
         {
-            game.Do("click detailCrewCard/eqpSlots2/buttonGroup/button", "equipItemPanel/content/actionTxt = \"Build\"");
+            game.Do("click detailCrewCard/eqpSlots2/buttonGroup/button", "equipItemPanel/content/actionBtn/actionTxt = \"Build\"");
             game.Do("click equipItemPanel/content/actionBtn", "componentsRoot/itemComponentPrefab(Clone)/btn");
             game.Do("click itemComponentPrefab(Clone)/btn", "getListPrefab(Clone)#4/questNameTxt = \"Traders Token\"");
         }

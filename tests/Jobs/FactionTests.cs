@@ -12,7 +12,8 @@ public class FactionTests
     {
         using var game = Game.AtTheHud();
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Cargo Run\"");
-        game.Do("click " + game.Row("missionTitle = \"Cargo Run\"") + "/actionButton", "descriptionTxt = \"Carry medicine to Kepler.\"");
+        var screen = game.Do("click " + game.Row("missionTitle = \"Cargo Run\"") + "/actionButton", "descriptionTxt = \"Carry medicine to Kepler.\"");
+        Assert.DoesNotContain("speedUpBtn", screen);   // not sent: nothing to speed up
         game.Do("click ShuttlePanel/content/closeBtn", "panel HUD");
         game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "descriptionTxt = \"Map an uncharted nebula.\"");   // after another's
@@ -24,7 +25,7 @@ public class FactionTests
         game.Do("click crewSlots1/btn", "crewSlots1" + Crew + "3/crewName = \"Koa\"");
         game.Do("click crewSlots1" + Crew + "3/button", "chanceText = \"30%\"");
         game.Do("click itemSlotControl/addItemBtn", "itemCardPrefab(Clone)/itemDisplay/amountObj/txtAmount = \"2\"");   // the Sensor Buoys held
-        var screen = game.Do("click itemCardPrefab(Clone)/equipBtn", "itemSlotControl/itemName = \"Sensor Buoy\"");
+        screen = game.Do("click itemCardPrefab(Clone)/equipBtn", "itemSlotControl/itemName = \"Sensor Buoy\"");
         Assert.DoesNotContain("panel ItemSelectionPanel", screen);
         game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
         Assert.Equal(1, Account.Instance.character.GetItemCount(506));   // the chosen buoy went with the shuttle

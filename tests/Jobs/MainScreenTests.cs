@@ -59,6 +59,7 @@ public class MainScreenTests
         Assert.Contains(row + "/timerText = \"Energy boost from", game.Screen());
         var screen = game.Do("click " + row + "/actionBtn", row + "/timerText = \"Next boost in");
         Assert.DoesNotContain(row + "/actionBtn", screen);
+        Assert.DoesNotContain(row + "/buttonText", screen);   // nor its label
         Assert.Equal(170, Account.Instance.character.energy.Balance);
     }
 
@@ -68,9 +69,9 @@ public class MainScreenTests
     {
         using var game = Game.AtTheHud();
         game.Do("click HUD/content/btnActivities", "activityItemPrefab(Clone)#1/description = \"Monthly Card: day 3\"");
-        game.Shows("activityItemPrefab(Clone)#1/buttonText = \"Claim\"");
+        game.Shows("activityItemPrefab(Clone)#1/actionBtn/buttonText = \"Claim\"");
         game.Do("click activityItemPrefab(Clone)#1/actionBtn", "dilithiumTxt = \"170\"");
-        game.Shows("activityItemPrefab(Clone)#1/buttonText = \"Renew\"");
+        game.Shows("activityItemPrefab(Clone)#1/actionBtn/buttonText = \"Renew\"");
         Assert.Contains("activityItemPrefab(Clone)#1/timerText = \"Next claim in", game.Screen());
         game.Do("click activityItemPrefab(Clone)#1/actionBtn", "Renew your monthly card?");
         game.Do("click bigConfirm/confirmBtn", "Purchase Failed");   // billing answers unpaid
