@@ -258,7 +258,7 @@ namespace GameServer
 			Route(r => Reply(Ephemeral(new JsonObject { ["league"] = League(), ["rankings"] = Copy(League()["rankings"]) })), "pvp/league_rankings");
 			Route(r => Reply(Ephemeral(new JsonObject { ["rankings"] = Interleague(((JsonArray)Player["friends"]["players"]).Select(f => Num(f, "player_id"))) })), "pvp/friend_rankings");
 			Route(r => Reply(Ephemeral(new JsonObject { ["rankings"] = Interleague(FleetMembers(Num(Player["fleet"], "id")).Select(m => Num(m, "pid"))) })), "pvp/fleetmate_rankings");
-			Route(r => Reply(CharFields("pvp_rank", League()["player"])), "pvp/player_rank");
+			Route(r => Reply(CharFields("pvp_rank", RankOf(Id(Player)))), "pvp/player_rank");
 			Route(r => Scan(false), "scan/do_scan");
 			Route(r => Scan(true), "scan/do_premium_scan");
 
@@ -738,6 +738,7 @@ namespace GameServer
 			if (!crew.Any(Meets)) return Error("crew_requirements");
 			var changes = new List<JsonObject>();
 			if (!SpendEnergy(Num(level, "energy_cost"), changes)) return Error("insufficient_funds");
+			row["crew"] = new JsonArray(crewIds.Select(i => (JsonNode)i).ToArray());   // the quest keeps the crew it was started with, slot by slot
 			changes.AddRange(Played(mission));
 			var old = Char["active_conflict"];
 			if (old != null) changes.Insert(0, new JsonObject { ["action"] = "delete", ["character"] = new JsonObject { ["id"] = Id(Char), ["active_conflict"] = new JsonObject { ["id"] = Id(old) } } });
@@ -748,7 +749,7 @@ namespace GameServer
 				if (challenge["critical"] != null) challenge["critical"]["claimed"] = Jackpot(level, Id(challenge))?["claimed"]?.GetValue<bool>() ?? false;
 			}
 			Char["active_conflict"] = new JsonObject {
-				["id"] = questId, ["title"] = Copy(row["name"]), ["crew"] = new JsonArray(crewIds.Select(i => (JsonNode)i).ToArray()), ["mastery"] = mastery,
+				["id"] = questId, ["title"] = Copy(row["name"]), ["crew"] = Copy(row["crew"]), ["mastery"] = mastery,
 				["stages"] = Copy(row["stages"]), ["starting_challenge_id"] = Copy(row["starting_challenge_id"]), ["challenges"] = challenges,
 				["star_background"] = row["star_background"]?.GetValue<bool>() ?? false, ["material_bundle"] = Copy(row["material_bundle"]),
 				["status"] = "Started", ["results"] = new JsonArray(new JsonObject { ["id"] = Copy(row["starting_challenge_id"]), ["crew"] = 0 }), ["text"] = Copy(row["description"]), ["tired_crew_id"] = 0,
@@ -984,7 +985,7 @@ namespace GameServer
 			return reply;
 		}
 
-		/// <summary>The league: its captains ranked by score, each at its captain's level; "player" is the player's own entry.</summary>
+		/// <summary>The league: its captains ranked by score, each at its captain's level; "player" is the player's own entry (none for a player not on it).</summary>
 		JsonObject League()
 		{
 			var rankings = ((JsonArray)Social["leaderboard"]).OrderByDescending(e => Num(e, "score")).Select((e, i) => {
@@ -992,11 +993,13 @@ namespace GameServer
 				return new JsonObject { ["id"] = Copy(e["pid"]), ["rank"] = i + 1, ["level"] = Num(captain, "level"), ["name"] = Copy(captain?["display_name"] ?? e["display_name"]),
 					["wins"] = Num(e, "score") / 10, ["score"] = Copy(e["score"]), ["league_id"] = 1, ["league_name"] = "Ensign League" };
 			}).ToList();
-			var player = (JsonObject)Copy(rankings.FirstOrDefault(e => Num(e, "id") == Id(Player))) ?? new JsonObject { ["id"] = Id(Player), ["rank"] = 0, ["league_id"] = 1, ["league_name"] = "Ensign League" };
-			return new JsonObject {
+			var player = rankings.FirstOrDefault(e => Num(e, "id") == Id(Player));
+			var league = new JsonObject {
 				["id"] = 1, ["name"] = "Ensign League", ["size"] = rankings.Count, ["state"] = "Active", ["relegates_in"] = 86400, ["rewards"] = new JsonArray(),
-				["player"] = player, ["rankings"] = new JsonArray(rankings.ToArray()),
+				["rankings"] = new JsonArray(rankings.ToArray()),
 			};
+			if (player != null) league["player"] = Copy(player);
+			return league;
 		}
 
 		/// <summary>A captain's place in the leagues as PlayerRank reads it: his rank in the league's rankings, else (rank 0,

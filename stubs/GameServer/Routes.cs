@@ -12,6 +12,7 @@ namespace GameServer
 		int _nextId = 9000;
 		int _tokens;
 		readonly HashSet<long> _paid = new HashSet<long>();   // the nonce pairs that a payment has used
+		readonly DateTime _started = DateTime.UtcNow;   // the offers end their seconds_remain of data/ after it
 
 		void Route(Func<Req, object> answer, params string[] routes)
 		{
@@ -381,7 +382,7 @@ namespace GameServer
 		}
 
 		/// <summary>A currency bundle bought (with an entitlement, or paid): its "obtain" amounts are added (the "vip" one to the
-		/// VIP points).</summary>
+		/// VIP points), and the entitlement it grants is granted (with the bundle's "history", a monthly card's days).</summary>
 		JsonArray Provision(string symbol)
 		{
 			var bundle = FindBy((JsonArray)Doc("config")["platform"]["commerce"]["currency_bundles"], "symbol", symbol) ?? throw new Refused("no_offer");
@@ -389,7 +390,11 @@ namespace GameServer
 				var key = (string)amount["currency"] == "vip" ? "vip_points" : CurrencyKey((string)amount["currency"]);
 				Player[key] = Num(Player, key) + Num(amount, "amount");
 			}
-			if (bundle["grants"] != null) MoveEntitlement(Entitlement((string)bundle["grants"]) ?? new JsonObject { ["symbol"] = Copy(bundle["grants"]) }, "granted");
+			if (bundle["grants"] != null) {
+				var granted = Entitlement((string)bundle["grants"]) ?? new JsonObject { ["symbol"] = Copy(bundle["grants"]) };
+				if (bundle["history"] != null) granted["history"] = Copy(bundle["history"]);
+				MoveEntitlement(granted, "granted");
+			}
 			var levels = (JsonArray)Doc("config")["vip"]["points_for_level"];
 			Player["vip_level"] = Math.Max(0, levels.Count(l => l.GetValue<int>() <= Num(Player, "vip_points")) - 1);
 			return Reply(Currencies(), PlayerFields("vip_points", "vip_level", "entitlements"));
@@ -425,8 +430,9 @@ namespace GameServer
 
 		/// <summary>A store layout as CysaDex's StoreLayout reads it: grids of one primary content each, with its click
 		/// action and cost. "faction" is the shop of the faction whose home is the player's system, "standalone_X" the
-		/// currency store's tile of bundle X; an offer shows what this player may still buy of it. The contents' "loot"
-		/// (what a bundle gives) stays on the server. A refreshable layout sells each content once until it is restocked
+		/// currency store's tile of bundle X; an offer shows what this player may still buy of it and the time left until its
+		/// end (its seconds_remain of data/ after the server started). The contents' "loot" (what a bundle gives) stays on the
+		/// server. A refreshable layout sells each content once until it is restocked
 		/// (a bought one is locked, sold out) and names its refresh's cost and the time until a free one (refresh_guards).</summary>
 		JsonObject Layout(string symbol)
 		{
@@ -436,6 +442,7 @@ namespace GameServer
 				content.Remove("loot");
 				var offer = content["offer"];
 				if (offer != null && Num(offer, "purchase_limit") > 0) offer["purchase_avail"] = Math.Max(0, Num(offer, "purchase_limit") - Bought((string)content["symbol"]));
+				if (offer?["seconds_remain"] != null) offer["seconds_remain"] = SecondsUntil(_started.AddSeconds(Num(offer, "seconds_remain")), DateTime.UtcNow);
 				if (refreshable && Bought((string)content["symbol"]) > 0) {
 					content["locked"] = true;
 					content["lock_prereq"] = new JsonObject { ["fail_msg"] = "Sold out" };

@@ -47,7 +47,10 @@ public class BattleTests
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
 
-        game.Do("click RewardsPanel/content/actionBtn", "levelUpNumber");
+        screen = game.Do("click RewardsPanel/content/secondaryBtn", "panel ConflictCrewSelectPanel");   // Play again: the crew it was played with
+        Assert.Contains("ui/startButton/button\n", screen);
+        Assert.Contains("crewSlots1/crewCard/crewName = \"Mira\"", screen);
+        game.Do("click ConflictCrewSelectPanel/content/ui/closeBtn", "panel HUD");
         game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#2/button");
         game.Do("click disputeInfoPrefab(Clone)#2/button", "disputeTxt = \"Salvage Rights\"");
         game.Shows("resolveBtns1/percentTxt = \"100%\"");   // the won conflict counts in its dispute

@@ -227,6 +227,17 @@ public class SocialTests
         Assert.DoesNotContain("Captain Reyes", screen);
     }
 
+    // A new guest has no place in the league: his own row reads unranked.
+    [Fact]
+    public void ANewGuestsOwnLeagueRowIsUnranked()
+    {
+        using var game = new Game(returning: false);
+        game.Do("click MOTDPanel/content/btnClose", "btnMenu");
+        game.Do("click btnMenu", "entries/LeaderboardPanel/button");
+        var screen = game.Do("click entries/LeaderboardPanel/button", "myLeaderboard/rank = \"Unranked\"");
+        Assert.DoesNotContain("myLeaderboard/playerLevel", screen);
+    }
+
     // A captain who won a league battle as Captain 1101 and then renamed himself is listed under his name of now.
     [Fact]
     public void ALeagueRowNamesItsCaptainAsHeIsNamedNow()

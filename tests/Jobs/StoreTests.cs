@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -72,6 +73,28 @@ public class StoreTests
         Assert.Equal(250, Account.Instance.vipPoints);
     }
 
+    // A captain without a monthly card buys one from his activities: the currency store's card goes through billing, unpaid
+    // it credits nothing, paid its first day is his (the client reads entitlements as it loads).
+    [Fact]
+    public void TheMonthlyCardIsBoughtInTheCurrencyStore()
+    {
+        using var game = new Game(data: Game.Data("player", p => p["entitlements"]["granted"].AsArray().RemoveAt(0)));
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click HUD/content/btnActivities", "activityItemPrefab(Clone)#1/buttonText = \"Buy\"");
+        game.Do("click activityItemPrefab(Clone)#1/actionBtn", "prefab(Clone)#3/titleTxt = \"Monthly Card\"");
+        game.Do("click prefab(Clone)#3/" + Buy, "Purchase Failed");
+        game.Run("wait 1");
+        Assert.Equal((120, 150), (Account.Instance.premiumPurchasable, Account.Instance.vipPoints));
+        Assert.DoesNotContain("thorium/payment", game.ServerLog);
+
+        Unibiller.PayFor = item => "{\"productId\": \"" + item.Id + "\"}";   // only a test pays
+        game.Do("click bigConfirm/confirmBtn", "panel CurrencyStorePanel");
+        game.Do("click prefab(Clone)#3/" + Buy, "Purchase Successful");
+        game.Restart();
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click HUD/content/btnActivities", "activityItemPrefab(Clone)#1/description = \"Monthly Card: day 1\"");
+    }
+
     // Job 27: the currency exchange (credits for dilithium): each exchange gives what its popup offered at the day's price,
     // up to the day's limit.
     [Fact]
@@ -107,9 +130,15 @@ public class StoreTests
     public void TheHudPollsTheSpecialOfferWhosePanelSellsTheWeeklyOne()
     {
         using var game = Game.AtTheHud();
-        Assert.DoesNotMatch("specialOfferPopup/.*buyBtn", game.Shows("specialOfferPopup/titleTxt = \"Starter Offer\""));   // a link, not sold here
+        var screen = game.Shows("specialOfferPopup/titleTxt = \"Starter Offer\"");
+        Assert.DoesNotMatch("specialOfferPopup/.*buyBtn", screen);   // a link, not sold here
         Assert.Contains("GET commerce/store_layout/mini_offers", game.ServerLog);
-        game.Do("click specialOfferPopup/mainBtn", "titleTxt = \"Weekly Offer\"");
+        int SecondsLeft(string tile, string shown) => (int)TimeSpan.Parse(Regex.Match(shown, tile + "/durationCanvas/durationTxt = \"\\D*(\\d+)h (\\d+)m (\\d+)s")
+            .Result("$1:$2:$3")).TotalSeconds;
+        var left = SecondsLeft("specialOfferPopup", screen);
+        game.Run("wait 2");
+        screen = game.Do("click specialOfferPopup/mainBtn", "titleTxt = \"Weekly Offer\"");
+        Assert.InRange(SecondsLeft("prefab\\(Clone\\)#1", screen), 1, left - 1);   // the starter offer counts on across polls to its end
         game.Do("click prefab(Clone)#2/" + Buy, "rewardList0/amountObj/txtAmount = \"5\"");
         game.Shows("PurchaseResultsPanel/content/topHudBar/dilithiumTxt = \"70\"");
         Assert.Contains("POST commerce/buy_direct_offer", game.ServerLog);
