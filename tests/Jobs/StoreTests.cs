@@ -80,7 +80,7 @@ public class StoreTests
     {
         using var game = new Game(data: Game.Data("player", p => p["entitlements"]["granted"].AsArray().RemoveAt(0)));
         game.Do("click MOTDPanel/content/btnClose", "panel HUD");
-        game.Do("click HUD/content/btnActivities", "activityItemPrefab(Clone)#1/buttonText = \"Buy\"");
+        game.Do("click HUD/content/btnActivities", "activityItemPrefab(Clone)#1/actionBtn/buttonText = \"Buy\"");
         game.Do("click activityItemPrefab(Clone)#1/actionBtn", "prefab(Clone)#3/titleTxt = \"Monthly Card\"");
         game.Do("click prefab(Clone)#3/" + Buy, "Purchase Failed");
         game.Run("wait 1");
