@@ -78,8 +78,8 @@ public class BattleTests
         game.Do("click actionSlots1/button", "crewLongName = \"Lan Torres\"");
         game.Do("click " + game.Row("crewLongName = \"Lan Torres\"") + "/button", "battleStationsCount = \"2/2\"");
         game.Do("click ShipBattleStartPanel/content/closeBtn", "panel HUD");
-        game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
-        var start = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Outer Drift\"");
+        game.Do("click btnSectorMap", "eventInfoPrefab(Clone)/button");
+        var start = game.Do("click eventInfoPrefab(Clone)/button", "titleText = \"The Outer Drift\"");
         // Stats at the config's condensed scale: the opponent's attack, accuracy and evasion, and the player's attack.
         Assert.Contains("opponentItem/attackStat/label = \"4\"", start);
         Assert.Contains("opponentItem/accuracyStat/label = \"3\"", start);
@@ -109,8 +109,8 @@ public class BattleTests
         game.Do("click RewardsPanel/content/actionBtn", "panel HUD");
         game.Do("click ship_scout(Clone)/hullCollider0", "PlayerInspectorPanel/content/captainName = \"Captain Reyes\"");   // his ship, tapped
         game.Do("click PlayerInspectorPanel/content/closePanelButton", "panel HUD");
-        game.Do("click btnSectorMap", "eventInfoPrefab(Clone)#1/button");
-        screen = game.Do("click eventInfoPrefab(Clone)#1/button", "titleText = \"The Ion Veil\"");   // the event's next stage
+        game.Do("click btnSectorMap", "eventInfoPrefab(Clone)/button");
+        screen = game.Do("click eventInfoPrefab(Clone)/button", "titleText = \"The Ion Veil\"");   // the event's next stage
         Assert.Contains("opponentItem/playerName = \"Captain Sura\"", screen);
     }
 

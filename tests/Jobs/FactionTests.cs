@@ -99,7 +99,7 @@ public class FactionTests
     {
         using var game = Game.AtTheHud();
         game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#1/infoTxt = \"Border Dispute\"");
-        var screen = game.Do("click eventInfoPrefab(Clone)#1/button", "ShipBattleStartPanel/content/titleText = \"The Outer Drift\"");
+        var screen = game.Do("click eventInfoPrefab(Clone)/button", "ShipBattleStartPanel/content/titleText = \"The Outer Drift\"");   // the one event begun
         Assert.Contains("opponentItem/playerName = \"Captain Idris\"", screen);   // the event's first stage
         game.Do("click ShipBattleStartPanel/content/closeBtn", "panel HUD");
         game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#1/button");
