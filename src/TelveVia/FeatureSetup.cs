@@ -46,10 +46,12 @@ namespace TelveVia
 		private void OnEnable()
 		{
 			_currentSetup = this;
+			Account.Instance.locationInfo.OnChanged += UpdateFriends;
 		}
 
 		private void OnDisable()
 		{
+			Account.Instance.locationInfo.OnChanged -= UpdateFriends;
 		}
 
 		public void TriggerFeatureAnimation(AnimationEvent evnt)

@@ -20,7 +20,7 @@ namespace TelveVia
 			}
 		}
 
-		// Loads the player's current ship model and puts it on the scene's ship slot.
+		// Loads the player's current ship model and puts it on the scene's ship slot, then the location's players' ships on theirs.
 		public static IEnumerator LoadShipAsync(MonoBehaviour owner)
 		{
 			Ship ship = Account.Instance.character.CurrentShip;
@@ -42,6 +42,7 @@ namespace TelveVia
 				else Debug.LogError("Could not load ship model " + ship.model);
 			}
 			spaceShip.Goto(-1);
+			FeatureSetup.UpdateFriends();
 		}
 	}
 }

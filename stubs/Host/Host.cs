@@ -19,6 +19,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
+using Slot = TelveVia.FeatureSetup.Slot.ContentType;
 
 namespace Host
 {
@@ -68,8 +69,8 @@ namespace Host
             ["NavMissionResponsePanel"] = new[] { "MissionResponsePanel" },
             ["SectorMap"] = new[] { "SectorMapPanel", "SectorMapUIPanel", "SectorMapCamera" },
         };
-        // What a scene sets that the code can't tell: a value, an array's length, or an array's elements named
-        // (each element's object named after its string, which its string field holds); null leaves a field empty.
+        // What a scene sets that the code can't tell: a value, an array's length, an array's elements named
+        // (each element's object named after its string, which its string field holds) or their kinds; null leaves a field empty.
         static readonly Dictionary<string, object> values = new Dictionary<string, object> {
             ["UIPanel.EscapeButton"] = null, ["UIPanel.ParticleCamera"] = null,        // most panels have neither
             ["HUD.CoversScreen"] = false, ["HUDHideable.CoversScreen"] = false,        // the HUD frames the world
@@ -79,6 +80,9 @@ namespace Host
             ["CrewCard.eqpSlots"] = 4, ["CrewCardXL.eqpSlots"] = 4,                    // a crew member's equipment slots
             ["PurchaseResultsPanel.rewardList"] = 10,                                  // a purchase's rewards, shown up to ten
             ["DaboWheelPanel.rewardList"] = 5,                                         // the wheel's prizes: the one won and the four others
+            // A place's slots: one of each kind, and five Friends slots, one for each player that location/players/5 can name.
+            ["FeatureSetup.slots"] = new Enum[] { Slot.Normal, Slot.Friends, Slot.Friends, Slot.Friends, Slot.Friends, Slot.Friends,
+                Slot.Ship_Large, Slot.Ship_Small, Slot.Ship_Standard },
             ["ShipBattlePanel.actionButtons"] = 7,                                     // a battle's actions: a ship's own (two) and one a battle station (five)
             // A store layout's grid formats, the first for any format not listed; a format's prefab is its kind's (DaboStorePrefab).
             ["LayoutInsert.formats"] = new[] { "pack", "dabo" },
@@ -460,7 +464,7 @@ namespace Host
         // What a scene holds in a field: a part on a child named after the field; a template for a prefab (a part
         // that the code copies, or named a prefab, and never uses in place; a list's carries the row component that
         // its source asks for); a blank asset, an empty string, an array or list as
-        // long as the code reads it (an array of a class with kinds of its own: one element of each kind), a new
+        // long as the code reads it (an array of a class with kinds of its own: one element of each kind, or the kinds listed), a new
         // serializable object with its parts under a child named after the field.
         static object Make(Type ft, string name, GameObject owner, object given, IEnumerable<Code.Use> uses, List<object> path, Type cell = null)
         {
@@ -469,12 +473,13 @@ namespace Host
             if (et != null)
             {
                 var names = given as string[];
+                var listed = given as Enum[];   // the elements' kinds, as the table lists them
                 var kinds = Serializable(et) ? et.GetFields().FirstOrDefault(k => k.FieldType.IsEnum && k.FieldType.DeclaringType == et) : null;
-                int n = given as int? ?? names?.Length ?? (kinds != null ? Enum.GetValues(kinds.FieldType).Length : IsPart(et) ? 2 : 0);
+                int n = given as int? ?? names?.Length ?? listed?.Length ?? (kinds != null ? Enum.GetValues(kinds.FieldType).Length : IsPart(et) ? 2 : 0);
                 n = Math.Max(n, uses.Where(u => u.Kind == Code.Index).Select(u => u.N).DefaultIfEmpty(0).Max());
                 var items = Array.CreateInstance(et, n);
-                if (n > 0 && Serializable(et)) Child(owner, name, g => Fill(items, name, g, uses, path, names, kinds));
-                else Fill(items, name, owner, uses, path, names, kinds);
+                if (n > 0 && Serializable(et)) Child(owner, name, g => Fill(items, name, g, uses, path, names, kinds, listed));
+                else Fill(items, name, owner, uses, path, names, kinds, listed);
                 if (ft.IsArray) return items;
                 var list = (System.Collections.IList)Activator.CreateInstance(ft);
                 foreach (var x in items) list.Add(x);
@@ -516,13 +521,13 @@ namespace Host
 
         // Gives each empty element of an array what a scene holds there (named after the field and its index,
         // or after its name or kind).
-        static void Fill(Array items, string name, GameObject owner, IEnumerable<Code.Use> uses, List<object> path, string[] names = null, FieldInfo kinds = null)
+        static void Fill(Array items, string name, GameObject owner, IEnumerable<Code.Use> uses, List<object> path, string[] names = null, FieldInfo kinds = null, Enum[] listed = null)
         {
             var et = items.GetType().GetElementType();
             for (int i = 0; i < items.Length; i++)
             {
                 if (items.GetValue(i) is object v && (!(v is Object o) || o != null)) continue;
-                var kind = kinds != null ? Enum.GetValues(kinds.FieldType).GetValue(i) : null;
+                var kind = listed?[i] ?? (kinds != null ? Enum.GetValues(kinds.FieldType).GetValue(i) : null);
                 var e = Make(et, names?[i] ?? kind?.ToString() ?? name + i, owner, null, uses, path);
                 if (e == null) continue;
                 if (names != null) et.GetFields().First(f => f.FieldType == typeof(string)).SetValue(e, names[i]);
@@ -531,8 +536,8 @@ namespace Host
                     named.transform.Find("label").gameObject.AddComponent<LocalizedText>().SetKey(names[i]);
                 if (kind != null) kinds.SetValue(e, kind);
                 items.SetValue(e, i);
-                // An array's parts sit side by side, apart from each other (a star's places, a list's slots).
-                var t = e is Component ec ? ec.transform : (e as GameObject)?.transform;
+                // An array's parts sit side by side, apart from each other (a star's places, a list's slots, a place's slots of a kind).
+                var t = e is Component ec ? ec.transform : (e as GameObject)?.transform ?? (kind != null ? owner.transform.GetChild(owner.transform.childCount - 1) : null);
                 if (t != null && !t.gameObject.isAsset) t.localPosition = new Vector3(1.5f * (i + 1), 0f, 0f);
             }
         }

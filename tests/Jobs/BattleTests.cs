@@ -115,11 +115,21 @@ public class BattleTests
     }
 
     // Job 20 against another captain: the league's opponent with his rank in it; a won battle adds its score to the
-    // player's entry of the league, which the rewards and the leaderboard show.
+    // player's entry of the league, which the rewards and the leaderboard show. The place's players' ships (job 34), before
+    // the battle and after it: a tap on each opens its captain's inspector.
     [Fact]
     public void ALeagueBattleIsWonForItsScore()
     {
         using var game = Game.AtTheHud();
+        void TapShips()
+        {
+            foreach (var (ship, captain) in new[] { ("scout", "Reyes"), ("cruiser", "Osei") })
+            {
+                game.Do($"click ship_{ship}(Clone)/hullCollider0", $"PlayerInspectorPanel/content/captainName = \"Captain {captain}\"");
+                game.Do("click PlayerInspectorPanel/content/closePanelButton", "panel HUD");
+            }
+        }
+        TapShips();   // at Earth, before any battle
         game.Do("click btnMenu", "entries/LeaderboardPanel/button");
         game.Do("click entries/LeaderboardPanel/button", "myLeaderboard/score = \"120\"");
         game.Do("click LeaderboardPanel/content/actionBtn", "opponentItem/playerRank = \"Rank 1, Ensign League\"");   // Captain Reyes
@@ -131,6 +141,6 @@ public class BattleTests
         Assert.Contains("pvpRankTxt = \"2\"", screen);
         game.Do("click RewardsPanel/content/actionBtn", "myLeaderboard/score = \"130\"");
         game.Do("click LeaderboardPanel/content/closeBtn", "panel HUD");
-        game.Do("click ship_scout(Clone)/hullCollider0", "PlayerInspectorPanel/content/captainName = \"Captain Reyes\"");   // his ship, tapped
+        TapShips();
     }
 }
