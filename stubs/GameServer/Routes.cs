@@ -83,7 +83,8 @@ namespace GameServer
 			Route(r => new JsonObject { ["onlineFriendsList"] = new JsonArray(((JsonArray)Player["friends"]["players"]).Where(Online).Select(f => (JsonNode)Num(f, "id")).ToArray()) },
 				"friend/online_friends");
 			Route(r => Reply(PlayerFields("chats")), "notification/refresh_chat");
-			Route(r => Reply(Ephemeral(new JsonObject { ["ad_config"] = new JsonObject { ["ios"] = new JsonObject(), ["android"] = new JsonObject() } })), "ad/");
+			// The ads SDK's app in each store and its rewarded zone (data/platform.json "ads"); the ad service has no ad for it.
+			Route(r => Reply(Ephemeral(new JsonObject { ["ad_config"] = Copy(Doc("platform")["ads"]) })), "ad/");
 			Route(r => {
 				var archetype = Find((JsonArray)Doc("archetypes")["archetypes"], r.Int("archetype_id", "archetype")) ?? throw new Refused("no_archetype");
 				AddItem(RewardOf(archetype), Math.Max(1, r.Int("quantity")));

@@ -1,6 +1,6 @@
 // Stand-in for the Unity player (see README): it does the player's part and no more. It loads the first scene
 // (the objects a scene would hold: GameInit, the DontCreateOnRequest singletons, the sign-in panel and loading
-// bar), builds the scenes the game loads later (on SceneManager.sceneLoaded) and runs frames, reading commands
+// bar, the ads SDK's object), builds the scenes the game loads later (on SceneManager.sceneLoaded) and runs frames, reading commands
 // from the console so that a person can play: screen, click, type, toggle, slide, choose, wait, quit.
 // Scenes and prefabs aren't written: each object gets what its serialized fields and the game's code ask of it
 // (see Scene and Code), and a short table holds what the code can't tell.
@@ -128,6 +128,13 @@ namespace Host
             ["PurchaseResultsPanel.pickThreeCanvas"] = new Group("crewChoices"),
             ["ShipBattleStartPanel.difficultyDisplay"] = new Group("difficultyTitle", "nextLevelBtn", "backLevelBtn"),
             ["PurchasePopupPanel.contentObj"] = new Group("obtainCountTxt", "targetCurrencyImg"), ["PurchasePopupPanel.confirmObj"] = new Group("confirmBtn"),
+            ["PurchasePopupPanel.offerObj"] = new Group("storeLayout"),
+            // A dispute's factions, hidden until a dispute shows them (a story mission has none).
+            ["DisputePanel.factionRoot"] = new Group("factionItems", "resolveBtns", "factionRewards") { Hidden = true },
+            ["DisputePanel.storyQuestBg"] = new Group("storyQuestPortrait", "storyQuestText"), ["DisputePanel.completionBg"] = new Group("completionFactionImg", "completionTxt"),
+            ["ShuttlePanel.sendShuttleBtnGroup"] = new Group("btn"), ["ShuttlePanel.chanceBarGroup"] = new Group("chanceSlider", "chanceText"),
+            ["LocationInfoPanel.buttonsCanvas"] = new Group("factionShopBtn", "openScanBtn", "shuttleBtn"), ["LocationInfoPanel.scanPanelCanvas"] = new Group("scanBtnPanel"),
+            ["HUD.cvsSectorMap"] = new Group("btnSectorMap"), ["HUD.cvsSystemView"] = new Group("btnSystemView"),   // one map button in each mode
         };
         sealed class TextOf { public readonly string Input; public TextOf(string input) => Input = input; }
         sealed class Group { public readonly string[] Parts; public bool Hidden; public Group(params string[] parts) => Parts = parts; }
@@ -182,7 +189,8 @@ namespace Host
             Placeholder.Loaded = Loaded;
             Placeholder.Made = go => { if (prefabs.TryGetValue(go.name, out var parts)) parts(go); };
             Put(First, typeof(EventSystem));
-            foreach (var n in new[] { "GameInit", "MasterMixer", "LoadingBarPanel", "AutoSignInPanel", "ErrorPanel" }) Put(First, n);
+            // (FuseSDK: the ads SDK's object, which FuseDelegate finds by name at sign-in.)
+            foreach (var n in new[] { "GameInit", "MasterMixer", "LoadingBarPanel", "AutoSignInPanel", "ErrorPanel", "FuseSDK" }) Put(First, n);
             foreach (var n in new[] { "SpaceWorld", "FeatureSetup" }) Put(Space, n);
             string ui = First;
             var nav = Find("NavigationLoader");

@@ -111,7 +111,8 @@ public class AccountTests
         Assert.DoesNotContain("panel SettingsPanel", game.Shows("panel MOTDPanel"));   // the game restarted afresh
 
         game.Restart();
-        game.Do("click MOTDPanel/content/btnClose", "scanBuyBtn/actionTxt = \"Scannen\"");   // the HUD in German
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click openScanBtn", "scanBuyBtn/actionTxt = \"Scannen\"");   // the HUD in German
         game.Do("click btnMenu", "SettingsPanel/button \"Einstellungen\"");   // the menu in German
         var screen = game.Do("click SettingsPanel/button", "germanToggle = on");
         Assert.Contains("switchAcctText = \"Angemeldet als vale@example.com\"", screen);

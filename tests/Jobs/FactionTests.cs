@@ -11,14 +11,14 @@ public class FactionTests
     public void AShuttleGoesWithACrewInEachSlotAndASpeedUpPaysItsRewards()
     {
         using var game = Game.AtTheHud();
-        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Cargo Run\"");
+        game.Do("click locationInfoPanel/buttonsCanvas/shuttleBtn", "missionTitle = \"Cargo Run\"");
         var screen = game.Do("click " + game.Row("missionTitle = \"Cargo Run\"") + "/actionButton", "descriptionTxt = \"Carry medicine to Kepler.\"");
         Assert.DoesNotContain("speedUpBtn", screen);   // not sent: nothing to speed up
         game.Do("click ShuttlePanel/content/closeBtn", "panel HUD");
-        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
+        game.Do("click locationInfoPanel/buttonsCanvas/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "descriptionTxt = \"Map an uncharted nebula.\"");   // after another's
         game.Shows("ShuttlePanel/content/titleTxt = \"Shuttle Mission: Survey Run\"");
-        game.Do("click ShuttlePanel/content/btn/button", "empty crew slot");   // refused with its slots empty
+        game.Do("click ShuttlePanel/content/sendShuttleBtnGroup/btn/button", "empty crew slot");   // refused with its slots empty
         game.Do("click ErrorPanel/content/CloseButton", "panel ShuttlePanel");
         game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "1/crewName = \"Lan\"");
         game.Do("click crewSlots0" + Crew + "1/button", "crewSlots0/crewCard/crewName = \"Lan\"");
@@ -27,15 +27,16 @@ public class FactionTests
         game.Do("click itemSlotControl/addItemBtn", "itemCardPrefab(Clone)/itemDisplay/amountObj/txtAmount = \"2\"");   // the Sensor Buoys held
         screen = game.Do("click itemCardPrefab(Clone)/equipBtn", "itemSlotControl/itemName = \"Sensor Buoy\"");
         Assert.DoesNotContain("panel ItemSelectionPanel", screen);
-        game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
+        game.Do("click ShuttlePanel/content/sendShuttleBtnGroup/btn/button", "missionTitle = \"In Progress\"");
         Assert.Equal(1, Account.Instance.character.GetItemCount(506));   // the chosen buoy went with the shuttle
         game.Until(() => !UIMgr.Instance.FindPanel<DeployShuttlePanel>().Entered);   // its launch played
         game.Do("click " + game.Row("missionTitle = \"Cargo Run\"") + "/actionButton", "descriptionTxt = \"Carry medicine to Kepler.\"");
         game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "2/crewName = \"Mira\"");
         game.Do("click crewSlots0" + Crew + "2/button", "crewSlots0/crewCard/crewName = \"Mira\"");
-        game.Do("click ShuttlePanel/content/btn/button", "expirationTimerText = \"29m");   // in progress: sent with no consumable, as it takes none
+        game.Do("click ShuttlePanel/content/sendShuttleBtnGroup/btn/button", "expirationTimerText = \"29m");   // in progress: sent with no consumable, as it takes none
         game.Until(() => !UIMgr.Instance.FindPanel<DeployShuttlePanel>().Entered);
-        game.Do("click " + game.Row("missionTitle = \"In Progress\"", "59m") + "/actionButton", "timeRemaining = \"59m");   // the timer runs
+        screen = game.Do("click " + game.Row("missionTitle = \"In Progress\"", "59m") + "/actionButton", "timeRemaining = \"59m");   // the timer runs
+        Assert.DoesNotMatch("actionTxt = \"Send\"|chanceText", screen);   // sent: no Send, no chance
         game.Do("click speedUpBtn/button", "Speedup now for 60 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "characterRewards/rewardRoot/rewardItemPrefab(Clone)/rewardName = \"Credits\"");
         Assert.Equal(60, Account.Instance.premiumPurchasable);
@@ -49,11 +50,11 @@ public class FactionTests
     {
         using var game = new Game(data: Game.Data("player", player => player["character"]["shuttle_adventures"][1]["completes_in_seconds"] = 3));
         game.Do("click MOTDPanel/content/btnClose", "panel HUD");
-        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Cargo Run\"");
+        game.Do("click locationInfoPanel/buttonsCanvas/shuttleBtn", "missionTitle = \"Cargo Run\"");
         game.Do("click " + game.Row("missionTitle = \"Cargo Run\"") + "/actionButton", "descriptionTxt = \"Carry medicine to Kepler.\"");
         game.Do("click crewSlots0/btn", "crewSlots0" + Crew + "2/crewName = \"Mira\"");
         game.Do("click crewSlots0" + Crew + "2/button", "crewSlots0/crewCard/crewName = \"Mira\"");
-        game.Do("click ShuttlePanel/content/btn/button", "missionTitle = \"In Progress\"");
+        game.Do("click ShuttlePanel/content/sendShuttleBtnGroup/btn/button", "missionTitle = \"In Progress\"");
         game.Shows("missionTitle = \"Done\"");
         game.Run("wait 3");
         Assert.Single(game.ServerLog.Split('\n'), l => l == "GET shuttle/update");   // asked once: done, it has no timer left
@@ -64,7 +65,7 @@ public class FactionTests
     public void ShuttleBaysAreBoughtUpToTheirCap()
     {
         using var game = Game.AtTheHud();
-        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
+        game.Do("click locationInfoPanel/buttonsCanvas/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "shuttleAmountTxt = \"0/2\"");
         game.Do("click purchaseShuttleBtn", "Buy another shuttle bay for 100 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "shuttleAmountTxt = \"0/3\"");
@@ -78,7 +79,7 @@ public class FactionTests
     {
         using var game = Game.AtTheHud();
         int tokens = Account.Instance.character.items.Single(i => i.symbol == "token_vanguard").Quantity;
-        game.Do("click locationInfoPanel/factionShopBtn", "headerText = \"Vanguard League Faction Store\"");
+        game.Do("click locationInfoPanel/buttonsCanvas/factionShopBtn", "headerText = \"Vanguard League Faction Store\"");
         game.Until(() => game.ServerLog.Contains("GET commerce/store_layout/faction_layout_vanguard"));   // the faction's shop_layout, not the front's default
         // A faction layout shows its own reward popup, not the purchase results.
         game.Do("click " + game.Row("titleTxt = \"Vanguard Token\"") + "/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", "SpecialRewardPopup/content/bigText = \"Vanguard Token\"");

@@ -9,7 +9,7 @@ public class MissionTests
     public void TheSectorMapTravelsToAPlaceOfAnotherSystem()
     {
         using var game = Game.AtTheHud();
-        game.Do("click btnSectorMap", "poiTxtName = \"KEPLER B\"");
+        Assert.DoesNotContain("btnSectorMap", game.Do("click btnSectorMap", "poiTxtName = \"KEPLER B\""));   // the map shows the way back only
         game.Do("click nodes/Kepler/mapPlaces1/ring", "txtInfo = \"Travel to Kepler b?\"");
         game.Do("click btnEngage", "panel HUD");
         game.Shows("txtOrbitalName = \"Kepler b\"", 30f);   // warped, then arrived
@@ -31,11 +31,11 @@ public class MissionTests
         game.Do("click itemPrefab(Clone)/btn", "questName = \"Convoy\"");
         game.Until(() => !UIMgr.Instance.IsUILocked);   // the popup has the Convoy's battle
         game.Do("click QuestPopup/content/closeBtn", "DisputePanel/content/btnClose\n");
-        game.Do("click DisputePanel/content/btnClose", "panel HUD");
-        game.Do("click btnSectorMap", "First Light");
-        game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Distress Call\"");
+        game.Do("click DisputePanel/content/btnClose", "panel SectorMapUIPanel");
+        var screen = game.Do("click mainStoryMissionPrefab(Clone)#1/button", "nameTxt = \"Distress Call\"");
+        Assert.DoesNotMatch("resolveBtns|factionItems", screen);   // a story mission: no dispute's factions
         game.Do("click itemPrefab(Clone)#1/btn", "questName = \"Distress Call\"");
-        var screen = game.Do("click QuestPopup/content/actionBtn", "confirmBtnTxt = \"Board her\"");   // Boarding's intro, at Luna
+        screen = game.Do("click QuestPopup/content/actionBtn", "confirmBtnTxt = \"Board her\"");   // Boarding's intro, at Luna
         Assert.DoesNotContain("panel DisputePanel", screen);
         Assert.Equal("luna", Account.Instance.character.location.place);
         Assert.Contains("POST mission/navigate_to_place", game.ServerLog);
@@ -116,19 +116,22 @@ public class MissionTests
     public void AScanIsSpedUpForWhatTheClientShowsUpToTheDailyLimit()
     {
         using var game = Game.AtTheHud();
-        game.Do("click openScanBtn", "scanBuyBtn/actionTxt = \"Scan\"");
+        Assert.DoesNotMatch("scanBtnPanel|btnSystemView", game.Screen());   // no scan panel until asked; the world's map button only
+        Assert.DoesNotMatch("openScanBtn|shuttleBtn", game.Do("click openScanBtn", "scanBuyBtn/actionTxt = \"Scan\""));
         game.Do("click scanBuyBtn/button", "titleTxt = \"Orbital debris\"");
         game.Until(() => Account.Instance.money == 5060 && game.ServerLog.Contains("event STT.SCAN_COOLDOWN c=note:schedule sc=local v=13"));   // its reminder, for when it has cooled down
         var activity = Account.Instance.character.dailyActivities.Single(a => a.category == DailyActivity.Category.scan);
         game.Until(() => activity.progress == 1);   // "Scan two places.": claimable after the next scan
         for (int i = 0; i < 3; i++) {
-            game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
+            game.Do("click bigConfirm/confirmBtn", "openScanBtn");   // the scan panel closes as a scan starts
+            game.Do("click openScanBtn", "actionTxt = \"Cooling Down\"");
             game.Do("click scanBuyBtn/button", $"exchangeLimitTxt = \"Speed-ups today: {i} of 3\"");
             game.Shows("initialTxt = \"Speed up the scan for 10 Dilithium?\"");
             game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "titleTxt = \"Orbital debris\"");
             game.Until(() => Account.Instance.premiumPurchasable == 110 - 10 * i);
         }
-        game.Do("click bigConfirm/confirmBtn", "actionTxt = \"Cooling Down\"");
+        game.Do("click bigConfirm/confirmBtn", "openScanBtn");
+        game.Do("click openScanBtn", "actionTxt = \"Cooling Down\"");
         game.Do("click scanBuyBtn/button", "You can speed up scans 3 times a day.");
         Assert.Equal(90, Account.Instance.premiumPurchasable);
         Assert.True(activity.Claimable());

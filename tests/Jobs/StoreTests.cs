@@ -22,12 +22,12 @@ public class StoreTests
     }
 
     // The currency exchange (credits for dilithium) once a shuttle bay has taken most of the dilithium: when the rest runs
-    // short, the refusal shows no offer.
+    // short, the refusal shows no exchange, and the next popup no store tile of the refusal's.
     [Fact]
     public void TheCurrencyExchangeIsRefusedWhenTheDilithiumRunsShort()
     {
         using var game = Game.AtTheHud();
-        game.Do("click locationInfoPanel/shuttleBtn", "missionTitle = \"Survey Run\"");
+        game.Do("click locationInfoPanel/buttonsCanvas/shuttleBtn", "missionTitle = \"Survey Run\"");
         game.Do("click " + game.Row("missionTitle = \"Survey Run\"") + "/actionButton", "purchaseShuttleBtn");
         game.Do("click purchaseShuttleBtn", "for 100 Dilithium?");
         game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "shuttleAmountTxt = \"0/3\"");
@@ -40,6 +40,8 @@ public class StoreTests
         game.Do("click topHudBar/creditsBtn", "obtainCountTxt = \"x1000\"");
         var screen = game.Do("click PurchasePopupPanel/content/confirmObj/confirmBtn/button", "titleTxt = \"Not Enough Dilithium\"");
         Assert.DoesNotMatch("obtainCountTxt|confirmBtn", screen);
+        game.Do("click PurchasePopupPanel/content/cancelBtn", "panel HUD");
+        Assert.DoesNotContain("storeLayout", game.Do("click topHudBar/creditsBtn", "obtainCountTxt = \"x1000\""));
     }
 
     // A crew pack opens three choices; the one picked joins the roster and the pack closes.
@@ -148,7 +150,8 @@ public class StoreTests
     public void TheDaboWheelSpinIsPaidAndItsPrizeFromTheBundleCredited()
     {
         using var game = Game.AtTheHud();
-        game.Do("click btnShop", "costTxt = \"10 Dilithium\"");
+        Assert.DoesNotContain("Earn a Spin", game.Do("click btnShop", "costTxt = \"10 Dilithium\""));   // no ad available
+        Assert.Contains("GET ad/", game.ServerLog);   // asked of the ad service's app at sign-in
         game.Do("click prefab(Clone)#3/" + Buy, "panel DaboWheelPanel");
         var prizes = new[] { "Credits", "Merits", "Basic Training", "Tricorder", "Dilithium" };
         var wheel = game.Shows("rewardList4/rewardName").Split('\n').Where(l => l.Contains("/rewardList") && l.Contains("/rewardName = "));
