@@ -176,6 +176,7 @@ public class DisputePanel : UIPanel
 
 	void UpdateUIForHistory()
 	{
+		BuildFactionList ();
 		completionBg.SetActive (true);
 		storyQuestBg.SetActive (false);
 		progressBg.SetActive (false);
@@ -200,6 +201,7 @@ public class DisputePanel : UIPanel
 
 	void UpdateUIForMainStoryMission()
 	{
+		BuildFactionList ();
 		completionBg.SetActive (false);
 		storyQuestBg.SetActive (true);
 		progressBg.SetActive (false);

@@ -133,8 +133,7 @@ namespace Host
             ["ShipBattleStartPanel.difficultyDisplay"] = new Group("difficultyTitle", "nextLevelBtn", "backLevelBtn"),
             ["PurchasePopupPanel.contentObj"] = new Group("obtainCountTxt", "targetCurrencyImg"), ["PurchasePopupPanel.confirmObj"] = new Group("confirmBtn"),
             ["PurchasePopupPanel.offerObj"] = new Group("storeLayout"),
-            // A dispute's factions, hidden until a dispute shows them (a story mission has none).
-            ["DisputePanel.factionRoot"] = new Group("factionItems", "resolveBtns", "factionRewards") { Hidden = true },
+            ["DisputePanel.factionRoot"] = new Group("factionItems", "resolveBtns", "factionRewards"),   // a dispute's factions
             ["DisputePanel.storyQuestBg"] = new Group("storyQuestPortrait", "storyQuestText"), ["DisputePanel.completionBg"] = new Group("completionFactionImg", "completionTxt"),
             ["ShuttlePanel.sendShuttleBtnGroup"] = new Group("btn"), ["ShuttlePanel.chanceBarGroup"] = new Group("chanceSlider", "chanceText"),
             ["LocationInfoPanel.buttonsCanvas"] = new Group("factionShopBtn", "openScanBtn", "shuttleBtn"), ["LocationInfoPanel.scanPanelCanvas"] = new Group("scanBtnPanel"),

@@ -26,8 +26,10 @@ public class MissionTests
     public void ANarrativeQuestsPopupTravelsToItsMissionsQuest()
     {
         using var game = Game.AtTheHud();
-        game.Do("click btnSectorMap", "mainStoryMissionPrefab(Clone)#2/button");   // first the Convoy's popup, closed
-        game.Do("click mainStoryMissionPrefab(Clone)#2/button", "nameTxt = \"Convoy\"");
+        game.Do("click btnSectorMap", "disputeInfoPrefab(Clone)#2/button");
+        game.Do("click disputeInfoPrefab(Clone)#2/button", "disputeTxt = \"Salvage Rights\"");   // a dispute's panel before
+        game.Do("click DisputePanel/content/btnClose", "panel SectorMapUIPanel");
+        game.Do("click mainStoryMissionPrefab(Clone)#2/button", "nameTxt = \"Convoy\"");   // then the Convoy's popup, closed
         game.Do("click itemPrefab(Clone)/btn", "questName = \"Convoy\"");
         game.Until(() => !UIMgr.Instance.IsUILocked);   // the popup has the Convoy's battle
         game.Do("click QuestPopup/content/closeBtn", "DisputePanel/content/btnClose\n");
