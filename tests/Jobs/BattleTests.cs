@@ -46,12 +46,11 @@ public class BattleTests
         bool won = airlock == "crewCards0/button";
         Assert.Equal(won, results.All(r => r.success));
         Assert.Contains(won ? "storyTxt = \"The freighter's crew is safe aboard.\"" : "storyTxt = \"The team pulled back to the shuttle.\"", screen);
-        if (!won) Assert.Contains("failureTxt = \"Defeat\"", screen);   // its heading
-        if (won) Assert.Contains("jackpotCompletionTxt = \"Away mission complete. Well done, Captain.\"", screen);   // its first completion
-        if (won) game.Shows("difficultyPlayTxt = \"Play Elite\"", 15f);   // the next difficulty, unlocked, after its seconds
         Assert.Equal(3, game.ServerLog.Split('\n').Count(l => l == "POST mission/choose_challenge"));
         Assert.Contains("POST mission/complete_conflict", game.ServerLog);
-        if (!won) return;
+        if (!won) { Assert.Contains("failureTxt = \"Defeat\"", screen); return; }   // its heading
+        Assert.Contains("jackpotCompletionTxt = \"Away mission complete. Well done, Captain.\"", screen);   // its first completion
+        game.Shows("difficultyPlayTxt = \"Play Elite\"", 15f);   // the next difficulty, unlocked, after its seconds
 
         screen = game.Do("click RewardsPanel/content/secondaryBtn", "panel ConflictCrewSelectPanel");   // Play again: the crew it was played with
         Assert.Contains("ui/startButton/button\n", screen);
