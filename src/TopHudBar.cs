@@ -76,6 +76,10 @@ public class TopHudBar : MonoBehaviour
     {
         Account.Instance.OnMoneyChange -= UpdateMoney;
         Account.Instance.OnVipLevelChange -= OnVipLevelChange;
+
+        foreach (Button button in new[] { creditsBtn, meritsBtn, dilithiumBtn })
+            if (button != null)
+                button.onClick.RemoveAllListeners();
     }
     
     private void UpdateMoney()

@@ -98,17 +98,23 @@ public class StoreTests
     }
 
     // Job 27: the currency exchange (credits for dilithium): each exchange gives what its popup offered at the day's price,
-    // up to the day's limit.
+    // up to the day's limit; here from the top bar of a store opened for the third time.
     [Fact]
     public void CreditsAreExchangedForDilithiumAsOfferedUpToTheDaysLimit()
     {
         using var game = Game.AtTheHud();
+        for (int opened = 0; opened < 2; opened++)
+        {
+            game.Do("click btnShop", "costTxt = \"500 Credits\"");
+            game.Do("click storeCloseButton", "panel HUD");
+        }
+        game.Do("click btnShop", "StoreFront/content/topHudBar/creditsBtn");
         int credits = 5000, dilithium = 120;
         for (int i = 0; i < 10; i++)
         {
             var offer = game.Do("click topHudBar/creditsBtn", $"exchangeLimitTxt = \"Exchanges today: {i} of 10\"");
             int gives = int.Parse(Regex.Match(offer, "obtainCountTxt = \"x(\\d+)\"").Groups[1].Value);
-            int costs = int.Parse(Regex.Match(offer, "costTxt = \"(\\d+) Dilithium\"").Groups[1].Value);
+            int costs = int.Parse(Regex.Match(offer, "confirmBtn/costTxt = \"(\\d+) Dilithium\"").Groups[1].Value);
             game.Run("click PurchasePopupPanel/content/confirmObj/confirmBtn/button");
             game.Until(() => Account.Instance.money == credits + gives && Account.Instance.premiumPurchasable == dilithium - costs);
             (credits, dilithium) = (credits + gives, dilithium - costs);
