@@ -138,6 +138,8 @@ namespace Host
             ["ShuttlePanel.sendShuttleBtnGroup"] = new Group("btn"), ["ShuttlePanel.chanceBarGroup"] = new Group("chanceSlider", "chanceText"),
             ["LocationInfoPanel.buttonsCanvas"] = new Group("factionShopBtn", "openScanBtn", "shuttleBtn"), ["LocationInfoPanel.scanPanelCanvas"] = new Group("scanBtnPanel"),
             ["HUD.cvsSectorMap"] = new Group("btnSectorMap"), ["HUD.cvsSystemView"] = new Group("btnSystemView"),   // one map button in each mode
+            ["CrewDetailsPanel.infoDetailsGroup"] = new Group("infoText", "_traitsText", "detailsCloseBtn") { Hidden = true },   // a crew member's info, opened by infoDetailsBtn
+            ["DaboWheelPanel.bigItemGroup"] = new Group("bigRewardItem"), ["DaboWheelPanel.spinAgainGroup"] = new Group("spinAgainBtn", "earnSpinBtn"),   // the prize and Spin Again, once the wheel stops
         };
         sealed class TextOf { public readonly string Input; public TextOf(string input) => Input = input; }
         sealed class Group { public readonly string[] Parts; public bool Hidden; public Group(params string[] parts) => Parts = parts; }

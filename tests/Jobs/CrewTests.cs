@@ -54,7 +54,7 @@ public class CrewDetailsTests
         using var game = Roster.Open("crewLongName = \"Lan Torres\"");
         game.Do("click CrewDetailsPanel/content/fuseBtn", "messageTxt = \"Lan Torres cannot be fused right now.\"");
         game.Do("click bigConfirm/cancelBtn", "panel CrewDetailsPanel");
-        game.Do("click " + game.Row("crewLongName = \"Koa Lindqvist\"", "level = \"3\"") + "/button", "Level: 3");
+        game.Do("click " + game.Row("crewLongName = \"Koa Lindqvist\"", "level = \"3\"") + "/button", "detailCrewCard/xpSlider/levelTxt = \"3\"");
         game.Do("click CrewDetailsPanel/content/fuseBtn", "FusionPanel/content/resultLevelText = \"Level 6\"");
         game.Do("click fusionBtn/button", "Fuse two Koa Lindqvist? The result is rarity 2 of 3 at level 6.");
         game.Do("click bigConfirm/confirmBtn", "crewInventoryTxt = \"3/40\"");
@@ -74,7 +74,10 @@ public class CrewDetailsTests
         game.Do("click equipItemPanel/content/equipBtn", "selectCrewPanel/content/infoButton");
         game.Until(() => Find(103).equipment[3] == 502);
         Assert.Equal(0, Account.Instance.character.GetItemCount(502));
-        game.Do("click CrewDetailsPanel/content/equipBoostBtn", "Equipment Rank: 2");
+        Assert.DoesNotContain("_traitsText", game.Do("click CrewDetailsPanel/content/equipBoostBtn", "panel CrewDetailsPanel"));   // the info shows once opened
+        game.Do("click infoDetailsBtn", "infoDetailsGroup/_traitsText = \"Name: Koa Lindqvist");
+        Assert.DoesNotContain("_traitsText", game.Do("click detailsCloseBtn", "infoDetailsBtn"));
+        game.Do("click infoDetailsBtn", "Equipment Rank: 2");
         Assert.All(Find(103).equipment, archetype => Assert.Equal(0, archetype));
     }
 

@@ -154,10 +154,12 @@ public class StoreTests
         Assert.Contains("GET ad/", game.ServerLog);   // asked of the ad service's app at sign-in
         game.Do("click prefab(Clone)#3/" + Buy, "panel DaboWheelPanel");
         var prizes = new[] { "Credits", "Merits", "Basic Training", "Tricorder", "Dilithium" };
-        var wheel = game.Shows("rewardList4/rewardName").Split('\n').Where(l => l.Contains("/rewardList") && l.Contains("/rewardName = "));
+        var spinning = game.Shows("rewardList4/rewardName");
+        Assert.DoesNotMatch("bigRewardItem|Spin Again|spinAgainBtn", spinning);   // neither the prize nor Spin Again while the wheel turns
+        var wheel = spinning.Split('\n').Where(l => l.Contains("/rewardList") && l.Contains("/rewardName = "));
         Assert.Equal(prizes.OrderBy(p => p), wheel.Select(l => l.Split('"')[1]).OrderBy(p => p));   // each prize on the wheel
-        var screen = game.Do("click stopBtn", "bigRewardItem/rewardName");
-        var prize = screen.Split('\n').First(l => l.Contains("bigRewardItem/rewardName")).Split('"')[1];
+        var screen = game.Do("click stopBtn", "spinAgainGroup/earnSpinBtn/actionTxt = \"Spin Again\"");
+        var prize = screen.Split('\n').First(l => l.Contains("bigItemGroup/bigRewardItem/rewardName")).Split('"')[1];
         Assert.Contains(prize, prizes);
         Assert.Equal(prize == "Dilithium" ? 160 : 110, Account.Instance.premiumPurchasable);
         Assert.Equal(prize == "Credits" ? 5250 : 5000, Account.Instance.money);
