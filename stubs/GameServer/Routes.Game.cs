@@ -489,7 +489,8 @@ namespace GameServer
 
 		/// <summary>mission/navigate_to_place: the ship heads for the place. The client warps to another system and then
 		/// arrives; within the system it moves at once (SectorMapPanel's local travel) and sends no arrive, so there the
-		/// location moves with the destination (the client sets its own).</summary>
+		/// location moves with the destination (the client sets its own); DBENGINE.LOCATIONUPDATE waits until the client asks
+		/// for the place's map to load its scene (bundles/), so that the game asks for the place's players once it is up.</summary>
 		JsonArray Navigate(string place)
 		{
 			var row = PlaceRow(place) ?? throw new Refused("no_place");
@@ -498,19 +499,22 @@ namespace GameServer
 			if ((string)row["system"] == (string)Char["location"]?["system"]) {
 				Char["location"] = Copy(Char["destination"]);
 				row["visited"] = true;
+				_arriving[$"map_{row["client_asset"]["system"]}_{row["client_asset"]["place"]}"] = Player;
 				reply.Add(Update("character", new JsonObject { ["id"] = Id(Char), ["navmap"] = new JsonObject { ["places"] = new JsonArray(Copy(row)) } }));
 			}
 			return reply;
 		}
 
 		/// <summary>mission/arrive: the ship reaches its destination, which becomes its location (the destination is not sent
-		/// again: the client has cleared its own, and a new one would start another trip).</summary>
+		/// again: the client has cleared its own, and a new one would start another trip); DBENGINE.LOCATIONUPDATE on the
+		/// player's channel has the client ask for the location's players again.</summary>
 		JsonArray Arrive(string place)
 		{
 			if ((string)Char["destination"]?["place"] != place) return Error("not_destination");
 			var row = PlaceRow(place) ?? throw new Refused("no_place");
 			row["visited"] = true;
 			Char["location"] = Copy(Char["destination"]);
+			Notice(Player, "DBENGINE.LOCATIONUPDATE", null, Array.Empty<string>());
 			return Reply(Update("character", new JsonObject { ["id"] = Id(Char), ["location"] = Copy(Char["location"]), ["navmap"] = new JsonObject { ["places"] = new JsonArray(Copy(row)) } }));
 		}
 

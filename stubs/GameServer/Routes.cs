@@ -11,6 +11,7 @@ namespace GameServer
 		readonly Dictionary<string, Func<Req, object>> _routes = new Dictionary<string, Func<Req, object>>();
 		int _nextId = 9000;
 		int _tokens;
+		readonly Dictionary<string, JsonObject> _arriving = new Dictionary<string, JsonObject>();   // a place's map: the player moving there within its system
 		readonly HashSet<long> _paid = new HashSet<long>();   // the nonce pairs that a payment has used
 		readonly DateTime _started = DateTime.UtcNow;   // the offers end their seconds_remain of data/ after it
 
@@ -72,7 +73,11 @@ namespace GameServer
 			Route(r => new JsonObject { ["nonce"] = "n" + (++_tokens), ["txid"] = _tokens }, "thorium/iapnonce");
 			Route(Tutorial, "tutorial/");
 			Route(r => Doc("platform")["status"].DeepClone(), "status/stt.txt");
-			Route(r => Array.Empty<byte>(), "bundles/");
+			Route(r => {
+				// A place's map, loaded by a client that moved there within its system: now the location's change (Navigate).
+				if (_arriving.Remove(r.Rest.Substring(r.Rest.LastIndexOf('/') + 1), out var player)) Notice(player, "DBENGINE.LOCATIONUPDATE", null, Array.Empty<string>());
+				return Array.Empty<byte>();
+			}, "bundles/");
 			Route(r => BlankPng, "images/");
 			Route(r => Reply(PlayerFields("locationInfo")), "location/players/");
 			Route(r => Reply(PlayerFields("entitlements")), "entitlement/refresh");
@@ -154,11 +159,12 @@ namespace GameServer
 			}, "battle_stations/remove_crew");
 
 			// Daily activities and rewards; the monthly card's day (its entitlement, DailyActivityPrefab) is claimed once, for
-			// the dilithium its history names.
+			// the dilithium its history names; STT.MONTHLYCARD.UPDATE on its channel has the client move the card's reminders.
 			Route(r => {
 				var card = Entitlement("monthly_card_daily_collect");
 				if ((string)card?["state"] != "granted") return Error("already_claimed");
 				MoveEntitlement(card, "claimed");
+				Notice(Player, "STT.MONTHLYCARD.UPDATE", null, Array.Empty<string>());
 				var dilithium = new JsonObject { ["type"] = "currency", ["id"] = 3, ["symbol"] = "premium_purchasable", ["name"] = "Dilithium", ["quantity"] = Num(card["history"][0], "obtain") };
 				return Rewarded(new JsonArray(dilithium), PlayerFields("entitlements"));
 			}, "commerce/claim_monthly_card");
@@ -207,10 +213,11 @@ namespace GameServer
 			Route(r => EventChange(r, e => e["status"] = "StageReady"), "event/open");
 			Route(r => EventChange(r, e => e["ticket_id"] = r.Int("ticket_id")), "event/redeem_ticket");
 			Route(r => {
-				// The event's current stage (its stages in order, the next once one is won) as a ship battle against the stage's opponent.
+				// The event's current stage (its stages in order, the next once one is won; a Complete event's last, played again
+				// while it stays Complete) as a ship battle against the stage's opponent.
 				var reply = EventChange(r, e => {
-					if (e["stages"] == null || (string)e["status"] == "Unstarted" || (string)e["status"] == "Complete") throw new Refused("no_stage");
-					e["status"] = "StageInProgress";
+					if (e["stages"] == null || (string)e["status"] == "Unstarted") throw new Refused("no_stage");
+					if ((string)e["status"] != "Complete") e["status"] = "StageInProgress";
 					e["stage"] = Stage((JsonArray)e["stages"], Num(e["stage"], "index"));
 				});
 				var started = List(Char, "events").OfType<JsonObject>().First(o => Id(o) == r.Int("id") || (string)o["symbol"] == r["symbol"]);

@@ -64,7 +64,8 @@ public class BattleTests
     // A PvP battle opened through the menu's league, its stations left empty, plays to its rewards.
     // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
     // Mira and Lan at the battle stations bring their actions besides the ship's own;
-    // back at the place, another captain's ship is tapped for his inspector (job 34); then the next stage with its own opponent.
+    // back at the place, another captain's ship is tapped for his inspector (job 34); then the next stage with its own opponent,
+    // the last: won, it plays again.
     [Fact]
     public void AShipBattleIsFoughtWithItsActionsToItsRewards()
     {
@@ -111,6 +112,12 @@ public class BattleTests
         game.Do("click btnSectorMap", "eventInfoPrefab(Clone)/button");
         screen = game.Do("click eventInfoPrefab(Clone)/button", "titleText = \"The Ion Veil\"");   // the event's next stage
         Assert.Contains("opponentItem/playerName = \"Captain Sura\"", screen);
+        game.Do("click opponentItem/btn", "panel ShipBattlePanel");
+        game.Shows("panel RewardsPanel", 90);
+        game.Do("click RewardsPanel/content/actionBtn", "panel HUD");
+        game.Do("click btnSectorMap", "eventInfoPrefab(Clone)/button");
+        game.Do("click eventInfoPrefab(Clone)/button", "titleText = \"The Ion Veil\"");   // won, its last stage
+        game.Do("click opponentItem/btn", "enemyDisplay/characterName = \"Captain Sura\"");   // played again
     }
 
     // Job 20 against another captain: the league's opponent with his rank in it; a won battle adds its score to the

@@ -71,6 +71,7 @@ public class MainScreenTests
         game.Do("click HUD/content/btnActivities", "activityItemPrefab(Clone)#1/description = \"Monthly Card: day 3\"");
         game.Shows("activityItemPrefab(Clone)#1/actionBtn/buttonText = \"Claim\"");
         game.Do("click activityItemPrefab(Clone)#1/actionBtn", "dilithiumTxt = \"170\"");
+        game.Until(() => game.ServerLog.Split("claim_monthly_card")[1].Contains("event STT.MONTHLYCARD.AVAIL c=note:schedule"));   // its reminder moved
         game.Shows("activityItemPrefab(Clone)#1/actionBtn/buttonText = \"Renew\"");
         Assert.Contains("activityItemPrefab(Clone)#1/timerText = \"Next claim in", game.Screen());
         game.Do("click activityItemPrefab(Clone)#1/actionBtn", "Renew your monthly card?");

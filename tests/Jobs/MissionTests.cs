@@ -15,6 +15,8 @@ public class MissionTests
         game.Shows("txtOrbitalName = \"Kepler b\"", 30f);   // warped, then arrived
         Assert.Equal("kepler_b", Account.Instance.character.location.place);
         Assert.Contains("POST mission/arrive", game.ServerLog);
+        game.Do("click ship_cruiser(Clone)/hullCollider0", "captainName = \"Captain Osei\"");   // the place's players' ships, asked for again
+        game.Do("click PlayerInspectorPanel/content/closePanelButton", "panel HUD");
 
         game.Do("click btnSectorMap", "mainStoryMissionPrefab(Clone)#2/button");   // the Convoy, a battle here
         game.Do("click mainStoryMissionPrefab(Clone)#2/button", "nameTxt = \"Convoy\"");
@@ -88,6 +90,7 @@ public class MissionTests
         Assert.DoesNotMatch("getItemBackBtn|itemAvailableTxt", game.Do("click QuestPopup/content/actionBtn", "progressTxt = \"Collected 5/2\""));   // no item's Get
         game.Do("click locBtnPrefab(Clone)#1", "txtInfo = \"Travel to Luna?\"");
         game.Do("click btnEngage", "txtOrbitalName = \"Luna\"");
+        game.Shows("ship_cruiser(Clone)/hullCollider0");   // the place's players' ships, asked for again once its scene is up
         return game.Do("click locBtnPrefab(Clone)#1", "rewardName = \"Captain XP\"");
     }
 
