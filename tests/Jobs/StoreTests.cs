@@ -141,8 +141,11 @@ public class StoreTests
         var screen = game.Shows("specialOfferPopup/titleTxt = \"Starter Offer\"");
         Assert.DoesNotMatch("specialOfferPopup/.*buyBtn", screen);   // a link, not sold here
         Assert.Contains("GET commerce/store_layout/mini_offers", game.ServerLog);
-        int SecondsLeft(string tile, string shown) => (int)TimeSpan.Parse(Regex.Match(shown, tile + "/durationCanvas/durationTxt = \"\\D*(\\d+)h (\\d+)m (\\d+)s")
-            .Result("$1:$2:$3")).TotalSeconds;
+        int SecondsLeft(string tile, string shown)   // "23h 59m 58s", or "1d 0h 0m" in the offer's first second
+        {
+            var parts = Regex.Match(shown, tile + "/durationCanvas/durationTxt = \"\\D*(?:(\\d+)d )?(\\d+)h (\\d+)m(?: (\\d+)s)?").Groups;
+            return new[] { 86400, 3600, 60, 1 }.Select((unit, i) => unit * (int.TryParse(parts[i + 1].Value, out int n) ? n : 0)).Sum();
+        }
         var left = SecondsLeft("specialOfferPopup", screen);
         game.Run("wait 2");
         screen = game.Do("click specialOfferPopup/mainBtn", "titleTxt = \"Weekly Offer\"");
