@@ -113,7 +113,7 @@ public class BattleTests
         screen = game.Do("click eventInfoPrefab(Clone)/button", "titleText = \"The Ion Veil\"");   // the event's next stage
         Assert.Contains("opponentItem/playerName = \"Captain Sura\"", screen);
         game.Do("click opponentItem/btn", "panel ShipBattlePanel");
-        game.Shows("panel RewardsPanel", 90);
+        Assert.Contains("successTxt = \"Success\"", game.Shows("panel RewardsPanel", 90));   // the last stage won: the event is Complete
         game.Do("click RewardsPanel/content/actionBtn", "panel HUD");
         game.Do("click btnSectorMap", "eventInfoPrefab(Clone)/button");
         game.Do("click eventInfoPrefab(Clone)/button", "titleText = \"The Ion Veil\"");   // won, its last stage
