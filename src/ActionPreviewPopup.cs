@@ -100,8 +100,8 @@ public class ActionPreviewPopup : UIPanel {
         if (advancedTxt != null) {
             var details = LanguageManager.Get("sbEquipmentBonus");
 
-            if (action.isCrew) {
-                var crew = Account.Instance.character.FindCrew(action.crewId);
+            var crew = action.isCrew ? Account.Instance.character.FindCrew(action.crewId) : null;
+            if (crew != null) {
 
                 //check for bonus eligibility
                 if (skill != Skill.none) {
