@@ -29,7 +29,7 @@ public static class AdminMessages
 
 	public static void GiveCharacterXp( int xp, NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error )
 	{
-		NetMsg.Send( "admin/give_character_xp", false, OnXPGrantSuccess, error, "xp", xp.ToString() );
+		NetMsg.Send( "admin/give_character_xp", false, r => { OnXPGrantSuccess( r ); if( success != null ) success( r ); }, error, "xp", xp.ToString() );
 	}
 
 	public static void GivePlace( string place, NetMsg.CallbackDelegate success, NetMsg.CallbackDelegate error )
