@@ -297,6 +297,7 @@ public class AnimationAssistantDirector : MonoBehaviour
 						anim.clip = data.clip;
 
 						anim.Play( PlayMode.StopAll );
+						anim[data.clip.name].time = sample;
 						anim.Sample();
 						anim.Stop();
 						anim.clip = null;
