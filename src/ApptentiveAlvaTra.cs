@@ -101,6 +101,9 @@ public class ApptentiveAlvaTra : MonoBehaviour {
     }
 
     public static void Engage(string eventName) {
+        if (!IsApptentiveInitialized()) {
+            return;
+        }
         instance.ApptentiveClass.CallStatic<bool>("engage", new object[] { instance.CurrentActivity, eventName });
     }
 
@@ -113,6 +116,9 @@ public class ApptentiveAlvaTra : MonoBehaviour {
     }
 
     public static void AddPersonData(string key, string data) {
+        if (!IsApptentiveInitialized()) {
+            return;
+        }
         instance.ApptentiveClass.CallStatic("addCustomPersonData", new object[] { instance.CurrentActivity, key, data });
     }
 
