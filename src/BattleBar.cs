@@ -143,7 +143,9 @@ public class BattleBar : MonoBehaviour {
     {
         if (_previous != _current)
         {
-            SetPrevious((int)Mathf.Lerp(_previous, _current, Time.deltaTime * 2));
+            int next = (int)Mathf.Lerp(_previous, _current, Time.deltaTime * 2);
+            if (next == _previous) next = (int)Mathf.MoveTowards(_previous, _current, 1f);
+            SetPrevious(next);
         }
     }
 }
