@@ -220,10 +220,13 @@ public class BattleStationsDisplay : MonoBehaviour {
             crewPanel.UpdateCardDecoration();
         }
 
-        // Update now to make it feel responsive, even though the server hasn't acked yet
-        _roster.AddCrew(crew, _currSlot);
+        var slotIndex = _currSlot;
+        var displacedCrew = _roster.GetCrew(slotIndex);
 
-        BattleStationsMessages.AddCrew(crew.id, _currSlot,
+        // Update now to make it feel responsive, even though the server hasn't acked yet
+        _roster.AddCrew(crew, slotIndex);
+
+        BattleStationsMessages.AddCrew(crew.id, slotIndex,
             response =>
             {
                 crewPanel.UpdateCardDecoration();
@@ -231,7 +234,11 @@ public class BattleStationsDisplay : MonoBehaviour {
             response =>
             {
                 // Revert optimistic update
-                _roster.RemoveCrew(crew, _currSlot);
+                _roster.RemoveCrew(crew, slotIndex);
+                if (displacedCrew != null)
+                {
+                    _roster.AddCrew(displacedCrew, slotIndex);
+                }
                 if (previousIndex >= 0)
                 {
                     _roster.AddCrew(crew, previousIndex);
