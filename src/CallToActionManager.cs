@@ -32,7 +32,7 @@ public class CallToActionManager
 	public List<NavMapCallToAction> prioritizedByLocation = new List<NavMapCallToAction>();
 
 	// index of currently selected call to action
-	private int currentIndex = 0;
+	private int currentIndex = -1;
 	public event System.Action CurrentIndexChanged;
 	public event System.Action NotificationCountChanged;
 	
@@ -103,7 +103,7 @@ public class CallToActionManager
 			{
 				prioritizedByLocation.Add(poi);
 			}
-			else if(last.state > poi.state)
+			else if(prioritizedByLocation[prioritizedByLocation.Count - 1].state > poi.state)
 			{
 				prioritizedByLocation[prioritizedByLocation.Count - 1] = poi;
 			}
