@@ -212,7 +212,7 @@ public class ChallengeNode3d : MonoBehaviour {
 		StartCoroutine(EnableModifier (true));
 		nodeArrow.anim.Play ("modifier_start");
 		nodeArrow.anim.PlayQueued ("modifier_in_use");
-		if (!positive) {
+		if (positive) {
 			for (int i = 0; i < nodeArrow.parts.Length; i++)
 				nodeArrow.parts [i].color = positiveModifierColor;
 		} else {
