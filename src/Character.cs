@@ -444,7 +444,7 @@ public class Character : NetMsg.RootObject, ISerializable {
 		TalreRia.Notification.instance.CancelInGameNotification("STT.ENERGY.FREE");
 		BoostWindow window = null; bool inClaim = false; int tillTime = -1;
 		energy.NextBoostWindow(ref window, ref inClaim, ref tillTime);
-		if (!inClaim) {
+		if (!inClaim && tillTime >= 0) {
 			string key = "notif_energy_free_";
 			TimeSpan boost_time = TimeSpan.FromSeconds(tillTime);
 			TalreRia.NotificationDef.TryNotify(key + "1", boost_time);
