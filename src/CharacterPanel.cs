@@ -170,6 +170,8 @@ public class CharacterPanel : UIPanel, VirtualList.IListSource
         openFleetsBtn.onClick.RemoveAllListeners();
         switchAccountBtn.onClick.RemoveAllListeners();
         createAccountBtn.onClick.RemoveAllListeners();
+        characterNameInput.onValueChange.RemoveAllListeners();
+        currentAvatarDisplay.button.onClick.RemoveListener(ShowAvatars);
 
         avatarList.Clear();
         levelUnlockList.Clear();
