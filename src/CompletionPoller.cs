@@ -47,7 +47,7 @@ public class CompletionPoller : MonoBehaviour
 					pendingShuttleExpirations.Add(candidate.id);
 					ShuttleMessages.Update(candidate.id, response => {
 						pendingShuttleExpirations.Remove(candidate.id);
-					}, response => ErrorPanel.DoStandardError(response));
+					}, response => { pendingShuttleExpirations.Remove(candidate.id); ErrorPanel.DoStandardError(response); });
 				}
 			}
 		}
@@ -60,6 +60,7 @@ public class CompletionPoller : MonoBehaviour
 			pendingExpirations.Remove(id);
 		}, response =>
 		{
+			pendingExpirations.Remove(id);
 			ErrorPanel.DoStandardError(response);
 		});
 	}
