@@ -385,8 +385,10 @@ public sealed class ConfigFromServer: NetMsg.RootObject, JsonSerializable.ISeria
 						if (child == null) {
 							return false;
 						}
-						if (!CanCraftIndirectlyInternal(child, character, componentWatchlist)) {
-							return false;
+						for (int n = character.GetItemCount(archetype.recipe[i].archetypeId) - inventoryOffset; n < archetype.recipe[i].count; n++) {
+							if (!CanCraftIndirectlyInternal(child, character, componentWatchlist)) {
+								return false;
+							}
 						}
 					} else {
 						craftabilityInventoryOffsetWorkBuffer[archetype.recipe[i].archetypeId] = inventoryOffset + archetype.recipe[i].count;
