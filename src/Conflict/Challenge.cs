@@ -367,7 +367,7 @@ namespace Conflict
             {
                 if (crew == null || !crew.HasTrait(trait))
                 {
-                    return trait;
+                    return ConfigFromServer.Instance.NameForTrait(trait);
                 }
             }
 
