@@ -143,6 +143,7 @@ public class ConflictProgress : ChallengeContainer, ISerializable
         s.Serialize("pending_rewards", ref pendingRewards);
         if (s.isLoading)
         {
+            _crew = null;
             for (int i = 0; i < challenges.Count; ++i)
             {
                 challenges[i].ConnectLinks(this);
