@@ -119,7 +119,8 @@ public class ConflictChallengeRoll : MonoBehaviour
         blipIndex = numberOfBlips + 1;
         if (finalValueSequence != null)
         {
-            finalValueSequence.Complete();
+            finalValueSequence.Kill();
+            finalValueSequence = null;
         }
         slider.SkipAnimation();
         slider.SetValue(slider.value + sliderValueToAdd);
@@ -137,6 +138,7 @@ public class ConflictChallengeRoll : MonoBehaviour
         {
             rollingParticle.Stop();
         }
+        rollParticle = false;
     }
 
     public IEnumerator PlayResultParticle(float delay = 0)
