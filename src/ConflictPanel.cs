@@ -436,8 +436,15 @@ public class ConflictPanel : UIPanel {
 			ShowRoll(result);
 		} else {
 			Conflict.Challenge challenge = conflict.FindChallengeById(challengeId);
-			if(challenge.childChallenges.Count > 0) {
-				ShowChallengeButtons(true, challenge.childChallenges.ToArray());
+			nodeField.GetNode(challenge).SetSelected(false);
+			List<Conflict.Challenge> shownChallenges = new List<Conflict.Challenge>();
+			for (int i = 0; i < conflictButtons.Length; i++) {
+				if (conflictButtons[i].gameObject.activeSelf) {
+					shownChallenges.Add(conflictButtons[i].challenge);
+				}
+			}
+			if (shownChallenges.Count > 0) {
+				ShowChallengeButtons(true, shownChallenges.ToArray());
 			}
 		}
 	}
