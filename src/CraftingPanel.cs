@@ -272,7 +272,7 @@ public class CraftingPanel : UIReactionRoot
         if (_craftabilityInventorySufficientWorkBuffer[archetype.id] == false)
         {
             numInventory = Mathf.Min(numInventory - currentOffset, demand.count);
-            _craftabilityInventoryOffsetWorkBuffer[archetype.id] = numInventory;
+            _craftabilityInventoryOffsetWorkBuffer[archetype.id] = currentOffset + numInventory;
         }
 
         // Calculate the relevant color status
