@@ -118,6 +118,7 @@ public class CrewCard : MonoBehaviour {
     }
 
     bool _updateTimes;
+    Coroutine _overflowCoroutine;
     Timestamp _timeStamp;
 
     List<string> highlightedTraits;
@@ -131,6 +132,10 @@ public class CrewCard : MonoBehaviour {
         RemoveCrewChangedListener();
         RemoveItemCountChangedListener();
         StopCoroutine(OverflowCoroutine());
+    }
+
+    void OnDestroy() {
+        RemoveCrewNotificationsChangedListener();
     }
 
     void RemoveCrewChangedListener() {
@@ -214,7 +219,11 @@ public class CrewCard : MonoBehaviour {
         }
 
         if (overflowGroup != null) {
-            StopCoroutine(OverflowCoroutine());
+            if (_overflowCoroutine != null) {
+                StopCoroutine(_overflowCoroutine);
+                _overflowCoroutine = null;
+            }
+            _updateTimes = false;
             overflowGroup.SetVisible(!crew.Available);
             if (!crew.Available) {
                 ShowOverflowInfo();
@@ -244,7 +253,7 @@ public class CrewCard : MonoBehaviour {
         overflowTimer.text = crew.expiration.FormatSecondsFromNow();
 
         _updateTimes = true;
-        StartCoroutine(OverflowCoroutine());
+        _overflowCoroutine = StartCoroutine(OverflowCoroutine());
     }
 
     void UpdateDurationTime() {
