@@ -406,7 +406,11 @@ public class CrewDetailsPanel : UIPanel
                                       sellBtn.interactable = false;
                                       CrewMessages.Sell(_selectedCrew.id,
                                                         (request) => { sellBtn.interactable = true; },
-                                                        ErrorPanel.DoStandardError);
+                                                        (request) =>
+                                                        {
+                                                            sellBtn.interactable = true;
+                                                            ErrorPanel.DoStandardError(request);
+                                                        });
                                   })
                               .Show();
     }
