@@ -43,6 +43,7 @@ public class CrewUpgradeEffect : MonoBehaviour {
     var target = effectText.rectTransform.position + new Vector3(0f, 1.5f, 0f);
     sequence.Append(effectGroup.DOFade(0f, 2.5f).SetEase(Ease.OutSine));
     sequence.Join(effectText.rectTransform.DOMove(target, 2.5f).SetEase(Ease.OutSine));
+    sequence.AppendCallback(Cleanup);
 
     return sequence;
   }
