@@ -89,6 +89,9 @@ public class DailyRewardsPanel : UIPanel
 			var reward = daily_rewards.rewardDays [i];
 			setToday = false;
 
+			if (reward == null || reward.rewardPreviews == null)
+				continue;
+
 			if (daily_rewards.nextRewardDayIndex > i) { //PREVIOUS REWARD
 				setToday = true;
 				todaysRewardItem.Set (reward.rewardPreviews [0], setToday);
