@@ -76,6 +76,14 @@ public class Dispute : NetMsg.RootObject, ISerializable
 				factionDatas[i].Init(this);
 			}
 
+			if(milestones != null)
+			{
+				for(int i = 0; i < milestones.Count; i++)
+				{
+					milestones[i].Init(this);
+				}
+			}
+
 			// Check for any map locations that need re-coloring.
 			Character ch = Account.Instance.character;
 			NavMap navMap = ch.navMap;
