@@ -55,6 +55,7 @@ public class DisputeFactionItem : MonoBehaviour {
 	public void Set(Dispute dispute, Dispute.FactionData factionData, float addedPoints = 0, bool narrativeResponseMode = false) {
 		ClearDispute();
 		if (btnFactionMission != null) {
+			btnFactionMission.onClick.RemoveListener(OnFactionMissionClick);
 			btnFactionMission.onClick.AddListener(OnFactionMissionClick);
 		}
 		if (shuttleGroup != null) {
@@ -75,11 +76,13 @@ public class DisputeFactionItem : MonoBehaviour {
 
 		factionNameTxt.text = _factionData.name;
 		if (this.narrativeResponseMode) {
-			factionImage.gameObject.SetActive(false);
+			if (factionImage != null) {
+				factionImage.gameObject.SetActive(false);
+			}
 		}
 		else {
-			factionImage.gameObject.SetActive(true);
 			if (factionImage != null) {
+				factionImage.gameObject.SetActive(true);
 				factionImage.ImageRef = _factionData.icon;
 			}
 		}
