@@ -63,7 +63,9 @@ public class DisputeInfoPrefab : MonoBehaviour {
                 completionGroup.SetVisible(false);
                 tagTxt.text = LanguageManager.Get("NewBang");
                 button.image.color = currentColor;
-                partSystemRenderer.material = particleCurrentMaterial;
+                if (partSystemRenderer != null) {
+                    partSystemRenderer.material = particleCurrentMaterial;
+                }
                 portrait.gameObject.SetActive(true);
                 portrait.ImageRef = dispute.marker_icon;
                 factionIcon.gameObject.SetActive(false);
@@ -72,7 +74,9 @@ public class DisputeInfoPrefab : MonoBehaviour {
                 tagGroup.alpha = 1f;
                 completionGroup.SetVisible(false);
                 button.image.color = currentColor;
-                partSystemRenderer.material = particleCurrentMaterial;
+                if (partSystemRenderer != null) {
+                    partSystemRenderer.material = particleCurrentMaterial;
+                }
                 portrait.gameObject.SetActive(true);
                 portrait.ImageRef = dispute.marker_icon;
                 dispute.FirstMission(delegate(Mission firstMission) {
@@ -91,7 +95,9 @@ public class DisputeInfoPrefab : MonoBehaviour {
                 button.image.color = currentColor;
                 portrait.gameObject.SetActive(true);
                 portrait.ImageRef = dispute.marker_icon;
-                partSystemRenderer.material = particleCurrentMaterial;
+                if (partSystemRenderer != null) {
+                    partSystemRenderer.material = particleCurrentMaterial;
+                }
                 factionIcon.gameObject.SetActive(false);
                 break;
         }
@@ -105,8 +111,8 @@ public class DisputeInfoPrefab : MonoBehaviour {
         tagGroup.alpha = 0f;
         completionGroup.SetVisible(true);
         completionTxt.text = $"{history.starsEarned}/{history.totalStars}";
-        partSystemRenderer.material = particleCompletedMaterial;
         if (partSystemRenderer != null) {
+            partSystemRenderer.material = particleCompletedMaterial;
             partSystemRenderer.gameObject.transform.SetParent(SectorMapPanel.instance.disputeCloudRoot.transform);
             partSystemRenderer.gameObject.transform.localPosition = new Vector3(history.marker.x, history.marker.y, 0f);
         }
