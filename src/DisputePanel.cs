@@ -238,7 +238,8 @@ public class DisputePanel : UIPanel
 
 					resolveBtns [i].Set (factionData.name, (int)percent_complete, _dispute.GetResolutionMission () == null && !_dispute.HasQuest ());
 					factionItem.btnFactionMission.gameObject.SetActive (percent_complete < 100);
-					if (percent_complete >= 100)
+					factionItem.btnFactionMission.onClick.RemoveAllListeners ();
+					if (percent_complete < 100)
 						factionItem.btnFactionMission.onClick.AddListener (() => OnSendShuttleClick (factionData));
 				} else {
 					factionItems [i].gameObject.SetActive (false);
