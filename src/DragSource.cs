@@ -62,6 +62,7 @@ public class DragSource : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
     if (eventData == null) return;
 
     ProcessBeginDrag(eventData.pointerId);
+    if (isDragging && dragPointer == eventData.pointerId) dragOffset = transform.position - MouseToWorld(new Vector3(eventData.position.x, eventData.position.y, dragStartPosition.z));
   }
 
   void ProcessBeginDrag(int pointerId) {
@@ -124,7 +125,7 @@ public class DragSource : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 
   public void OnEndDrag(PointerEventData eventData) {
     // A null event counts as coming from the drag pointer.
-    if (eventData != null && eventData.pointerId != dragPointer) return;
+    if (eventData != null && isDragging && eventData.pointerId != dragPointer) return;
 
     // Unity sends OnDrop before OnEndDrag, so after a successful drop isDragging is already false
     // and nothing is returned.
