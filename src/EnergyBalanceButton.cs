@@ -18,7 +18,7 @@ public class EnergyBalanceButton : MonoBehaviour
     {
         _character = Account.Instance.character;
         _character.EnergyDataUpdated += UpdateEnergyUI;
-        _currentEnergy = _totalEnergy = 0;
+        _currentEnergy = _totalEnergy = int.MinValue;
         UpdateEnergyUI();
         _updateCoroutine = StartCoroutine(UpdateEnergyUIEverySecond());
     }
