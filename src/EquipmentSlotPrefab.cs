@@ -85,6 +85,7 @@ public class EquipmentSlotPrefab : MonoBehaviour
         {
             case EquipState.EQUIPPED:
                 // No status
+                AddParticle(false);
                 break;
             case EquipState.GET: // Need to Get
                 if (!_isLocked)
