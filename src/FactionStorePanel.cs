@@ -56,7 +56,7 @@ public class FactionStorePanel : UIPanel
 			factionReputationSlider.Set( _faction, true );
 		}
 			
-		headerText.text = _faction.name + " " + LanguageManager.instance.GetValue("faction_store_title");
+		headerText.text = ( _faction != null ? _faction.name + " " : string.Empty ) + LanguageManager.instance.GetValue("faction_store_title");
 
 		storeCloseButton.onClick.AddListener( ()  => {
 			UIMgr.Instance.TogglePanel( GetType() );
@@ -182,7 +182,7 @@ public class FactionStorePanel : UIPanel
 	{
 		int numShuttlesRemaining = 0;
 
-		var item = Account.Instance.character.FindItemByArchetypeId( _faction.shuttle_token_id );
+		var item = _faction != null ? Account.Instance.character.FindItemByArchetypeId( _faction.shuttle_token_id ) : null;
 
 		if( item != null )
 		{
@@ -202,7 +202,7 @@ public class FactionStorePanel : UIPanel
 	{
 		var shuttleBayPanel = UIMgr.Instance.FindPanel< ShuttleBayPanel >();
 
-		shuttleBayPanel.focusFactionId = _faction.id;
+		shuttleBayPanel.focusFactionId = _faction != null ? _faction.id : 0;
 
 		shuttleBayPanel.openingContext = this;
 		UIMgr.Instance.GotoPanel( typeof( ShuttleBayPanel ) );
