@@ -51,7 +51,7 @@ public class FleetCreatePanel : MonoBehaviour
     void CreateFleet()
     {
         UIMgr.Instance.IsUILocked = true;
-        FleetMessages.CreateFleet(fleetInputName.textComponent.text.ToUpper(), string.Empty, "badge1", _fleetType.ToString(), response => {
+        FleetMessages.CreateFleet(fleetInputName.text.ToUpper(), string.Empty, "badge1", _fleetType.ToString(), response => {
             fleetParentPanel.SetFleetState(FleetPanel.FleetState.VIEW);
             UIMgr.Instance.IsUILocked = false;
         }, ErrorPanel.DoStandardErrorUnlockUI);
