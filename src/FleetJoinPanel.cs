@@ -44,6 +44,11 @@ public class FleetJoinPanel : MonoBehaviour
                 }
                 else if (error_details.code == 220)
                 {
+                    ErrorPanel.DoStandardErrorUnlockUI(error);
+                }
+                else
+                {
+                    ErrorPanel.DoStandardErrorUnlockUI(error);
                 }
                 UIMgr.Instance.IsUILocked = false;
             }
