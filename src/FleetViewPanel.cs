@@ -196,6 +196,8 @@ public class FleetViewPanel : MonoBehaviour
     {
         addMemberPopup.SetVisible(true);
         addMemberConfirmGroup.SetVisible(false);
+        addMemberConfirmBtn.onClick.RemoveAllListeners();
+        closeMemberPopupBtn.onClick.RemoveAllListeners();
         addMemberConfirmBtn.onClick.AddListener(AddMemberConfirm);
         closeMemberPopupBtn.onClick.AddListener(() => {
             addMemberPopup.SetVisible(false);
