@@ -52,6 +52,7 @@ public class FriendListItemPrefab : MonoBehaviour
                 },
                 delegate (NetMsg.Response error)
                 {
+                    ErrorPanel.DoStandardErrorUnlockUI(error);
                 });
         }
     }
