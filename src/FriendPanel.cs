@@ -51,6 +51,7 @@ public class FriendPanel : UIPanel {
 		//Get Friend Summary.
 		FriendMessages.GetFriends((success) => {
 		}, (error) => {
+			HandleErrors(error, "Friend List");
 		});	
 	}
 	
@@ -172,6 +173,8 @@ public class FriendPanel : UIPanel {
 	private void AddFriend() {
 		if (Account.Instance.character.EnsureCharacterName(this)) {
 			addFriendPopupGroup.SetVisible(true);
+			addFriendCloseBtn.onClick.RemoveAllListeners();
+			addFriendSendBtn.onClick.RemoveAllListeners();
 			addFriendCloseBtn.onClick.AddListener(CloseFriendPopup);
 			addFriendSendBtn.onClick.AddListener(SendFriendRequest);				
 		}
