@@ -125,7 +125,10 @@ public class FusionPanel : UIPanel {
             CrewMessages.Fuse(first.card.crew.id, second.card.crew.id, request => {
                 StartCoroutine(AnimateFusion());
             },
-            ErrorPanel.DoStandardError);
+            error => {
+                fusionBtn.button.interactable = first.card.crew.ActiveIdle && second.card.crew.ActiveIdle;
+                ErrorPanel.DoStandardError(error);
+            });
         })
         .Show();
     }
