@@ -234,7 +234,7 @@ public static class Notification
                 // "Sale". If "subject" appears more than once the last match wins, and with fewer
                 // than two parameters the title stays string.Empty.
                 string subject = string.Empty;
-                if (msg.messageParams.Length > 1)
+                if (msg.messageParams != null && msg.messageParams.Length > 1)
                 {
                     for (int i = 0; i < msg.messageParams.Length - 1; i++)
                     {
@@ -281,7 +281,7 @@ public static class Notification
                         // The second parameter fills the {0} placeholder of the configured
                         // message, so "Lost to {0}" with parameters ["x", "Rival"] gives the title
                         // "Lost to Rival". The first parameter is not used.
-                        if (msg.messageParams.Length < 2)
+                        if (msg.messageParams == null || msg.messageParams.Length < 2)
                         {
                             Debug.Log("PvP Lost notification is missing parameters");
                         }
