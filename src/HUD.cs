@@ -214,6 +214,11 @@ public class HUD : UIPanel
 			TalreRia.Notification.instance.RemoveChatCountChangedListener(OnChatUpdated);
 		}
 
+		if (sectorMapListenerInitialized && SectorMapPanel.instance != null)
+		{
+			SectorMapPanel.instance.OnDestinationReached -= OnDestinationReached;
+		}
+
 		UIMgr.Instance.OnCoveredChanged -= TestForForcedOfferCheck;
 		base.OnDestroy();
 	}
@@ -225,6 +230,10 @@ public class HUD : UIPanel
 		TalreRia.Notification pollTimer = TalreRia.Notification.instance;
 		pollTimer.ScheduleInGameNotification(OfferPollNoteKey, string.Empty, pollTimeSpan, delegate ( string key, string msg )
 		{
+			if (this == null)
+			{
+				return;
+			}
 			CheckOffers(false);
 			CheckNewOffersAtInterval();
 		});
@@ -333,12 +342,14 @@ public class HUD : UIPanel
 		}
 		else
 		{
+			featuredOfferIsActive = false;
 			specialOfferGroup.SetVisible(false);
 		}
 	}
 
 	void OnMiniOfferFailure(NetMsg.Response response)
 	{
+		featuredOfferIsActive = false;
 		specialOfferGroup.SetVisible(false);
 	}
 
@@ -467,6 +478,8 @@ public class HUD : UIPanel
 	void AdjustNotificationButton()
 	{
 		int attentionCount = 0;
+		attentionCount += Account.Instance.character.GetSectorMapFactionNotificationsCount();
+		attentionCount += CallToActionManager.instance.NumUnvisited();
 
 		mapNotification.SetCount(attentionCount);
 	}
