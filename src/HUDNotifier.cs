@@ -16,6 +16,12 @@ public class HUDNotifier : MonoBehaviour {
         Account.Instance.character.MissionsChanged += UpdateNotifiers;
     }
 
+    void OnDestroy () {
+        Account.Instance.character.DestinationChanged -= OnDestinationChanged;
+        Account.Instance.character.FreestandingQuestsChanged -= UpdateNotifiers;
+        Account.Instance.character.MissionsChanged -= UpdateNotifiers;
+    }
+
     public void Init() {
         AddQuestNotifiers();
     }
