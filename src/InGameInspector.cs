@@ -31,9 +31,10 @@ public class InGameInspector : MonoBehaviour
 				else if ( field.FieldType == typeof(float) )
 				{
 					float floatVal = Convert.ToSingle( field.GetValue( Source ) );
-					string newFloatVal = GUILayout.TextField( floatVal.ToString("0.00") );
+					string floatText = floatVal.ToString("0.00");
+					string newFloatVal = GUILayout.TextField( floatText );
 					float floatResult;
-					if ( float.TryParse( newFloatVal, out floatResult ) && floatResult != floatVal )
+					if ( newFloatVal != floatText && float.TryParse( newFloatVal, out floatResult ) && floatResult != floatVal )
 					{
 						field.SetValue( Source, floatResult );
 					}
