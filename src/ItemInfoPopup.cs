@@ -390,7 +390,7 @@ public class ItemInfoPopup : UIPanel
 					craftableUI.itemRoot.ClearChildren();
 
 					HashSet<int> uselessEquipment = Account.Instance.character.EquipmentNotUsefulToCrew(outputs);
-					System.Array.Sort(outputs, (archId1, archId2) => { return uselessEquipment.Contains(archId2).CompareTo(uselessEquipment.Contains(archId1)); });
+					System.Array.Sort(outputs, (archId1, archId2) => { return uselessEquipment.Contains(archId1).CompareTo(uselessEquipment.Contains(archId2)); });
 					if (outputs.Length > 5)
 					{
 						int[] shortenedOutputs = new int[5];
