@@ -39,7 +39,7 @@ public class ItemSelectionPanel : UIPanel
 			CreateOption(options[i]);
 		}
 
-		this.onSelected += onSelectedCallback;
+		this.onSelected = onSelectedCallback;
 	}
 
 	private void CreateOption(EquipmentArchetype item)
