@@ -148,7 +148,12 @@ public class ItemsInventoryPanel : UIPanel, IListSource
         if (_allItems.Count > 0)
         {
             _selectedItem = _allItems[0];
+            ui.selectedItem.gameObject.SetActive(true);
             ui.selectedItem.Set(_allItems[0]);
+        }
+        else
+        {
+            ui.selectedItem.gameObject.SetActive(false);
         }
     }
 
