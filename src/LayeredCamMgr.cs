@@ -66,7 +66,10 @@ public class LayeredCamMgr : MonoBehaviour
 
     public void RemoveShot(LayeredCamShot s)
     {
-        this.layers[s.camLayer].cameras.Remove(s);
+        for (int i = 0; i < this.layers.Count; ++i)
+        {
+            this.layers[i].cameras.Remove(s);
+        }
     }
 
     public void AddModifier(LayeredCamShotModifier modifier)
@@ -154,15 +157,20 @@ public class LayeredCamMgr : MonoBehaviour
 			if (layer.activeCams.Count > 0)
 			{
 				layer.activeCams[0].Extract(ref layer.blendedData);
+				float runningWeight = Mathf.Clamp01(layer.activeCams[0].weight);
 				for (int j = 1; j < layer.activeCams.Count; ++j)
 				{
 					shot = layer.activeCams[j];
 
+					float shotWeight = Mathf.Clamp01(shot.weight);
+					runningWeight += shotWeight;
 					shot.Extract(ref this.scratchData);
-					layer.blendedData.Interp(this.scratchData, Mathf.Clamp01(shot.weight)/layer.totalWeight);
+					layer.blendedData.Interp(this.scratchData, runningWeight > 0 ? shotWeight / runningWeight : 0);
 				}
 			}
 		}
+
+		bool hasBase = false;
 
 		for (int i = 0; i < this.layers.Count; ++i)
 		{
@@ -170,14 +178,25 @@ public class LayeredCamMgr : MonoBehaviour
 
 			float layerWeight = Mathf.Clamp01(layer.totalWeight);
 
-			if(i == 0)
+			if(layer.activeCams.Count == 0)
+			{
+				continue;
+			}
+
+			if(!hasBase)
 			{
 				this.scratchData = layer.blendedData;
+				hasBase = true;
 			}
 			else if(layerWeight > 0)
 			{
 				this.scratchData.Interp(layer.blendedData, layerWeight);
 			}
+		}
+
+		if(!hasBase)
+		{
+			return;
 		}
 
 		//Run LayeredCamShotModifiers
