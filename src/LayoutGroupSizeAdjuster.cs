@@ -39,6 +39,7 @@ public class LayoutGroupSizeAdjuster : MonoBehaviour {
 			_group.padding.left = adjustLeft ? adjustedLeft : _original.leftPadding;
 			_group.padding.right = adjustRight ? adjustedRight : _original.rightPadding;
 			_group.spacing = adjustSpacing ? adjustedSpacing : _original.spacing;
+			LayoutRebuilder.MarkLayoutForRebuild(_group.transform as RectTransform);
 		}
 	}
 
@@ -50,6 +51,7 @@ public class LayoutGroupSizeAdjuster : MonoBehaviour {
 			_group.padding.left = _original.leftPadding;
 			_group.padding.right = _original.rightPadding;
 			_group.spacing = _original.spacing;
+			LayoutRebuilder.MarkLayoutForRebuild(_group.transform as RectTransform);
 		}
 	}
 }

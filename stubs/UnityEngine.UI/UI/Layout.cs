@@ -1,4 +1,4 @@
-// Stand-in for Unity's layout parts: UnityEngine.UI.LayoutElement, LayoutGroup, HorizontalOrVerticalLayoutGroup, CanvasScaler and UnityEngine.RectOffset (see README). Values are kept; nothing is laid out.
+// Stand-in for Unity's layout parts: UnityEngine.UI.LayoutElement, LayoutGroup, HorizontalOrVerticalLayoutGroup, LayoutRebuilder, CanvasScaler and UnityEngine.RectOffset (see README). Values are kept; nothing is laid out.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -27,6 +27,11 @@ namespace UnityEngine.UI
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
+    }
+
+    public static class LayoutRebuilder
+    {
+        public static void MarkLayoutForRebuild(RectTransform rect) { }
     }
 
     public class CanvasScaler : UIBehaviour
