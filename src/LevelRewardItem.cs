@@ -27,7 +27,7 @@ public class LevelRewardItem : MonoBehaviour, VirtualList.IViewFor<ConfigFromSer
 	}
 
 	void Start () {
-		if(lockIcon != null) {
+		if(lockIcon != null && _gameFeature == null) {
 			lockIcon.gameObject.SetActive(false);
 		}
 	}
