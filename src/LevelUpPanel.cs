@@ -108,7 +108,7 @@ public class LevelUpPanel : UIPanel
 
     private void ShowLevelUpEffects(bool show)
     {
-        ShowSuccessEffects(true);
+        ShowSuccessEffects(show);
         if (levelUpParticles != null) { if (show) levelUpParticles.Play(); else levelUpParticles.Stop(); }
     }
 
@@ -221,6 +221,7 @@ public class LevelUpPanel : UIPanel
                 }
                 return r2.rarity.CompareTo(r1.rarity);
             });
+            _levelRewards.loot = rewards;
         }
     }
 
