@@ -45,6 +45,9 @@ public class MOTDPanel : UIPanel
 		subjectTxt.text = null;
 		bodyTxt.text = null;
 		bannerImg.ImageRef = null;
-		btnClose.onClick.RemoveAllListeners();
+		if (btnClose != null)
+		{
+			btnClose.onClick.RemoveAllListeners();
+		}
 	}
 }
