@@ -92,7 +92,7 @@ public class MailPanel : UIPanel {
         }
 
         UIExtensions.SetVisible(dismissBtnGroup, !hideDismiss);
-        rewardsGroup.gameObject.SetActive(hasRewards);
+        rewardsGroup.gameObject.SetActive(hasRewards || rewardsGroup.gameObject.activeSelf);
 
     }
 
@@ -131,7 +131,7 @@ public class MailPanel : UIPanel {
         {
             System.DateTime now = System.DateTime.Now;
             System.DateTime endDate = now.AddSeconds((double)openedMailItem.expires);
-            string displayDate = endDate.ToString("yyyy-MM-dd hh:mm");
+            string displayDate = endDate.ToString("yyyy-MM-dd HH:mm");
             messageSubject.text = openedMailItem.rewardDetails.subtitle;
             messageBody.text = openedMailItem.rewardDetails.info + " " + LanguageManager.Get("ClaimBefore") + " " + displayDate;
         }
