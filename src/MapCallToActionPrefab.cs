@@ -12,6 +12,7 @@ public class MapCallToActionPrefab : MonoBehaviour
 	public float zoomTime;
 	
 	State _state;
+	bool _stateApplied;
 	
 	public State state
 	{
@@ -21,10 +22,11 @@ public class MapCallToActionPrefab : MonoBehaviour
 		}
 		set
 		{
-			if(value == _state)
+			if(_stateApplied && value == _state)
 				return;
 			
 			_state = value;
+			_stateApplied = true;
 			
 			switch(_state)
 			{
