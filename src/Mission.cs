@@ -215,6 +215,7 @@ public class Mission : NetMsg.RootObject, ISerializable {
 
     public void GetStarsForMastery(Quest.MasteryLevel mastery, ref int awarded, ref int total) {
         const int minStarsPerQuest = 3;
+        if (quests == null) return;
         for (int i = 0; i < quests.Count; i++) {
             Timeline.ReplayableQuest q = quests[i];
             if (q.isReplayableType()) {
@@ -232,6 +233,7 @@ public class Mission : NetMsg.RootObject, ISerializable {
     /// <param name="questId">The quest Id we are asking for.</param>
     /// <returns>1 if the quest is complete, 0 if not, -1 if the quest is not in this mission.</returns>
     public int QuestCompleted(int questId) {
+        if (quests == null) return -1;
         for (int i = 0; i < quests.Count; i++) {
             Timeline.ReplayableQuest q = quests[i];
             if (q.id == questId) {
@@ -245,7 +247,7 @@ public class Mission : NetMsg.RootObject, ISerializable {
     /// </summary>
     public float PercentComplete() {
         // zsc-1442 if there's no quests, return 0, would be a div by zero 
-        if (quests.Count == 0) return 0;
+        if (quests == null || quests.Count == 0) return 0;
         int total = 0;
         int completed = 0;
         for (int i = 0; i < quests.Count; i++) {
