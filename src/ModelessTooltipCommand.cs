@@ -336,8 +336,8 @@ public class ModelessTooltipCommand : TutorialCommand
             obj = FindTarget(triggerId);
         }
 
-        button = obj.GetComponent<Button>();
-        toggle = obj.GetComponent<Toggle>();
+        var button = obj.GetComponent<Button>();
+        var toggle = obj.GetComponent<Toggle>();
         if (button != null)
         {
             button.onClick.AddListener(OnButtonClicked);
@@ -355,6 +355,10 @@ public class ModelessTooltipCommand : TutorialCommand
     private void RemoveTriggerListener(string triggerId)
     {
         var obj = FindTarget(triggerId);
+        if (obj == null)
+        {
+            return;
+        }
         button = obj.GetComponent<Button>();
         if (button != null)
         {
