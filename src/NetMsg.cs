@@ -251,7 +251,9 @@ public struct NetMsg {
 
     public static void SendAndGetLast(string url, bool isPost, CallbackDelegate success, CallbackDelegate error, params string[] kvp) {
         var id = sSerialCounter++;
-        sCurrentSerialVersion[url] = 0;
+        if (!sCurrentSerialVersion.ContainsKey(url)) {
+            sCurrentSerialVersion[url] = 0;
+        }
         var msg = new NetMsg(url, isPost, success, error, kvp, id);
         AddToScript(url, isPost, kvp);
         GetResponseHandler().StartCoroutine(msg.SendMessage());
