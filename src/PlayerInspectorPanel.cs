@@ -80,6 +80,7 @@ public class PlayerInspectorPanel : UIPanel
         },
         delegate(NetMsg.Response error)
         {
+            HandleErrors(error, "Player Inspect");
         });
     }
 
@@ -171,6 +172,8 @@ public class PlayerInspectorPanel : UIPanel
     private void CheckMsgStatus()
     {
         bool hasPrivate = false;
+
+        messageBtn.onClick.RemoveAllListeners();
 
         if (!hasPrivate)
         {
