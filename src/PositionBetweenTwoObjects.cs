@@ -39,6 +39,9 @@ public class PositionBetweenTwoObjects : MonoBehaviour {
         if(isSpaceCamera && nearTarget == null && SpaceCamera.exists) {
             nearTarget = SpaceCamera.instance.transform;
         }
+        if(nearTarget == null) {
+            return;
+        }
         currentDistance = Vector3.Distance(nearTarget.position, farTarget.position);
         float perc = Mathf.Clamp01(Mathf.Max(0, currentDistance - startLerp) / endLerp);
 
