@@ -108,13 +108,15 @@ public class PropertyModifierTweener
 			// Only the tween this instance started is replaced; cumulative punches keep stacking.
 			if (this.tween != null && this.entry.evalMode != PropertyEntry.EvalMode.Cumulative)
 			{
+				PropertyEntry e = this.entry;
 				this.tween.Kill(false);
+				this.entry = e;
 			}
 			PropertyEntry.Modifier m = this.entry.AddModifier(PropertyEntry.Modifier.Mode.Add, value);
 			this.tween = DOTween.To(() => m.modifierValue, delegate(float x)
 			{
 				m.modifierValue = x;
-			}, this.entry.initialValue, fadeTime).SetEase(ease).OnComplete(delegate
+			}, flag ? 0f : this.entry.initialValue, fadeTime).SetEase(ease).OnComplete(delegate
 			{
 				this.Clear(m);
 			}).OnKill(delegate
@@ -195,6 +197,7 @@ public class PropertyEntry
 	public void RemoveModifier(PropertyEntry.Modifier m)
 	{
 		this.modifiers.Remove(m);
+		this.Refresh();
 	}
 
 	private DOSetter<float> setter;
