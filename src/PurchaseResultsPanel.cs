@@ -330,7 +330,7 @@ public class PurchaseResultsPanel : UIPanel
 
     private void SetChoiceBtn(Button choiceBtn, int index)
     {
-
+        choiceBtn.onClick.RemoveAllListeners();
         choiceBtn.onClick.AddListener(() => { OnSelected(index); });
     }
 
