@@ -121,9 +121,10 @@ public class RaycastClickable : MonoBehaviour
 		if (RaycastClickable.DetectTap() && !flag)
 		{
 			Ray ray = RaycastClickable.raycastCamera.ScreenPointToRay(RaycastClickable.CurPosition);
-			// Returns the first match in the order RaycastAll gives, which is not sorted by
-			// distance; a null filter accepts any component.
+			// Returns the nearest match along the ray, with hits sorted by distance; a null filter
+			// accepts any component.
 			RaycastHit[] array = Physics.RaycastAll(ray, 10000f);
+			Array.Sort(array, (a, b) => a.distance.CompareTo(b.distance));
 			for (int j = 0; j < array.Length; j++)
 			{
 				RaycastClickable component = array[j].collider.gameObject.GetComponent<RaycastClickable>();
@@ -162,6 +163,7 @@ public class RaycastClickable : MonoBehaviour
 					{
 						Ray ray2 = RaycastClickable.raycastCamera.ScreenPointToRay(Input.mousePosition);
 						RaycastHit[] array2 = Physics.RaycastAll(ray2, 10000f);
+						Array.Sort(array2, (a, b) => a.distance.CompareTo(b.distance));
 						for (int k = 0; k < array2.Length; k++)
 						{
 							RaycastClickable component2 = array2[k].collider.gameObject.GetComponent<RaycastClickable>();
