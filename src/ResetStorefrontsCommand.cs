@@ -25,6 +25,7 @@ public class ResetStorefrontsCommand : TutorialCommand
             callback();
         }, platformConfigResponse =>
         {
+            callback();
         });
     }
 }
