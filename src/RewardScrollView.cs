@@ -69,11 +69,11 @@ public class RewardScrollView : MonoBehaviour
             {
                 if (doAni)
                 {
-                    display.AnimateAmount(rewards[i].quantity, 0.33f * count + 0.5f);
+                    display.AnimateAmount(dupeCheck[rewards[i]], 0.33f * count + 0.5f);
                 }
                 else
                 {
-                    display.amount = rewards[i].quantity;
+                    display.amount = dupeCheck[rewards[i]];
                 }
             }
 
