@@ -332,7 +332,7 @@ public class RewardsPanel : UIPanel
 
     private void ShowLevelUpEffects(bool show)
     {
-        ShowSuccessEffects(true);
+        ShowSuccessEffects(show);
         if(levelUpParticles != null)
         {
             if (show)
@@ -786,7 +786,7 @@ public class RewardsPanel : UIPanel
 
             if (filteredRewards.Count > 1)
             {
-                int splitIndex = 0;
+                int splitIndex = filteredRewards.Count;
                 for (int idx = 0; idx < filteredRewards.Count; ++idx)
                 {
                     if (filteredRewards[idx].type != Reward.Type.currency)
