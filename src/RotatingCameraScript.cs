@@ -14,8 +14,8 @@ public class RotatingCameraScript : MonoBehaviour {
     // Use this for initialization
     void Start() {
         Vector3 angles = transform.eulerAngles;
-        x = angles.x;
-        y = angles.y;
+        x = angles.y;
+        y = angles.x;
     }
 
     public void Toggle() {
