@@ -125,11 +125,11 @@ public class SceneFader : SingletonMonoBehaviour<SceneFader, CreateOnRequest>
 	{
 		if( instance.fadeQueue != null )
 		{
-			instance.fadeQueue.Add( new DelayedFade( fadeTime, color, 0.0f, 1.0f, false, ease, a ) );
+			instance.fadeQueue.Add( new DelayedFade( fadeTime, color, 0.0f, 1.0f, true, ease, a ) );
 		} 
 		else
 		{
-			instance.StartCoroutine( instance.FadeCoroutine( fadeTime, color, 0.0f, 1.0f, false, ease, a ) );
+			instance.StartCoroutine( instance.FadeCoroutine( fadeTime, color, 0.0f, 1.0f, true, ease, a ) );
 		}
 	}
 

@@ -204,6 +204,8 @@ public class SectorMapPanel : MonoBehaviour
                     if ( open ) {
                         RenderingStack.Push( RenderingStack.Mode.Map );
                         SceneFader.FadeIn( 0.5f, Color.black, Ease.InOutQuad );
+                    } else {
+                        SceneFader.StopDrawing();
                     }
                  } );
 

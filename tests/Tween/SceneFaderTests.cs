@@ -13,7 +13,7 @@ public class SceneFaderTests
     }
 
     [Fact]
-    public void FadeOutEasesTheCoverInThenSwitchesTheCanvasOffAndCallsBack()
+    public void FadeOutEasesTheCoverInThenKeepsTheCanvasOnAndCallsBack()
     {
         // The fader's object as a scene holds it, with the components SceneFader requires.
         new GameObject("fader", typeof(Canvas), typeof(CanvasScaler), typeof(CanvasRenderer), typeof(CanvasGroup)).AddComponent<SceneFader>();
@@ -31,7 +31,7 @@ public class SceneFaderTests
 
         EngineLoop.RunFor(0.3f);
         Assert.Equal(1f, group.alpha);
-        Assert.False(canvas.enabled);
+        Assert.True(canvas.enabled);
         Assert.True(done);
         Assert.Empty(EngineLoop.Exceptions);
     }
