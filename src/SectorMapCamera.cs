@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 /// Single camera to render the entire map.
 /// </summary>
 [RequireComponent(typeof(Camera))]
-public class SectorMapCamera : SingletonMonoBehaviour<SpaceCamera,DontCreateOnRequest>
+public class SectorMapCamera : SingletonMonoBehaviour<SectorMapCamera,DontCreateOnRequest>
 {
     public Camera cam { get; private set; }
 
