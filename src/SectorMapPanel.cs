@@ -361,10 +361,6 @@ public class SectorMapPanel : MonoBehaviour
 			}
 			
 			combinedMesh.CombineMeshes(combines, true, false);	// only uses mesh, not transform
-            sectorBoundsH.x -= 3;
-            sectorBoundsV.x -= 3; // adjust bounds to account for spread of celestial bodies
-            sectorBoundsH.y += 3;
-            sectorBoundsV.y += 3;
             foreach (CombineInstance instance in combines)
             {
                 Destroy(instance.mesh);
@@ -380,6 +376,10 @@ public class SectorMapPanel : MonoBehaviour
 			go.layer = layerIndex;
             go.GetComponent<MeshRenderer>().enabled = false;
         }
+        sectorBoundsH.x -= 3;
+        sectorBoundsV.x -= 3; // adjust bounds to account for spread of celestial bodies
+        sectorBoundsH.y += 3;
+        sectorBoundsV.y += 3;
     }
 
 	public GameObject InstantiateLabel(GameObject label, GameObject prefab, string id, Vector3 pos)
@@ -1109,7 +1109,7 @@ public class SectorMapPanel : MonoBehaviour
         float time = 0;
         if(setup != null)
         {
-            AnimationAssistantDirector aad = setup.currentAnchor.aad;
+            AnimationAssistantDirector aad = setup.currentAnchor != null ? setup.currentAnchor.aad : null;
             if(aad != null && setup.currentAnchor != null)
             {
                 TelveVia.SpaceShip.instance.transform.SetParent(setup.currentAnchor.ship, true);
@@ -1146,6 +1146,7 @@ public class SectorMapPanel : MonoBehaviour
         while (setup == null)
         {
             yield return null;
+            setup = TelveVia.FeatureSetup.currentSetup;
         }
 
         setup.GetFirstShipParent(true);
