@@ -25,6 +25,7 @@ public class ShipBattleAttackText : MonoBehaviour
         Vector3 basePos = position;
         rend.enabled = true;
 
+        StopAllCoroutines();
         StartCoroutine(AnimateText(basePos, startCol, endCol, duration, delay));
 
     }
