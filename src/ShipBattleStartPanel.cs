@@ -367,6 +367,9 @@ public class ShipBattleStartPanel : UIPanel {
 
 	void OnShipBattleError(NetMsg.Response response) {
 		ResetAnimation();
+		energyAndTitleGroup.DOKill();
+		energyAndTitleGroup.SetVisible(true);
+		UISoundMgr.StopMusic(true);
 		ErrorPanel.DoStandardErrorUnlockUI(response);
 	}
 
