@@ -47,6 +47,8 @@ public class ShipSelectPanel : UIPanel {
 	}
 
 	protected override void OnExit() {
+		closeBtn.onClick.RemoveListener(Close);
+		detailsBack.onClick.RemoveListener(HideDetails);
 		ClearList();
 		detailsPreview.CleanUp();
 	}
