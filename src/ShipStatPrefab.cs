@@ -28,14 +28,26 @@ public class ShipStatPrefab : MonoBehaviour
     
     public int statValue { get; private set; }
     public int statBonus { get; private set; }    
+
+    private Color[] pointColors;
     
     public void Set(BattleStatType type, int value, int bonus = 0, BattleWeaponType weapon = BattleWeaponType.Both)
     {
         statValue = value;
         statBonus = bonus;        
 
+        if(pointColors == null)
+        {
+            pointColors = new Color[statPoints.Length];
+            for(int i = 0; i < statPoints.Length; i++)
+            {
+                pointColors[i] = statPoints[i].color;
+            }
+        }
+
         for(int i = 0; i < statPoints.Length; i++)
         {
+            statPoints[i].color = pointColors[i];
             statPoints[i].gameObject.SetActive(i < statValue);
         }
 
@@ -86,8 +98,13 @@ public class ShipStatPrefab : MonoBehaviour
     
     public void SetColor(Color c)
     {
+        if(pointColors == null)
+        {
+            pointColors = new Color[statPoints.Length];
+        }
         for(int i = 0; i < statPoints.Length; i++)
         {
+            pointColors[i] = c;
             statPoints[i].color = c;
         }
         statIcon.color = c;
