@@ -39,7 +39,8 @@ public class ShuttleListItem : MonoBehaviour
         if (this._faction != null)
             factionIcon.ImageRef = this._faction.icon;
         
-        this._updateTime = false;
+        if (_timeRemainingCoroutine == null)
+            this._updateTime = false;
 
     }
 
@@ -49,7 +50,7 @@ public class ShuttleListItem : MonoBehaviour
         shuttleParticle.Stop();
     }
 
-    private void OnEnabled()
+    private void OnEnable()
     {
         UpdateShuttleStateDisplay();
     }
