@@ -64,6 +64,7 @@ public class ShuttlePanel : UIPanel
     private int displayedPercent;
     private int actualPercent;
     private float updatePercentTime;
+    private HashSet<ShuttleCrewSlot> subscribedCrewSlots = new HashSet<ShuttleCrewSlot>();
 
     private void Start()
     {
@@ -153,6 +154,7 @@ public class ShuttlePanel : UIPanel
         descriptionTxt.text = shuttle.description;
 
         chanceSlider.SetValue( 0 );
+        displayedPercent = 0;
         chanceText.text = "0%";
 
         //Run once to clear the visibility
@@ -252,6 +254,11 @@ public class ShuttlePanel : UIPanel
         if ( shuttle.slots != null )
         {
             slot.Set( shuttle.slots[index] );
+        }
+
+        if ( !subscribedCrewSlots.Add( slot ) )
+        {
+            return;
         }
 
         slot.OnCrewChanged += ( crew ) =>
@@ -421,7 +428,11 @@ public class ShuttlePanel : UIPanel
                     UIMgr.Instance.FindPanel<ShuttleBayPanel>().Open();
                     btn.button.interactable = true;
                 }),
-                new NetMsg.CallbackDelegate(ErrorPanel.DoStandardError));
+                new NetMsg.CallbackDelegate((response) =>
+                {
+                    btn.button.interactable = true;
+                    ErrorPanel.DoStandardError(response);
+                }));
         }
         else
         {
