@@ -259,7 +259,7 @@ namespace SmallerJSON
 			}
 
 			/// <summary>
-			/// Commas are skipped. Any other token is parsed as an element through ParseByToken,
+			/// Commas are skipped and a stray colon gives null. Any other token is parsed as an element through ParseByToken,
 			/// because NextToken has already peeked it; for example, [1,"a"] yields a list holding
 			/// 1L and "a". An array cut off before ']' comes back as null.
 			/// </summary>
@@ -282,6 +282,8 @@ namespace SmallerJSON
 						case TOKEN.SQUARED_CLOSE:
 							parsing = false;
 							break;
+						case TOKEN.COLON:
+							return null;
 						default:
 							object value = ParseByToken(token);
 
@@ -419,6 +421,22 @@ namespace SmallerJSON
 										codePoint += digitValue;
 									}
 
+									// A high surrogate followed by an escaped low surrogate forms one code point.
+									if (codePoint >= 0xD800 && codePoint <= 0xDBFF && _pos + 5 < _bytes.Length
+									    && _bytes[_pos] == '\\' && _bytes[_pos + 1] == 'u')
+									{
+										uint low = 0;
+										for (int i = 2; i < 6; ++i)
+										{
+											low = (low << 4) + (uint)ParseHexByte(_bytes[_pos + i]);
+										}
+										if (low >= 0xDC00 && low <= 0xDFFF)
+										{
+											codePoint = 0x10000 + ((codePoint - 0xD800) << 10) + (low - 0xDC00);
+											_pos += 6;
+										}
+									}
+
 									// convert the four digit unicode value to UTF8
 									write = WriteUtf8(codePoint, write);
 								}
@@ -521,6 +539,8 @@ namespace SmallerJSON
 				}
 
 				int numberStart = _pos;
+				if (numberStart >= _bytes.Length)
+					return null;
 
 				while (_pos < _bytes.Length)
 				{
@@ -563,15 +583,28 @@ namespace SmallerJSON
 					// handle int parsing ourselves, skipping string creation
 					long n = _bytes[numberStart] - '0';
 					// Accumulates digit by digit: for 123, n goes 1, 12, 123.
-					for (int i=numberStart+1;i<_pos;++i)
+					try
 					{
-						n *= 10;
-						n += _bytes[i] - '0';
+						for (int i=numberStart+1;i<_pos;++i)
+						{
+							n = checked(n * 10 + (_bytes[i] - '0'));
+						}
+					}
+					catch (OverflowException)
+					{
+						// Too large for a long: values that fit come back as ulong, anything bigger as double.
+						var digits = Encoding.ASCII.GetString(_bytes, numberStart, _pos - numberStart);
+						ulong u;
+						if (!negative && ulong.TryParse(digits, NumberStyles.None, CultureInfo.InvariantCulture, out u))
+							return u;
+						double big;
+						double.TryParse(digits, NumberStyles.Any, CultureInfo.InvariantCulture, out big);
+						return negative ? -big : big;
 					}
 					if (negative)
 						n = -n;
 
-					// Integers are always returned as a boxed long, never as an int.
+					// Integers that fit are returned as a boxed long, never as an int.
 					return n;
 				}
 			}
