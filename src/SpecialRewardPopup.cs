@@ -193,5 +193,6 @@ public class SpecialRewardPopup : UIPanel
 		_crew = null;
 		_ship = null;
 		_reward = null;
+		_playJackpot = false;
 	}
 }
