@@ -19,6 +19,7 @@ public class Spinner : MonoBehaviour
 
 	public void StartSpin(Vector3 targetRate, float time)
 	{
+		DOTween.Kill(this);
 		Xrate = 0;
 		Yrate = 0;
 		Zrate = 0;
@@ -32,11 +33,11 @@ public class Spinner : MonoBehaviour
 
 	public void StopSpin(float time)
 	{
-		DOTween.To(()=> Xrate, x=> Xrate = x, 0f, time).SetEase(Ease.OutSine);
-		DOTween.To(()=> Yrate, y=> Yrate = y, 0f, time).SetEase(Ease.OutSine);
+		DOTween.To(()=> Xrate, x=> Xrate = x, 0f, time).SetEase(Ease.OutSine).SetTarget(this);
+		DOTween.To(()=> Yrate, y=> Yrate = y, 0f, time).SetEase(Ease.OutSine).SetTarget(this);
 		// All three tweens have the same duration, so clearing _isSpinning when the Z tween
 		// completes stops all axes together.
-		DOTween.To(()=> Zrate, z=> Zrate = z, 0f, time).SetEase(Ease.OutSine).OnComplete( () => {
+		DOTween.To(()=> Zrate, z=> Zrate = z, 0f, time).SetEase(Ease.OutSine).SetTarget(this).OnComplete( () => {
 			Xrate = 0;
 			Yrate = 0;
 			Zrate = 0;
