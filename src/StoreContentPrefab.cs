@@ -355,6 +355,7 @@ public class StoreContentPrefab : MonoBehaviour
 		// RMTPurchase calls this on both gift-redemption and billing success. It does not touch
 		// _inPurchase, which only server item purchases set.
 		UIMgr.Instance.IsUILocked = false;
+		UIMgr.Instance.FindPanel<LoadingServerPanel>().Close();
 		UIMgr.Instance.FindPanel<SpecialOfferPanel>().Close();
 		UIMgr.Instance.FindPanel<CurrencyStorePanel>().Close();
 	}
