@@ -68,6 +68,7 @@ public class SwitchAccountPanel : UIPanel
 		} else {
 			alvatraTitleTxt.text = LanguageManager.Get("LoginTitle");
 			newAccountBtn.gameObject.SetActive(true);
+			newAccountBtn.onClick.RemoveListener(OnNewAccount);
 			newAccountBtn.onClick.AddListener(OnNewAccount);
 		}
 	}
