@@ -33,9 +33,9 @@ namespace TalreRia {
                     Dictionary<string, object> dict = (Json.Deserialize(unescaped) as Dictionary<string, object>);
                     if (dict == null) {
                         Debug.LogError("ChannelHistory: ERROR deserializing json");
-                        // A payload that fails to parse stops the whole loop: messages already
-                        // added stay, and everything after it is dropped.
-                        return;
+                        // A payload that fails to parse is skipped, and the remaining entries
+                        // are still read.
+                        continue;
                     }
                     
                     // value is reused: an entry is kept only when its payload has chatType and its
