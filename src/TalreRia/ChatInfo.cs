@@ -23,9 +23,9 @@ namespace TalreRia {
 		
 		public ChatInfo(ChatInfo other)
 		{
-			this.chatName = string.Copy(other.chatName);
-			this.channel = string.Copy(other.channel);
-			this.chatType = string.Copy(other.chatType);
+			this.chatName = other.chatName == null ? null : string.Copy(other.chatName);
+			this.channel = other.channel == null ? null : string.Copy(other.channel);
+			this.chatType = other.chatType == null ? null : string.Copy(other.chatType);
 			this.presence = other.presence;
 		}
 		
