@@ -26,13 +26,13 @@ namespace TalreRia {
         public CustomEvent(MonoBehaviour owner, string e) {
             this.owner = owner;
             // With server "S/", cid 7, pid "p1", gt 3 and e "win" this gives
-            // "S/report/custom/7/p1/3?e=win"; values are not URL-encoded.
-            this.endpoint = string.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}", server, "report/custom/", cid, "/", pid, "/", gt, "?e=", e);
+            // "S/report/custom/7/p1/3?e=win"; the event name and parameter values are URL-encoded.
+            this.endpoint = string.Format("{0}{1}{2}{3}{4}{5}{6}{7}{8}", server, "report/custom/", cid, "/", pid, "/", gt, "?e=", WWW.EscapeURL(e));
         }
 
         public CustomEvent Value(string v) {
             // Each builder call appends, so calling one twice sends that parameter twice.
-            this.endpoint = this.endpoint + "&v=" + v;
+            this.endpoint = this.endpoint + "&v=" + WWW.EscapeURL(v);
             return this;
         }
 
@@ -43,17 +43,17 @@ namespace TalreRia {
         }
 
         public CustomEvent Category(string c) {
-            this.endpoint = this.endpoint + "&c=" + c;
+            this.endpoint = this.endpoint + "&c=" + WWW.EscapeURL(c);
             return this;
         }
 
         public CustomEvent Subcategory(string sc) {
-            this.endpoint = this.endpoint + "&sc=" + sc;
+            this.endpoint = this.endpoint + "&sc=" + WWW.EscapeURL(sc);
             return this;
         }
 
         public CustomEvent Gameplace(string gp) {
-            this.endpoint = this.endpoint + "&gp=" + gp;
+            this.endpoint = this.endpoint + "&gp=" + WWW.EscapeURL(gp);
             return this;
         }
 
@@ -78,10 +78,11 @@ namespace TalreRia {
             // Headers
             Dictionary<string, string> headers = form.headers;
 
-            WWW request = new WWW(this.endpoint, form.data, headers);
+            using (WWW request = new WWW(this.endpoint, form.data, headers)) {
 
-            // Waits for the request to finish; its result and error are never checked.
-            yield return request;
+                // Waits for the request to finish; its result and error are never checked.
+                yield return request;
+            }
         }
     }
 }
