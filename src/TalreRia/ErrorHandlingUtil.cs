@@ -11,7 +11,7 @@ namespace TalreRia
 			object errorObject;
 			var error_response = Json.Deserialize(errorResponse.rawRequest.text) as Dictionary<string, object>;
 			
-			if (error_response.ContainsKey(errorKey) 
+			if (error_response != null && error_response.ContainsKey(errorKey) 
 				&& error_response.TryGetValue(errorKey, out errorObject) 
 				&& errorObject as Dictionary<string, object> != null) {
 					
@@ -27,7 +27,9 @@ namespace TalreRia
 			string errorString = LanguageManager.Get ("ErrorListVerify") + "\n";
 			
 			foreach (var error in errors) {
-				if (error.Value is IEnumerable) {
+				if (error.Value is string) {
+					errorString += string.Format(" - {0} \n", error.Value);
+				} else if (error.Value is IEnumerable) {
 					var objectList = error.Value as IEnumerable;
 					foreach (var singleErrorMessage in objectList) {
 						errorString += string.Format(" - {0} \n", singleErrorMessage.ToString());
