@@ -22,7 +22,7 @@ namespace TalreRia {
 			s.Serialize("name", ref name);
 			s.Serialize("nextFire", ref millisecsUTC);
 			s.SerializeTimestamp( "secsTillFire", ref secsTillFire );
-			s.Serialize("nextFire", ref millisecsUTC);
+			s.Serialize("secsInPeriod", ref secsInPeriod);
 		}
 	}
 		
