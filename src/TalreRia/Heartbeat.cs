@@ -15,6 +15,7 @@ namespace TalreRia {
         private string server;
         private float secondsInterval;
         private bool keepRunning;
+        private int generation = 0;
         private long cid = 0;
         private string pid = "NOTSET";
         private string endpoint;
@@ -33,8 +34,9 @@ namespace TalreRia {
 
         public void Start() {
             this.keepRunning = true;
-            // Each Start call launches its own loop; all loops share keepRunning, so one Stop ends
-            // every one of them.
+            this.generation++;
+            // Each Start call launches its own loop; an older loop exits at its next check, and
+            // all loops share keepRunning, so one Stop ends every one of them.
             owner.StartCoroutine(SendHeartbeat());
         }
 
@@ -45,7 +47,8 @@ namespace TalreRia {
         }
 
         private IEnumerator SendHeartbeat() {
-            while (this.keepRunning) {
+            int myGeneration = this.generation;
+            while (this.keepRunning && myGeneration == this.generation) {
                 WWWForm form = new WWWForm();
                 form.AddField("x", "y"); // Kludge to force POST since AddField is the only way to do this?!?
 
