@@ -29,9 +29,9 @@ namespace TalreRia {
 		{
 			this.dbid = other.dbid;
 			this.playerId = other.playerId;
-			this.displayName = string.Copy(other.displayName);
+			this.displayName = other.displayName != null ? string.Copy(other.displayName) : null;
 			this.portrait = other.portrait;
-			this.shipId = string.Copy(other.shipId);
+			this.shipId = other.shipId != null ? string.Copy(other.shipId) : null;
 			this.location = other.location;
 		}
 		
