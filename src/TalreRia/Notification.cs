@@ -290,6 +290,7 @@ namespace TalreRia
             if (needRecovery)
             {
                 needRecovery = false;
+                gameChatChannelIsSubscribed = false;
                 gameNotificationChannel = null;
                 playerChannel = null;
                 chatChannels.Clear();
@@ -1078,6 +1079,7 @@ namespace TalreRia
             RemoveAllErrorListeners();
             RemoveAllFriendStatusListeners();
             RemoveAllChannelStatusListeners();
+            RemoveAllOnlineFriendsListeners();
             RemoveAllNotificationReadyListeners();
             RemoveAllInGameNotifications();
             RemoveAllChatCountChangedListeners();
@@ -1466,13 +1468,14 @@ namespace TalreRia
                         {
                             privateChannels.Add(channel, new ChatInfo(chatMsg.DisplayName(), channel, chatMsg.chatType, false));
                             string privChannel;
-                            if (chatMsg.sourceDbid > Account.Instance.dbid)
+                            long otherDbid = Convert.ToInt64(channel);
+                            if (otherDbid > Account.Instance.dbid)
                             {
-                                privChannel = string.Format("playerHist.{0}.{1}", chatMsg.sourceDbid, Account.Instance.dbid);
+                                privChannel = string.Format("playerHist.{0}.{1}", otherDbid, Account.Instance.dbid);
                             }
                             else
                             {
-                                privChannel = string.Format("playerHist.{0}.{1}", Account.Instance.dbid, chatMsg.sourceDbid);
+                                privChannel = string.Format("playerHist.{0}.{1}", Account.Instance.dbid, otherDbid);
                             }
                             pendingOps.Enqueue(new PubNubOp(PubNubOp.PNO.OpPrivateHistory, privChannel));
                         }
@@ -1827,6 +1830,7 @@ namespace TalreRia
                 }
             }
             DENotification result = new DENotification(id, type, alertAction, trackingId, userInfo);
+            receivedNotifications.Add(result);
             return result;
         }
 
