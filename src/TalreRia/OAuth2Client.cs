@@ -123,7 +123,7 @@ namespace TalreRia
 			
 			var table = Json.Deserialize(request.text) as Dictionary<string, object>;
 			
-			if(table.ContainsKey("error"))
+			if(table == null || table.ContainsKey("error"))
 			{
 				if(ErrorDelegate != null)
 				{
@@ -176,7 +176,7 @@ namespace TalreRia
 			
 			var table = Json.Deserialize(request.text) as Dictionary<string, object>;
 			
-			if(table.ContainsKey("error"))
+			if(table == null || table.ContainsKey("error"))
 			{
 				if(ErrorDelegate != null)
 				{
