@@ -64,9 +64,9 @@ namespace TalreRia
 		public SystemStatusMessage GetSystemStatus(string langCode)
 		{
 			WWW request = new WWW(endpoint);
-			float timeout = Time.time + 2.0f;
-			while (!request.isDone && timeout > Time.time)
-				StartCoroutine(SleepSecs(1.0f));
+			float timeout = Time.realtimeSinceStartup + 2.0f;
+			while (!request.isDone && timeout > Time.realtimeSinceStartup)
+				System.Threading.Thread.Sleep(1000);
 			if(request.isDone)
 			{
 				var data = Json.Deserialize(request.text) as Dictionary<string, object>;
