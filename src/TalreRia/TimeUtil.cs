@@ -8,7 +8,7 @@ namespace TalreRia
     {
         public static string SecsToString(int seconds)
         {
-            return seconds > 3600
+            return seconds >= 3600
                 ? string.Format("{0:00}:{1:00}:{2:00}", seconds / 3600, (seconds / 60) % 60, seconds % 60)
                 : string.Format("{0:00}:{1:00}", seconds / 60, seconds % 60);
         }
