@@ -72,7 +72,7 @@ namespace TalreRia
                 string statusStr;
                 if (www.responseHeaders.TryGetValue("STATUS", out statusStr))
                 {
-                    string digits = Regex.Match(statusStr, @"\d+[100-600]").Value;
+                    string digits = Regex.Match(statusStr, @"\d{3}").Value;
                     int code;
                     if (int.TryParse(digits, out code) && System.Enum.IsDefined(typeof(HttpStatusCode), code))
                     {
