@@ -253,13 +253,13 @@ namespace TelveVia
 			DestroyObject (ship2.model.gameObject);
 			for(int i = 0; i < backgroundShips.Count; i++)
 			{
-				DestroyObject (backgroundShips [i]);
+				DestroyObject (backgroundShips [i].gameObject);
 			}
 			backgroundShips.Clear ();
 
 			for(int i = 0; i < deadShips.Count; i++)
 			{
-				DestroyObject(deadShips[i]);
+				DestroyObject(deadShips[i].gameObject);
 			}
 			deadShips.Clear ();
 
@@ -310,7 +310,7 @@ namespace TelveVia
 		{
 			if( available.Count > 1 && parent1 != null && parent2 != null)
 			{
-				int index = UnityEngine.Random.Range (0, available.Count);
+				int index = UnityEngine.Random.Range (0, available.Count / 2) * 2;
 
 				index = (index / 2) * 2;
 
