@@ -304,7 +304,7 @@ namespace TelveVia {
 				BattleAdvantage nextAdvantage, int curAngle)
 			{
 
-				if (shotType == BattleShotType.Intro) {
+				if (shotType != BattleShotType.Combat) {
 					nextAdvantage = BattleAdvantage.None;
 				}
 				bool adv = filter.currentAdvantage == currentAdvantage;
