@@ -54,6 +54,8 @@ namespace TelveVia
     public void Apply(Transform parent) {
       Transform ringRoot = parent.FindChild(sRootName);
       if (ringRoot != null) {
+        Renderer oldRend = ringRoot.GetComponent<Renderer>();
+        if (oldRend != null && oldRend.sharedMaterial != null) MonoBehaviour.DestroyImmediate(oldRend.sharedMaterial);
         MonoBehaviour.DestroyImmediate(ringRoot.gameObject);
       }
       if (!SunLight.exists || this.texture == null || this.prefab == null) {
