@@ -1064,7 +1064,7 @@ namespace TelveVia
             cloakState = (status & ShipBattle.UnitStatus.Cloak) != 0;
             criticalEngineState = (status & ShipBattle.UnitStatus.EnginesOffline) != 0;
             shieldState = (status & ShipBattle.UnitStatus.ShieldsOffline) != 0;
-            weaponState = (status & ShipBattle.UnitStatus.ShieldsOffline) != 0;
+            weaponState = (status & ShipBattle.UnitStatus.WeaponsOffline) != 0;
             boardedState = (status & ShipBattle.UnitStatus.Boarded) != 0;
         }
 
@@ -1141,7 +1141,7 @@ namespace TelveVia
                 {
                     shot.hit = new WeaponHit();
                     shot.hit.hullDamage = 1;
-                    shot.hit.shieldDamage = UnityEngine.Random.Range(0, 1);
+                    shot.hit.shieldDamage = UnityEngine.Random.Range(0, 2);
                 }
                 else
                 {
@@ -1200,11 +1200,13 @@ namespace TelveVia
             }
             WeaponMuzzle chosenMuzzle = null;
             int candidates = 0;
+            bool hasWeaponType = false;
             for (int i = 0; i < weapons.Length; ++i)
             {
                 Weapon w = weapons[i];
                 if ((w.weaponType & shot.weaponType) != 0)
                 {
+                    hasWeaponType = true;
                     for (int j = 0; j < w.weaponMuzzles.Length; ++j)
                     {
                         WeaponMuzzle wm = w.weaponMuzzles[j];
@@ -1221,6 +1223,10 @@ namespace TelveVia
             }
             if (chosenMuzzle == null)
             {
+                if (!hasWeaponType)
+                {
+                    return;
+                }
                 shot.timeStamp = 0.01f;
                 StartCoroutine(QueueShot(shot, target));
                 return;
@@ -1248,7 +1254,7 @@ namespace TelveVia
             {
                 return false;
             }
-            if (Vector3.Dot(weapon.muzzle.forward, targetPoint - weapon.muzzle.position) > weap.firingAngle)
+            if (Vector3.Dot(weapon.muzzle.forward, (targetPoint - weapon.muzzle.position).normalized) > weap.firingAngle)
             {
                 return true;
             }
@@ -1258,7 +1264,7 @@ namespace TelveVia
         public Vector3 ConvertHullToShield(WeaponMuzzle weapon, Vector3 targetPoint, SpaceShipModel enemy)
         {
             RaycastHit hitInfo;
-            Ray ray = new Ray(weapon.muzzle.position, Vector3.Normalize(-weapon.muzzle.rotation.eulerAngles));
+            Ray ray = new Ray(weapon.muzzle.position, Vector3.Normalize(targetPoint - weapon.muzzle.position));
             if (Physics.Raycast(ray, out hitInfo, 1000f, layerShield))
             {
                 return hitInfo.collider == enemy.shieldCollider ? hitInfo.point : targetPoint;
@@ -1293,13 +1299,13 @@ namespace TelveVia
             else
             {
                 Vector3 dir = targetPoint - target.transform.position;
-                targetTrans.position = targetPoint - 0.25f * dir;
+                targetTrans.position = targetPoint + 0.25f * dir;
             }
             if (OnFireWeapon != null)
             {
                 OnFireWeapon(curWeapon.weaponType, hit);
             }
-            weaponMuzzle.muzzle.rotation = Quaternion.LookRotation(targetTrans.position, weaponMuzzle.muzzle.up);
+            weaponMuzzle.muzzle.rotation = Quaternion.LookRotation(targetTrans.position - weaponMuzzle.muzzle.position, weaponMuzzle.muzzle.up);
             GameObject muzzFlash = null;
             if (curWeapon.bullet.muzzleFlash != null)
             {
@@ -2109,7 +2115,7 @@ namespace TelveVia
             for (int i = 0; i < interpolators; ++i)
             {
                 Vector4 vec4 = shaderProps[i];
-                vec4.w = Mathf.Clamp01(vec4.w - DecaySpeed);
+                vec4.w = Mathf.Clamp01(vec4.w - DecaySpeed * Time.deltaTime);
                 shaderProps[i] = vec4;
                 mat.SetVector(shaderPropsID[i], vec4);
             }
@@ -2162,6 +2168,7 @@ namespace TelveVia
                 timer += Time.smoothDeltaTime;
                 float flicker = SimplexNoise.Noise.Generate(Time.time * 20f);
                 mat.SetFloat("_Fill", flicker);
+                yield return null;
             }
             yield return Yielders.Seconds(0.2f);
             mat.DOFloat(1f, "_Fill", 0.2f);
@@ -2188,6 +2195,7 @@ namespace TelveVia
                 timer += Time.smoothDeltaTime;
                 float flicker = SimplexNoise.Noise.Generate(Time.time * 35f);
                 mat.SetFloat("_Fill", flicker);
+                yield return null;
             }
             mat.SetFloat("_Fill", 0f);
             shieldRenderer.enabled = false;
