@@ -270,6 +270,7 @@ public class TutorialManager : SingletonMonoBehaviour<TutorialManager, CreateOnR
 			return;
 		}
 		tutorialIds[id] = obj;
+		StartCoroutine(ProcessQueuedUITargetCommands(id));
 		if (OnTutorialIDRegistered != null)
 		{
 			OnTutorialIDRegistered(id, obj);
