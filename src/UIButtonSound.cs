@@ -44,6 +44,7 @@ public class UIButtonSound : MonoBehaviour {
     /// a finished load leaves it true, and Start then skips anyway because smallSounds is non-null.
     /// </summary>
     private static bool loading;
+    private Coroutine loadRoutine;
 
     private IEnumerator LoadSounds() {
 
@@ -67,12 +68,15 @@ public class UIButtonSound : MonoBehaviour {
         while (small == null || med == null || large == null) {
             if (small == null) {
                 small = SingletonMonoBehaviour<AssetBundleManager, CreateOnRequest>.instance.GetLoadedAssetBundle("ui_sound_button_small", out err, false);
+                if (err != null) { Debug.LogError(err); loading = false; yield break; }
             }
             if (med == null) {
                 med = SingletonMonoBehaviour<AssetBundleManager, CreateOnRequest>.instance.GetLoadedAssetBundle("ui_sound_button_medium", out err, false);
+                if (err != null) { Debug.LogError(err); loading = false; yield break; }
             }
             if (large == null) {
                 large = SingletonMonoBehaviour<AssetBundleManager, CreateOnRequest>.instance.GetLoadedAssetBundle("ui_sound_button_large", out err, false);
+                if (err != null) { Debug.LogError(err); loading = false; yield break; }
             }
             yield return null;
         }
@@ -113,7 +117,7 @@ public class UIButtonSound : MonoBehaviour {
         // Checking both fields means only the first button to start runs LoadSounds, and it runs
         // on that button's own component.
         if (smallSounds == null && !loading) {
-            StartCoroutine(LoadSounds());
+            loadRoutine = StartCoroutine(LoadSounds());
         }
     }
 
@@ -123,10 +127,18 @@ public class UIButtonSound : MonoBehaviour {
     /// </summary>
     private void OnEnable() {
         GetComponent<Button>().onClick.AddListener(Play);
+        if (smallSounds == null && !loading) {
+            loadRoutine = StartCoroutine(LoadSounds());
+        }
     }
 
     private void OnDisable() {
         GetComponent<Button>().onClick.RemoveListener(Play);
+        if (loadRoutine != null && loading && smallSounds == null) {
+            StopCoroutine(loadRoutine);
+            loading = false;
+        }
+        loadRoutine = null;
     }
 
     private void Play() {
