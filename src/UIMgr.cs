@@ -93,6 +93,7 @@ public class UIMgr {
 		// destroyed panel.
 		if( activePanels[(int)s.Layer] == s ) {
 			activePanels[(int)s.Layer] = null;
+			SetTopLayerActive();
 		}
 	}
 
