@@ -131,6 +131,10 @@ public class UpdateAccountPanel : UIPanel
 						.ConfirmText(LanguageManager.Get("Dismiss"))
 						.Show();
 					PlatformUser.LoadCurrentUser(this);
+					if (_onComplete != null)
+					{
+						LoginMessages.Player(OnSigninSuccess, OnSigninFail);
+					}
 				}
 				else
 				{
@@ -173,6 +177,10 @@ public class UpdateAccountPanel : UIPanel
 							.ConfirmText(LanguageManager.Get("Dismiss"))
 							.Show();
 						PlatformUser.LoadCurrentUser(this);
+						if (_onComplete != null)
+						{
+							LoginMessages.Player(OnSigninSuccess, OnSigninFail);
+						}
 					}
 					else
 					{
