@@ -113,7 +113,8 @@ public sealed class WebImageCache : SingletonMonoBehaviour<WebImageCache, Create
                 Object.Destroy(_sprite);
                 _sprite = null;                
             }
-            if (removeFromCache && _cache != null) {
+            Handle current;
+            if (removeFromCache && _cache != null && _cache._handles.TryGetValue(_path, out current) && current == this) {
                 _cache.RemoveHandle(_path);
             }
         }
