@@ -91,6 +91,7 @@ public class WebSprite : MonoBehaviour
         {
             GetComponent<CanvasRenderer>().SetAlpha( 0.0f );
             UnloadSprite();
+            _currentSprite = null;
             return;
         }
 
@@ -275,6 +276,8 @@ public class WebSprite : MonoBehaviour
                 else
                 {
                     Debug.LogError("SpriteAtlasInfo not found trying to find " + assetName + " in " + assetBundleName);
+                    UnloadAsset();
+                    SetSprite(errorImage);
                     yield break;
                 }
             }
