@@ -227,7 +227,7 @@ public class SectorMap : MonoBehaviour {
                         Vector2 vA = foundBorder.segment.p0.Value;
                         Vector2 vB = foundBorder.segment.p1.Value;
                         Vector2 p = new Vector2(foundBorder.nodeB.x, foundBorder.nodeB.y);
-                        float d = Mathf.Sign(vB.x-vA.x) * (p.y-vA.y) - (vB.y-vA.y)*(p.x-vA.x);
+                        float d = (vB.x-vA.x) * (p.y-vA.y) - (vB.y-vA.y)*(p.x-vA.x);
                         if (d > 0 && vA.y > vB.y) {
                             NavMap.System tmp = foundBorder.nodeB;
                             foundBorder.nodeB = foundBorder.nodeA;
