@@ -27,6 +27,8 @@ public class MainScreenTests
         var hud = game.Do("click MOTDPanel/content/btnClose", "panel HUD");
         Assert.Contains("menuNotification/countTxt = \"" + Account.Instance.mailboxCounts.received + "\"", hud);
         Assert.Contains("activitiesNotification/countTxt = \"4\"", hud);   // a finished activity, today's reward, the monthly card's day, free energy
+        game.Run("wait 2");   // past the HUD's recount a second after it starts
+        Assert.Contains("mapNotification/countTxt = \"10\"", game.Screen());   // the sector map's shuttles and calls to action
         game.Do("click HUD/content/btnActivities", "description = \"Claim today's reward.\"");
         game.Do("click " + game.Row("description = \"Claim today's reward.\"") + "/actionBtn", "panel DailyRewardsPanel");
         game.Do("click DailyRewardsPanel/content/claimBtn", "itemView/amountObj/txtAmount = \"500\"");

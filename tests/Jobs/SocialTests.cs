@@ -41,6 +41,7 @@ public class SocialTests
         Assert.DoesNotContain("removeFriendBtn", screen);   // until the remove mode
         Assert.DoesNotContain("addFriendInputField", screen);   // until "+"
         game.Do("click addButton", "addFriendInputField");
+        game.Do("click addButton", "addFriendInputField");   // pressed again while the popup shows
         game.Do("click addFriendSendBtn", "addFriendResponseText = \"Enter a name first.\"");
         game.Do("type addFriendInputField Captain Nobody", "addFriendInputField = \"Captain Nobody\"");
         game.Do("click addFriendSendBtn", "No captain is named Captain Nobody.");
@@ -52,6 +53,7 @@ public class SocialTests
         screen = game.Do("click friendItemPrefab(Clone)#2/removeBtnCanvas/removeFriendBtn", "onlineFriendCount = \"1/1\"");
         Assert.DoesNotContain("Captain Osei", screen);
         Assert.Contains("POST friend/unfriend", game.ServerLog);
+        Assert.Equal(2, game.ServerLog.Split('\n').Count(l => l == "POST friend/invite_friend"));   // one request a send
     }
 
     // The inspector from a friend's row, with his league; a private line to him from there arrives in his chat.
