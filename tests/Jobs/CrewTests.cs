@@ -159,6 +159,17 @@ public class InventoryTests
         game.Do("click " + game.Row("rewardName = \"Medkit\"") + "/btn", "selectedItem/rewardName = \"Medkit\"");
         game.Do("click selectedItem/btn", "rarityTxt = \"Uncommon Equipment\"");
     }
+
+    [Fact]
+    public void AFilterThatMatchesNoItemShowsNoSelectedItem()
+    {
+        using var game = new Game(data: Game.Data("player", p => p["character"]["items"].AsArray().RemoveAt(5)));   // the Sensor Buoy, the one Component
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click HUD/content/btnMenu", "entries/ItemsInventoryPanel/button");
+        game.Do("click entries/ItemsInventoryPanel/button", "selectedItem/rewardName = \"Tricorder\"");
+        game.Do("choose filterDropDown 4", "filterDropDown = 4 \"Component\"");
+        game.Until(() => !game.Screen().Contains("selectedItem/"));
+    }
 }
 
 // Job 16: a battle station's crew picker lists crew without its skill too (no value); the chosen one takes the station.

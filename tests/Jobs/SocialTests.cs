@@ -137,6 +137,8 @@ public class SocialTests
 
         game.Do("click mailItemPrefab(Clone)#2/openMailButton", "messageSender = \"From Captain Tamsin\"");
         game.Do("click confirmButton", "mailItemPrefab(Clone)/itemSubject = \"Spare parts\"");   // the one mail left
+        screen = game.Do("click mailItemPrefab(Clone)/openMailButton", "messageBody = \"Thought you could use these.\"");
+        Assert.Contains("rewardName = \"Tricorder\"", screen);   // a gift shows its rewards
         Assert.Equal(52, Account.Instance.fleetInfo.fleetID);   // Iron Comet, Tamsin's fleet
     }
 
