@@ -223,7 +223,11 @@ namespace TelveVia
         DestroyImmediate(pa.gameObject);
 
       if (pr != null)
+      {
+        Renderer pRend = pr.GetComponent<Renderer>();
+        if (pRend != null && pRend.sharedMaterial != null) DestroyImmediate(pRend.sharedMaterial);
         DestroyImmediate(pr.gameObject);
+      }
 
       if (aDesc != null && aDesc.diffuse != null)
         aDesc.Apply(owner);
