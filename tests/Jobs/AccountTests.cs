@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -175,5 +176,21 @@ public class AccountTests
         game.Restart("click resetBtn", "click ExitButton");
         game.Until(() => UnityEngine.Object.FindObjectOfType<AutoSignInPanel>() == null);   // loaded: the tutorial started
         game.Shows("characterTxt = \"Welcome aboard, Captain " + Account.Instance.dbid + ".");
+    }
+
+    // Job 7: a tutorial command for a button that shows only later (a store tile's) runs once the button shows.
+    [Fact]
+    public void ATutorialCommandForAButtonNotYetShownRunsWhenItShows()
+    {
+        using var game = new Game(returning: false, data: Game.Data("tutorials", tutorials => tutorials["stt_npe_v17"][0]["commands"].AsArray()
+            .Insert(0, JsonNode.Parse("{\"cmd\": \"hide\", \"ui_target\": \"store:training_pack_0\"}"))));
+        game.Do("click characterContinueBtn", "Open the chat with the chat button.");
+        game.Run("click characterContinueBtn");
+        game.Run("click MOTDPanel/content/btnClose");
+        game.Do("click btnShop", "prefab(Clone)#2/titleTxt = \"Field Kit\"");
+        game.Run("wait 1");
+        var screen = game.Screen();
+        Assert.Contains("prefab(Clone)#2/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", screen);
+        Assert.DoesNotContain("prefab(Clone)#1/purchaseCanvas/storeButtons/storeButtons0/buyBtn/button", screen);
     }
 }
