@@ -81,6 +81,24 @@ public class ToolsTests
         game.Until(() => game.ServerLog.Split('\n').Count(l => l == "POST presence/heartbeat/1/game-client/1001/30") == 2, 35f);
     }
 
+    // Job 43: after the game starts again (a language switch), the heartbeat still comes once an interval, not twice.
+    [Fact]
+    public void TheHeartbeatIsNotDoubledWhenTheGameStartsAgain()
+    {
+        using var game = Game.AtTheHud();
+        int Beats() => game.ServerLog.Split('\n').Count(l => l == "POST presence/heartbeat/1/game-client/1001/30");
+        game.Until(() => Beats() == 1);
+        game.Do("click btnMenu", "SettingsPanel/button");
+        game.Do("click SettingsPanel/button", "germanToggle");
+        game.Do("toggle germanToggle", "Switch the game to German?");
+        game.Do("click confirmBtn", "panel MOTDPanel");
+        int beats = Beats();
+        game.Until(() => Beats() > beats, 35f);
+        beats = Beats();
+        game.Run("wait 28");
+        Assert.Equal(beats, Beats());
+    }
+
     // Job 44: at sign-in the engagement notifications are cancelled, then scheduled from the server's definitions.
     [Fact]
     public void SignInCancelsAndSchedulesTheEngagementNotifications()
