@@ -436,7 +436,7 @@ namespace GameServer
 			return o;
 		}
 
-		/// <summary>A store layout as CysaDex's StoreLayout reads it: grids of one primary content each, with its click
+		/// <summary>A store layout as TalreRia.StoreLayout reads it: grids of one primary content each, with its click
 		/// action and cost. "faction" is the shop of the faction whose home is the player's system, "standalone_X" the
 		/// currency store's tile of bundle X; an offer shows what this player may still buy of it and the time left until its
 		/// end (its seconds_remain of data/ after the server started). The contents' "loot" (what a bundle gives) stays on the
