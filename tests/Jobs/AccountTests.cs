@@ -5,10 +5,10 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
-// Jobs 3 to 7: the account (switch, create), the settings kept across starts, contact support, the tutorial.
+// The account (switch, create), the settings kept across starts, contact support, the tutorial.
 public class AccountTests
 {
-    // Job 3: a guest signs in to an e-mail account, is told of that account's game, and is that player once started again.
+    // A guest signs in to an e-mail account, is told of that account's game, and is that player once started again.
     [Fact]
     public void GuestSwitchesToAnEmailAccountAndIsItsPlayerOnTheNextStart()
     {
@@ -28,7 +28,7 @@ public class AccountTests
         game.Do("click MOTDPanel/content/btnClose", "nameTxt = \"Captain Vale\"");
     }
 
-    // Job 4: a guest creates an account (an e-mail that is taken is refused); the settings then show it signed in.
+    // A guest creates an account (an e-mail that is taken is refused); the settings then show it signed in.
     [Fact]
     public void GuestCreatesAnAccount()
     {
@@ -49,7 +49,7 @@ public class AccountTests
         game.Do("click SettingsPanel/button", "switchAcctText = \"Logged in as new@example.com\"");
     }
 
-    // Job 4: a guest, told to choose a name of his own before he adds a friend, renames his captain twice; a blank name
+    // A guest, told to choose a name of his own before he adds a friend, renames his captain twice; a blank name
     // and another captain's are refused.
     [Fact]
     public void GuestRenamesHisCaptainTwiceButNotBlankOrAsAnotherCaptain()
@@ -80,7 +80,7 @@ public class AccountTests
         Assert.Contains("nameTxt = \"Captain Orion\"", game.Screen());   // the top bar's too
     }
 
-    // Job 4 for the stock player, whose name was never the default: his captain's panel from the menu, another captain's
+    // The captain for the stock player, whose name was never the default: his captain's panel from the menu, another captain's
     // name refused with its reason on the screen, then a rename and another avatar.
     [Fact]
     public void StockPlayerRenamesHisCaptainFromTheMenuAfterARefusalAndChangesHisAvatar()
@@ -98,7 +98,7 @@ public class AccountTests
         Assert.Equal("Captain Drake", Account.Instance.character.display_name);
     }
 
-    // Job 5: the volume and the language, kept across starts (the volume on the device, the language by the server).
+    // The volume and the language, kept across starts (the volume on the device, the language by the server).
     [Fact]
     public void VolumeAndLanguageAreKeptAcrossStarts()
     {
@@ -122,7 +122,7 @@ public class AccountTests
         Assert.Equal(0.35f, AudioListener.volume, 3);
     }
 
-    // Job 6: the support mail's link carries the player's id.
+    // The support mail's link carries the player's id.
     [Fact]
     public void SupportMailCarriesThePlayersId()
     {
@@ -134,7 +134,7 @@ public class AccountTests
         Assert.Contains("DBID%3A%201001%0A", said);
     }
 
-    // Job 7: a new player's tutorial runs its steps to its end, which skips the rest of the new player's content; an
+    // A new player's tutorial runs its steps to its end, which skips the rest of the new player's content; an
     // account reset makes a new player, whose tutorial starts again once the game restarts (here by a language switch).
     [Fact]
     public void TutorialRunsItsStepsToItsSkipAndAResetStartsItAgain()
@@ -168,7 +168,7 @@ public class AccountTests
         Assert.DoesNotContain("SettingsPanel", screen);
     }
 
-    // Job 7: the sign-in screen's reset, while the game loads, leaves the tutorial to begin at its first line.
+    // The sign-in screen's reset, while the game loads, leaves the tutorial to begin at its first line.
     [Fact]
     public void AfterTheSignInScreensResetTheTutorialBeginsAtItsFirstLine()
     {
@@ -178,7 +178,7 @@ public class AccountTests
         game.Shows("characterTxt = \"Welcome aboard, Captain " + Account.Instance.dbid + ".");
     }
 
-    // Job 7: a tutorial command for a button that shows only later (a store tile's) runs once the button shows.
+    // A tutorial command for a button that shows only later (a store tile's) runs once the button shows.
     [Fact]
     public void ATutorialCommandForAButtonNotYetShownRunsWhenItShows()
     {

@@ -4,7 +4,7 @@ using TelveVia;
 using UnityEngine;
 using Xunit;
 
-// Jobs 19 (away mission: a conflict), 20 (ship battle) and 40 (the space world during a battle).
+// The away mission (a conflict), the ship battle and the space world during a battle.
 public class BattleTests
 {
     [Theory]
@@ -62,9 +62,9 @@ public class BattleTests
     }
 
     // A PvP battle opened through the menu's league, its stations left empty, plays to its rewards.
-    // Jobs 20 and 40 on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
+    // A ship battle and the space world on one path: the event stage's battle (no travel), its space world and camera shots while it runs;
     // Mira and Lan at the battle stations bring their actions besides the ship's own;
-    // back at the place, another captain's ship is tapped for his inspector (job 34); then the next stage with its own opponent,
+    // back at the place, another captain's ship is tapped for his inspector; then the next stage with its own opponent,
     // the last: won, it plays again.
     [Fact]
     public void AShipBattleIsFoughtWithItsActionsToItsRewards()
@@ -120,8 +120,8 @@ public class BattleTests
         game.Do("click opponentItem/btn", "enemyDisplay/characterName = \"Captain Sura\"");   // played again
     }
 
-    // Job 20 against another captain: the league's opponent with his rank in it; a won battle adds its score to the
-    // player's entry of the league, which the rewards and the leaderboard show. The place's players' ships (job 34), before
+    // A ship battle against another captain: the league's opponent with his rank in it; a won battle adds its score to the
+    // player's entry of the league, which the rewards and the leaderboard show. The place's players' ships, before
     // the battle and after it: a tap on each opens its captain's inspector.
     [Fact]
     public void ALeagueBattleIsWonForItsScore()

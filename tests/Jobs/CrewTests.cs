@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Jobs 11 to 16: the crew roster, a crew member's details (training, fusion, equipping and rank-up, selling),
+// The crew roster, a crew member's details (training, fusion, equipping and rank-up, selling),
 // crafting, the item inventory and item info, and the battle stations.
 static class Roster
 {
@@ -15,7 +15,7 @@ static class Roster
     }
 }
 
-// Job 11: the roster lists the player's crew; the chosen one's card shows its four equipment slots.
+// The roster lists the player's crew; the chosen one's card shows its four equipment slots.
 public class CrewRosterTests
 {
     [Fact]
@@ -32,7 +32,7 @@ public class CrewRosterTests
     }
 }
 
-// Jobs 12 and 13: training, fusion, equipping every slot then ranking up, selling.
+// Training, fusion, equipping every slot then ranking up, selling.
 public class CrewDetailsTests
 {
     static Crew Find(int id) => Account.Instance.character.FindCrew(id);
@@ -93,7 +93,7 @@ public class CrewDetailsTests
     }
 }
 
-// Job 14: a Medkit built from two Tricorders and its credits; with the Tricorders spent, building again is refused.
+// A Medkit built from two Tricorders and its credits; with the Tricorders spent, building again is refused.
 public class CraftingTests
 {
     [Fact]
@@ -113,7 +113,7 @@ public class CraftingTests
         Assert.Equal(2, Account.Instance.character.GetItemCount(502));
     }
 
-    // Job 13 from crafting: a component's sources, a token's row redeeming the token for its shuttle mission and a
+    // From crafting: a component's sources, a token's row redeeming the token for its shuttle mission and a
     // replay row opening its quest (Convoy, a ship battle, from its mission's timeline).
     [Fact]
     public void AComponentsSourcesRedeemATokenAndReplayAQuest()
@@ -142,7 +142,7 @@ public class CraftingTests
     }
 }
 
-// Job 15: the inventory from the main menu, its type filter, and an item's info.
+// The inventory from the main menu, its type filter, and an item's info.
 public class InventoryTests
 {
     [Fact]
@@ -172,7 +172,7 @@ public class InventoryTests
     }
 }
 
-// Job 16: a battle station's crew picker lists crew without its skill too (no value); the chosen one takes the station.
+// A battle station's crew picker lists crew without its skill too (no value); the chosen one takes the station.
 public class BattleStationsTests
 {
     [Fact]

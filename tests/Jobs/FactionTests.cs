@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 24 to 26: shuttle missions of the factions, the faction store, the sector map's disputes and events.
+// Shuttle missions of the factions, the faction store, the sector map's disputes and events.
 public class FactionTests
 {
     const string Crew = "/selectCrewPanel/content/crewList/scrollRect/Content/prefab(Clone)#";

@@ -1,11 +1,11 @@
 using TalreRia;
 using Xunit;
 
-// Jobs 8 to 10: the HUD, its top bar and main menu; the message of the day, the HUD's counters and the daily reward;
+// The HUD, its top bar and main menu; the message of the day, the HUD's counters and the daily reward;
 // the daily activities.
 public class MainScreenTests
 {
-    // Job 8: the menu's entries and the top bar's buttons open the panels they name.
+    // The menu's entries and the top bar's buttons open the panels they name.
     [Fact]
     public void HudMenuAndTopBarOpenWhatTheyName()
     {
@@ -17,7 +17,7 @@ public class MainScreenTests
         game.Do("click normalConfirm/confirmBtn", "panel DailyActivityPanel");
     }
 
-    // Job 9: the message of the day, the counters of unread mail and claimable activities, and today's reward: paid
+    // The message of the day, the counters of unread mail and claimable activities, and today's reward: paid
     // once, doubled from the VIP level that the day names (250 credits, doubled at VIP 1, for a VIP 1 player).
     [Fact]
     public void MotdCountersAndTodaysRewardPaidOnce()
@@ -37,7 +37,7 @@ public class MainScreenTests
         Assert.Contains("activitiesNotification/countTxt = \"3\"", after);
     }
 
-    // Job 10: the activities with their progress; a finished one is claimed, pays its reward and leaves the list.
+    // The activities with their progress; a finished one is claimed, pays its reward and leaves the list.
     [Fact]
     public void DailyActivityIsClaimedOnce()
     {
@@ -50,7 +50,7 @@ public class MainScreenTests
         Assert.Contains("POST daily_activity/complete", game.ServerLog);
     }
 
-    // Job 10: the free-energy row, in one of the boost windows through the day, pays its energy once in the window (the
+    // The free-energy row, in one of the boost windows through the day, pays its energy once in the window (the
     // stock player's 140 to 170), then tells the time to the next window (at the day's end, the next day's first).
     [Fact]
     public void TheFreeEnergyIsClaimedOnceInAWindow()
@@ -65,7 +65,7 @@ public class MainScreenTests
         Assert.Equal(170, Account.Instance.character.energy.Balance);
     }
 
-    // Job 10: the monthly card's day is claimed once, for its dilithium; the card then offers its renewal.
+    // The monthly card's day is claimed once, for its dilithium; the card then offers its renewal.
     [Fact]
     public void TheMonthlyCardsDayIsClaimedOnce()
     {

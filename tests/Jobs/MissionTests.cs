@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Jobs 17, 18 and 21 to 23: travel on the sector map, a quest from a mission's timeline, the gather quest, the rewards
+// Travel on the sector map, a quest from a mission's timeline, the gather quest, the rewards
 // screen with a level-up, and scans.
 public class MissionTests
 {

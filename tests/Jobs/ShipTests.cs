@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 32: ship select, and building a ship from its schematics.
+// Ship select, and building a ship from its schematics.
 public class ShipTests
 {
     [Fact]

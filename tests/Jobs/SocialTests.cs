@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Jobs 33 to 38: friends, the player inspector (from a friend, a fleet member or a chat row), chat, mail, fleets and the
+// Friends, the player inspector (from a friend, a fleet member or a chat row), chat, mail, fleets and the
 // PvP league.
 public class SocialTests
 {
@@ -115,7 +115,7 @@ public class SocialTests
         AnotherCaptain(game, ("notification/publish_game_chat", new() { ["channel"] = "global-en", ["message"] = "Hail, Captain Vale" }));
         game.Shows("incomingTextItem(Clone)/chatContentText = \"Hail, Captain Vale\"");
         game.Shows("incomingTextItem(Clone)/chatPlayerName = \"Captain 1101\"");
-        game.Do("click incomingTextItem(Clone)/button", "PlayerInspectorPanel/content/captainName = \"Captain 1101\"");   // job 34, from a chat row
+        game.Do("click incomingTextItem(Clone)/button", "PlayerInspectorPanel/content/captainName = \"Captain 1101\"");   // from a chat row
     }
 
     [Fact]

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Jobs 1 and 2: the start (settings, loading, no exception) and signing in as a returning player and as a new one.
+// The start (settings, loading, no exception) and signing in as a returning player and as a new one.
 public class StartTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Jobs 27 to 31: the store fronts, the currency store through billing, special offers, the Dabo wheel and VIP.
+// The store fronts, the currency store through billing, special offers, the Dabo wheel and VIP.
 public class StoreTests
 {
     const string Buy = "purchaseCanvas/storeButtons/storeButtons0/buyBtn/button";
@@ -97,7 +97,7 @@ public class StoreTests
         game.Do("click HUD/content/btnActivities", "activityItemPrefab(Clone)#1/description = \"Monthly Card: day 1\"");
     }
 
-    // Job 27: the currency exchange (credits for dilithium): each exchange gives what its popup offered at the day's price,
+    // The currency exchange (credits for dilithium): each exchange gives what its popup offered at the day's price,
     // up to the day's limit; here from the top bar of a store opened for the third time.
     [Fact]
     public void CreditsAreExchangedForDilithiumAsOfferedUpToTheDaysLimit()

@@ -5,11 +5,11 @@ using TalreRia;
 using UnityEngine;
 using Xunit;
 
-// Jobs 39 and 41 to 45: popups, the mini-game, the admin's cheats, analytics and the heartbeat, local notifications,
+// Popups, the mini-game, the admin's cheats, analytics and the heartbeat, local notifications,
 // the daily refresh.
 public class ToolsTests
 {
-    // Job 39: a wrong password shows an error, answered by closing it; a confirmation cancelled changes nothing.
+    // A wrong password shows an error, answered by closing it; a confirmation cancelled changes nothing.
     [Fact]
     public void ErrorOnAWrongPasswordIsClosedAndACancelledConfirmationChangesNothing()
     {
@@ -32,7 +32,7 @@ public class ToolsTests
         Assert.DoesNotContain("preference/change_language", game.ServerLog);
     }
 
-    // Job 41: the mini-game opens from the settings and marks its first level as reached.
+    // The mini-game opens from the settings and marks its first level as reached.
     [Fact]
     public void MiniGameLaunchesFromTheSettings()
     {
@@ -45,7 +45,7 @@ public class ToolsTests
         Assert.Contains("POST login/complete_tng_the_game_level", game.ServerLog);
     }
 
-    // Job 42: an admin player gets a "Cheat It To Me" row among an item's sources, which gives the item.
+    // An admin player gets a "Cheat It To Me" row among an item's sources, which gives the item.
     [Fact]
     public void AdminCheatsAnItemIn()
     {
@@ -67,7 +67,7 @@ public class ToolsTests
         Assert.Contains("admin/give_item", game.ServerLog);
     }
 
-    // Job 43: the game's analytics events reach the server with their names and values; the heartbeat repeats.
+    // The game's analytics events reach the server with their names and values; the heartbeat repeats.
     [Fact]
     public void AnalyticsEventsAndTheHeartbeatReachTheServer()
     {
@@ -81,7 +81,7 @@ public class ToolsTests
         game.Until(() => game.ServerLog.Split('\n').Count(l => l == "POST presence/heartbeat/1/game-client/1001/30") == 2, 35f);
     }
 
-    // Job 43: after the game starts again (a language switch), the heartbeat still comes once an interval, not twice.
+    // After the game starts again (a language switch), the heartbeat still comes once an interval, not twice.
     [Fact]
     public void TheHeartbeatIsNotDoubledWhenTheGameStartsAgain()
     {
@@ -99,7 +99,7 @@ public class ToolsTests
         Assert.Equal(beats, Beats());
     }
 
-    // Job 44: at sign-in the engagement notifications are cancelled, then scheduled from the server's definitions.
+    // At sign-in the engagement notifications are cancelled, then scheduled from the server's definitions.
     [Fact]
     public void SignInCancelsAndSchedulesTheEngagementNotifications()
     {
@@ -120,7 +120,7 @@ public class ToolsTests
         }
     }
 
-    // Job 45: the daily refresh counts down and, at the reset, the day's activities start over and the next day's count begins.
+    // The daily refresh counts down and, at the reset, the day's activities start over and the next day's count begins.
     [Fact]
     public void DailyRefreshCountsDownAndRefreshesAtTheReset()
     {
