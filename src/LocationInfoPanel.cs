@@ -46,25 +46,25 @@ public class LocationInfoPanel : MonoBehaviour
 		EnableFactionShopHighlight(enabled: false);
 		if (openScanBtn != null)
 		{
-			FeatureUnlockDisplay componentInChildren = openScanBtn.GetComponentInChildren<FeatureUnlockDisplay>();
-			if (componentInChildren != null)
+			FeatureUnlockDisplay scanUnlockDisplay = openScanBtn.GetComponentInChildren<FeatureUnlockDisplay>();
+			if (scanUnlockDisplay != null)
 			{
-				componentInChildren.SetFeatureUnlock("gf_scanning");
+				scanUnlockDisplay.SetFeatureUnlock("gf_scanning");
 			}
 			openScanBtn.onClick.AddListener(delegate
 			{
 				EnableFactionShopHighlight(enabled: false);
-				int unlockLevelForFeature = ConfigFromServer.Instance.featuresUnlockConfig.GetUnlockLevelForFeature("gf_scanning");
-				if (Account.Instance.character.level >= unlockLevelForFeature)
+				int unlockLevel = ConfigFromServer.Instance.featuresUnlockConfig.GetUnlockLevelForFeature("gf_scanning");
+				if (Account.Instance.character.level >= unlockLevel)
 				{
 					ShowScan();
 				}
 				else
 				{
-					string value = LanguageManager.instance.GetValue("InsufficientCaptainLevel");
-					string value2 = LanguageManager.instance.GetValue("ScanningOpenErrorText");
-					string bodyText = string.Format(value2, unlockLevelForFeature);
-					ErrorPanel.DoStandardError(value, bodyText);
+					string title = LanguageManager.instance.GetValue("InsufficientCaptainLevel");
+					string bodyFormat = LanguageManager.instance.GetValue("ScanningOpenErrorText");
+					string bodyText = string.Format(bodyFormat, unlockLevel);
+					ErrorPanel.DoStandardError(title, bodyText);
 				}
 			});
 			if (scanBtnPanel != null)
@@ -72,25 +72,25 @@ public class LocationInfoPanel : MonoBehaviour
 				scanBtnPanel.onScanStarted = ShowPlanets;
 			}
 		}
-		FeatureUnlockDisplay componentInChildren2 = factionShopBtn.GetComponentInChildren<FeatureUnlockDisplay>();
-		if (componentInChildren2 != null)
+		FeatureUnlockDisplay factionShopUnlockDisplay = factionShopBtn.GetComponentInChildren<FeatureUnlockDisplay>();
+		if (factionShopUnlockDisplay != null)
 		{
-			componentInChildren2.SetFeatureUnlock("gf_factionshops");
+			factionShopUnlockDisplay.SetFeatureUnlock("gf_factionshops");
 		}
 		factionShopBtn.onClick.AddListener(delegate
 		{
 			EnableFactionShopHighlight(enabled: false);
-			int unlockLevelForFeature2 = ConfigFromServer.Instance.featuresUnlockConfig.GetUnlockLevelForFeature("gf_factionshops");
-			if (Account.Instance.character.level >= unlockLevelForFeature2)
+			int unlockLevel = ConfigFromServer.Instance.featuresUnlockConfig.GetUnlockLevelForFeature("gf_factionshops");
+			if (Account.Instance.character.level >= unlockLevel)
 			{
 				OpenFactionShop();
 			}
 			else
 			{
-				string value3 = LanguageManager.instance.GetValue("InsufficientCaptainLevel");
-				string value4 = LanguageManager.instance.GetValue("FactionShopsOpenErrorText");
-				string bodyText2 = string.Format(value4, unlockLevelForFeature2);
-				ErrorPanel.DoStandardError(value3, bodyText2);
+				string title = LanguageManager.instance.GetValue("InsufficientCaptainLevel");
+				string bodyFormat = LanguageManager.instance.GetValue("FactionShopsOpenErrorText");
+				string bodyText = string.Format(bodyFormat, unlockLevel);
+				ErrorPanel.DoStandardError(title, bodyText);
 			}
 		});
 		OnLocationChanged();
@@ -102,25 +102,25 @@ public class LocationInfoPanel : MonoBehaviour
 		character.DestinationChanged += OnTravelBegin;
 		if (shuttleBtn != null)
 		{
-			FeatureUnlockDisplay componentInChildren3 = shuttleBtn.GetComponentInChildren<FeatureUnlockDisplay>();
-			if (componentInChildren3 != null)
+			FeatureUnlockDisplay shuttleUnlockDisplay = shuttleBtn.GetComponentInChildren<FeatureUnlockDisplay>();
+			if (shuttleUnlockDisplay != null)
 			{
-				componentInChildren3.SetFeatureUnlock("gf_shuttleadventures");
+				shuttleUnlockDisplay.SetFeatureUnlock("gf_shuttleadventures");
 			}
 			shuttleBtn.onClick.AddListener(delegate
 			{
-				int unlockLevelForFeature3 = ConfigFromServer.Instance.featuresUnlockConfig.GetUnlockLevelForFeature("gf_shuttleadventures");
-				if (Account.Instance.character.level >= unlockLevelForFeature3)
+				int unlockLevel = ConfigFromServer.Instance.featuresUnlockConfig.GetUnlockLevelForFeature("gf_shuttleadventures");
+				if (Account.Instance.character.level >= unlockLevel)
 				{
 					new CustomEvent(this, "action_click").Category("faction_button").Send();
 					UIMgr.Instance.TogglePanel(typeof(ShuttleBayPanel));
 				}
 				else
 				{
-					string value5 = LanguageManager.instance.GetValue("InsufficientCaptainLevel");
-					string value6 = LanguageManager.instance.GetValue("ShuttleAdventuresOpenError");
-					string bodyText3 = string.Format(value6, unlockLevelForFeature3);
-					ErrorPanel.DoStandardError(value5, bodyText3);
+					string title = LanguageManager.instance.GetValue("InsufficientCaptainLevel");
+					string bodyFormat = LanguageManager.instance.GetValue("ShuttleAdventuresOpenError");
+					string bodyText = string.Format(bodyFormat, unlockLevel);
+					ErrorPanel.DoStandardError(title, bodyText);
 				}
 			});
 		}
