@@ -40,18 +40,18 @@ public class SectorMapBillboard : MonoBehaviour
 		if (cameraInputController != null && zoomControls != null && zoomControls.group != null && (zoomControls.alphaZoomRange != Vector2.zero || zoomControls.scaleZoomRange != Vector2.zero))
 		{
 			float percentZoomedIn = cameraInputController.PercentZoomedIn;
-			float num = 1f;
-			float num2 = 1f;
+			float alpha = 1f;
+			float scale = 1f;
 			if (zoomControls.alphaZoomRange != Vector2.zero)
 			{
-				num = Mathf.Clamp01((percentZoomedIn - zoomControls.alphaZoomRange.x) / (zoomControls.alphaZoomRange.y - zoomControls.alphaZoomRange.x));
+				alpha = Mathf.Clamp01((percentZoomedIn - zoomControls.alphaZoomRange.x) / (zoomControls.alphaZoomRange.y - zoomControls.alphaZoomRange.x));
 			}
 			if (zoomControls.scaleZoomRange != Vector2.zero)
 			{
-				num2 = Mathf.Clamp01((percentZoomedIn - zoomControls.scaleZoomRange.x) / (zoomControls.scaleZoomRange.y - zoomControls.scaleZoomRange.x));
+				scale = Mathf.Clamp01((percentZoomedIn - zoomControls.scaleZoomRange.x) / (zoomControls.scaleZoomRange.y - zoomControls.scaleZoomRange.x));
 			}
-			zoomControls.group.alpha = num;
-			zoomControls.group.transform.localScale = new Vector3(num2, num2, num2);
+			zoomControls.group.alpha = alpha;
+			zoomControls.group.transform.localScale = new Vector3(scale, scale, scale);
 		}
 		if ((bool)cam)
 		{

@@ -31,8 +31,8 @@ public class VipPanel : UIPanel
 		Account.Instance.OnVipLevelChange += UpdateLevelDisplay;
 		itemRoot.ClearChildren();
 		ConfigFromServer.VipConfig vip = ConfigFromServer.Instance.vip;
-		int num = vip.pointsForLevel.Length;
-		for (int i = 1; i < num; i++)
+		int levelCount = vip.pointsForLevel.Length;
+		for (int i = 1; i < levelCount; i++)
 		{
 			VipBenefitsItemLg vipBenefitsItemLg = Object.Instantiate(vipLevelItem);
 			vipBenefitsItemLg.transform.SetParent(itemRoot, worldPositionStays: false);
@@ -61,12 +61,12 @@ public class VipPanel : UIPanel
 		levelZeroGroup.SetVisible(false);
 		ConfigFromServer.VipConfig vip = ConfigFromServer.Instance.vip;
 		int vipPoints = Account.Instance.vipPoints;
-		int num = vip.pointsForLevel.Length - 1;
-		if (vipLevel < num)
+		int maxLevel = vip.pointsForLevel.Length - 1;
+		if (vipLevel < maxLevel)
 		{
-			int num2 = vip.pointsForLevel[vipLevel + 1];
-			pointsTxt.text = string.Format(LanguageManager.Get("OutOfAmount"), vipPoints, num2);
-			vipProgressSlider.maxValue = num2;
+			int nextLevelPoints = vip.pointsForLevel[vipLevel + 1];
+			pointsTxt.text = string.Format(LanguageManager.Get("OutOfAmount"), vipPoints, nextLevelPoints);
+			vipProgressSlider.maxValue = nextLevelPoints;
 			vipProgressSlider.minValue = vip.pointsForLevel[vipLevel];
 			vipProgressSlider.value = vipPoints;
 		}
