@@ -991,9 +991,7 @@ public class SectorMapPanel : MonoBehaviour
 
     public IEnumerator DisputeResolutionFX ( Dispute dispute )
     {
-        Dispute dis = dispute;
-
-        var sys = dis.systems;   // Get the list of systems in the completed dispute
+        var sys = dispute.systems;   // Get the list of systems in the completed dispute
         List<NavMap.System> sysList = new List<NavMap.System>();
 
         for ( int i = 0; i< sys.Count; i++ ) {
@@ -1017,7 +1015,7 @@ public class SectorMapPanel : MonoBehaviour
           
         }
 
-        ZoomAndCenterOn(new Vector2(dis.marker.x, dis.marker.y), 0.5f);
+        ZoomAndCenterOn(new Vector2(dispute.marker.x, dispute.marker.y), 0.5f);
 
         yield break;
     }

@@ -204,26 +204,25 @@ public class UpdateAccountPanel : UIPanel
 
 	private void HandleErrors(Dictionary<string, object> errors)
 	{
-		string href = "Please verify the following errors.\n";
-		string[] array = new string[9] { "email", "password.password1", "password.password2", "userName", "firstName", "lastName", "thirdparty.name", "thirdparty.uid", "thirdparty.access_token" };
-		string[] array2 = array;
-		foreach (string text in array2)
+		string message = "Please verify the following errors.\n";
+		string[] fields = new string[9] { "email", "password.password1", "password.password2", "userName", "firstName", "lastName", "thirdparty.name", "thirdparty.uid", "thirdparty.access_token" };
+		foreach (string field in fields)
 		{
-			if (!errors.ContainsKey(text))
+			if (!errors.ContainsKey(field))
 			{
 				continue;
 			}
-			System.Collections.IEnumerable fieldErrors = errors[text] as System.Collections.IEnumerable;
+			System.Collections.IEnumerable fieldErrors = errors[field] as System.Collections.IEnumerable;
 			if (fieldErrors == null)
 			{
 				continue;
 			}
 			foreach (object item in fieldErrors)
 			{
-				href += $" - {item} \n";
+				message += $" - {item} \n";
 			}
 		}
-		ErrorPanel.DoStandardError("JalvoLio Account", href, delegate
+		ErrorPanel.DoStandardError("JalvoLio Account", message, delegate
 		{
 		});
 	}
