@@ -5,7 +5,7 @@ using static JsonSerializable;
 [System.Serializable]
 public sealed partial class Crew : NetMsg.RootObject , JsonSerializable.ISerializable
 {
-	public int      id = (int)0;
+	public int      id = 0;
 	public System.String  symbol;
 	public System.String  name;
 	public System.String  shortName;
@@ -13,17 +13,17 @@ public sealed partial class Crew : NetMsg.RootObject , JsonSerializable.ISeriali
 	public ImageRef icon;
 	public ImageRef portrait;
 	public ImageRef full_body;
-	public int      archetypeId = (int)0;
-	public int      level = (int)0;
-	public int      maxLevel = (int)0;
-	public int      rarity = (int)0;
-	public int      maxRarity = (int)0;
-	public int      xp = (int)0;
-	public int      xpForCurrentLevel = (int)0;
-	public int      xpForNextLevel = (int)0;
-	public int      maxXp = (int)0;
-	public int      equipmentRank = (int)0;
-	public bool     tired = (bool)false;
+	public int      archetypeId = 0;
+	public int      level = 0;
+	public int      maxLevel = 0;
+	public int      rarity = 0;
+	public int      maxRarity = 0;
+	public int      xp = 0;
+	public int      xpForCurrentLevel = 0;
+	public int      xpForNextLevel = 0;
+	public int      maxXp = 0;
+	public int      equipmentRank = 0;
+	public bool     tired = false;
 	public System.String  voBundleName;
 	public CrewPassiveLocationRef passiveLocation;
 	public CrewActiveLocationRef activeLocation;
