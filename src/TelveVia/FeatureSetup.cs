@@ -324,13 +324,13 @@ namespace TelveVia
 			//add ones that are not in visible ships
 			for (int i = 0; i < locs.Count; i++)
 			{
-				TalreRia.LocationInfo ful = locs[i];
+				TalreRia.LocationInfo locationInfo = locs[i];
 			
-				OtherShip o = FindShipByID(ful.dbid);
+				OtherShip o = FindShipByID(locationInfo.dbid);
 				if (o == null)
 				{
 					OtherShip newOS = new OtherShip();
-					newOS.info = ful;
+					newOS.info = locationInfo;
 					otherShips.Add(newOS);
 				}
 			}
