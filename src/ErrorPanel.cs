@@ -136,21 +136,21 @@ public class ErrorPanel : UIPanel
         {
             // otherwise attempt to parse the error message from the server and display that
             var json = Json.Deserialize(response.rawRequest.text) as IDictionary;
-            object nerror = null;
+            object serverMessage = null;
             if(json != null) {
                 var system = json["system"] as IDictionary;
                 var parent = (system ?? json);
-                nerror = parent["message"];
+                serverMessage = parent["message"];
             }
             else {
-                string jtxt = response.rawRequest.text;
-                if(jtxt.Length > 1000) {
-                    jtxt = jtxt.Substring(0, 1000);
+                string rawText = response.rawRequest.text;
+                if(rawText.Length > 1000) {
+                    rawText = rawText.Substring(0, 1000);
                 }
-                nerror = jtxt;
+                serverMessage = rawText;
             }
-            if(nerror != null) {
-                text += string.Format("\n- {0}", nerror.ToString());
+            if(serverMessage != null) {
+                text += string.Format("\n- {0}", serverMessage.ToString());
             }
             else if(json["error"] != null) {
                 // maybe this is the "other" error format
