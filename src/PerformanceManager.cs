@@ -61,15 +61,15 @@ public class PerformanceManager : SingletonMonoBehaviour<PerformanceManager, Cre
 			offScreenEnabled = step >= 1;
 			flotsam = step >= 1;
 			lensEnabled = step >= 2;
-			lensIteration = step >= 3 ? 4 : 2;
-			aberationEnabled = step >= 3;
-			aberationBlurEnabled = step >= 3;
-			distortionEnabled = step >= 3;
+			lensIteration = step >= kTopStep ? 4 : 2;
+			aberationEnabled = step >= kTopStep;
+			aberationBlurEnabled = step >= kTopStep;
+			distortionEnabled = step >= kTopStep;
 		}
 
 		public int EffectsStep {
 			get {
-				if (aberationEnabled) return 3;
+				if (aberationEnabled) return kTopStep;
 				if (lensEnabled) return 2;
 				if (alphaFogEnabled || offScreenEnabled) return 1;
 				return 0;
