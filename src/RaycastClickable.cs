@@ -69,8 +69,8 @@ public class RaycastClickable : MonoBehaviour
 		{
 			if (phase == TouchPhase.Ended)
 			{
-				float num = Vector3.Distance(RaycastClickable.InitialPosition, RaycastClickable.CurPosition) / ScreenUtl.DPI;
-				return Time.time - RaycastClickable.TouchTime < 0.4f && num < 0.6f;
+				float moved = Vector3.Distance(RaycastClickable.InitialPosition, RaycastClickable.CurPosition) / ScreenUtl.DPI;
+				return Time.time - RaycastClickable.TouchTime < 0.4f && moved < 0.6f;
 			}
 		}
 		else
@@ -97,7 +97,7 @@ public class RaycastClickable : MonoBehaviour
 		}
 		// Keeps the previous call's UI result, so a release is also rejected when the pointer was
 		// over UI on the frame before.
-		bool flag = RaycastClickable.overUI;
+		bool wasOverUI = RaycastClickable.overUI;
 		RaycastClickable.overUI = RaycastClickable.IsPointerOverUI();
 		if (EventSystem.current != null)
 		{
@@ -118,60 +118,60 @@ public class RaycastClickable : MonoBehaviour
 			}
 		}
 		RaycastClickable.HitWeights.Clear();
-		if (RaycastClickable.DetectTap() && !flag)
+		if (RaycastClickable.DetectTap() && !wasOverUI)
 		{
 			Ray ray = RaycastClickable.raycastCamera.ScreenPointToRay(RaycastClickable.CurPosition);
 			// Returns the nearest match along the ray, with hits sorted by distance; a null filter
 			// accepts any component.
-			RaycastHit[] array = Physics.RaycastAll(ray, 10000f);
-			Array.Sort(array, (a, b) => a.distance.CompareTo(b.distance));
-			for (int j = 0; j < array.Length; j++)
+			RaycastHit[] hits = Physics.RaycastAll(ray, 10000f);
+			Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
+			for (int j = 0; j < hits.Length; j++)
 			{
-				RaycastClickable component = array[j].collider.gameObject.GetComponent<RaycastClickable>();
-				if (component != null)
+				RaycastClickable hit = hits[j].collider.gameObject.GetComponent<RaycastClickable>();
+				if (hit != null)
 				{
-					if (filter == null || filter == component.filterName)
+					if (filter == null || filter == hit.filterName)
 					{
-						return component;
+						return hit;
 					}
 				}
 			}
 			return null;
 		}
 		bool mouseButton = Input.GetMouseButton(0);
-		bool flag2 = RaycastClickable.MouseDown != mouseButton;
+		bool mouseChanged = RaycastClickable.MouseDown != mouseButton;
 		if (mouseButton)
 		{
 			// CurPosition only updates while the button is held, so on release it keeps the last
 			// pressed position for the distance check, while the ray uses the live mouse position.
 			RaycastClickable.CurPosition = Input.mousePosition;
 		}
-		if (flag2 && mouseButton)
+		if (mouseChanged && mouseButton)
 		{
 			RaycastClickable.InitialPosition = RaycastClickable.CurPosition;
 			RaycastClickable.TouchTime = Time.time;
 		}
 		RaycastClickable.MouseDown = mouseButton;
-		if (flag2 && !mouseButton && !flag)
+		if (mouseChanged && !mouseButton && !wasOverUI)
 		{
 			if (RaycastClickable.raycastCamera != null)
 			{
 				if (Time.time - RaycastClickable.TouchTime < 0.4f)
 				{
-					float num = Vector3.Distance(RaycastClickable.InitialPosition, RaycastClickable.CurPosition) / ScreenUtl.DPI;
-					if (num < 0.6f)
+					float moved = Vector3.Distance(RaycastClickable.InitialPosition, RaycastClickable.CurPosition) / ScreenUtl.DPI;
+					if (moved < 0.6f)
 					{
-						Ray ray2 = RaycastClickable.raycastCamera.ScreenPointToRay(Input.mousePosition);
-						RaycastHit[] array2 = Physics.RaycastAll(ray2, 10000f);
-						Array.Sort(array2, (a, b) => a.distance.CompareTo(b.distance));
-						for (int k = 0; k < array2.Length; k++)
+						Ray mouseRay = RaycastClickable.raycastCamera.ScreenPointToRay(Input.mousePosition);
+						RaycastHit[] mouseHits = Physics.RaycastAll(mouseRay, 10000f);
+						Array.Sort(mouseHits, (a, b) => a.distance.CompareTo(b.distance));
+						for (int k = 0; k < mouseHits.Length; k++)
 						{
-							RaycastClickable component2 = array2[k].collider.gameObject.GetComponent<RaycastClickable>();
-							if (component2 != null)
+							RaycastClickable mouseHit = mouseHits[k].collider.gameObject.GetComponent<RaycastClickable>();
+							if (mouseHit != null)
 							{
-								if (filter == null || filter == component2.filterName)
+								if (filter == null || filter == mouseHit.filterName)
 								{
-									return component2;
+									return mouseHit;
 								}
 							}
 						}
