@@ -96,8 +96,8 @@ public class BattleBar : MonoBehaviour {
         }
         if (txtPercent != null)
         {
-            float num = ((float)_current / _max * 100f);
-            txtPercent.text = string.Format("{0}%", Mathf.Round(num));
+            float percent = ((float)_current / _max * 100f);
+            txtPercent.text = string.Format("{0}%", Mathf.Round(percent));
         }
     }
 

@@ -74,8 +74,8 @@ public class PropertyModifierTweener
 		// Starts and ends at the identity for the mode, since adding 0 or multiplying by 1 leaves
 		// the property unchanged. For example, Add with value 0.5 takes the property from base to
 		// base+0.5 and back.
-		float num = (mode != PropertyEntry.Modifier.Mode.Add) ? 1f : 0f;
-		PropertyEntry.Modifier mod = this.entry.AddModifier(mode, num);
+		float identity = (mode != PropertyEntry.Modifier.Mode.Add) ? 1f : 0f;
+		PropertyEntry.Modifier mod = this.entry.AddModifier(mode, identity);
 		Sequence sequence = DOTween.Sequence();
 		sequence.Append(DOTween.To(() => mod.modifierValue, delegate(float x)
 		{
@@ -84,7 +84,7 @@ public class PropertyModifierTweener
 		sequence.Append(DOTween.To(() => mod.modifierValue, delegate(float x)
 		{
 			mod.modifierValue = x;
-		}, num, outTime).SetEase(easeOut));
+		}, identity, outTime).SetEase(easeOut));
 		sequence.OnComplete(delegate
 		{
 			this.Clear(mod);
@@ -98,12 +98,12 @@ public class PropertyModifierTweener
 
 	public void Punch(float value, float fadeTime, Ease ease = Ease.Linear)
 	{
-		float num = this.entry.getter();
-		bool flag = this.entry.evalMode == PropertyEntry.EvalMode.Cumulative;
+		float current = this.entry.getter();
+		bool cumulative = this.entry.evalMode == PropertyEntry.EvalMode.Cumulative;
 		// Cumulative always punches; Greatest only when value exceeds the current property, and
 		// Least only when it is below it. For example, Greatest with current 1 and value 3 jumps
 		// to 3, then the modifier fades toward the initial value.
-		if (flag || (this.entry.evalMode == PropertyEntry.EvalMode.Greatest && num < value) || (this.entry.evalMode == PropertyEntry.EvalMode.Least && num > value))
+		if (cumulative || (this.entry.evalMode == PropertyEntry.EvalMode.Greatest && current < value) || (this.entry.evalMode == PropertyEntry.EvalMode.Least && current > value))
 		{
 			// Only the tween this instance started is replaced; cumulative punches keep stacking.
 			if (this.tween != null && this.entry.evalMode != PropertyEntry.EvalMode.Cumulative)
@@ -116,7 +116,7 @@ public class PropertyModifierTweener
 			this.tween = DOTween.To(() => m.modifierValue, delegate(float x)
 			{
 				m.modifierValue = x;
-			}, flag ? 0f : this.entry.initialValue, fadeTime).SetEase(ease).OnComplete(delegate
+			}, cumulative ? 0f : this.entry.initialValue, fadeTime).SetEase(ease).OnComplete(delegate
 			{
 				this.Clear(m);
 			}).OnKill(delegate

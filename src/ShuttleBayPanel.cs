@@ -155,19 +155,19 @@ public class ShuttleBayPanel : UIPanel
         List<ShuttleListItem> doAfter = new List<ShuttleListItem>();
 
         //set the priority of the first several items (cold start)
-        ShuttleListItem item2;
+        ShuttleListItem listItem;
         while ( shuttlesIt.MoveNext() )
         {
             if ( itemsListIt.MoveNext() )
             {
-                item2 = itemsListIt.Current;
-                item2.gameObject.SetActive( true );
-                item2.ShowShuttle( shuttlesIt.Current );
-                item2.transform.SetAsFirstSibling();
+                listItem = itemsListIt.Current;
+                listItem.gameObject.SetActive( true );
+                listItem.ShowShuttle( shuttlesIt.Current );
+                listItem.transform.SetAsFirstSibling();
 
                 if ( shuttlesIt.Current.state == Shuttle.State.InProcess || shuttlesIt.Current.state == Shuttle.State.Completed )
                 {
-                    doAfter.Add( item2 );
+                    doAfter.Add( listItem );
                 }
             }
             else
@@ -178,8 +178,8 @@ public class ShuttleBayPanel : UIPanel
         //Disable the exsessive shuttle items
         while ( itemsListIt.MoveNext() )
         {
-            item2 = itemsListIt.Current;
-            item2.gameObject.SetActive( false );
+            listItem = itemsListIt.Current;
+            listItem.gameObject.SetActive( false );
         }
 
         // In process and completed shuttles are moved to the very top of the list

@@ -20,13 +20,13 @@ public class ShuttleHeader : MonoBehaviour
         Character character = Account.Instance.character;
         if (character == null) return;
 
-        int num = character.NumShuttlesInProgress();
+        int inProgress = character.NumShuttlesInProgress();
         int bays = character.shuttleBays;
-        if (this.numInProgress != num || this.numBays != bays)
+        if (this.numInProgress != inProgress || this.numBays != bays)
         {
-            this.numInProgress = num;
+            this.numInProgress = inProgress;
             this.numBays = bays;
-            this.shuttleBayCount.text = string.Format("{0}/{1}", num, bays);
+            this.shuttleBayCount.text = string.Format("{0}/{1}", inProgress, bays);
         }
     }
 

@@ -101,14 +101,14 @@ public class TutorialMaskPanel : UIPanel
 
 	private void CheckForMaskUpdate(bool force = false)
 	{
-		bool flag = force;
+		bool cornersMoved = force;
 		target.GetWorldCorners(corners);
 		for (int i = 0; i < 4; i++)
 		{
-			flag = ((lastCorners[i] != corners[i]) ? true : flag);
+			cornersMoved = ((lastCorners[i] != corners[i]) ? true : cornersMoved);
 			lastCorners[i] = corners[i];
 		}
-		if (flag)
+		if (cornersMoved)
 		{
 			for (int j = 0; j < 4; j++)
 			{
@@ -130,15 +130,15 @@ public class TutorialMaskPanel : UIPanel
 	private void UpdateMask()
 	{
 		Vector2 referenceResolution = scaler.referenceResolution;
-		float num = referenceResolution.x / (float)Screen.width;
+		float scale = referenceResolution.x / (float)Screen.width;
 		for (int i = 0; i < targetCorners.Length; i++)
 		{
 			Vector2 screenPoint = RectTransformUtility.WorldToScreenPoint(targetCamera, targetCorners[i]);
 			RectTransformUtility.ScreenPointToWorldPointInRectangle(myRect, screenPoint, null, out targetCorners[i]);
-			scaledTargetCorners[i] = new Vector3(targetCorners[i].x * num, targetCorners[i].y * num, targetCorners[i].z);
+			scaledTargetCorners[i] = new Vector3(targetCorners[i].x * scale, targetCorners[i].y * scale, targetCorners[i].z);
 		}
 		ClampToScreen(ref targetCorners);
-		ClampToScreen(ref scaledTargetCorners, num);
+		ClampToScreen(ref scaledTargetCorners, scale);
 		topLeft.sizeDelta = new Vector2(scaledTargetCorners[2].x, referenceResolution.y - scaledTargetCorners[2].y);
 		topLeft.position = new Vector3(0f, targetCorners[2].y, 0f);
 		topRight.sizeDelta = new Vector2(referenceResolution.x - scaledTargetCorners[3].x, referenceResolution.y - scaledTargetCorners[3].y);
