@@ -223,11 +223,7 @@ namespace TelveVia
         DestroyImmediate(pa.gameObject);
 
       if (pr != null)
-      {
-        Renderer pRend = pr.GetComponent<Renderer>();
-        if (pRend != null && pRend.sharedMaterial != null) DestroyImmediate(pRend.sharedMaterial);
-        DestroyImmediate(pr.gameObject);
-      }
+        RingDescriptor.DestroyRing(pr);
 
       if (aDesc != null && aDesc.diffuse != null)
         aDesc.Apply(owner);

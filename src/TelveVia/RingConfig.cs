@@ -51,12 +51,17 @@ namespace TelveVia
       return scale;
     }
 
+    /// <summary>Destroys a ring root with the material copy that Apply gave it.</summary>
+    public static void DestroyRing(Transform ringRoot) {
+      Renderer oldRend = ringRoot.GetComponent<Renderer>();
+      if (oldRend != null && oldRend.sharedMaterial != null) MonoBehaviour.DestroyImmediate(oldRend.sharedMaterial);
+      MonoBehaviour.DestroyImmediate(ringRoot.gameObject);
+    }
+
     public void Apply(Transform parent) {
       Transform ringRoot = parent.FindChild(sRootName);
       if (ringRoot != null) {
-        Renderer oldRend = ringRoot.GetComponent<Renderer>();
-        if (oldRend != null && oldRend.sharedMaterial != null) MonoBehaviour.DestroyImmediate(oldRend.sharedMaterial);
-        MonoBehaviour.DestroyImmediate(ringRoot.gameObject);
+        DestroyRing(ringRoot);
       }
       if (!SunLight.exists || this.texture == null || this.prefab == null) {
         return;
