@@ -42,10 +42,6 @@ public class FleetJoinPanel : MonoBehaviour
                         .ConfirmText("Understood")
                         .Show();
                 }
-                else if (error_details.code == 220)
-                {
-                    ErrorPanel.DoStandardErrorUnlockUI(error);
-                }
                 else
                 {
                     ErrorPanel.DoStandardErrorUnlockUI(error);
