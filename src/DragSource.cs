@@ -61,11 +61,10 @@ public class DragSource : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
   public void OnBeginDrag(PointerEventData eventData) {
     if (eventData == null) return;
 
-    ProcessBeginDrag(eventData.pointerId);
-    if (isDragging && dragPointer == eventData.pointerId) dragOffset = transform.position - MouseToWorld(new Vector3(eventData.position.x, eventData.position.y, dragStartPosition.z));
+    ProcessBeginDrag(eventData.pointerId, eventData.position);
   }
 
-  void ProcessBeginDrag(int pointerId) {
+  void ProcessBeginDrag(int pointerId, Vector2 pointerPosition) {
     if (!canDrag) return;
 
     // Captured only on the first drag, so the element can always return home later.
@@ -95,7 +94,7 @@ public class DragSource : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
     dragStartPosition = transform.position;
 
     //setup the drag offset so it doesn't jump when we start dragging
-    dragOffset = transform.position - MouseToWorld(new Vector3(Input.mousePosition.x, Input.mousePosition.y, dragStartPosition.z));
+    dragOffset = transform.position - MouseToWorld(new Vector3(pointerPosition.x, pointerPosition.y, dragStartPosition.z));
 
     if (OnDragStarted != null) {
       OnDragStarted();
@@ -151,7 +150,7 @@ public class DragSource : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
   //use this if we want to auto drag the character to a target
   public void AutoDrag(DropTarget target, float dragDuration = 1f) {
     // Begins a drag with no pointer, tweens to the target and completes the drop there.
-    ProcessBeginDrag(-1);
+    ProcessBeginDrag(-1, Input.mousePosition);
 
     transform.DOMove(target.transform.position, dragDuration).OnComplete(() =>
     {
