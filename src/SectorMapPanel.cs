@@ -1108,7 +1108,7 @@ public class SectorMapPanel : MonoBehaviour
         if(setup != null)
         {
             AnimationAssistantDirector aad = setup.currentAnchor != null ? setup.currentAnchor.aad : null;
-            if(aad != null && setup.currentAnchor != null)
+            if(aad != null)
             {
                 TelveVia.SpaceShip.instance.transform.SetParent(setup.currentAnchor.ship, true);
                 string clip = aad.RandomClipFromDesignation("fly_out");

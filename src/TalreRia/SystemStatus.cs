@@ -83,11 +83,6 @@ namespace TalreRia
 				return null;
 		}
 		
-		private IEnumerator SleepSecs(float secs)
-		{
-			yield return new WaitForSeconds(secs);
-		}
-		
 		private static SystemStatus sInstance = null;
 		private static void InitInstance()
 		{

@@ -312,8 +312,6 @@ namespace TelveVia
 			{
 				int index = UnityEngine.Random.Range (0, available.Count / 2) * 2;
 
-				index = (index / 2) * 2;
-
 				SpaceShipModel m1 = available [index];
 				SpaceShipModel m2 = available [index + 1];
 
