@@ -15,7 +15,8 @@ public class MissionTests
         game.Shows("txtOrbitalName = \"Kepler b\"", 30f);   // warped, then arrived
         Assert.Equal("kepler_b", Account.Instance.character.location.place);
         Assert.Contains("POST mission/arrive", game.ServerLog);
-        game.Do("click ship_cruiser(Clone)/hullCollider0", "captainName = \"Captain Osei\"");   // the place's players' ships, asked for again
+        game.Shows("ship_cruiser(Clone)/hullCollider0", 30f);   // the place's players' ships, asked for again once the arrival's notice comes
+        game.Do("click ship_cruiser(Clone)/hullCollider0", "captainName = \"Captain Osei\"");
         game.Do("click PlayerInspectorPanel/content/closePanelButton", "panel HUD");
 
         game.Do("click btnSectorMap", "mainStoryMissionPrefab(Clone)#2/button");   // the Convoy, a battle here
