@@ -60,9 +60,13 @@ public class AnimatedSlider : MonoBehaviour
 
 	public void AnimateToValue(float value, Action callback, AudioClip audioClip = null)
 	{
-		targetValue = Mathf.Clamp(value, 0, maxValue);
+		targetValue = slider != null ? Mathf.Clamp(value, 0, maxValue) : value;
 		if (slider != null)
 		{
+			if (currentTween != null)
+			{
+				currentTween.Kill();
+			}
 			this.callback = callback;
 			float secondsToRun = secondsToFill * ( Mathf.Abs(targetValue - slider.value) / slider.maxValue );
 			currentTween = DOTween.To(() => slider.value, x => slider.value = x, targetValue, secondsToRun);
@@ -99,7 +103,7 @@ public class AnimatedSlider : MonoBehaviour
 	{
 		if (currentTween != null)
 		{
-			currentTween.Kill(false);
+			currentTween.Kill(true);
 		}
 	}
 }
