@@ -123,7 +123,7 @@ public class FleetCreatePanel : MonoBehaviour
                     .OnConfirm(CreateFleet)
                     .UseBigConfirm(true)
                     .TTitle("FleetCreation")
-                    .TMessage("FleetNameMessage" + fleetNameTxt.text + "AreYouSure")
+                    .TMessage("FleetNameMessage", fleetNameTxt.text)
                     .Show();
             });
 

@@ -170,7 +170,7 @@ public class SocialTests
         game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name not available\"");
         game.Do("type fleetInputName Star Lance", "fleetInputName = \"Star Lance\"");
         game.Do("click checkAvailabilityButton", "fleetAvailableFeedback = \"Name available\"");
-        game.Do("click nextButton", "confirmBtnTxt = \"Create Fleet\"");
+        Assert.Contains("confirmBtnTxt = \"Create Fleet\"", game.Do("click nextButton", "messageTxt = \"Your fleet will be named Star Lance. Are you sure?\""));
         game.Do("click bigConfirm/confirmBtn", "fleetPanelTitleTxt = \"STAR LANCE\"");
         screen = game.Shows("fleetMemberPrefab(Clone)/memberRankText = \"Leader\"");   // its one member
         Assert.DoesNotMatch("addMemberInput|motdField", screen);   // until the leader opens them
