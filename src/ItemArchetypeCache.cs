@@ -79,7 +79,12 @@ public sealed class ItemArchetypeCache : RootObject, ISerializable {
 			ItemMessages.Description( new int[] {id}, (Response response) =>
 			{
 				archetype = FindArchetype( id );
+				if( callback != null )
+				{
+					callback( archetype );
+				}
 			}, null );
+			return;
 		}
 		
 		if( callback != null )

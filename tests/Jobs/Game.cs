@@ -80,6 +80,7 @@ public sealed class Game : IDisposable
         ConfigFromServer.Reset();
         RenderingStack.Reset();
         typeof(AccessToken).GetField("_tokenInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(ItemArchetypeCache).GetField("_sInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     // The first scene, run until the HUD is entered.
