@@ -337,7 +337,7 @@ public class CraftingPanel : UIReactionRoot
                     .ConfirmText(LanguageManager.Get("EquipItem"))
                     .CancelText(LanguageManager.Get("NotNow"))
                     .TTitle("ItemBuilt")
-                    .TMessage("ItemBuiltMessage" + TargetArchetype.name + "ItemBuildAgain")
+                    .TMessage("ItemBuiltMessage", TargetArchetype.name)
                     .OnConfirm(() =>
                     {
                         // Perform the equip

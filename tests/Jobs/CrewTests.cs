@@ -113,6 +113,23 @@ public class CraftingTests
         Assert.Equal(2, Account.Instance.character.GetItemCount(502));
     }
 
+    // With no Medkit held, Koa (level 6) builds one for his level 6 slot, whose archetype the cache lacks (it is asked for
+    // first), and is offered to equip it, which he does.
+    [Fact]
+    public void AnItemBuiltForASlotTheCrewCanUseIsOfferedToEquip()
+    {
+        using var game = new Game(data: Game.Data("player", p => p["character"]["items"].AsArray().RemoveAt(1)));   // the one Medkit
+        game.Do("click MOTDPanel/content/btnClose", "panel HUD");
+        game.Do("click HUD/content/btnCrew", "crewInventoryTxt = \"4/40\"");
+        game.Do("click " + game.Row("crewLongName = \"Koa Lindqvist\"", "level = \"6\"") + "/button", "xpSlider/levelTxt = \"6\"");
+        ItemArchetypeCache.Instance.archetypes.RemoveAll(a => a.id == 502);
+        game.Do("click detailCrewCard/eqpSlots3/buttonGroup/button", "equipItemPanel/content/actionBtn/actionTxt = \"Build\"");
+        Assert.Contains("GET item/description", game.ServerLog);
+        game.Do("click equipItemPanel/content/actionBtn", "txtAmount = \"2 / 2\"");
+        game.Do("click craftingPanel/content/craftBtn/button", "messageTxt = \"Medkit built. Equip it now?\"");
+        game.Do("click normalConfirm/confirmBtn", "detailCrewCard/eqpSlots3/itemGroup/itemDisplay/rewardName = \"Medkit\"");
+    }
+
     // From crafting: a component's sources, a token's row redeeming the token for its shuttle mission and a
     // replay row opening its quest (Convoy, a ship battle, from its mission's timeline).
     [Fact]
