@@ -202,7 +202,7 @@ public class QuestPopup : UIPanel
                     .Rewards(se.rewards).FromQuestType(_quest.questType)
                     .Show();
 
-            }, ErrorPanel.DoStandardError);
+            }, ErrorPanel.DoStandardErrorUnlockUI);
     }
 
     public class Builder
