@@ -42,7 +42,7 @@ public class DropTarget : MonoBehaviour, IDropHandler
     // Runs first so raycasts and position are restored before reparenting sets the local position.
     source.OnDragComplete();
 
-    content = source;
+    source.currentTarget = this;
 
     if (source.OnDropped != null) {
       source.OnDropped(this);
