@@ -60,9 +60,9 @@ public class AnimatedSlider : MonoBehaviour
 
 	public void AnimateToValue(float value, Action callback, AudioClip audioClip = null)
 	{
-		targetValue = slider != null ? Mathf.Clamp(value, 0, maxValue) : value;
 		if (slider != null)
 		{
+			targetValue = Mathf.Clamp(value, 0, maxValue);
 			if (currentTween != null)
 			{
 				currentTween.Kill();
@@ -79,6 +79,7 @@ public class AnimatedSlider : MonoBehaviour
 		}
 		else
 		{
+			targetValue = value;
 			initSliderFromTarget = true;
 			if (callback != null)
 			{
